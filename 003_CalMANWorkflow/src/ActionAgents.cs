@@ -1,0 +1,21 @@
+using Cal.CalIO;
+
+namespace CalMAN_Workflow
+{
+    public enum ActionAgents
+    {
+        /// <summary>
+        /// NOAGENT is 0, so an unset field means no agent.
+        /// </summary>
+        NOAGENT = 0,
+        DATASET,
+        METER,
+        SOURCE,
+        DISPLAYACTION,
+        WORKFLOW,
+        OPTIONS,
+        APPLICATION_SHELL,
+        LINK,
+        OUTPUT
+    }
+}

@@ -1,0 +1,14 @@
+namespace CalMAN_Workflow
+{
+    public enum AppWorkflowLoadModes
+    {
+        /// <summary>
+        /// NoWorkflow is 0 and is what an unset field holds.
+        /// </summary>
+        NoWorkflow,
+        LoadLast,
+        LoadSpecific
+    }
+
+
+}

@@ -1,0 +1,9 @@
+namespace CalMAN_Workflow
+{
+    public enum DataSourceMode
+    {
+        Single=0,
+        Layout,
+        Multiple
+    }
+}

@@ -1,0 +1,17 @@
+using CalAppPlatform;
+using System;
+
+namespace CalMAN_Workflow
+{
+    /// <summary>
+    /// Event data for a measurement-mode change, carrying the mode now in effect.
+    /// </summary>
+    public class ProfileModeChangedEventArgs : EventArgs
+    {
+        public MeterMode NewMode { get; private set; }
+        public ProfileModeChangedEventArgs(MeterMode newMode)
+        {
+            this.NewMode = newMode;
+        }
+    }
+}

@@ -1,0 +1,159 @@
+namespace Cal.CalIO
+{
+	/// <summary>
+	/// CMS Control Type Describes How The display controls CMS.
+	/// W - White
+	/// R - Red
+	/// G - Green
+	/// B - Blue
+	/// C - Cyan
+	/// M - Magenta
+	/// Y - Yellow
+	/// </summary>
+	public enum CMS_ControlType
+	{
+		/// <summary>
+		/// The letters name which primaries and secondaries the display can adjust. For example,
+		/// WRGB gives white plus red, green and blue, with no secondaries.
+		/// </summary>
+		WRGBCMY,
+		WRGB,
+		RGBCMY,
+		RGB,
+		Matrix,
+		None
+	}
+
+	/// <summary>
+	/// Enumeration for CMS control types
+	/// </summary>
+	public enum CMS_ControlTypes
+	{
+		/// <summary>
+		/// The values are fixed explicitly, so renumbering them changes any stored or compared
+		/// integer.
+		/// </summary>
+		None = 0,
+		HS = 1,
+		HSL = 2,
+		RGB = 3,
+		Matrix = 4,
+	}
+
+	/// <summary>
+	/// Grayscale control type defines what if anything CalMAN should control
+	/// when asked to adjust RGB
+	/// </summary>
+	public enum Grayscale_ControlType
+	{
+		None,
+		RGB,
+		RGB_B,
+		RGB_G,
+		RB,
+		GB,
+		RG,
+		Luma
+
+	}
+
+	/// <summary>
+	/// The explicit values 0 to 3 keep the numbering stable.
+	/// </summary>
+	public enum GrayscalePriorityInterpolationMethod
+	{
+		None = 0,
+		Percentage = 1,
+		Box = 2,
+		BoxPercentage = 3
+
+	}
+
+	/// <summary>
+	/// The possible color space wraps. used when dealing with calmans color selection style
+	/// White through Blue are the ID's of the color space vertices
+	/// Cyan through Yellow are the ID's of the projected vertices at 50%
+	/// </summary>
+	public enum GamutColor
+	{
+		/// <summary>
+		/// White through Blue are the space vertices. Cyan, Magenta and Yellow are the 50%
+		/// projections, and the declaration order sets each implicit value.
+		/// </summary>
+		White,
+		Red,
+		Green,
+		Blue,
+		Cyan,
+		Magenta,
+		Yellow,
+		ReferenceWhite
+	}
+
+	/// <summary>
+	/// Enumeration for Connection types
+	/// </summary>
+	public enum ConnectionMethod
+	{
+		/// <summary>
+		/// The order of these members fixes their implicit values, with NONE at 0.
+		/// </summary>
+		NONE,
+		IR,
+		EXE,
+		COMM,
+		Addressable,
+		Socket
+	}
+
+	/// <summary>
+	/// Enumeration for the nist serial type
+	/// </summary>
+	public enum NIST_SerialType
+	{
+		CalMAN,
+		Native,		
+	}
+
+	/// <summary>
+	/// Enumeration for the color space portion of the lut38 data point sets
+	/// </summary>
+	public enum NominalRanges
+	{
+		Video,
+		PC,
+		Both,
+		Bit
+	}
+
+	/// <summary>
+	/// The available types of reset on the display
+	/// </summary>
+	public enum ResetTypes
+	{
+		/// <summary>
+		/// The explicit numbers keep each reset kind at a stable integer, with None at 0.
+		/// </summary>
+		None = 0,
+		All = 1,
+		LUT = 2,
+		LUT_POINTS = 3,
+		GAMUT = 4,
+		BOTH = 5,
+	}
+
+	/// <summary>
+	/// The display point input data type
+	/// </summary>
+	public enum SourceInputType
+	{
+		/// <summary>
+		/// Each input type keeps its explicit number, and Bit is 0, which is the default value.
+		/// </summary>
+		Bit = 0,
+		Percent = 1,
+		HardwiredPercent = 2,
+		HardwiredBit = 3,
+		RGB_Spaced = 4
+	}
+}

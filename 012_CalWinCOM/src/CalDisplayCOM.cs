@@ -312,7 +312,7 @@ namespace CalWinCOM
             {
                 Grayscale_ControlType rgbParam = default(Grayscale_ControlType);
                 // Any RGB text that does not parse as a Grayscale_ControlType falls back to one_d.
-                if (AppUtility.EnumTryParse<Grayscale_ControlType>(oDisplay.RGB, ref rgbParam))
+                if (AppUtility.EnumTryParse<Grayscale_ControlType>(oDisplay.RGB, out rgbParam))
                 {
                     return rgbParam;
                 }
@@ -326,7 +326,7 @@ namespace CalWinCOM
             {
                 CMS_ControlPoints gamutParam = default(CMS_ControlPoints);
                 // Any gamut text that does not parse as a CMS_ControlPoints falls back to none.
-                if (AppUtility.EnumTryParse<CMS_ControlPoints>(oDisplay.Gamut, ref gamutParam))
+                if (AppUtility.EnumTryParse<CMS_ControlPoints>(oDisplay.Gamut, out gamutParam))
                 {
                     return gamutParam;
                 }

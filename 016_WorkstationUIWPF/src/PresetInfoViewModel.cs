@@ -21,12 +21,10 @@ using hpdca.ux.Common;
 using WorkstationUI_WPF.peltavan.Events;
 using WorkstationUI_WPF.peltavan.Models;
 
-using calErrors = CalAppPlatform.Errors;
 
 // Please avoid aliases where possible! It increases confusion and prevents easy cut + paste!
 // Here, AbstractUIType (from CAL) is brought into scope as simply UIType, which could easily be confused
 // with a different UIType, such as the Model and Architectural objects. Probably not even a good IDE can distinguish the two.
-using UIType = CalAppPlatform.UIType;
 
 #endregion
 

@@ -10,7 +10,6 @@ namespace WorkstationUI_WPF
 
   using Cal.CalIO;
 
-  using AbstractUIType = CalAppPlatform.UIType;
 
   #endregion
 

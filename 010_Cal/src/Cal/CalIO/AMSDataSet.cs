@@ -9,7 +9,6 @@ using System.Xml.Linq;
 using CalAppPlatform;
 using LorneBex.ConvexHull;
 using AppLogger = CalAppPlatform.AppLogger;
-using ExtensionMethods = CalAppPlatform.ExtensionMethods;
 
 namespace Cal.CalIO
 {
@@ -342,7 +341,7 @@ namespace Cal.CalIO
 		{
 			base.UpdateActiveDataPoints();
 			// AvailableIndexes holds the bit positions that are set in the pattern mask.
-			AvailableIndexes = ExtensionMethods.GetActiveBitIndexesAsShorts(patternMask);
+			AvailableIndexes = CalAppPlatform.ExtensionMethods.GetActiveBitIndexesAsShorts(patternMask);
 			UpdateFilteredPoints();
 		}
 

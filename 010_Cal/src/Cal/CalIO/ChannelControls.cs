@@ -19,7 +19,7 @@ namespace Cal.CalIO
         private readonly ObservableCollection<ScaleStep> InternalSteps = new ObservableCollection<ScaleStep>();
         public readonly double TerminateThresholdPercentage;
         
-        public readonly CalAppPlatform.IAutomatiableControlDescription Channel_LUT_Info;
+        public readonly Cal.CalIO.IAutomatiableControlDescription Channel_LUT_Info;
 
         private ScaleStep initialHighStep;
         private ScaleStep initialLowStep;
@@ -50,7 +50,7 @@ namespace Cal.CalIO
         
         private bool _UsedSuperStep = true;
 
-        public ChannelControls(string newName, double targetPercent, CalAppPlatform.IAutomatiableControlDescription channelInfo)
+        public ChannelControls(string newName, double targetPercent, Cal.CalIO.IAutomatiableControlDescription channelInfo)
         {
             // The read-only wrapper exposes InternalSteps live; only AddStep and ClearAllSteps
             // change it, and each change re-runs the threshold check.
@@ -65,7 +65,7 @@ namespace Cal.CalIO
             TerminateThresholdPercentage = ObservedDisplayStepResponse.GetThreshold(targetPercent, (channelInfo.StepSize > 0.2));
         }
 
-        public ChannelControls(string newName, double targetPercent, CalAppPlatform.IAutomatiableControlDescription channelInfo, double threshold)
+        public ChannelControls(string newName, double targetPercent, Cal.CalIO.IAutomatiableControlDescription channelInfo, double threshold)
             : this(newName, targetPercent, channelInfo)
         {
             // An explicit threshold replaces the one computed by the chained constructor.

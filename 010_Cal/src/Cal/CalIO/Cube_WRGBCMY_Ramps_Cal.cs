@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using CalAppPlatform;
-using CalAppPlatform.ColorSpace;
+using Cal.CalIO.ColorSpace;
 
 namespace Cal.CalIO
 {

@@ -41,56 +41,6 @@ namespace Cal.CalIO
 	}
 
 	/// <summary>
-	/// Grayscale control type defines what if anything CalMAN should control
-	/// when asked to adjust RGB
-	/// </summary>
-	public enum Grayscale_ControlType
-	{
-		None,
-		RGB,
-		RGB_B,
-		RGB_G,
-		RB,
-		GB,
-		RG,
-		Luma
-
-	}
-
-	/// <summary>
-	/// The explicit values 0 to 3 keep the numbering stable.
-	/// </summary>
-	public enum GrayscalePriorityInterpolationMethod
-	{
-		None = 0,
-		Percentage = 1,
-		Box = 2,
-		BoxPercentage = 3
-
-	}
-
-	/// <summary>
-	/// The possible color space wraps. used when dealing with calmans color selection style
-	/// White through Blue are the ID's of the color space vertices
-	/// Cyan through Yellow are the ID's of the projected vertices at 50%
-	/// </summary>
-	public enum GamutColor
-	{
-		/// <summary>
-		/// White through Blue are the space vertices. Cyan, Magenta and Yellow are the 50%
-		/// projections, and the declaration order sets each implicit value.
-		/// </summary>
-		White,
-		Red,
-		Green,
-		Blue,
-		Cyan,
-		Magenta,
-		Yellow,
-		ReferenceWhite
-	}
-
-	/// <summary>
 	/// Enumeration for Connection types
 	/// </summary>
 	public enum ConnectionMethod
@@ -124,22 +74,6 @@ namespace Cal.CalIO
 		PC,
 		Both,
 		Bit
-	}
-
-	/// <summary>
-	/// The available types of reset on the display
-	/// </summary>
-	public enum ResetTypes
-	{
-		/// <summary>
-		/// The explicit numbers keep each reset kind at a stable integer, with None at 0.
-		/// </summary>
-		None = 0,
-		All = 1,
-		LUT = 2,
-		LUT_POINTS = 3,
-		GAMUT = 4,
-		BOTH = 5,
 	}
 
 	/// <summary>

@@ -49,8 +49,8 @@ namespace Cal.CalIO
 			// Only the active luminance and chroma ramp indexes are sent to the hardware.
 			// AllComplete marks this as the final write.
 			return new HardwareSetCubeIOCommand(this, AllComplete,
-				ExtensionMethods.GetActiveBitIndexesAsShorts(CubeData.LuminanceRamps),
-				ExtensionMethods.GetActiveBitIndexesAsShorts(CubeData.ChromaRamps));
+				CalAppPlatform.ExtensionMethods.GetActiveBitIndexesAsShorts(CubeData.LuminanceRamps),
+				CalAppPlatform.ExtensionMethods.GetActiveBitIndexesAsShorts(CubeData.ChromaRamps));
 		}
 	}
 }

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using CalAppPlatform;
-using CalAppPlatform.mono;
 using CalBinding;
 using GenericUtilities;
 using Newtonsoft.Json;

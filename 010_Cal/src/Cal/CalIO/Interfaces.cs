@@ -439,53 +439,6 @@ namespace Cal.CalIO
 
     #region Source Patterns
 
-    /// <summary>
-    /// Describes a pattern to send to a signal source together with the luminance range it is
-    /// expected to produce.
-    /// </summary>
-    public interface ISourcePattern
-    {
-        /// <summary>
-        /// Gets the type of the pattern command this ISourcePattern describes
-        /// </summary>
-        SourcePatternType PatternType { get; }
-
-        /// <summary>
-        /// Gets the meta command part of the pattern command
-        /// </summary>
-        string MetaCommand { get; }
-        /// <summary>
-        /// Gets the global command which will be executed 
-        /// </summary>
-        string Command { get; }
-
-        string PatternName { get; }
-
-        bool Is8Bit { get; set; }
-        bool IsVideoLevel { get; set; }
-        /// <summary>
-        /// Is8Bit, IsVideoLevel and CommandWindowSize can be changed after creation, so build the
-        /// command string only after they are set.
-        /// </summary>
-        int CommandWindowSize { get; set; }
-
-        bool IsSpecialty { get; }
-        double MinY { get; set; }
-        double MaxY { get; set; }
-    }
-
-    /// <summary>
-    /// Pattern command with a single gray level and per-channel levels.
-    /// </summary>
-    public interface ISourcePatternCommandV4 : ISourcePattern
-    {
-        int Level { get; }
-
-        int RedLevel { get; }
-        int GreenLevel { get; }
-        int BlueLevel { get; }
-    }
-
 
     #endregion //Source Patterns
 

@@ -252,13 +252,6 @@ namespace Cal.CalIO
         PatternNotShown
     }
 
-    public enum SourcePatternType
-    {
-        StandardCommandV4,
-        CommandRGB,
-        ANSI_Command
-    }
-
     internal enum StandardDisplayControls
     {
         Brightness,

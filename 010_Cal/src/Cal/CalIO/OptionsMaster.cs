@@ -165,7 +165,7 @@ namespace Cal.CalIO
             }
         }
         // Given to the color spaces, if they use it
-        public System.Collections.ObjectModel.ReadOnlyCollection<CalAppPlatform.SourceSaturationDescription> AvailableSaturationLevels
+        public System.Collections.ObjectModel.ReadOnlyCollection<Cal.CalIO.SourceSaturationDescription> AvailableSaturationLevels
         {
             get
             {
@@ -173,7 +173,7 @@ namespace Cal.CalIO
                 return LocalOptions.AvailableSaturationLevels;
             }
         }
-        public CalAppPlatform.SourceSaturationDescription SaturationLevels
+        public Cal.CalIO.SourceSaturationDescription SaturationLevels
         {
             get
             {

@@ -5,7 +5,6 @@ using System.Linq;
 using Portrait.LogFile.Reader.LUT;
 
 using CalAppPlatform;
-using CalAppPlatform.CalReportDataModels;
 
 using WinCOMwrapper;
 using CalBindingWrapper;

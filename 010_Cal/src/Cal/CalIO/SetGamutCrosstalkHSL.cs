@@ -23,7 +23,7 @@ namespace Cal.CalIO
         readonly double whiteY = 1.0;
         readonly double whiteZ;
 
-        readonly CalAppPlatform.CMS_HSL_Description HSL_Controls;
+        readonly Cal.CalIO.CMS_HSL_Description HSL_Controls;
 
         readonly HSL_ChannelControl hueChannel;
         readonly HSL_ChannelControl saturationChannel;
@@ -39,7 +39,7 @@ namespace Cal.CalIO
         #endregion
         #region Constructors
 
-        public SetGamutCrosstalkHSL(MeasureDataPoint dataPoint, RunType gamutRunType, CMS_ControlNode controlNode, CalAppPlatform.CMS_HSL_Description hslControls, double target_x, double target_y, double target_Yn, IOptionsForIO optionInfo, double deltaE_Threshold, DeltaEFormulas deltaE_Formula, AutoCalLog log)
+        public SetGamutCrosstalkHSL(MeasureDataPoint dataPoint, RunType gamutRunType, CMS_ControlNode controlNode, Cal.CalIO.CMS_HSL_Description hslControls, double target_x, double target_y, double target_Yn, IOptionsForIO optionInfo, double deltaE_Threshold, DeltaEFormulas deltaE_Formula, AutoCalLog log)
             : base(dataPoint, optionInfo, deltaE_Threshold, deltaE_Formula, log)
         {
             // Upper bound on adjustment loops for this point, taken by the base step command.

@@ -1,6 +1,6 @@
 using System;
 using CalAppPlatform;
-using CalAppPlatform.ColorSpace;
+using Cal.CalIO.ColorSpace;
 
 namespace Cal.CalIO
 {

@@ -1,6 +1,6 @@
 using CalAppPlatform;
 using System;
-using CalAppPlatform.ColorSpace;
+using Cal.CalIO.ColorSpace;
 
 namespace Cal.CalIO
 {

@@ -13,7 +13,7 @@ namespace Cal.CalIO
     {
         public override bool CanConvert(Type objectType)
 		{
-			return typeof(CalAppPlatform.SourceSaturationDescription).IsAssignableFrom(objectType);
+			return typeof(Cal.CalIO.SourceSaturationDescription).IsAssignableFrom(objectType);
 		}
 		/// <summary>
 		/// Returning false makes Json.NET use its default deserialisation, so ReadJson is never
@@ -32,7 +32,7 @@ namespace Cal.CalIO
 		}
 		public override void WriteJson(Newtonsoft.Json.JsonWriter writer, object value, Newtonsoft.Json.JsonSerializer serializer)
 		{
-			CalAppPlatform.SourceSaturationDescription ssd = value as CalAppPlatform.SourceSaturationDescription;
+			Cal.CalIO.SourceSaturationDescription ssd = value as Cal.CalIO.SourceSaturationDescription;
 			// Anything other than a SourceSaturationDescription writes nothing at all. This leaves
 			// no value in the output.
 			if (ssd != null)

@@ -75,7 +75,7 @@ namespace Cal.CalIO
         public double ScreenOffset_Y { get; set; }
         public bool BlackLevelCompensation { get; set; }
 
-        public CalAppPlatform.SourceSaturationDescription SelectedSaturation { get; set; }
+        public Cal.CalIO.SourceSaturationDescription SelectedSaturation { get; set; }
         /// <summary>
         /// Both names are serialised and share one field, so whichever element is read last wins.
         /// </summary>

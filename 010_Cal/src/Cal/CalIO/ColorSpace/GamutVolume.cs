@@ -6,7 +6,7 @@ using CalAppPlatform;
 using System.ComponentModel;
 using static CalAppPlatform.Utility;
 using static CalAppPlatform.Formulas;
-using static CalAppPlatform.Colorspace;
+using static Cal.CalIO.Colorspace;
 using System.Runtime.CompilerServices;
 
 namespace Cal.CalIO.ColorSpace

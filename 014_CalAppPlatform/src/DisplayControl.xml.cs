@@ -1,6 +1,6 @@
 using System;
 
-namespace Cal.CalIO
+namespace CalAppPlatform
 {
     /// <summary>
     /// One control of a video source as read from and written to the source XML; numeric attributes
@@ -127,7 +127,7 @@ namespace Cal.CalIO
         /// </summary>
         [System.Xml.Serialization.XmlAttributeAttribute("Reset",
           DataType = "string")]
-        public string Reset_Xml { get { return Reset.ToString(); } set { ResetTypes rt; if (Utility.EnumTryParse<ResetTypes>(value, out rt)) { Reset = rt; } } }
+        public string Reset_Xml { get { return Reset.ToString(); } set { ResetTypes rt; if (AppUtility.EnumTryParse<ResetTypes>(value, out rt)) { Reset = rt; } } }
 
         [System.Xml.Serialization.XmlAttribute]
         public bool QueryMinMaxDef;

@@ -1,4 +1,4 @@
-namespace Cal.CalIO
+namespace CalAppPlatform
 {
 	using System;
 	using System.Threading;

@@ -1,4 +1,4 @@
-namespace Cal.CalIO
+namespace CalAppPlatform
 {
     // Types of gamut color spaces.
     public enum GamutPrimaryTypes
@@ -18,6 +18,21 @@ namespace Cal.CalIO
         //// NTSC color space primaries.
         NTSC,
         //// Custom primaries.
-        Custom
+        Custom,
+        Unknown,
+        // Other spellings callers use for the same primaries.
+        NotFound = Unknown,
+        Rec709 = Rec709_sRGB,
+        BT709 = Rec709_sRGB,
+        b709 = Rec709_sRGB,
+        Type709 = Rec709_sRGB,
+        U2020 = Rec2020,
+        BT2020 = Rec2020,
+        b2020 = Rec2020,
+        Type2020 = Rec2020,
+        P3 = DCI_P3,
+        P3D65 = DCI_P3,
+        dciP3 = DCI_P3,
+        TypeP3 = DCI_P3
     }
 }

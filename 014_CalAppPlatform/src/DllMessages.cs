@@ -1,4 +1,4 @@
-namespace Cal.CalIO
+namespace CalAppPlatform
 {
 	public static class DllMessages
 	{
@@ -12,7 +12,7 @@ namespace Cal.CalIO
 		public static event DllErrorEventHandler DllErrorEncountered;
 		public static event DllErrorEventHandler DllWarningEncountered;
 
-		internal static bool ReportError(object originator, int errorVal)
+		public static bool ReportError(object originator, int errorVal)
 		{
 			// Serialises reports so the warning level does not change mid-report; the synchronous
 			// paths stay inside the lock while they wait on the UI thread.
@@ -29,7 +29,7 @@ namespace Cal.CalIO
 			}
 		}
 
-		internal static bool ReportErrorAsync(object originator, int errorVal)
+		public static bool ReportErrorAsync(object originator, int errorVal)
 		{
 			lock (syncRoot)
 			{
@@ -44,6 +44,18 @@ namespace Cal.CalIO
 					return true;
 				}
 			}
+		}
+
+		/// <summary>
+		/// Reports the error as above after logging the text the engine gave with it.
+		/// </summary>
+		public static bool ReportError(object originator, int errorVal, string message)
+		{
+			if (!string.IsNullOrEmpty(message))
+			{
+				AppLogger.LogMessage(LoggingCategory.Error, message);
+			}
+			return ReportError(originator, errorVal);
 		}
 
 		static void OnError(object sender, DllErrorEventArgs e)

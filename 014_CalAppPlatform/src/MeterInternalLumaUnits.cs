@@ -1,4 +1,4 @@
-namespace Cal.CalIO
+namespace CalAppPlatform
 {
 	/// <summary>
 	/// Defines the supported luma units internal to the meter.	

@@ -1,4 +1,4 @@
-namespace Cal.CalIO
+namespace CalAppPlatform
 {
 	/// <summary>
 	/// Defines leves of sync object operability.	
@@ -16,6 +16,9 @@ namespace Cal.CalIO
 		/// <summary>
 		/// Indicates that sync code is automatically engaged.
 		/// </summary>
-		Auto
+		Auto,
+		none = Off,
+		NTSC,
+		PAL
 	}
 }

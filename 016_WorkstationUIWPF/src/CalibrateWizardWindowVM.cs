@@ -28,7 +28,6 @@ using WorkstationUI_Model;
 using WorkstationUI_WPF.Controls;
 using CalAppPlatform.Utilities;
 using Cal.CalIO.Providers;
-using hpdca.ux.Models;
 using hpdca.ux.Events;
 using hpdca.ux.Extensions;
 using static hpdca.ux.Extensions.ActionExtentions;

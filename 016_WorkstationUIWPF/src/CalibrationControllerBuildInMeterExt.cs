@@ -67,10 +67,10 @@ namespace WorkstationUI_WPF
             {
                 CloseLidViewModel?.ReleaseMeters();
 
-                if (this.CloseLidViewModel?.SelectMeter(hpdca.Models.CalMeterCategory.BuildIn, true) == true)
+                if (this.CloseLidViewModel?.SelectMeter(WorkstationUI_WPF.peltavan.Models.CalMeterCategory.BuildIn, true) == true)
                 {
                     CalMeter meter = Meter;
-                    if (meter != null && hpdca.Models.CalSupportedMeters.IsBuildInMeter(meter.MeterTypeID))
+                    if (meter != null && WorkstationUI_WPF.peltavan.Models.CalSupportedMeters.IsBuildInMeter(meter.MeterTypeID))
                     {
                         SetHpMeterRawDataFlag(meter);
                         this.closeLidWatcher = new CloseLidStateChangeWatcher(meter);
@@ -223,7 +223,7 @@ namespace WorkstationUI_WPF
         {
             CalMeter meter = Meter;
 
-            if (meter != null && hpdca.Models.CalSupportedMeters.IsBuildInMeter(meter.MeterTypeID))
+            if (meter != null && WorkstationUI_WPF.peltavan.Models.CalSupportedMeters.IsBuildInMeter(meter.MeterTypeID))
             {
                 // Holds 15 values for a 3x5 matrix. It is passed by ref, so Calculate3x5Matrix may
                 // replace the array.

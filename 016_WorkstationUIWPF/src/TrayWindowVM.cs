@@ -16,8 +16,8 @@ namespace WorkstationUI_WPF
 
 	using LansaVex;
 
-	using peltavan.ux.Common;
-	using peltavan.ux.Events;
+	using hpdca.ux.Common;
+	using hpdca.ux.Events;
 
 	using WorkstationUI_Model;
 

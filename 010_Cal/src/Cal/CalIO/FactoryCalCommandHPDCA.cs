@@ -11,7 +11,6 @@ namespace Cal.CalIO
 
     using hpdca.ux.Common;
     using hpdca.ux.Events;
-    using hpdca.ux.Helpers;
 
     /// <summary>
     /// Factory calibration command. It checks peak luminance first, then reads W, R, G and B ramps

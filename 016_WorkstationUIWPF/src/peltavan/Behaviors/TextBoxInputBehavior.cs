@@ -1,4 +1,4 @@
-using peltavan.ux.Extensions;
+using hpdca.ux.Extensions;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,5 +1,5 @@
 using WorkstationUI_WPF.peltavan.Models;
-using peltavan.ux.Common;
+using hpdca.ux.Common;
 
 namespace WorkstationUI_WPF.peltavan.Events
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using WorkstationUI_WPF.peltavan.Models;
-using peltavan.ux.Common;
+using hpdca.ux.Common;
 
 
 namespace WorkstationUI_WPF.peltavan.Events

@@ -1,4 +1,4 @@
-using peltavan.ux.Common;
+using hpdca.ux.Common;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -1,5 +1,5 @@
-using peltavan.ux.Common;
-using peltavan.ux.Events;
+using hpdca.ux.Common;
+using hpdca.ux.Events;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

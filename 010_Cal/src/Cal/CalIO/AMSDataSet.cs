@@ -1,3 +1,4 @@
+using ExtensionMethods = CalAppPlatform.ExtensionMethods;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,7 +10,6 @@ using System.Xml.Linq;
 using CalAppPlatform;
 using LorneBex.ConvexHull;
 using AppLogger = CalAppPlatform.AppLogger;
-using ExtensionMethods = CalAppPlatform.ExtensionMethods;
 
 namespace Cal.CalIO
 {

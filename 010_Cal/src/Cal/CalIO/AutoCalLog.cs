@@ -1,5 +1,4 @@
 using CalAppPlatform;
-using Cal.Controls;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,10 +6,7 @@ using System.Xml.Serialization;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Threading;
-using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Forms;
-using System.Windows.Automation;
 
 
 namespace Cal.CalIO

@@ -2,8 +2,6 @@ using System;
 using System.Xml.Serialization;
 using System.Collections.Generic;
 using System.Linq;
-using Cal.XmlTools;
-using Cal.MeterProfileXml;
 using System.Collections.ObjectModel;
 
 namespace Cal.CalIO

@@ -1,8 +1,6 @@
 using System.Xml.Serialization;
 using System.Linq;
 using CalAppPlatform;
-using Cal.XmlTools;
-using Cal.MeterProfileXml;
 
 namespace Cal.CalIO
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using System.Linq;
-using Cal.XmlTools;
-using Cal.MeterProfileXml;
 
 namespace Cal.CalIO
 {

@@ -10,9 +10,6 @@ using System.Globalization;
 using System.Collections;
 
 namespace Cal.CalIO {
-    using Cal.Probe;
-    using Cal.OpenCAL;
-    using Cal.Iridium;
 
     //
     // Design Note:  Serialization Pattern for XML File

@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Cal.CalWinCom;
 using CalAppPlatform;
-using Cal.ClientPlatform;
-using VideoPattern;
-using Cal.Platform.SharedClientTools;
 
 namespace Cal.CalIO
 {

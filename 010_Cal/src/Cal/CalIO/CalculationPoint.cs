@@ -1,4 +1,3 @@
-using Cal.Interface;
 using CalAppPlatform;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -5,14 +5,10 @@ using System.Windows.Input;
 
 
 using CalWinCOM;
-using Cal.Interop.DataLinkLayer;
-using Cal.Interop.DisplayHardwareLayer;
-using Cal.Interop.CalFiles;
  
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using System.ComponentModel;
-using Humanizer;
 
 namespace Cal.CalIO
 {

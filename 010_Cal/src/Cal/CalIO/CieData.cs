@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using CalDisplayIO_Example;
 using CalAppPlatform;
 
 namespace Cal.CalIO

@@ -1,5 +1,4 @@
 using CalAppPlatform;
-using CalGenericClient;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using CalAtomic.Color;
 
 namespace Cal.CalIO
 {

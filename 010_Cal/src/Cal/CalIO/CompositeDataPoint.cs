@@ -4,9 +4,6 @@ using System.ComponentModel;
 
 using Cal.CalIO;
 using CalAppPlatform;
-using CalLib_CPP_Wrapper;
-using CalUtil.MathAPI;
-using CalWinCOM.Meter;
 using MathNet.Numerics.LinearAlgebra;
 using Newtonsoft.Json;
 

@@ -1,7 +1,3 @@
-using CalCommon;
-using CalDataObjects;
-using M;
-using M.MathRandom;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;

@@ -189,7 +189,7 @@ namespace Cal.CalIO
 			{
 				int[] other = CurrentReadPositions();
 
-				if (!CalAppPlatform.Utility.ArraysEqual(current, other) && Display.Is3DLutDefault() == false)
+				if (!Utility.ArraysEqual(current, other) && Display.Is3DLutDefault() == false)
 				{
 					Display.OnDisplayIOStarting();
 					IOManager.Instance.OnBlockingIO_StatusChanged(Localizer.LOC("CLEARING_3D_LUT"), false);

@@ -1,4 +1,3 @@
-using Cal.BindingManager;
 using CalAppPlatform;
 using MathNet.Numerics.LinearAlgebra;
 using System.Collections.Generic;

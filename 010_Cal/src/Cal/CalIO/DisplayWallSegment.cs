@@ -1,6 +1,4 @@
 using CalAppPlatform;
-using Cal.GammaPopup;
-using Cal.MessageBoxPopup;
 using System.Windows;
 
 using System.ComponentModel;

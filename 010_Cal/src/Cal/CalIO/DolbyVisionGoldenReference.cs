@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Cal.CalBinding;
 using CalAppPlatform;
 using MathNet.Numerics.Interpolation;
-using CalSharedMath;
 using System.Reflection;
 
 

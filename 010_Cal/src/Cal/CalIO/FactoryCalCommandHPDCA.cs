@@ -5,7 +5,6 @@ namespace Cal.CalIO
     using System.Linq;
     using System.Threading;
 
-    using Cal.Interfaces;
 
     using CalAppPlatform;
 

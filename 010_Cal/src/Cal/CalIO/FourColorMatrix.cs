@@ -1,5 +1,3 @@
-using CalIO.MeterMatrixTableControl;
-using CalLib_CPP_Wrapper;
 using System;
 using System.Linq;
 

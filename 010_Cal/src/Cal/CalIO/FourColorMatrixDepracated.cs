@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Media;
-using System.Windows.Media.Media3D;
 
 namespace Cal.CalIO
 {

@@ -1,6 +1,5 @@
 using System;
 
-using Cal.Utils;
 
 namespace Cal.CalIO
 {

@@ -1,4 +1,3 @@
-using Cal.Interface;
 using MathNet.Numerics.LinearAlgebra;
 using System.ComponentModel;
 using System.Linq;

@@ -1,6 +1,4 @@
-using Cal.AppPlatform;
 using System.Xml.Serialization;
-using Cal.Interface;
 
 namespace Cal.CalIO
 {

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.ComponentModel;
 using System.Xml.Serialization;
-using Cal.Interface;
 
 namespace Cal.CalIO
 {

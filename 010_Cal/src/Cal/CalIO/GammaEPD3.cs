@@ -1,4 +1,3 @@
-using System.Windows.Controls;
 using static System.Math;
 
 namespace Cal.CalIO

@@ -1,8 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
-using CalLib_CPP_Wrapper;
-using SourceGeneratedAPI;
 
 namespace Cal.CalIO
 {

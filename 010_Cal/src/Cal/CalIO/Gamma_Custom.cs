@@ -1,4 +1,3 @@
-using Cal.Interface;
 using System;
 
 namespace Cal.CalIO

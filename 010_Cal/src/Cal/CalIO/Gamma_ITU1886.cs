@@ -1,5 +1,3 @@
-using Cal.AppPlatform.Color;
-using Cal.Interface;
 using System;
 using System.ComponentModel;
 using System.Linq;

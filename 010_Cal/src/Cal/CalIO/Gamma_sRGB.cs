@@ -1,4 +1,3 @@
-using Cal.Interface;
 using System;
 using System.Linq;
 

@@ -6,8 +6,6 @@ using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading.Tasks;
-using CalDI;
-using Cal.Numerics;
 using CalAppTypes = CalAppPlatform;
 using System.Linq;
 using Cal.CalIO.ColorSpace;

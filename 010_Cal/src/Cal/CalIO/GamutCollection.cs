@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Reflection;
 using System.Threading;
-using static Cal.Constants;
 using static System.Math;
 
 namespace Cal.CalIO

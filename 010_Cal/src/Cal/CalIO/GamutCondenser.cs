@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Media.Converters;
-using System.Windows.Media.Media3D;
 
 namespace Cal.CalIO
 {

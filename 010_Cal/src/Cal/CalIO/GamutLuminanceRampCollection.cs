@@ -1,7 +1,6 @@
 using CalAppPlatform;
 using System.Collections;
 using System.Linq;
-using static Cal.Constants;
 
 namespace Cal.CalIO
 {

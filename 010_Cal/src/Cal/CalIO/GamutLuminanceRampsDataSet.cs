@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 
-using Cal.Interop;
 using CalAppPlatform;
 
 namespace Cal.CalIO

@@ -6,7 +6,6 @@ using System.Collections.Specialized;  // For INotifyCollectionChanged
 using System.Linq;
 using System.Reflection;
 using System.Threading;
-using Cal.ColorAppsFramework;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using static Cal.CalIO.XYZ_CalDataSet;

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Media.Converters;
-using System.Windows.Media.Media3D;
 
 namespace Cal.CalIO
 {

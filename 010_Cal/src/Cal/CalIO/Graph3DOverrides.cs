@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Win32;
 using CalAppPlatform;
-using CalIO.Utilitys;
 using Cal.CalIO;
 using LorneBex.ConvexHull;
 

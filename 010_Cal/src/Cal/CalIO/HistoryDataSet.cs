@@ -7,7 +7,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
-using System.Windows.Media.Media3D;
 
 namespace Cal.CalIO
 {

@@ -5,12 +5,8 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using CalAppPlatform;
-using CalAppPlatform.mono;
 using CalBinding;
-using GenericUtilities;
 using Newtonsoft.Json;
-using OpenFileLib;
-using PostProcessing.Algorithms;
 
 namespace Cal.CalIO
 {

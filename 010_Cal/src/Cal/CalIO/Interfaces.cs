@@ -425,16 +425,7 @@ namespace Cal.CalIO
     #endregion
 
      #region Commands
-    /// <summary>
-    /// Marker interfaces with no members; they only tag types as calibration commands.
-    /// </summary>
-    public interface IComposableCalibrationCommand
-    {
-    }
 
-    public interface IComposableCalibrationSingleCommand : IComposableCalibrationCommand
-    {
-    }
     #endregion //Commands
 
     #region Source Patterns
@@ -747,17 +738,6 @@ namespace Cal.CalIO
 
     #region ICalDataSourceProvider
 
-    /// <summary>
-    /// Based classes will expose the IOptionsDataSource interface to underlying IOptions classes and controllers.
-    /// </summary>
-    public interface ICalDataSourceProvider
-    {
-        /// <summary>
-        /// Same event pair as IOptionsProvider, raised before and after options change.
-        /// </summary>
-        event EventHandler OptionsChanging;
-        event EventHandler OptionsChanged;
-    } 
     #endregion
 
     #region IProfileBasedCal
@@ -830,28 +810,6 @@ namespace Cal.CalIO
     #endregion
 
     #region ILuminanceRampCubeDetailDescription
-    /// <summary>
-    /// Cube description where some index triplets are chroma points rather than luminance ramp
-    /// points.
-    /// </summary>
-    interface ILuminanceRampCubeDetailDescription : ICubeDetailDescription
-    {
-        /// <summary>
-        /// Answers whether the given index triplet is a chroma point.
-        /// </summary>
-        bool IsChromaPoint(ushort redIndex, ushort greenIndex, ushort blueIndex);
-
-        /// <summary>
-        /// returns representational index ulong of all colors that are chroma points. 
-        /// </summary>
-        List<ulong> GetAllChromaPoints();
-
-        /// <summary>
-        /// One bit per cube point marking the chroma ramps.
-        /// </summary>
-        BitArray ChromaPointsRamps { get; }
-
-    }
 
     #endregion
 

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Cal.Colorimetry;
-using Cal.AppPlatform.Colorimetry;
 
 namespace Cal.CalIO
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 
-using Cal.Enum;
 using CalAppPlatform;
 
 

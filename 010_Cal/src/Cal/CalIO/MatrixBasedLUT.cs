@@ -1,11 +1,7 @@
 using System;
 using System.Linq;
-using Cal.CalAppPlatform;
 using System.Collections.Generic;
-using Cal.Mathn;
-using Cal.Messaging;
 
-using Cal.CalAppPlatform;
 
 using MathNet.Numerics.LinearAlgebra;
 

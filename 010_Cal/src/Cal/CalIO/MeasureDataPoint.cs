@@ -1,4 +1,3 @@
-using Math;
 using MathNet.Numerics;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using CalDisplayIO_Example;
 using CalAppPlatform;
 
 namespace Cal.CalIO

@@ -5,9 +5,7 @@ using System.Windows;
 using System.Xml.Linq;
 using System.Reflection;
 
-using CalData;
 using CalAppPlatform;
-using ModeCAL;
 using System.Linq.Expressions;
 
 

@@ -3,7 +3,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Cal.CalIO;
-using GamutCorrection;
 
 namespace Cal.CalIO
 {

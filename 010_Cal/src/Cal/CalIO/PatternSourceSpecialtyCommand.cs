@@ -1,6 +1,5 @@
 using System.Threading;
 using CalAppPlatform;
-using Cal.Iris;
 
 namespace Cal.CalIO
 {

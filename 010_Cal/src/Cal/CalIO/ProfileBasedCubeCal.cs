@@ -1,7 +1,6 @@
 using CalAppPlatform;
 using CalBinding;
 
-using Cal.Interface;
 using MathNet.Numerics.Interpolation;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Bson;

@@ -2,16 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Portrait.LogFile.Reader.LUT;
 
 using CalAppPlatform;
-using CalAppPlatform.CalReportDataModels;
 
-using WinCOMwrapper;
 using CalBindingWrapper;
 
 using CalAppPlatformContract;
-using static CalAppPlatformContract.ICalIO;
 
 #nullable enable
 

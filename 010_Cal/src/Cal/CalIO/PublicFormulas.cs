@@ -1,6 +1,5 @@
 using System.Xml.Linq;
 using Newtonsoft.Json;
-using Cal.Controls;
 using System.Windows.Forms;
 
 namespace Cal.CalIO

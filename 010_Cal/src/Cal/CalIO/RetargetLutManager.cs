@@ -7,7 +7,6 @@ using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics.LinearAlgebra.Double;
 using System.Windows;
 using Microsoft.Win32;
-using CalAppPlatform.CalTypes;
 using Newtonsoft.Json;
 
 namespace Cal.CalIO

@@ -1,4 +1,3 @@
-using Cal.Interop;
 
 namespace Cal.CalIO
 {

@@ -1,5 +1,4 @@
 using System;
-using Cal.CalWinGamut;
 
 namespace Cal.CalIO
 {

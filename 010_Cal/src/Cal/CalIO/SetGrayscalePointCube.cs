@@ -1,6 +1,5 @@
 using CalAppPlatform;
 using System;
-using CalAppPlatform.ColorSpace;
 
 namespace Cal.CalIO
 {

@@ -1,6 +1,4 @@
 using CalAppPlatform;
-using Measurements_Model;
-using TPLUT;
 
 namespace Cal.CalIO
 {

@@ -1,6 +1,5 @@
 using CalAppPlatform;
 using MathNet.Numerics;
-using Measurements_Model;
 using System;
 using System.Linq;
 

@@ -1,5 +1,4 @@
 using System.Linq;
-using DocumentFormat.OpenXml.Drawing;
 
 namespace Cal.CalIO
 {

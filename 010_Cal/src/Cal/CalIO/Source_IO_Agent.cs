@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 
 using CalAppPlatform;
-using CalBinding.Algorithms;
 
 namespace Cal.CalIO
 {

@@ -1,5 +1,4 @@
 using CalBinding;
-using CalCommon.Colorimetry;
 using MathNet.Numerics.LinearAlgebra;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

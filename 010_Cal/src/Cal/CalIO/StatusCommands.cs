@@ -1,6 +1,4 @@
 using CalAppPlatform;
-using Cal.GammaPopup;
-using Cal.MessageBoxPopup;
 using System;
 using System.Linq;
 using System.Windows;
@@ -10,7 +8,6 @@ using System.Collections.Generic;
 using MathNet.Numerics.LinearAlgebra;
 using System.Windows.Forms;
 using System.Globalization;
-using System.Windows.Documents;
 
 namespace Cal.CalIO
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Linq;
 using System.Xml.Serialization;
 
-using Cal.Native;
 
 using CalAppPlatform;
 

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Reflection;
 
 using CalAppPlatform;
-using CalColors;
 #endregion
 
 namespace Cal.CalIO

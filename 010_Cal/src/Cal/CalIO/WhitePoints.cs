@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Media.Media3D;
 using System.Globalization;
 using System.Windows;
 using CalAppPlatform;

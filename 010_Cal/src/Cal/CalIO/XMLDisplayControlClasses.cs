@@ -1,5 +1,4 @@
 using CalAppPlatform;
-using CalIO.Utilitys;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -3,8 +3,6 @@ using System.Xml.Serialization;
 using CalAppPlatform;
 using System.Collections.ObjectModel;
 using System.Globalization;
-using Humanizer;
-using Humanizer.Localisation;
 using System.Reflection;
 
 namespace Cal.CalIO

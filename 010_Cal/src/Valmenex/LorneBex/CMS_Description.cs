@@ -1,4 +1,3 @@
-using Valmenex.Core;
 using System.Xml.Serialization;
 
 namespace Valmenex.LorneBex

@@ -1,4 +1,3 @@
-using ValmenexAppData;
 using System.Xml.Serialization;
 
 namespace Valmenex.LorneBex
@@ -25,7 +24,7 @@ namespace Valmenex.LorneBex
         /// wrapper element.
         /// </summary>
         [System.Xml.Serialization.XmlElementAttribute("Color")]
-        public XML_ValmenexGamut[] Color { get; set; }
+        public XML_CalGamut[] Color { get; set; }
     }
 
     #endregion ================ Color Gamuts ====================

@@ -1,4 +1,3 @@
-using Valmenex.Core;
 using System;
 using System.Linq;
 using System.Xml.Serialization;

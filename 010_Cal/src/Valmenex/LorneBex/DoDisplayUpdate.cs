@@ -1,5 +1,4 @@
-using ValmenexAppPlatform;
-using ValmenexNeuronInterface;
+using CalAppPlatform;
 
 namespace Valmenex.LorneBex {
   public class DoDisplayUpdate : DisplayHardwareAction {
@@ -11,7 +10,7 @@ namespace Valmenex.LorneBex {
     /// <summary>
     /// Internal overload builds the step straight from a display, without a response object.
     /// </summary>
-    internal DoDisplayUpdate(ValmenexDisplay display) : base(display) {
+    internal DoDisplayUpdate(CalDisplay display) : base(display) {
     }
 
     /// <summary>

@@ -79,7 +79,7 @@ namespace Valmenex.LorneBex
                 {
                     string inputOutput = String.Format("Output interpolation values out of range.\nInput Min {0}, {1}, {2}\nOutput Min {3}, {4}, {5}\nInput Max {6}, {7}, {8}\nOutput Max {9}, {10}, {11}"
                         , inputMinX, inputMinY, inputMinZ, minOutX, minOutY, minOutZ, inputMaxX, inputMaxY, inputMaxZ, maxOutX, maxOutY, maxOutZ);
-                    ValmenexAppPlatform.AppLogger.LogMessage(ValmenexAppPlatform.LoggingCategory.Error, inputOutput);
+                    CalAppPlatform.AppLogger.LogMessage(CalAppPlatform.LoggingCategory.Error, inputOutput);
                 }
 
 

@@ -32,8 +32,8 @@ namespace Valmenex.LorneBex
             try
             {
                 string FilePath = Path.GetTempPath();
-                    if (Directory.Exists(Bootstrapper.GetSpecialPath(ValmenexMAN_Directories.LoggingDirectory)))
-                        FilePath = Bootstrapper.GetSpecialPath(ValmenexMAN_Directories.LoggingDirectory);
+                    if (Directory.Exists(Bootstrapper.GetSpecialPath(CalMAN_Directories.LoggingDirectory)))
+                        FilePath = Bootstrapper.GetSpecialPath(CalMAN_Directories.LoggingDirectory);
                 using (StreamWriter sw = new StreamWriter(Path.Combine(FilePath, name)))
                 {
                     sw.WriteLine(points.Count);
@@ -45,7 +45,7 @@ namespace Valmenex.LorneBex
             }
             catch (Exception e)
             {
-                ValmenexAppPlatform.AppLogger.WriteExceptionMessage(e);
+                CalAppPlatform.AppLogger.WriteExceptionMessage(e);
             }
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Valmenex.AppPlatform.Utility;
 
 namespace Valmenex.LorneBex
 {

@@ -1,4 +1,3 @@
-using ValmenexBinding;
 
 namespace Valmenex.LorneBex
 {

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Threading;
-using ValmenexAppPlatform;
+using CalAppPlatform;
 
 namespace Valmenex.LorneBex
 {
@@ -11,7 +11,7 @@ namespace Valmenex.LorneBex
     /// </summary>
     public class ValmenexUIRT : IDisposable, INotifyPropertyChanged
     {
-        private IValmenexUIRT myUIRT;
+        private ICalUIRT myUIRT;
         bool connected;
 
         internal ValmenexUIRT()
@@ -39,7 +39,7 @@ namespace Valmenex.LorneBex
 
         private void CreateUIRT(object objWaitHandle)
         {
-            this.myUIRT = ValmenexAppPlatform.HardwareFactory.GetUIRT();
+            this.myUIRT = CalAppPlatform.HardwareFactory.GetUIRT();
             ((AutoResetEvent)objWaitHandle).Set();
         }
 
@@ -133,7 +133,7 @@ namespace Valmenex.LorneBex
 
             this.commandWait.Set();
 
-            ValmenexUISync.Instance.DoPostAsync_(this.learnCallBack, this.currentCommand);
+            CalUISync.Instance.DoPostAsync_(this.learnCallBack, this.currentCommand);
 
             backgroundLearnWait.Set();
         }

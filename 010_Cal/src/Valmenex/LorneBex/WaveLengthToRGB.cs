@@ -1,5 +1,3 @@
-using ValmenexAppData;
-using ValmenexBinding;
 using System;
 
 
@@ -40,7 +38,7 @@ namespace Valmenex.LorneBex
             var zd = Z / xyzConversion;
 
             double Ro, Go, Bo;
-            Formulas.XYZtoRGB_(xd, yd, zd, ValmenexGamut.GetD65(), out Ro, out Go, out Bo);
+            Formulas.XYZtoRGB_(xd, yd, zd, CalGamut.GetD65(), out Ro, out Go, out Bo);
 
             // OETF works on the 0 to 100 range here, and the result is scaled back to a percentage
             // for GetBitFromPercent.
@@ -73,7 +71,7 @@ namespace Valmenex.LorneBex
                 }
             }
 
-            return new SpectrumReadData(SR as Valmenex.LorneBex.ISpectrumDataSource);
+            return new SpectrumReadData(SR as ISpectrumDataSource);
         }
     }
 }

@@ -3,7 +3,7 @@ using System.Reflection;
 using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
-using static CalAppPlatform.Utility;
+using static Cal.CalIO.Utility;
 using CalAppPlatform;
 using CalBinding;
 using System.Runtime.CompilerServices;

@@ -4,9 +4,8 @@ using System.Linq;
 using ClientPlatform;
 using CalAppPlatform;
 using System.ComponentModel;
-using static CalAppPlatform.Utility;
-using static CalAppPlatform.Formulas;
-using static CalAppPlatform.Colorspace;
+using static Cal.CalIO.Utility;
+using static Cal.CalIO.Formulas;
 using System.Runtime.CompilerServices;
 
 namespace Cal.CalIO.ColorSpace

@@ -6,10 +6,7 @@ using System.Threading;
 using System.Windows.Forms;
 using CalAppPlatform;
 using CalBinding;
-using GenericUtilities;
 using Newtonsoft.Json;
-using OpenFileLib;
-using PostProcessing.Algorithms;
 
 namespace Cal.CalIO
 {

@@ -45,15 +45,91 @@ namespace Cal.CalIO
     /// A provider of calibration options. i.e. hosting window, fixture manager, etc
     /// Also responsible for serializing as an XML options item
     /// </summary>
-    public interface IOptions : System.Xml.Serialization.IXmlSerializable, IDisposable, INotifyPropertyChanged, IEquatable<IOptions>
+    public interface IOptions : IOptionsForIO, ICalDataSourceProvider, IDisposable, INotifyPropertyChanged, IEquatable<IOptions>
     {
+        event PropertyChangedEventHandler ColorSpacePropertyChanged;
+        string Name { get; }
 
-        /// <summary>
-        /// Gets an XmlReader which can be serialized from this instance of IOptions
-        /// </summary>
-        /// <returns>An XmlReader which can be serialized from this instance of IOptions</returns>
-        System.Xml.XmlReader GetXmlReader();
+        new IUI_OptionsSource UI_Options { get; }
+        IRGB_XYZ_Converter TargetsConverter { get; set; }
+        ReadOnlyCollection<CalLevels> AvailableGrayscaleLevels { get; }
+        ReadOnlyCollection<CalLevels> AvailableGrayscaleTwoPoint { get; }
+        ReadOnlyCollection<CalLevels> AvailableGrayscaleClipping { get; }
+        CalLevels SelectedGrayscaleLevels { get; set; }
+        ReadOnlyCollection<CalAppPlatform.SourceSaturationDescription> AvailableSaturationLevels { get; }
+        CalAppPlatform.SourceSaturationDescription SaturationLevels { get; set; }
+        IBaseSaturationSource SaturationSource { get; }
+        bool UseConstantSautrationLuminance { get; set; }
+        bool UseConstantSautrationLuminanceEnabled { get; }
+        double AmbientOffset_X { get; set; }
+        double AmbientOffset_Y { get; set; }
+        double AmbientOffset_Z { get; set; }
+        double AmbientOffset_Y_Fl { get; set; }
+        double AmbientOffset_Y_Unit { get; set; }
+        double ScreenOffset_x { get; set; }
+        double ScreenOffset_y { get; set; }
+        double ScreenOffset_Y { get; set; }
+        new double GamutLevel { get; set; }
+        ReadOnlyCollection<double> AvailableGamutLevels { get; }
+        int GamutBit { get; }
+        ReadOnlyCollection<CalLevels> AvailableGamutRampLevels { get; }
+        CalLevels SelectedGamutRampLevels { get; set; }
+        new CalGamut GamutCoordinates { get; set; }
+        WhitePoints GamutWhitePoint { get; set; }
+        double GamutWhitePoint_x { get; set; }
+        double GamutWhitePoint_y { get; set; }
+        double GamutWhitePoint_CCT { get; set; }
+        GamutPrimarySet GamutPrimaries { get; set; }
+        bool GamutUseNativeGamma { get; set; }
+        int HistoryPointCount { get; set; }
+        HistoryLabelTypes HistoryPointLabel { get; set; }
+        double Gamma { get; set; }
+        double MasteringMin { get; set; }
+        double MasteringMax { get; set; }
+        GammaFormulas GammaFormula { get; set; }
+        GammaFormulas ConvertToFormula { get; set; }
+        new IGammaFormula GammaController { get; }
+        CustomGammaSpline CustomGamma { get; set; }
+        new bool UseMeasuredBlack { get; set; }
+        new bool AdjustBlackToTarget { get; set; }
+        new double BlackLevelTarget { get; set; }
+        double BlackLevelTargetFl { get; set; }
+        double BlackLevelTargetUnit { get; set; }
+        new bool UseMeasuredWhite { get; set; }
+        new double WhiteLevelTarget { get; set; }
+        double WhiteLevelTargetFl { get; set; }
+        double WhiteLevelTargetUnit { get; set; }
+        double DisplaySurround { get; set; }
+        double DisplaySurroundFl { get; set; }
+        double DisplaySurroundUnit { get; set; }
+        new bool IsVideoLevels { get; set; }
+        bool IsVideoLevelsOptionEnabled { get; }
+        new bool Is8Bit { get; set; }
+        bool BitDepthOptionEnabled { get; }
+        int BlackLevel { get; }
+        int WhiteLevel { get; }
+        bool CC_IncludeBlack { get; set; }
+        bool CC_IncludeClassic { get; set; }
+        bool CC_IncludeFullSat { get; set; }
+        bool CC_IncludeSG { get; set; }
+        bool CC_IncludeVideo { get; set; }
+        bool CC_IncludeCustom { get; set; }
+        bool CC_IncludeComponentColors { get; set; }
+        ReadOnlyCollection<CustomColorDefinitionSet> CC_AvailableCustomSets { get; }
+        CustomColorDefinitionSet CC_CustomSet { get; set; }
+        string CGT_Patchset_CSV { get; set; }
+        ReadOnlyCollection<RunType> AvailableUniformityRunTypes { get; }
+        RunType UniformityRunType { get; set; }
+        int UniformityRows { get; set; }
+        int UniformityColumns { get; set; }
+        ReadOnlyCollection<CubeDescription_XML> AvailableCubeDescriptions { get; }
+        CubeDescription_XML SelectedCubeDescription { get; set; }
+        ICubeDescription SelectedCubeController { get; }
 
+        bool TrySetProperty(string propertyName, string value);
+        void SetFromTargets(FullColorspaceTargets targets);
+        XML_Options_Data GetSerializedData();
+        bool RestoreSerializedData(XML_Options_Data PersistedData);
     }
 
     /// <summary>
@@ -409,7 +485,7 @@ namespace Cal.CalIO
     /// <summary>
     /// User-facing run settings. MultiPassCount matters only when AllowMultiPass is set.
     /// </summary>
-    public interface IUI_OptionsSource
+    public interface IUI_OptionsSource : INotifyPropertyChanged
     {
         bool AllowMultiPass { get; }
         int MultiPassCount { get; }
@@ -420,6 +496,19 @@ namespace Cal.CalIO
         bool Overscan { get; }
 
         bool SV_8_Bit { get; }
+
+        bool UseSoftwareCMF { get; }
+        ColorMatchingFunction SPD_ConversionMode { get; }
+        StimulusUnits StimulusUnit { get; }
+        LumaUnits LumaUnit { get; }
+        double CubeLuminanceHeadRoomLimit { get; }
+        bool DisplayWhiteOnStart { get; }
+        bool AutoAdvance { get; }
+        bool PatternAutoSense { get; }
+        bool EnablePatternInsertion { get; }
+        bool EnablePatternInsertion_PCount { get; }
+        UniformityReadDirections UniformityReadDirection { get; }
+        int DataSetSegmentSize { get; }
     } 
     
     #endregion

@@ -16,6 +16,10 @@ namespace CalMAN_Workflow
         OPTIONS,
         APPLICATION_SHELL,
         LINK,
-        OUTPUT
+        OUTPUT,
+        /// <summary>
+        /// Output commands of the console (READXYZ, READSPECTRUM, WRITELINE); the queue runs none.
+        /// </summary>
+        Misc
     }
 }

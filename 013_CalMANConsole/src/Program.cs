@@ -2,7 +2,7 @@ using Cal.CalIO;
 using CalAppPlatform;
 using CalMAN_Workflow;
 using CalWinCOM;
-using NDesk.Options;
+using Mono.Options;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -159,20 +159,26 @@ namespace CalMAN_Console
             {
                // A METER.NOACTION is always queued ahead of the line's own actions, even when the
                // line holds a single action.
-               laststAction = new DecodedAppAction("METER.NOACTION", appContainer, calAppContext, IO_Context);
+               laststAction = new DecodedAppAction("METER.NOACTION", appContainer, calAppContext, IO_Context, null);
                AppActionQueue.Instance.EnqueueSyncCommand(laststAction);
                // Every segment except the last is queued in order. The last one is kept back so it
                // can be checked for a report command.
                for (int i = 0; i < buildActionsTill; i++)
                {
-                  laststAction = new DecodedAppAction(actionStrings[i], appContainer, calAppContext, IO_Context);
+                  laststAction = new DecodedAppAction(actionStrings[i], appContainer, calAppContext, IO_Context, null);
                   AppActionQueue.Instance.EnqueueSyncCommand(laststAction);
                }
-               laststAction = new DecodedAppAction(actionStrings[buildActionsTill], appContainer, calAppContext, IO_Context);
+               laststAction = new DecodedAppAction(actionStrings[buildActionsTill], appContainer, calAppContext, IO_Context, null);
                // A Misc-agent final action is handled here at once and is never queued. Any other
                // final action is queued like the rest.
                if (laststAction.Agent == ActionAgents.Misc)
                {
+                  // The output command reads what the queued actions did, so it waits for them.
+                  using (ManualResetEvent queueDone = new ManualResetEvent(false))
+                  {
+                     AppActionQueue.Instance.EnqueueSyncCommand(new DecodedAppAction("METER.NOACTION", appContainer, calAppContext, IO_Context, x => queueDone.Set()));
+                     queueDone.WaitOne();
+                  }
                   HandleOutputCommand(laststAction, outputFile, IO_Context);
                }
                else
@@ -203,7 +209,7 @@ namespace CalMAN_Console
                      using (AutoResetEvent autoReset = new AutoResetEvent(false))
                      {
                         bool useCmf = ioContext.Options.UI_Options.UseSoftwareCMF;
-                        ioContext.Meter.DoRead(autoReset, new ReadTypeInfo(ReadTypes.Normal, useCmf));
+                        ioContext.Meter.DoRead(autoReset, new ReadTypeInfo(ReadTypes.XYZ, useCmf));
                         // The read is asynchronous. Blocking until the meter signals keeps
                         // LastRead from being taken before it holds this reading.
                         autoReset.WaitOne();
@@ -351,8 +357,8 @@ namespace CalMAN_Console
                BlueLevel = myBlue,
                Is8Bit = is8Bit,
             };
-            PatternSourceSpecialtyRGBCommand patternCMD = new PatternSourceSpecialtyRGBCommand(pattern, PatternShowTypes.Normal);
-            Source_IO_Agent.DoSourceIO(patternCMD, currentContext);
+            PatternSourceSpecialtyRGBCommand patternCMD = new PatternSourceSpecialtyRGBCommand(pattern, PatternShowTypes.DisplayNow);
+            Source_IO_Agent.DoSourceIO(patternCMD, new CalContext[] { currentContext });
          }
          catch
          {
@@ -377,7 +383,7 @@ namespace CalMAN_Console
          contextManager.MeterResponse = meterResponse;
          bool foundPreviousHardware = false;
          bool connectedToPrevious = false;
-         if (settings.RestoredMeters != null && settings.UI_Preferences.SU_Reconnect_Meter)
+         if (settings.RestoredMeters != null && settings.UI_Preferences.ReconnectHardwareOnStartup)
          {
             // Every restored meter is tried. The last one that connects successfully becomes
             // current, and failed ones are removed.
@@ -391,12 +397,12 @@ namespace CalMAN_Console
                   {
                      foundPreviousHardware = true;
                   }
-                  if (meterResponse.Status == HardwareConnectionStatus.Success)
+                  if (meterResponse.Status == HardwareConnectionStatus.ConnectedOK)
                   {
                      connectedToPrevious = true;
                      contextManager.MeterResponse = meterResponse;
                   }
-                  else if (meterResponse.Status == HardwareConnectionStatus.Failure)
+                  else if (meterResponse.Status != HardwareConnectionStatus.ConnectedOK)
                   {
                      contextManager.RemoveMeter(meterResponse);
                   }
@@ -405,7 +411,7 @@ namespace CalMAN_Console
          }
          if (!foundPreviousHardware || !connectedToPrevious)
          {
-            if (settings.UI_Preferences.SU_Reconnect_Meter)
+            if (settings.UI_Preferences.ReconnectHardwareOnStartup)
             {
                var usbResponses = contextManager.GetMetersUSB();
                if (usbResponses.Length != 0)
@@ -413,17 +419,17 @@ namespace CalMAN_Console
 
                   // USB meters are scanned from the end of the list, so the last successful entry
                   // wins. If none succeeds, the earlier choice is kept. An empty list aborts
-                  // startup with an exception.
+                  // startup only when no meter, not even the virtual one, is connected.
                   for (int i = usbResponses.Length - 1; i >= 0; i--)
                   {
-                     if (usbResponses[i].Status == HardwareConnectionStatus.Success)
+                     if (usbResponses[i].Status == HardwareConnectionStatus.ConnectedOK)
                      {
                         contextManager.MeterResponse = usbResponses[i];
                         break;
                      }
                   }
                }
-               else
+               else if (contextManager.MeterResponse == null)
                {
                   Console.WriteLine("Could not connect to simulated meter");
                   throw new Exception("Could not connect to simulated meter");
@@ -439,14 +445,14 @@ namespace CalMAN_Console
 
          Console.WriteLine("Connecting Pattern Source");
          PerformanceCounters.SourceConnect.Start();
-         if (settings.RestoredSource != null && settings.UI_Preferences.SU_Reconnect_Source)
+         if (settings.RestoredSource != null && settings.UI_Preferences.ReconnectHardwareOnStartup)
          {
             var sourceInit = settings.RestoredSource.GetSourceInitObject();
             if (!settings.RestoredSource.SourceInfo.Setup.WaitConnect)
             {
                var sourceRepsonse = contextManager.AddSource(sourceInit);
                contextManager.SourceResponse = sourceRepsonse;
-               if (sourceRepsonse.Status == HardwareConnectionStatus.Failure)
+               if (sourceRepsonse.Status != HardwareConnectionStatus.ConnectedOK)
                {
                   contextManager.RemoveSource(sourceRepsonse);
                }
@@ -479,7 +485,7 @@ namespace CalMAN_Console
          Console.WriteLine(String.Format("Source: {0}, Delay {1}, Window Size: {2}", source.DisplayName, source.Delay.ToString("0.00"), windowSize));
          Console.WriteLine("Connecting Display Source");
          PerformanceCounters.DisplayConnect.Start();
-         if (settings.RestoredDisplay != null && settings.UI_Preferences.SU_Reconnect_Display)
+         if (settings.RestoredDisplay != null && settings.UI_Preferences.ReconnectHardwareOnStartup)
          {
             DisplayInitObject displayInit = settings.RestoredDisplay.GetDisplayInitObject();
             var displayResponse = contextManager.AddDisplay(displayInit);
@@ -487,11 +493,11 @@ namespace CalMAN_Console
             {
                // Only a successful display connection becomes current. A failed one is removed and
                // the display response is left as it was.
-               if (displayResponse.Status == HardwareConnectionStatus.Success)
+               if (displayResponse.Status == HardwareConnectionStatus.ConnectedOK)
                {
                   contextManager.DisplayResponse = displayResponse;
                }
-               if (displayResponse.Status == HardwareConnectionStatus.Failure)
+               if (displayResponse.Status != HardwareConnectionStatus.ConnectedOK)
                {
                   contextManager.RemoveDisplay(displayResponse);
                }

@@ -44,6 +44,8 @@ namespace Util_UploadEndpoint
 
         public string MainRegistryKey = @"HKEY_CURRENT_USER\SOFTWARE\Sample Vendor\Calman";
 
+        private static string EndpointUri;
+
         public Program()
         {
         }
@@ -74,10 +76,11 @@ namespace Util_UploadEndpoint
                       Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
                   }
 
+                  EndpointUri = o.Uri ?? Config.Uri;
                   X509Certificate2 cert = null;
                   if (Config.CertFile != null)
                   {
-                      cert = GetCertFromFile(Config.CertFile, Config.Password);
+                      cert = GetCertFromFile(o.CertFile ?? Config.CertFile, o.Password ?? Config.Password);
                   }
 
                   if (o.BinaryFile != null)
@@ -134,7 +137,7 @@ namespace Util_UploadEndpoint
 
         private static void CacheOrSendJsonString(string fileToDelete, X509Certificate2 cert, string jsonString, string ourType)
         {
-            var status = SendJsonString(Config.Uri, cert, jsonString);
+            var status = SendJsonString(EndpointUri, cert, jsonString);
             if (status == SendJsonStringResult.TryAgainLater)
             {
                 CacheJsonContents(fileToDelete, ourType, jsonString);
@@ -179,7 +182,7 @@ namespace Util_UploadEndpoint
                     if (dynObj != null)
                     {
                         // delete files upon success OR invalid json format. Disregard.
-                        var status = SendJsonString(Config.Uri, cert, jsonString);
+                        var status = SendJsonString(EndpointUri, cert, jsonString);
                         if (status == SendJsonStringResult.OK || status == SendJsonStringResult.InvalidJsonString)
                         {
                             File.Delete(eachFile);
@@ -332,9 +335,7 @@ namespace Util_UploadEndpoint
 
         private static X509Certificate2 GetCertFromFile(string certPath, string certPassword)
         {
-            var ret = new X509Certificate2();
-            ret.Import(certPath, certPassword, X509KeyStorageFlags.PersistKeySet);
-            return ret;
+            return new X509Certificate2(certPath, certPassword, X509KeyStorageFlags.PersistKeySet);
         }
 
         private static void SendJson(string uri, string filename, X509Certificate2 cert)

@@ -100,6 +100,7 @@ namespace UDP_Discovery
                                 newClientsFound.Add(hostInfo);
 
                             this.ClientsFound = newClientsFound;
+                            OnClientFound();
                         }
 
                 }
@@ -115,8 +116,8 @@ namespace UDP_Discovery
 
         /// <summary>
         /// Returns false for an unparsable address. Otherwise it is true if ClientsFound changes
-        /// within the timeout. Any change counts, and a host already listed changes nothing, so the
-        /// wait runs to the timeout.
+        /// within the timeout. Any change counts; a host already listed changes nothing, so the
+        /// wait runs to the timeout and it counts as found.
         /// </summary>
         public bool FindDevices(string ipAddress, int timeoutMillis)
         {
@@ -148,7 +149,7 @@ namespace UDP_Discovery
                 this.PropertyChanged -= handler;
             }
 
-            return retVal;
+            return retVal || this.ClientsFound.Any(host => host.IpString == address.ToString());
         }
 
         protected void OnClientFound()

@@ -1,3 +1,4 @@
+using ExtensionMethods = CalAppPlatform.ExtensionMethods;
 using System;
 using System.Collections;
 using System.Collections.Generic;

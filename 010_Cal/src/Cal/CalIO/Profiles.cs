@@ -2,15 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Portrait.LogFile.Reader.LUT;
 
 using CalAppPlatform;
 
-using WinCOMwrapper;
 using CalBindingWrapper;
 
 using CalAppPlatformContract;
-using static CalAppPlatformContract.ICalIO;
 
 #nullable enable
 

@@ -4,8 +4,8 @@ using System.Linq;
 using ClientPlatform;
 using CalAppPlatform;
 using System.ComponentModel;
-using static CalAppPlatform.Utility;
-using static CalAppPlatform.Formulas;
+using static Cal.CalIO.Utility;
+using static Cal.CalIO.Formulas;
 using static Cal.CalIO.Colorspace;
 using System.Runtime.CompilerServices;
 

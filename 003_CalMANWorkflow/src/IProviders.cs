@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using Cal.CalDB;
 using Cal.CalIO;
+using CalAppPlatform;
 
 namespace CalMAN_Workflow
 {

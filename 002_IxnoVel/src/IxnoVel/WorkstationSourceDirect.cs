@@ -1,6 +1,7 @@
 using System;
 
 using ClientPlatform;
+using CalAppPlatform;
 
 namespace IxnoVel
 {

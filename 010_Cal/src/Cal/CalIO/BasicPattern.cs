@@ -1,6 +1,7 @@
 namespace Cal.CalIO
 {
 	using CalBinding;
+	using CalAppPlatform;
 
 	/// <summary>
 	/// Creates a basic pattern using the specified type of pattern and additional parameters. 

@@ -4,6 +4,7 @@ namespace Cal.CalIO
   using System.Collections.Generic;
   using System.Xml.Serialization;
   using CalBinding;
+  using CalAppPlatform;
 
   /// <summary>
   /// Contains data for a single colorspace definition. Multiple colorspaces are combined to form the full saturation description.

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Xml.Serialization;
+using CalAppPlatform;
 
 namespace Valmenex.LorneBex
 {

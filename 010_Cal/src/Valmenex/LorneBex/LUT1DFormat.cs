@@ -1,4 +1,5 @@
 using System.Xml.Serialization;
+using CalAppPlatform;
 
 namespace Valmenex.LorneBex {
     /// <summary>

@@ -9,7 +9,7 @@ using CalApp = CalAppPlatform;
 using Cal.Interface;
 using Cal.CalDB;
 using Cal.CalIO;
-using Cal.CalAppPlatform;
+using CalAppPlatform;
 
 using CalManUI;
 

@@ -8,7 +8,7 @@ using Cal.Interface;
 using Cal.CalDB;
 using Cal.CalIO;
 using Cal.NativeModels;
-using Cal.CalAppPlatform;
+using CalAppPlatform;
 
 using CalManUI;
 

@@ -4,7 +4,7 @@ using System.Linq;
 using Cal.AppHelp;
 using CalApp = CalAppPlatform;
 using CalManUI;
-using Cal.CalAppPlatform;
+using CalAppPlatform;
 using Cal.NativeModels;
 
 namespace CalMAN_Workflow

@@ -1,5 +1,5 @@
 using System.ComponentModel;
-using Cal.Binding;
+using CalBinding;
 using Cal.CalDB;
 using Cal.CalIO;
 using Cal.PluginApi.Graphing;

@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
-using Cal.Binding;
+using CalBinding;
 
 using Cal.CalIO;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using Cal.CalBinding;
+using CalBinding;
 using Cal.CalIO;
 
 namespace CalMAN_Workflow

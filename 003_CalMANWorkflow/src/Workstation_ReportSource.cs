@@ -1,7 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using Cal.Binding;
+using CalBinding;
 using Cal.CalDB;
 using Cal.CalIO;
 

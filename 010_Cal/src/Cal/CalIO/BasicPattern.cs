@@ -174,6 +174,10 @@ namespace Cal.CalIO
 			get { return false; }
 		}
 
+		public string PatternName { get; set; }
+		public double MinY { get; set; }
+		public double MaxY { get; set; }
+
 		#endregion
 
 		private void UpdateRGB()

@@ -196,7 +196,7 @@ namespace Cal.CalIO
         /// </summary>
         internal override bool IsInitialized => this.CurrentCommand == null || needsReset || this.CurrentCommand.IsInitialized;
 
-        public override void SetMeasuredState(CalBinding.CalDisplay display)
+        public override void SetMeasuredState(Cal.CalIO.CalDisplay display)
         {
             this.CurrentCommand.SetMeasuredState(display);
 

@@ -23,7 +23,7 @@ namespace Cal.CalIO
 
         internal override RunType RunType => RunType.GrayScale;
 
-        public override void SetMeasuredState(CalBinding.CalDisplay display)
+        public override void SetMeasuredState(Cal.CalIO.CalDisplay display)
         {
             this.CalElement.SetMeasuredState(display);
         }

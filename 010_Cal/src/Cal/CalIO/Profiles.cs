@@ -5,9 +5,7 @@ using System.Linq;
 
 using CalAppPlatform;
 
-using CalBindingWrapper;
 
-using CalAppPlatformContract;
 
 #nullable enable
 

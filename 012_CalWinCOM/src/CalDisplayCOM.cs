@@ -763,7 +763,7 @@ namespace CalWinCOM
             {
                 DllMessages.ReportErrorAsync(this, LastError);
             }
-            return (result == SUCCESS);
+            return (result == 1) && !crashed;
         }
 
         public bool LoadOneDLut(string directoryName, string fileName, int format)
@@ -775,10 +775,10 @@ namespace CalWinCOM
                 try
                 {
                     result = oDisplay.LoadOneDLut(directoryName, fileName, format);
-                    // The 1D table is written to persistent storage only when the load returned 0.
+                    // The 1D table is written to persistent storage only when the load returned 1.
                     // The result of that write then replaces the load result that the checks below
                     // use.
-                    if (result == SUCCESS)
+                    if (result == 1)
                     {
                         result = oDisplay.WritePersistent();
                     }
@@ -795,7 +795,7 @@ namespace CalWinCOM
             {
                 DllMessages.ReportErrorAsync(this, LastError);
             }
-            return (result == SUCCESS);
+            return (result == 1) && !crashed;
         }
         #endregion
 

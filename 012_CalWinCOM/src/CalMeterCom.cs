@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using CALMANV5Lib;
 using CalAppPlatform;
-using CalWinCOM.LoaderService;
 
 namespace CalWinCOM
 {
@@ -129,7 +128,7 @@ namespace CalWinCOM
                     oMeter.Destroy();
                     // FinalReleaseComObject drops every runtime callable wrapper reference, so any
                     // other .NET reference to this object stops working after this point.
-                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(oMeter);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(oMeter)) System.Runtime.InteropServices.Marshal.FinalReleaseComObject(oMeter);
                     oMeter = null;
                 }
 
@@ -495,5 +494,30 @@ namespace CalWinCOM
         {
             return oMeter.CalFile(fname) == 1;
         }
+
+
+        #region Built-in sensor (lid state, AMS) - not on the engine's COM meter
+
+        public bool IsLidSupported => false;
+
+        public bool TryGetLidState(out int lidState)
+        {
+            lidState = 0;
+            return false;
+        }
+
+        public void EnableLidState(bool enable) { }
+
+        public bool SetAMSRawDataFlag(bool bFlag) => false;
+
+        public bool SetCalibrationMatrix3x5Data(double[] Matrix) => false;
+
+        public bool Calculate3x5Matrix(double[] c6data, double[] amsData, ref double[] resultData) => false;
+
+        public bool GetAGAIN(ref int aGAIN) => false;
+
+        public bool GetATIME(ref int aTIME) => false;
+
+        #endregion
     }
 }

@@ -472,7 +472,7 @@ namespace CalWinCOM
                             oSource.Shutdown();
                             oSource.Unload();
                             oSource.Destroy();
-                            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(oSource);
+                            if (System.Runtime.InteropServices.Marshal.IsComObject(oSource)) System.Runtime.InteropServices.Marshal.FinalReleaseComObject(oSource);
                             oSource = null;
                         }
                     }

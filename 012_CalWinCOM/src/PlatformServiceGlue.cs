@@ -52,7 +52,7 @@ namespace CalWinCOM
             Meter.CancelConnect();
             Meter.Destroy();
 
-            Marshal.FinalReleaseComObject(Meter);
+            if (Marshal.IsComObject(Meter)) Marshal.FinalReleaseComObject(Meter);
         }
 
         public void CancelSourceConnect()
@@ -62,7 +62,7 @@ namespace CalWinCOM
             source.CancelConnect();
             source.Destroy();
 
-            Marshal.FinalReleaseComObject(source);
+            if (Marshal.IsComObject(source)) Marshal.FinalReleaseComObject(source);
         }
 
         public void CancelDisplayConnect()
@@ -72,7 +72,7 @@ namespace CalWinCOM
             Display.CancelConnect();
             Display.Destroy();
 
-            Marshal.FinalReleaseComObject(Display);
+            if (Marshal.IsComObject(Display)) Marshal.FinalReleaseComObject(Display);
         }
 
         public string InventoryMetersUSB()
@@ -88,7 +88,7 @@ namespace CalWinCOM
             }
             catch { }
             oMeter.Destroy();
-            Marshal.FinalReleaseComObject(oMeter);
+            if (Marshal.IsComObject(oMeter)) Marshal.FinalReleaseComObject(oMeter);
 
             return _Result;
         }
@@ -116,7 +116,7 @@ namespace CalWinCOM
             }
             catch { }
             oMeter.Destroy();
-            Marshal.FinalReleaseComObject(oMeter);
+            if (Marshal.IsComObject(oMeter)) Marshal.FinalReleaseComObject(oMeter);
 
             return _Result;
         }
@@ -132,7 +132,7 @@ namespace CalWinCOM
         /// </summary>
         static DateTime? _ReliableTime;
 
-        public WinCOM_Bootstrapper(ILoaderPaths loaderPaths, string userName , DateTime? reliableTime) : base(loaderPaths, userName, () => { _ReliableTime = reliableTime; return; },  1)
+        public WinCOM_Bootstrapper(ILoaderPaths loaderPaths, string userName , DateTime? reliableTime = null) : base(loaderPaths, userName, () => { _ReliableTime = reliableTime; return; },  1)
         {
             
         }
@@ -154,9 +154,8 @@ namespace CalWinCOM
                     {
                         if (PrivateLoader == null)
                         {
-                            // Uses LoaderPaths.LoaderFilePath and a fixed user name, so the path
-                            // and name passed to GetLoader are ignored.
-                            PrivateLoader = new CalLoaderCOM(LoaderPaths.LoaderFilePath, "CalMAN User", _ReliableTime);
+                            // Uses LoaderPaths.LoaderFilePath and the bootstrapper's user name.
+                            PrivateLoader = new CalLoaderCOM(LoaderPaths.LoaderFilePath, UserName, _ReliableTime);
                         }
                     }
                 }

@@ -1,0 +1,15 @@
+namespace CalAppPlatform
+{
+    /// <summary>
+    /// The infrared transceiver: learns a remote's code and sends Pronto codes.
+    /// </summary>
+    public interface ICalUIRT
+    {
+        bool Connected { get; }
+        bool Learn();
+        int LearnPercent { get; }
+        int LearnSignalStrength { get; }
+        string LearnPronto { get; }
+        void SendPronto(string prontoCode);
+    }
+}

@@ -28,6 +28,7 @@ namespace CalAppPlatform
     public interface IDisplayDeviceInfo
     {
         IDisplayDeviceSetup Setup { get; }
+        DisplayControl_XML[] Controls { get; }
     }
 
     /// <summary>

@@ -21,6 +21,14 @@ namespace Cal.CalIO
 		/// </summary>
 		public DisplayDeviceInfo DisplayInfo;
 
+		IDisplayDeviceInfo IDisplayInitObject.DisplayInfo => DisplayInfo;
+
+		/// <summary>
+		/// The uniformity grid of the display's setup (0 when it has none)
+		/// </summary>
+		public int GridX => DisplayInfo?.Setup?.GridX ?? 0;
+		public int GridY => DisplayInfo?.Setup?.GridY ?? 0;
+
 		/// <summary>
 		/// Int displays ID number
 		/// </summary>

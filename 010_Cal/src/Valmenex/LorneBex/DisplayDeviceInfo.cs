@@ -10,8 +10,11 @@ namespace Valmenex.LorneBex
     /// the XML document to keep it consistent.
     /// ALWAYS be sure to update the INSTALLER after updating this schema.
     /// </summary>
-    public class DisplayDeviceInfo
+    public class DisplayDeviceInfo : CalAppPlatform.IDisplayDeviceInfo
     {
+        CalAppPlatform.IDisplayDeviceSetup CalAppPlatform.IDisplayDeviceInfo.Setup => Setup;
+        CalAppPlatform.DisplayControl_XML[] CalAppPlatform.IDisplayDeviceInfo.Controls => Controls;
+
         /// <summary>
         /// Creates the device info with an empty CMS description.
         /// </summary>

@@ -6,7 +6,14 @@ namespace Valmenex.LorneBex {
     /// <summary>
     /// Connection, query and feature flags for a device, read from the Setup element.
     /// </summary>
-    public class DisplayDeviceSetup {
+    public class DisplayDeviceSetup : CalAppPlatform.IDisplayDeviceSetup {
+        /// <summary>
+        /// The uniformity grid (columns, rows) a networked display measures on, when enabled.
+        /// </summary>
+        public bool EnableUniformityGrid { get; set; }
+        public int GridX { get; set; }
+        public int GridY { get; set; }
+
         /// <summary>
         /// Denote what type of RGB colorspace is output and how it can be managed.
         /// Required to handle "RGB Tracking" setting, as it needs to know how much of each channel is reflected in the RGB Gain Channels fed from the meter

@@ -49,8 +49,9 @@ namespace CalTests
         }
 
         [Fact]
-        public void LicencesAndHiddenDataAreRefused()
+        public void LoaderKeepsTheUserAndRefusesLicencesAndHiddenData()
         {
+            Assert.Equal("tester", platform.Loader.UserName);
             Assert.False(platform.LicenseControler.LicenseAdd("any-licence", "12345678"));
             Assert.ThrowsAny<Exception>(() => platform.Loader.DecryptObject("passphrase", "signature", "key", new byte[] { 1, 2, 3 }));
             Assert.False(platform.FactorySource.GetMeter(12345678, new MeterInfo { MeterTypeID = 3 }).IsConnected);

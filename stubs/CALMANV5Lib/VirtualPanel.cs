@@ -17,8 +17,11 @@ namespace CALMANV5Lib
             { 0.0193, 0.1192, 0.9505 },
         };
 
-        /// <summary>Peak wavelength and width (nm) of the red, green and blue primaries' spectra.</summary>
-        static readonly double[,] PrimarySpectra = { { 610, 15 }, { 545, 20 }, { 450, 12 } };
+        /// <summary>
+        /// Peak wavelength and width (nm) of the red, green and blue primaries' spectra, and the CIE 1931
+        /// luminous efficiency (y-bar) at the peak.
+        /// </summary>
+        static readonly double[,] PrimarySpectra = { { 610, 15, 0.503 }, { 545, 20, 0.9803 }, { 450, 12, 0.038 } };
 
         static readonly object sync = new object();
         static int red, green, blue;
@@ -62,8 +65,9 @@ namespace CALMANV5Lib
         }
 
         /// <summary>
-        /// The spectral radiance at a wavelength: each primary's spectrum (a bell around its peak) scaled by
-        /// that channel's light and its share of the white's luminance.
+        /// The spectral radiance (W/sr/m²/nm) at a wavelength: each primary's spectrum, a bell of unit area
+        /// around its peak, scaled by that channel's light and its share of the white's luminance (so that
+        /// 683 · y-bar at the peak gives that luminance back, roughly).
         /// </summary>
         public static double Spectrum(double nm)
         {
@@ -72,7 +76,8 @@ namespace CALMANV5Lib
             for (int c = 0; c < 3; c++)
             {
                 double d = (nm - PrimarySpectra[c, 0]) / PrimarySpectra[c, 1];
-                sum += rgb[c] * RGB_To_XYZ[1, c] * PeakLuminance / 683.0 * Math.Exp(-0.5 * d * d);
+                double bell = Math.Exp(-0.5 * d * d) / (PrimarySpectra[c, 1] * Math.Sqrt(2 * Math.PI));
+                sum += rgb[c] * RGB_To_XYZ[1, c] * PeakLuminance / (683.0 * PrimarySpectra[c, 2]) * bell;
             }
             return sum;
         }

@@ -93,14 +93,14 @@ namespace LansaVex
                 ulong colorIndexB = Colorspace.EncodeRGB_Index(0, 0, 255);
                 CubeLUT_Point RGB_B = LUT.GetBy8BitIndex(colorIndexB);
 
-                xyYnPoint Red;
-                xyYnPoint Green;
-                xyYnPoint Blue;
-                xyYnPoint White;
-                xyYnPoint Black;
+                XnYnZn_xy Red;
+                XnYnZn_xy Green;
+                XnYnZn_xy Blue;
+                XnYnZn_xy White;
+                XnYnZn_xy Black;
                 // Red, Green, Blue, White and Black receive the targeted primaries. The
                 // native-gamut branch later replaces the three primaries.
-                RetargetLutManager.BuildVirtualLut(charData, LUT, masterOpt, TargetingMode.All, "", out Red, out Green, out Blue, out White, out Black);
+                RetargetLutManager.BuildVirtualLut(charData, LUT, masterOpt, TargetingMode.FullGamut, "", out Red, out Green, out Blue, out White, out Black);
 
                 RAMP ramps = RAMP.GetDefaultRamp();
                 List<double> RampVals = new List<double>();
@@ -235,9 +235,9 @@ namespace LansaVex
                     // 60 at a peak of 300 gives 0.2.
                     double maxY = charData.PeakReading.Y;
 
-                    Red = new xyYnPoint(charData.RedReading.X / maxY, charData.RedReading.Y / maxY, charData.RedReading.Z / maxY);
-                    Green = new xyYnPoint(charData.GreenReading.X / maxY, charData.GreenReading.Y / maxY, charData.GreenReading.Z / maxY);
-                    Blue = new xyYnPoint(charData.BlueReading.X / maxY, charData.BlueReading.Y / maxY, charData.BlueReading.Z / maxY);
+                    Red = new XnYnZn_xy(charData.RedReading.X / maxY, charData.RedReading.Y / maxY, charData.RedReading.Z / maxY);
+                    Green = new XnYnZn_xy(charData.GreenReading.X / maxY, charData.GreenReading.Y / maxY, charData.GreenReading.Z / maxY);
+                    Blue = new XnYnZn_xy(charData.BlueReading.X / maxY, charData.BlueReading.Y / maxY, charData.BlueReading.Z / maxY);
                 }
 
 
@@ -283,8 +283,8 @@ namespace LansaVex
         /// Builds a matrix/TRC ICC profile from normalized colorants and a 1024-point curve shared
         /// by all three channels. The only difference from the overload below is the description.
         /// </summary>
-        private static ICC_Profile GetICCData(xyYnPoint _100Perc, xyYnPoint _0Perc, xyYnPoint red,
-            xyYnPoint green, xyYnPoint blue, IGammaFormula gamma, double maxY, IMonitor monitor,string desc)
+        private static ICC_Profile GetICCData(XnYnZn_xy _100Perc, XnYnZn_xy _0Perc, XnYnZn_xy red,
+            XnYnZn_xy green, XnYnZn_xy blue, IGammaFormula gamma, double maxY, IMonitor monitor,string desc)
         {
             ICC_Colorant_Data colorData = new ICC_Colorant_Data();
 
@@ -336,8 +336,8 @@ namespace LansaVex
         /// <summary>
         /// Same as the overload above, but without a profile description.
         /// </summary>
-        private static ICC_Profile GetICCData(xyYnPoint _100Perc, xyYnPoint _0Perc, xyYnPoint red,
-            xyYnPoint green, xyYnPoint blue, IGammaFormula gamma, double maxY, IMonitor monitor)
+        private static ICC_Profile GetICCData(XnYnZn_xy _100Perc, XnYnZn_xy _0Perc, XnYnZn_xy red,
+            XnYnZn_xy green, XnYnZn_xy blue, IGammaFormula gamma, double maxY, IMonitor monitor)
         {
             ICC_Colorant_Data colorData = new ICC_Colorant_Data();
 

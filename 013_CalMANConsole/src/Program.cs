@@ -203,7 +203,7 @@ namespace CalMAN_Console
                      using (AutoResetEvent autoReset = new AutoResetEvent(false))
                      {
                         bool useCmf = ioContext.Options.UI_Options.UseSoftwareCMF;
-                        ioContext.Meter.DoRead(autoReset, new ReadTypeInfo(ReadTypes.Normal, useCmf));
+                        ioContext.Meter.DoRead(autoReset, new ReadTypeInfo(ReadTypes.XYZ, useCmf));
                         // The read is asynchronous. Blocking until the meter signals keeps
                         // LastRead from being taken before it holds this reading.
                         autoReset.WaitOne();

@@ -1312,7 +1312,7 @@ namespace WorkstationUI_WPF
             {
                 AdjustWhiteLuminance = true,
                 Use10BitStep = false,
-                DeltaE_Formula = DeltaEFormulas.DE2000,
+                DeltaE_Formula = DeltaEFormulas.dE2000,
                 CubeDE_Threshold = 0.5,
                 GsDE_Threshold = 0.5,
                 DLC_MaxPoints = 2000,
@@ -1358,7 +1358,7 @@ namespace WorkstationUI_WPF
             {
                 AdjustWhiteLuminance = true,
                 Use10BitStep = false,
-                DeltaE_Formula = DeltaEFormulas.DE2000,
+                DeltaE_Formula = DeltaEFormulas.dE2000,
                 CubeDE_Threshold = 0.5,
                 GsDE_Threshold = 0.5,
                 DLC_MaxPoints = 2000,

@@ -783,9 +783,9 @@ namespace WorkstationUI_Model
             DisplayCommand greyScaleCal;
             // Aligned and unaligned data point sets need different greyscale algorithms.
             if (points.IsAligned)
-                greyScaleCal = new GrayscaleFull_Standard_Cal(IO_Context.DisplayResponse, IO_Context.Data.GrayScaleData, IO_Context.Options, dETarget, DeltaEFormulas.Delta_E_ITP); 
+                greyScaleCal = new GrayscaleFull_Standard_Cal(IO_Context.DisplayResponse, IO_Context.Data.GrayScaleData, IO_Context.Options, dETarget, DeltaEFormulas.de_ITP); 
             else
-                greyScaleCal = new GrayscaleFull_UnAligned_Cal(IO_Context.DisplayResponse, IO_Context.Data.GrayScaleData, IO_Context.Options, dETarget, DeltaEFormulas.Delta_E_ITP); 
+                greyScaleCal = new GrayscaleFull_UnAligned_Cal(IO_Context.DisplayResponse, IO_Context.Data.GrayScaleData, IO_Context.Options, dETarget, DeltaEFormulas.de_ITP); 
 
             greyScaleCal.OptionsUpdater = displayOptions;
 
@@ -825,11 +825,11 @@ namespace WorkstationUI_Model
             DisplayCommand cmsCommand;
             if (IO_Context.DisplayResponse.CMS.IsVirtual)
             {
-                cmsCommand = new FullGamutVirtualAutoCal(IO_Context.Data.GamutData, IO_Context.DisplayResponse, IO_Context.Options, dETarget, DeltaEFormulas.Delta_E_JNCD);
+                cmsCommand = new FullGamutVirtualAutoCal(IO_Context.Data.GamutData, IO_Context.DisplayResponse, IO_Context.Options, dETarget, DeltaEFormulas.dE_JND);
             }
             else
             {
-                cmsCommand = new FullGamutSaturationAutoCal(IO_Context.Data.GamutSaturationData, IO_Context.DisplayResponse, IO_Context.Options, dETarget, DeltaEFormulas.Delta_E_JNCD, 0.75);
+                cmsCommand = new FullGamutSaturationAutoCal(IO_Context.Data.GamutSaturationData, IO_Context.DisplayResponse, IO_Context.Options, dETarget, DeltaEFormulas.dE_JND, 0.75);
             }
             
             cmsCommand.OptionsUpdater = new DisplayCommandOptionsUpdater((options) => options.GamutLevel = 100);
@@ -878,7 +878,7 @@ namespace WorkstationUI_Model
 
 
             IO_Context.Options.SelectedGrayscaleLevels = whiteOnly;
-            DisplayCommand luminanceCal = new LuminanceCal(IO_Context.DisplayResponse, IO_Context.Data.GrayScaleData, Targets.TargetNits, IO_Context.Options, dETarget, DeltaEFormulas.Delta_E_ITP);
+            DisplayCommand luminanceCal = new LuminanceCal(IO_Context.DisplayResponse, IO_Context.Data.GrayScaleData, Targets.TargetNits, IO_Context.Options, dETarget, DeltaEFormulas.de_ITP);
             luminanceCal.OptionsUpdater = new DisplayCommandOptionsUpdater((options) => options.SelectedGrayscaleLevels = whiteOnly);
 
             ContextIOCommand commandWrapped = new ContextIOCommand(luminanceCal, IO_Context);

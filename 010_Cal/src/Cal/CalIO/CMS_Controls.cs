@@ -38,9 +38,9 @@ namespace Cal.CalIO
             if (cmsIfo.RGB_CMS != null)
             {
                 if (cmsIfo.RGB_CMS.IsMatrix)
-                    CMS_Type = CMS_ControlTypes.RGB_Matrix;
+                    CMS_Type = CMS_ControlTypes.Matrix;
                 else
-                    CMS_Type = CMS_ControlTypes.Triplet;
+                    CMS_Type = CMS_ControlTypes.RGB;
 
                 // IsVirtual and UseSinglePass are set only from the RGB description and stay false
                 // otherwise.
@@ -58,7 +58,7 @@ namespace Cal.CalIO
 
             // Point count is derived after the type because a matrix always means P3, even when
             // the cyan node reports hue enabled.
-            if (CMS_Type == CMS_ControlTypes.RGB_Matrix)
+            if (CMS_Type == CMS_ControlTypes.Matrix)
                 CMS_Points = CMS_ControlPoints.P3;
 
             else if (CyanControl.HueEnabled)

@@ -38,7 +38,7 @@ namespace Cal.CalIO
             this.Red = dataSet.GetSingleMeasure(CalAppPlatform.GamutColor.Red);
             this.Green = dataSet.GetSingleMeasure(CalAppPlatform.GamutColor.Green);
             this.Blue = dataSet.GetSingleMeasure(CalAppPlatform.GamutColor.Blue);
-            this.RefWhite = dataSet.GetSingleMeasure(CalAppPlatform.GamutColor.RefWhite);
+            this.RefWhite = dataSet.GetSingleMeasure(CalAppPlatform.GamutColor.ReferenceWhite);
         }
 
         /// <summary>

@@ -215,7 +215,7 @@ namespace Cal.CalIO
                 {
                     var points = GetFullSats();
                     if (points[1].IsSet && points[2].IsSet && points[3].IsSet && points[4].IsSet && points[5].IsSet && points[6].IsSet)
-                        return GamutCoverageArea.Calc_xy_Coverage(GamutPrimaryTypes.BT709, (points[1]), (points[2]), (points[3]), (points[4]), (points[5]), (points[6]));
+                        return GamutCoverageArea.Calc_xy_Coverage(GamutPrimaryTypes.Rec709_sRGB, (points[1]), (points[2]), (points[3]), (points[4]), (points[5]), (points[6]));
                 }
 
                 return 0;
@@ -230,7 +230,7 @@ namespace Cal.CalIO
                 {
                     var points = GetFullSats();
                     if (points[1].IsSet && points[2].IsSet && points[3].IsSet && points[4].IsSet && points[5].IsSet && points[6].IsSet)
-                        return GamutCoverageArea.Calc_uv_Coverage(GamutPrimaryTypes.BT709, (points[1]), (points[2]), (points[3]), (points[4]), (points[5]), (points[6]));
+                        return GamutCoverageArea.Calc_uv_Coverage(GamutPrimaryTypes.Rec709_sRGB, (points[1]), (points[2]), (points[3]), (points[4]), (points[5]), (points[6]));
                 }
 
                 return 0;
@@ -245,7 +245,7 @@ namespace Cal.CalIO
                 {
                     var points = GetFullSats();
                     if (points[1].IsSet && points[2].IsSet && points[3].IsSet && points[4].IsSet && points[5].IsSet && points[6].IsSet)
-                        return GamutCoverageArea.Calc_xy_Coverage(GamutPrimaryTypes.P3, (points[1]), (points[2]), (points[3]), (points[4]), (points[5]), (points[6]));
+                        return GamutCoverageArea.Calc_xy_Coverage(GamutPrimaryTypes.DCI_P3, (points[1]), (points[2]), (points[3]), (points[4]), (points[5]), (points[6]));
                 }
 
                 return 0;
@@ -260,7 +260,7 @@ namespace Cal.CalIO
                 {
                     var points = GetFullSats();
                     if (points[1].IsSet && points[2].IsSet && points[3].IsSet && points[4].IsSet && points[5].IsSet && points[6].IsSet)
-                        return GamutCoverageArea.Calc_uv_Coverage(GamutPrimaryTypes.P3, (points[1]), (points[2]), (points[3]), (points[4]), (points[5]), (points[6]));
+                        return GamutCoverageArea.Calc_uv_Coverage(GamutPrimaryTypes.DCI_P3, (points[1]), (points[2]), (points[3]), (points[4]), (points[5]), (points[6]));
                 }
 
                 return 0;
@@ -275,7 +275,7 @@ namespace Cal.CalIO
                 {
                     var points = GetFullSats();
                     if (points[1].IsSet && points[2].IsSet && points[3].IsSet && points[4].IsSet && points[5].IsSet && points[6].IsSet)
-                        return GamutCoverageArea.Calc_xy_Coverage(GamutPrimaryTypes.BT2020, (points[1]), (points[2]), (points[3]), (points[4]), (points[5]), (points[6]));
+                        return GamutCoverageArea.Calc_xy_Coverage(GamutPrimaryTypes.Rec2020, (points[1]), (points[2]), (points[3]), (points[4]), (points[5]), (points[6]));
                 }
 
                 return 0;
@@ -290,7 +290,7 @@ namespace Cal.CalIO
                 {
                     var points = GetFullSats();
                     if (points[1].IsSet && points[2].IsSet && points[3].IsSet && points[4].IsSet && points[5].IsSet && points[6].IsSet)
-                        return GamutCoverageArea.Calc_uv_Coverage(GamutPrimaryTypes.BT2020, (points[1]), (points[2]), (points[3]), (points[4]), (points[5]), (points[6]));
+                        return GamutCoverageArea.Calc_uv_Coverage(GamutPrimaryTypes.Rec2020, (points[1]), (points[2]), (points[3]), (points[4]), (points[5]), (points[6]));
                 }
 
                 return 0;

@@ -494,7 +494,7 @@ namespace Cal.CalIO
 
             switch (this.CurrentRunType)
             {
-                case RunType.Grayscale:
+                case RunType.GrayScale:
                     myDisplay.SendGrayscaleData(data);
                     break;
                 case RunType.Gamut:
@@ -515,7 +515,7 @@ namespace Cal.CalIO
         private String GetDataString(RunType currentRunType)
         {
             String strRet = "";
-            if (currentRunType == RunType.Grayscale)
+            if (currentRunType == RunType.GrayScale)
             {
                 int r, g, b;
                 double greenLum, redLum, blueLum;

@@ -377,7 +377,7 @@ namespace Cal.CalIO
             string type = QLOC.LOC(unit.ToString());
             // When the display unit is cd/m², the value shown is converted with Formulas.ftL
             // before formatting.
-            if (unit == LumaUnits.cdm2)
+            if (unit == LumaUnits.cdm)
                 number = Formulas.ftL(Y);
 
             return number.ToString("0.##") + " " + type;

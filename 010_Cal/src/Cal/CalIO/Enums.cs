@@ -38,6 +38,7 @@ namespace Cal.CalIO
 		HSL = 2,
 		RGB = 3,
 		Matrix = 4,
+		Linear_Luminance = 5,
 	}
 
 	/// <summary>
@@ -154,6 +155,96 @@ namespace Cal.CalIO
 		Percent = 1,
 		HardwiredPercent = 2,
 		HardwiredBit = 3,
-		RGB_Spaced = 4
+		RGB_Spaced = 4,
+		HardwareColorSet = 5,
+		HardwareAllInOne = 6,
+		AwaitPanelStatus = 7,
+		TV = 8
+	}
+
+	/// <summary>
+	/// Gamma / EOTF formulas a gamma controller can implement.
+	/// </summary>
+	public enum GammaFormulas
+	{
+		PowerFunction,
+		StudioRGB,
+		ITU_BT1886,
+		ITU_EBU,
+		L_STAR,
+		DICOM,
+		EPD,
+		EPD3,
+		ST_2084_HDR,
+		ST_2084_HDR_EETF,
+		ITU_BT2390_EETF,
+		HLG,
+		HLG_Manual,
+		SlidingPower,
+		CustomGamma
+	}
+
+	/// <summary>
+	/// Colour difference formulas; de_ITP is ICtCp scaled by 720 (ITU-R BT.2124).
+	/// </summary>
+	public enum DeltaEFormulas
+	{
+		dE2000,
+		dE94,
+		dE94_L,
+		dE94_C,
+		dE94_H,
+		Signed_dE94_L,
+		Signed_dE94_C,
+		Signed_dE94_H,
+		dE76_Lab,
+		dE76_LUV,
+		dE_ICtCp_240,
+		de_ITP,
+		dE_JND,
+		Signed_dE_JND,
+		dEuv,
+		dEuvDiff,
+		dE_uv_TG18,
+		Delta_E_JNCD,
+		dE_Max
+	}
+
+	/// <summary>
+	/// Colour spaces a colour-space LUT can be looked up in or hold values in.
+	/// </summary>
+	public enum ColorspaceLUT_LookUpSpace
+	{
+		XYZ,
+		XnYnZn,
+		LinearRGB,
+		SignalRGB,
+		SignalRGB_LutPerc,
+		SignalRGB_Lut12Bit,
+		PQ_RGB,
+		PQ_XYZ,
+		Gamma_XYZ,
+		JND_XYZ,
+		Lab,
+		LUV,
+		xyY,
+		uvY,
+		xy_GammaY,
+		xy_PQY,
+		uv_GammaY,
+		uv_PQY,
+		ICtCp,
+		deICtCp_240,
+		deICtCp_720
+	}
+
+	/// <summary>
+	/// How a colour volume is read: its outer shell, ramps up from black, or a fixed point set.
+	/// </summary>
+	public enum ColorVolReadType
+	{
+		Shell,
+		RampUp,
+		FixedSet
 	}
 }

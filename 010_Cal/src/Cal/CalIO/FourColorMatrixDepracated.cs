@@ -108,6 +108,32 @@ namespace Cal.CalIO
         }
 
         /// <summary>
+        /// Sweep operator over pivots k1..k2, in place; sweeping every pivot leaves the inverse.
+        /// </summary>
+        static double[,] sweep(long k1, long k2, double[,] a)
+        {
+            long n = a.GetLength(0);
+            for (long k = k1; k <= k2; ++k)
+            {
+                double d = a[k, k];
+                if (d == 0)
+                    throw new InvalidOperationException("SWEEP: singular matrix\n");
+                for (long i = 0; i < n; ++i)
+                    for (long j = 0; j < n; ++j)
+                        if (i != k && j != k)
+                            a[i, j] -= a[i, k] * a[k, j] / d;
+                for (long i = 0; i < n; ++i)
+                    if (i != k)
+                        a[i, k] = -a[i, k] / d;
+                for (long j = 0; j < n; ++j)
+                    if (j != k)
+                        a[k, j] = a[k, j] / d;
+                a[k, k] = 1.0 / d;
+            }
+            return a;
+        }
+
+        /// <summary>
         /// Correct XYZ values with provided Matrix
         /// </summary>
         public static XYZ CorrectXYZ(double[,] matrix, IXYZ read)

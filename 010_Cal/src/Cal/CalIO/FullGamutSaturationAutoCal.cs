@@ -15,7 +15,7 @@ namespace Cal.CalIO
         protected override Dictionary<IGamutSingleCommand, MeasureDataPoint> CreateCalCommands()
         {
 
-            CIE_xy wht = Options.GamutCoordinates.White;
+            IxyYn wht = Options.GamutCoordinates.White;
             Dictionary<IGamutSingleCommand, MeasureDataPoint> list = new Dictionary<IGamutSingleCommand, MeasureDataPoint>();
 
             foreach (CMS_ControlNode node in DisplayResponse.CMS.AllNodes)

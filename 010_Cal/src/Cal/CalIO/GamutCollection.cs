@@ -134,7 +134,7 @@ namespace Cal.CalIO
 			string dataPointString = "";
 			string prefix;
 			GamutColor currentColor = (GamutColor)patternIndex;
-			if (stimUnit == StimulusUnits.Percent)
+			if (stimUnit == StimulusUnits.percent)
 			{
 				if (AddSuffix)
 					prefix = options.GamutLevel + "% ";

@@ -217,7 +217,7 @@ namespace Cal.CalIO
                 if ((Measurements[1] as MeasureDataPoint).IsSet && (Measurements[2] as MeasureDataPoint).IsSet && (Measurements[3] as MeasureDataPoint).IsSet &&
                     (Measurements[4] as MeasureDataPoint).IsSet && (Measurements[5] as MeasureDataPoint).IsSet && (Measurements[6] as MeasureDataPoint).IsSet)
                 {
-                    return GamutCoverageArea.Calc_xy_Coverage(GamutPrimaryTypes.Type709, Measurements[1] as MeasureDataPoint, Measurements[2] as MeasureDataPoint, Measurements[3] as MeasureDataPoint, Measurements[4] as MeasureDataPoint, Measurements[5] as MeasureDataPoint, Measurements[6] as MeasureDataPoint);
+                    return GamutCoverageArea.Calc_xy_Coverage(GamutPrimaryTypes.Rec709_sRGB, Measurements[1] as MeasureDataPoint, Measurements[2] as MeasureDataPoint, Measurements[3] as MeasureDataPoint, Measurements[4] as MeasureDataPoint, Measurements[5] as MeasureDataPoint, Measurements[6] as MeasureDataPoint);
                 }
                 else
                 {
@@ -232,7 +232,7 @@ namespace Cal.CalIO
                 if ((Measurements[1] as MeasureDataPoint).IsSet && (Measurements[2] as MeasureDataPoint).IsSet && (Measurements[3] as MeasureDataPoint).IsSet &&
                     (Measurements[4] as MeasureDataPoint).IsSet && (Measurements[5] as MeasureDataPoint).IsSet && (Measurements[6] as MeasureDataPoint).IsSet)
                 {
-                    return GamutCoverageArea.Calc_uv_Coverage(GamutPrimaryTypes.Type709, Measurements[1] as MeasureDataPoint, Measurements[2] as MeasureDataPoint, Measurements[3] as MeasureDataPoint, Measurements[4] as MeasureDataPoint, Measurements[5] as MeasureDataPoint, Measurements[6] as MeasureDataPoint);
+                    return GamutCoverageArea.Calc_uv_Coverage(GamutPrimaryTypes.Rec709_sRGB, Measurements[1] as MeasureDataPoint, Measurements[2] as MeasureDataPoint, Measurements[3] as MeasureDataPoint, Measurements[4] as MeasureDataPoint, Measurements[5] as MeasureDataPoint, Measurements[6] as MeasureDataPoint);
                 }
                 else
                 {
@@ -248,7 +248,7 @@ namespace Cal.CalIO
                 if ((Measurements[1] as MeasureDataPoint).IsSet && (Measurements[2] as MeasureDataPoint).IsSet && (Measurements[3] as MeasureDataPoint).IsSet &&
                     (Measurements[4] as MeasureDataPoint).IsSet && (Measurements[5] as MeasureDataPoint).IsSet && (Measurements[6] as MeasureDataPoint).IsSet)
                 {
-                    return GamutCoverageArea.Calc_xy_Coverage(GamutPrimaryTypes.TypeP3, Measurements[1] as MeasureDataPoint, Measurements[2] as MeasureDataPoint, Measurements[3] as MeasureDataPoint, Measurements[4] as MeasureDataPoint, Measurements[5] as MeasureDataPoint, Measurements[6] as MeasureDataPoint);
+                    return GamutCoverageArea.Calc_xy_Coverage(GamutPrimaryTypes.DCI_P3, Measurements[1] as MeasureDataPoint, Measurements[2] as MeasureDataPoint, Measurements[3] as MeasureDataPoint, Measurements[4] as MeasureDataPoint, Measurements[5] as MeasureDataPoint, Measurements[6] as MeasureDataPoint);
                 }
                 else
                 {
@@ -263,7 +263,7 @@ namespace Cal.CalIO
                 if ((Measurements[1] as MeasureDataPoint).IsSet && (Measurements[2] as MeasureDataPoint).IsSet && (Measurements[3] as MeasureDataPoint).IsSet &&
                     (Measurements[4] as MeasureDataPoint).IsSet && (Measurements[5] as MeasureDataPoint).IsSet && (Measurements[6] as MeasureDataPoint).IsSet)
                 {
-                    return GamutCoverageArea.Calc_uv_Coverage(GamutPrimaryTypes.TypeP3, Measurements[1] as MeasureDataPoint, Measurements[2] as MeasureDataPoint, Measurements[3] as MeasureDataPoint, Measurements[4] as MeasureDataPoint, Measurements[5] as MeasureDataPoint, Measurements[6] as MeasureDataPoint);
+                    return GamutCoverageArea.Calc_uv_Coverage(GamutPrimaryTypes.DCI_P3, Measurements[1] as MeasureDataPoint, Measurements[2] as MeasureDataPoint, Measurements[3] as MeasureDataPoint, Measurements[4] as MeasureDataPoint, Measurements[5] as MeasureDataPoint, Measurements[6] as MeasureDataPoint);
                 }
                 else
                 {
@@ -279,7 +279,7 @@ namespace Cal.CalIO
                 if ((Measurements[1] as MeasureDataPoint).IsSet && (Measurements[2] as MeasureDataPoint).IsSet && (Measurements[3] as MeasureDataPoint).IsSet &&
                     (Measurements[4] as MeasureDataPoint).IsSet && (Measurements[5] as MeasureDataPoint).IsSet && (Measurements[6] as MeasureDataPoint).IsSet)
                 {
-                    return GamutCoverageArea.Calc_xy_Coverage(GamutPrimaryTypes.Type2020, Measurements[1] as MeasureDataPoint, Measurements[2] as MeasureDataPoint, Measurements[3] as MeasureDataPoint, Measurements[4] as MeasureDataPoint, Measurements[5] as MeasureDataPoint, Measurements[6] as MeasureDataPoint);
+                    return GamutCoverageArea.Calc_xy_Coverage(GamutPrimaryTypes.Rec2020, Measurements[1] as MeasureDataPoint, Measurements[2] as MeasureDataPoint, Measurements[3] as MeasureDataPoint, Measurements[4] as MeasureDataPoint, Measurements[5] as MeasureDataPoint, Measurements[6] as MeasureDataPoint);
                 }
                 else
                 {
@@ -295,7 +295,7 @@ namespace Cal.CalIO
                 if ((Measurements[1] as MeasureDataPoint).IsSet && (Measurements[2] as MeasureDataPoint).IsSet && (Measurements[3] as MeasureDataPoint).IsSet &&
                     (Measurements[4] as MeasureDataPoint).IsSet && (Measurements[5] as MeasureDataPoint).IsSet && (Measurements[6] as MeasureDataPoint).IsSet)
                 {
-                    return GamutCoverageArea.Calc_uv_Coverage(GamutPrimaryTypes.Type2020, Measurements[1] as MeasureDataPoint, Measurements[2] as MeasureDataPoint, Measurements[3] as MeasureDataPoint, Measurements[4] as MeasureDataPoint, Measurements[5] as MeasureDataPoint, Measurements[6] as MeasureDataPoint);
+                    return GamutCoverageArea.Calc_uv_Coverage(GamutPrimaryTypes.Rec2020, Measurements[1] as MeasureDataPoint, Measurements[2] as MeasureDataPoint, Measurements[3] as MeasureDataPoint, Measurements[4] as MeasureDataPoint, Measurements[5] as MeasureDataPoint, Measurements[6] as MeasureDataPoint);
                 }
                 else
                 {

@@ -629,7 +629,7 @@ namespace Cal.CalIO
 
                 if (theSats[1].IsSet && theSats[2].IsSet && theSats[3].IsSet && theSats[4].IsSet && theSats[5].IsSet && theSats[6].IsSet)
                 {
-                    return GamutCoverageArea.Calc_xy_Coverage(GamutPrimaryTypes.Rec709,
+                    return GamutCoverageArea.Calc_xy_Coverage(GamutPrimaryTypes.Rec709_sRGB,
                         theSats[1], theSats[2], theSats[3], theSats[4], theSats[5], theSats[6]);
                 }
                 else
@@ -645,7 +645,7 @@ namespace Cal.CalIO
 
                 if (theSats[1].IsSet && theSats[2].IsSet && theSats[3].IsSet && theSats[4].IsSet && theSats[5].IsSet && theSats[6].IsSet)
                 {
-                    return GamutCoverageArea.Calc_uv_Coverage(GamutPrimaryTypes.Rec709,
+                    return GamutCoverageArea.Calc_uv_Coverage(GamutPrimaryTypes.Rec709_sRGB,
                         theSats[1], theSats[2], theSats[3], theSats[4], theSats[5], theSats[6]);
                 }
                 else
@@ -661,7 +661,7 @@ namespace Cal.CalIO
 
                 if (theSats[1].IsSet && theSats[2].IsSet && theSats[3].IsSet && theSats[4].IsSet && theSats[5].IsSet && theSats[6].IsSet)
                 {
-                    return GamutCoverageArea.Calc_xy_Coverage(GamutPrimaryTypes.P3D65,
+                    return GamutCoverageArea.Calc_xy_Coverage(GamutPrimaryTypes.DCI_P3,
                         theSats[1], theSats[2], theSats[3], theSats[4], theSats[5], theSats[6]);
                 }
                 else
@@ -677,7 +677,7 @@ namespace Cal.CalIO
 
                 if (theSats[1].IsSet && theSats[2].IsSet && theSats[3].IsSet && theSats[4].IsSet && theSats[5].IsSet && theSats[6].IsSet)
                 {
-                    return GamutCoverageArea.Calc_uv_Coverage(GamutPrimaryTypes.P3D65,
+                    return GamutCoverageArea.Calc_uv_Coverage(GamutPrimaryTypes.DCI_P3,
                         theSats[1], theSats[2], theSats[3], theSats[4], theSats[5], theSats[6]);
                 }
                 else
@@ -693,7 +693,7 @@ namespace Cal.CalIO
 
                 if (theSats[1].IsSet && theSats[2].IsSet && theSats[3].IsSet && theSats[4].IsSet && theSats[5].IsSet && theSats[6].IsSet)
                 {
-                    return GamutCoverageArea.Calc_xy_Coverage(GamutPrimaryTypes.U2020, theSats[1],
+                    return GamutCoverageArea.Calc_xy_Coverage(GamutPrimaryTypes.Rec2020, theSats[1],
                         theSats[2], theSats[3], theSats[4], theSats[5], theSats[6]);
                 }
                 else
@@ -709,7 +709,7 @@ namespace Cal.CalIO
 
                 if (theSats[1].IsSet && theSats[2].IsSet && theSats[3].IsSet && theSats[4].IsSet && theSats[5].IsSet && theSats[6].IsSet)
                 {
-                    return GamutCoverageArea.Calc_uv_Coverage(GamutPrimaryTypes.U2020,
+                    return GamutCoverageArea.Calc_uv_Coverage(GamutPrimaryTypes.Rec2020,
                         theSats[1], theSats[2], theSats[3], theSats[4], theSats[5], theSats[6]);
                 }
                 else

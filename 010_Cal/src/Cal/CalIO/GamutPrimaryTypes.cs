@@ -18,6 +18,8 @@ namespace Cal.CalIO
         //// NTSC color space primaries.
         NTSC,
         //// Custom primaries.
-        Custom
+        Custom,
+        //// Primaries not known (not matched to any of the above).
+        Unknown
     }
 }

@@ -11,7 +11,7 @@ namespace Cal.CalIO {
         /// always set for GetTriplets.
         /// </summary>
         public GamutReferencedSaturationSource(SourceSaturationDescription description) : base(description) {
-            if (description.GamutPrimaries != GamutPrimaryTypes.NotFound) {
+            if (description.GamutPrimaries != GamutPrimaryTypes.Unknown) {
                 PrimarySet = GamutPrimarySet.GetGamutPrimaries(description.GamutPrimaries);
             }
             else {

@@ -657,7 +657,7 @@ namespace Cal.CalIO
                 {
                     // These are the same checks as Percent_xy, but measured against the fixed
                     // standard primaries instead of the options' chosen GamutCoordinates.
-                    return GamutCoverageArea.Calc_xy_Coverage(GamutPrimaryTypes.b709,
+                    return GamutCoverageArea.Calc_xy_Coverage(GamutPrimaryTypes.Rec709_sRGB,
                         l[(int)GamutColor.Red], l[(int)GamutColor.Green], l[(int)GamutColor.Blue],
                         l[(int)GamutColor.Cyan], l[(int)GamutColor.Magenta], l[(int)GamutColor.Yellow]);
                 }
@@ -672,7 +672,7 @@ namespace Cal.CalIO
                 if (l[(int)GamutColor.Red].IsSet && l[(int)GamutColor.Green].IsSet && l[(int)GamutColor.Blue].IsSet &&
                     l[(int)GamutColor.Cyan].IsSet && l[(int)GamutColor.Magenta].IsSet && l[(int)GamutColor.Yellow].IsSet)
                 {
-                    return GamutCoverageArea.Calc_uv_Coverage(GamutPrimaryTypes.b709,
+                    return GamutCoverageArea.Calc_uv_Coverage(GamutPrimaryTypes.Rec709_sRGB,
                         l[(int)GamutColor.Red], l[(int)GamutColor.Green], l[(int)GamutColor.Blue],
                         l[(int)GamutColor.Cyan], l[(int)GamutColor.Magenta], l[(int)GamutColor.Yellow]);
                 }
@@ -687,7 +687,7 @@ namespace Cal.CalIO
                 if (l[(int)GamutColor.Red].IsSet && l[(int)GamutColor.Green].IsSet && l[(int)GamutColor.Blue].IsSet &&
                     l[(int)GamutColor.Cyan].IsSet && l[(int)GamutColor.Magenta].IsSet && l[(int)GamutColor.Yellow].IsSet)
                 {
-                    return GamutCoverageArea.Calc_xy_Coverage(GamutPrimaryTypes.dciP3,
+                    return GamutCoverageArea.Calc_xy_Coverage(GamutPrimaryTypes.DCI_P3,
                         l[(int)GamutColor.Red], l[(int)GamutColor.Green], l[(int)GamutColor.Blue],
                         l[(int)GamutColor.Cyan], l[(int)GamutColor.Magenta], l[(int)GamutColor.Yellow]);
                 }
@@ -702,7 +702,7 @@ namespace Cal.CalIO
                 if (l[(int)GamutColor.Red].IsSet && l[(int)GamutColor.Green].IsSet && l[(int)GamutColor.Blue].IsSet &&
                     l[(int)GamutColor.Cyan].IsSet && l[(int)GamutColor.Magenta].IsSet && l[(int)GamutColor.Yellow].IsSet)
                 {
-                    return GamutCoverageArea.Calc_uv_Coverage(GamutPrimaryTypes.dciP3,
+                    return GamutCoverageArea.Calc_uv_Coverage(GamutPrimaryTypes.DCI_P3,
                         l[(int)GamutColor.Red], l[(int)GamutColor.Green], l[(int)GamutColor.Blue],
                         l[(int)GamutColor.Cyan], l[(int)GamutColor.Magenta], l[(int)GamutColor.Yellow]);
                 }
@@ -717,7 +717,7 @@ namespace Cal.CalIO
                 if (l[(int)GamutColor.Red].IsSet && l[(int)GamutColor.Green].IsSet && l[(int)GamutColor.Blue].IsSet &&
                     l[(int)GamutColor.Cyan].IsSet && l[(int)GamutColor.Magenta].IsSet && l[(int)GamutColor.Yellow].IsSet)
                 {
-                    return GamutCoverageArea.Calc_xy_Coverage(GamutPrimaryTypes.b2020,
+                    return GamutCoverageArea.Calc_xy_Coverage(GamutPrimaryTypes.Rec2020,
                         l[(int)GamutColor.Red], l[(int)GamutColor.Green], l[(int)GamutColor.Blue],
                         l[(int)GamutColor.Cyan], l[(int)GamutColor.Magenta], l[(int)GamutColor.Yellow]);
 
@@ -733,7 +733,7 @@ namespace Cal.CalIO
                 if (l[(int)GamutColor.Red].IsSet && l[(int)GamutColor.Green].IsSet && l[(int)GamutColor.Blue].IsSet &&
                     l[(int)GamutColor.Cyan].IsSet && l[(int)GamutColor.Magenta].IsSet && l[(int)GamutColor.Yellow].IsSet)
                 {
-                    return GamutCoverageArea.Calc_uv_Coverage(GamutPrimaryTypes.b2020,
+                    return GamutCoverageArea.Calc_uv_Coverage(GamutPrimaryTypes.Rec2020,
                         l[(int)GamutColor.Red], l[(int)GamutColor.Green], l[(int)GamutColor.Blue],
                         l[(int)GamutColor.Cyan], l[(int)GamutColor.Magenta], l[(int)GamutColor.Yellow]);
 

@@ -572,7 +572,7 @@ namespace Cal.CalIO
                         return Formulas.ftL(Y_Max);
                     case LumaUnits.fc:
                         return Formulas.ftC(Y_Max);
-                    case LumaUnits.nits:
+                    case LumaUnits.cdm:
                         return Y_Max;
                 }
             }
@@ -609,7 +609,7 @@ namespace Cal.CalIO
                         return Formulas.ftL(Y_Min);
                     case LumaUnits.fc:
                         return Formulas.ftC(Y_Min);
-                    case LumaUnits.nits:
+                    case LumaUnits.cdm:
                         return Y_Min;
                 }
             }

@@ -28,7 +28,7 @@ namespace Cal.CalIO
                 // the in-IO flags are cleared.
                 try
                 {
-                    if (currentCommand.CalCommandType == CalCommandTypes.ContextIO)
+                    if (currentCommand.CalCommandType == CalCommandTypes.IOContextCommand)
                         IOConductor.DoProcessCommand((ContextIOCommand)currentCommand);
                     else
                         IOConductor.DoProcessHardwareCommand(currentCommand as DirectHardwareCommand);
@@ -44,7 +44,7 @@ namespace Cal.CalIO
         {
             ICalCommand iCalCommand = (ICalCommand)e.Argument;
             string str;
-            if (iCalCommand.CalCommandType == CalCommandTypes.ContextIO)
+            if (iCalCommand.CalCommandType == CalCommandTypes.IOContextCommand)
             {
                 // The thread name lists each meter and source pair in the command, which shows up
                 // in debuggers and logs.
@@ -57,7 +57,7 @@ namespace Cal.CalIO
             Thread.CurrentThread.Name = str;
             try
             {
-                if (iCalCommand.CalCommandType == CalCommandTypes.ContextIO)
+                if (iCalCommand.CalCommandType == CalCommandTypes.IOContextCommand)
                     IOConductor.DoProcessCommand((ContextIOCommand)iCalCommand);
                 else
                     IOConductor.DoProcessHardwareCommand(iCalCommand as DirectHardwareCommand);
@@ -281,7 +281,7 @@ namespace Cal.CalIO
             // finished state.
             currentCommand.OnCommandComplete();
             currentCommand.WaitHandle.Set();
-            if (currentCommand.CalCommandType != CalCommandTypes.ContextIO)
+            if (currentCommand.CalCommandType != CalCommandTypes.IOContextCommand)
                 return;
             CalContext[] calContextArray = (currentCommand as ContextIOCommand).Contexts;
             for (int index = 0; index < calContextArray.Length; ++index)

@@ -134,5 +134,26 @@ namespace Cal.CalIO
 		/// Despite its name this field holds a LinearSpline.
 		/// </summary>
 		private LinearSpline cubicSpline;
+
+		/// <summary>
+		/// The intensity function interpolates linearly between the table points and is 0 outside
+		/// the table.
+		/// </summary>
+		public Illuminant(List<WaveLengthData> distribution, IlluminatTypes type)
+		{
+			IlluminantType = type;
+			Distribution = new ReadOnlyCollection<WaveLengthData>(distribution);
+			var nms = new double[distribution.Count];
+			var intensities = new double[distribution.Count];
+			for (int i = 0; i < distribution.Count; i++)
+			{
+				nms[i] = distribution[i].NM;
+				intensities[i] = distribution[i].Intensity;
+			}
+			cubicSpline = LinearSpline.InterpolateSorted(nms, intensities);
+			double min = nms[0];
+			double max = nms[nms.Length - 1];
+			Func_Intesity = nm => (nm < min || nm > max) ? 0.0 : cubicSpline.Interpolate(nm);
+		}
 	}
 }

@@ -272,7 +272,7 @@ namespace Cal.CalIO
 			string retVal = "";
 			switch (unit)
 			{
-				case StimulusUnits.Percent:
+				case StimulusUnits.percent:
 					{
 						string label = AddSuffix ? "%" : "";
 						retVal = Utility.GetPercentRoundedFromBit(dataPoint, is8Bit, isVideoLevels) + label;
@@ -280,9 +280,9 @@ namespace Cal.CalIO
 					break;
 				// All three bit units share one path. ShiftBitToUnit converts from the stored bit
 				// depth to the requested one.
-				case StimulusUnits._12Bit:
-				case StimulusUnits._10Bit:
-				case StimulusUnits._8Bit:
+				case StimulusUnits.bit12:
+				case StimulusUnits.bit10:
+				case StimulusUnits.bit:
 					{
 						string label = AddSuffix ? "Bit Level " : "";
 						retVal = label + Utility.ShiftBitToUnit((ushort)dataPoint, unit, is8Bit);

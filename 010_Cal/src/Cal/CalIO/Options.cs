@@ -1,3 +1,4 @@
+using System;
 using System.Xml.Serialization;
 
 using CalAppPlatform;
@@ -193,13 +194,14 @@ namespace Cal.CalIO
         Min
     }
 
-    internal enum ReadTypes
+    public enum ReadTypes
     {
         XYZ,
         RGB,
         Spectrum,
         Y,
-        AutoSense
+        AutoSense,
+        AMS
     }
 
     public enum ReportHardwareType
@@ -237,7 +239,8 @@ namespace Cal.CalIO
         Spectrum,
         Specialty,
         CGT,
-        None
+        None,
+        AMS
     }
 
     /// <summary>
@@ -278,7 +281,9 @@ namespace Cal.CalIO
         bit10,
         bit12,
         IRE_NTSC,
-        IRE_PAL
+        IRE_PAL,
+        LevelDAC,
+        None
     }
 
     public enum TargetPlatform
@@ -352,4 +357,70 @@ namespace Cal.CalIO
     }
 
     #endregion
+
+    /// <summary>
+    /// The Utility conversions that take a RoundBitType or a StimulusUnits.
+    /// </summary>
+    public static partial class Utility
+    {
+        /// <summary>
+        /// Code value of a stimulus percent with the given rounding, clamped to the bit depth.
+        /// RoundOn10Bit rounds on the 10 bit scale and shifts down to 8 bit.
+        /// </summary>
+        public static int GetBitFromPercent(double percent, bool is8Bit, bool isVideo, RoundBitType roundType)
+        {
+            return GetBitFromPercent(percent, is8Bit, isVideo, roundType, false);
+        }
+
+        public static int GetBitFromPercent(double percent, bool is8Bit, bool isVideo, RoundBitType roundType, bool allowOutOfRange)
+        {
+            bool on8Bit = is8Bit && roundType != RoundBitType.RoundOn10Bit;
+            GetRange(on8Bit, isVideo, out int minValue, out double range);
+            double value = percent / 100.0 * range;
+            int bits;
+            switch (roundType)
+            {
+                case RoundBitType.Floor:
+                    bits = (int)Math.Floor(value) + minValue;
+                    break;
+                case RoundBitType.Cieling:
+                    bits = (int)Math.Ceiling(value) + minValue;
+                    break;
+                case RoundBitType.Round:
+                    bits = (int)Math.Round(value, MidpointRounding.AwayFromZero) + minValue;
+                    break;
+                case RoundBitType.RoundOn10Bit:
+                    bits = (int)Math.Round(value, MidpointRounding.AwayFromZero) + minValue;
+                    if (is8Bit)
+                        bits >>= 2;
+                    break;
+                default:
+                    bits = (int)Math.Round(value, MidpointRounding.ToEven) + minValue;
+                    break;
+            }
+            if (allowOutOfRange)
+                return bits;
+            return Math.Max(0, Math.Min(GetMaxBit(is8Bit), bits));
+        }
+
+        /// <summary>
+        /// A code value (8 bit when is8Bit, else 10 bit) on the bit depth of a bit unit; other
+        /// units keep the code value.
+        /// </summary>
+        public static int ShiftBitToUnit(ushort bit, StimulusUnits unit, bool is8Bit)
+        {
+            int tenBit = is8Bit ? bit << 2 : bit;
+            switch (unit)
+            {
+                case StimulusUnits.bit:
+                    return tenBit >> 2;
+                case StimulusUnits.bit10:
+                    return tenBit;
+                case StimulusUnits.bit12:
+                    return tenBit << 2;
+                default:
+                    return bit;
+            }
+        }
+    }
 }

@@ -373,7 +373,7 @@ namespace Cal.CalIO
         /// <param name="targetVals"></param>
         /// <param name="points"></param>
         /// <returns></returns>
-        public virtual Dictionary<UInt64, INN_Node> GenerateTargets( ushort[] targetVals, IEnumerable<CubeLUT_Point> points, GamutEdgeDescription edgeInfo, TargetingMode mode, out ushort minTarget, out ushort maxTarget, ref xyYnPoint red, ref xyYnPoint green, ref xyYnPoint blue )
+        public virtual Dictionary<UInt64, INN_Node> GenerateTargets( ushort[] targetVals, IEnumerable<CubeLUT_Point> points, GamutEdgeDescription edgeInfo, TargetingMode mode, out ushort minTarget, out ushort maxTarget, ref XnYnZn_xy red, ref XnYnZn_xy green, ref XnYnZn_xy blue )
         {
             var grays = new List<ushort>();
             var peakOutOfGamutGrays = new List<ushort>();
@@ -399,7 +399,7 @@ namespace Cal.CalIO
                         grays.Add( redIndex );
 
                     // Make Nodes
-                    if( mode == TargetingMode.GamutOnly || ( mode == TargetingMode.GrayscaleOnly && isGrayscale ) || ( mode == TargetingMode.GrayscaleAndPeakPrimary && ( isGrayscale || isPrimaryPoint ) ) )
+                    if( mode == TargetingMode.FullGamut || ( mode == TargetingMode.GrayscaleOnly && isGrayscale ) || ( mode == TargetingMode.GrayscaleAndPeakPrimary && ( isGrayscale || isPrimaryPoint ) ) )
                     {
                         var node = new ColorValueBasedNode( ( short ) redIndex, ( short ) greenIndex, ( short ) blueIndex, this );
                         // Dictionary.Add throws if two points share the same ValueIndex, so the
@@ -422,13 +422,13 @@ namespace Cal.CalIO
                             switch( color )
                             {
                                 case PeakPrimaryColor.Red:
-                                    red = new xyYnPoint( remappedPoint.Xn, remappedPoint.Yn, remappedPoint.Zn );
+                                    red = new XnYnZn_xy( remappedPoint.Xn, remappedPoint.Yn, remappedPoint.Zn );
                                     break;
                                 case PeakPrimaryColor.Green:
-                                    green = new xyYnPoint( remappedPoint.Xn, remappedPoint.Yn, remappedPoint.Zn );
+                                    green = new XnYnZn_xy( remappedPoint.Xn, remappedPoint.Yn, remappedPoint.Zn );
                                     break;
                                 case PeakPrimaryColor.Blue:
-                                    blue = new xyYnPoint( remappedPoint.Xn, remappedPoint.Yn, remappedPoint.Zn );
+                                    blue = new XnYnZn_xy( remappedPoint.Xn, remappedPoint.Yn, remappedPoint.Zn );
                                     break;
                                 default:
                                     break;

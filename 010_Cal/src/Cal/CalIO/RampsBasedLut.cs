@@ -324,8 +324,8 @@ namespace Cal.CalIO
                     red.ToArray(), green.ToArray(), blue.ToArray(),
                     new List<INN_Node>() { });
                 var normal = new TargetingInfo(manipulatedMeasuredData, display.AutoCalPoints.Is8Bit, localOptions.IsVideoLevels, localOptions);
-                Utility.RetargetLutManager.SetAutoCubeRangeForProfile(display.AutoCalPoints, normal, display.Cube_LUT.AvailableIndexes);
-                Cal.CalIO.Utility.RetargetLutManager.BuildVirtualLut(manipulatedMeasuredData, (CubeLUT_Control)controlsToSet, localOptions, TargetingMode.FullGamut, Localizer.LOC("CALCULATE_FINAL_CUBE"));
+                RetargetLutManager.SetAutoCubeRangeForProfile(display.AutoCalPoints, normal, display.Cube_LUT.AvailableIndexes);
+                RetargetLutManager.BuildVirtualLut(manipulatedMeasuredData, (CubeLUT_Control)controlsToSet, localOptions, TargetingMode.FullGamut, Localizer.LOC("CALCULATE_FINAL_CUBE"));
 
             }
         }

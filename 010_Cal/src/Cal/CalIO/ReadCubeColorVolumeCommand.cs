@@ -244,7 +244,7 @@ namespace Cal.CalIO
 
             //Where is that on the CURRENT EOTF (that needs to be fixed for volumes)
             double whiteSignalPercent = (options.GammaController as IFixedLuminanceEOTF).NitsToSignalPerc(white.Y) * 100;
-            peakMeasuredBit = (ushort)Utility.GetBitFromPercent(whiteSignalPercent, options.Is8Bit, options.IsVideoLevels, Utility.RoundBitType.Cieling, false);
+            peakMeasuredBit = (ushort)Utility.GetBitFromPercent(whiteSignalPercent, options.Is8Bit, options.IsVideoLevels, RoundBitType.Cieling, false);
         }
 
         void Init(IOptions options, CalContext currentContext)

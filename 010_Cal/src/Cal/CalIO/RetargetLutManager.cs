@@ -119,21 +119,21 @@ namespace Cal.CalIO
         /// <passparam name="io_message">The display message during the process</passparam>
         public static void BuildVirtualLut(DisplayCharacterization DisplayData, CubeLUT_Control outputCube, IOptions targetOptions, TargetingMode mode, string io_message)
         {
-            xyYnPoint redTarget, greenTarget, blueTarget, peak, min;
+            XnYnZn_xy redTarget, greenTarget, blueTarget, peak, min;
             BuildVirtualLut(DisplayData, outputCube, targetOptions, mode, io_message, out redTarget, out greenTarget, out blueTarget, out peak, out min);
         }
 
-        public static void BuildVirtualLut(DisplayCharacterization DisplayData, CubeLUT_Control outputCube, IOptions targetOptions, TargetingMode mode, string io_message, out xyYnPoint redTarget, out xyYnPoint greenTarget, out xyYnPoint blueTarget, out xyYnPoint peak, out xyYnPoint min)
+        public static void BuildVirtualLut(DisplayCharacterization DisplayData, CubeLUT_Control outputCube, IOptions targetOptions, TargetingMode mode, string io_message, out XnYnZn_xy redTarget, out XnYnZn_xy greenTarget, out XnYnZn_xy blueTarget, out XnYnZn_xy peak, out XnYnZn_xy min)
         {
 			// Init some variables
             ushort minNN_Target;
             ushort maxNN_Target;
 
-            redTarget = new xyYnPoint(targetOptions.GamutCoordinates.Red.Xn, targetOptions.GamutCoordinates.Red.Yn, targetOptions.GamutCoordinates.Red.Zn);
-            greenTarget = new xyYnPoint(targetOptions.GamutCoordinates.Green.Xn, targetOptions.GamutCoordinates.Green.Yn, targetOptions.GamutCoordinates.Green.Zn);
-            blueTarget = new xyYnPoint(targetOptions.GamutCoordinates.Blue.Xn, targetOptions.GamutCoordinates.Blue.Yn, targetOptions.GamutCoordinates.Blue.Zn);
-            peak = new xyYnPoint(targetOptions.GamutCoordinates.White.Xn, targetOptions.GamutCoordinates.White.Yn, targetOptions.GamutCoordinates.White.Zn);
-            min = new xyYnPoint(DisplayData.MinReading.X / DisplayData.PeakReading.Y, DisplayData.MinReading.Y / DisplayData.PeakReading.Y, DisplayData.MinReading.Z / DisplayData.PeakReading.Y);
+            redTarget = new XnYnZn_xy(targetOptions.GamutCoordinates.Red.Xn, targetOptions.GamutCoordinates.Red.Yn, targetOptions.GamutCoordinates.Red.Zn);
+            greenTarget = new XnYnZn_xy(targetOptions.GamutCoordinates.Green.Xn, targetOptions.GamutCoordinates.Green.Yn, targetOptions.GamutCoordinates.Green.Zn);
+            blueTarget = new XnYnZn_xy(targetOptions.GamutCoordinates.Blue.Xn, targetOptions.GamutCoordinates.Blue.Yn, targetOptions.GamutCoordinates.Blue.Zn);
+            peak = new XnYnZn_xy(targetOptions.GamutCoordinates.White.Xn, targetOptions.GamutCoordinates.White.Yn, targetOptions.GamutCoordinates.White.Zn);
+            min = new XnYnZn_xy(DisplayData.MinReading.X / DisplayData.PeakReading.Y, DisplayData.MinReading.Y / DisplayData.PeakReading.Y, DisplayData.MinReading.Z / DisplayData.PeakReading.Y);
 
             var targetInfo = new TargetingInfo(DisplayData, outputCube.Is8Bit, targetOptions.IsVideoLevels, targetOptions);
 

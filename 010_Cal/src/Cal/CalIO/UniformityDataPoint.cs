@@ -542,6 +542,16 @@ namespace Cal.CalIO
 			targetXnYnZn = new XnYnZn(X, num3, Z);
 		}
 
+		public XnYnZn GetTargetXYZ_FromStimulus(StimulusRGB rgbInput, double targetMinY, double targetMaxY)
+		{
+			GetTargetXYZ_FromStimulus(rgbInput, targetMinY, targetMaxY, out XnYnZn targetXnYnZn);
+			return targetXnYnZn;
+		}
+
+		public abstract StimulusRGB Convert_LinearRGB_To_StimulusRGB(LinearRGB input);
+
+		public abstract LinearRGB Convert_StimulusRGB_To_LinearRGB(StimulusRGB input);
+
 		protected void OnPropertyChanged(string propertyName)
 		{
 			this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
@@ -961,6 +971,83 @@ namespace Cal.CalIO
 		{
 			// Hashes the same three channels that == compares.
 			return StimulusRed.GetHashCode() ^ StimulusGreen.GetHashCode() ^ StimulusBlue.GetHashCode();
+		}
+	}
+
+	/// <summary>
+	/// An absolute reading X, Y, Z with its chromaticity x, y.
+	/// </summary>
+	public class XYZ_xy : IXYZ, IEquatable<IXYZ>, INotifyPropertyChanged
+	{
+		public XYZ_xy(double X, double Y, double Z)
+		{
+			this.X = X;
+			this.Y = Y;
+			this.Z = Z;
+			Formulas.xyz(X, Y, Z, out double x, out double y, out _);
+			this.x = x;
+			this.y = y;
+		}
+
+		public double X { get; private set; }
+
+		public double Y { get; private set; }
+
+		public double Z { get; private set; }
+
+		public double x { get; private set; }
+
+		public double y { get; private set; }
+
+		public event PropertyChangedEventHandler PropertyChanged;
+
+		protected void OnPropertyChanged(string propertyName)
+		{
+			this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+		}
+
+		public bool Equals(IXYZ other)
+		{
+			return other != null && X == other.X && Y == other.Y && Z == other.Z;
+		}
+	}
+
+	/// <summary>
+	/// A normalised (white Y = 1) tristimulus value with its chromaticity x, y.
+	/// </summary>
+	public class XnYnZn_xy : IXnYnZn, IEquatable<IXnYnZn>
+	{
+		public XnYnZn_xy(double Xn, double Yn, double Zn)
+		{
+			this.Xn = Xn;
+			this.Yn = Yn;
+			this.Zn = Zn;
+			Formulas.xyz(Xn, Yn, Zn, out double x, out double y, out _);
+			this.x = x;
+			this.y = y;
+		}
+
+		/// <summary>
+		/// Normalises an absolute X, Y, Z by maxY.
+		/// </summary>
+		public XnYnZn_xy(double X, double Y, double Z, double maxY)
+			: this(X / maxY, Y / maxY, Z / maxY)
+		{
+		}
+
+		public double Xn { get; private set; }
+
+		public double Yn { get; private set; }
+
+		public double Zn { get; private set; }
+
+		public double x { get; private set; }
+
+		public double y { get; private set; }
+
+		public bool Equals(IXnYnZn other)
+		{
+			return other != null && Xn == other.Xn && Yn == other.Yn && Zn == other.Zn;
 		}
 	}
 }

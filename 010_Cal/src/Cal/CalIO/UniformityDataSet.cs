@@ -844,7 +844,7 @@ namespace Cal.CalIO
 				LumaUnits lumaUnit = theOptionsProvider.Options.UI_Options.LumaUnit;
 				switch (lumaUnit)
 				{
-					case LumaUnits.cd_sqm:
+					case LumaUnits.cdm:
 						return AverageY_Max;
 					case LumaUnits.fL:
 						return Formulas.ftL(AverageY_Max);
@@ -898,7 +898,7 @@ namespace Cal.CalIO
 				LumaUnits lumaUnit = theOptionsProvider.Options.UI_Options.LumaUnit;
 				switch (lumaUnit)
 				{
-					case LumaUnits.cd_sqm:
+					case LumaUnits.cdm:
 						return AverageY_Min;
 					case LumaUnits.fL:
 						return Formulas.ftL(AverageY_Min);

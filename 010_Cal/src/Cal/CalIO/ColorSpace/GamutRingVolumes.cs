@@ -1,4 +1,3 @@
-using ClientPlatform;
 using System.Reflection;
 using System.Collections.Generic;
 using System.Linq;

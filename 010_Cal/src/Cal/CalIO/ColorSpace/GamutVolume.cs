@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ClientPlatform;
 using CalAppPlatform;
 using System.ComponentModel;
 using static Cal.CalIO.Utility;
 using static Cal.CalIO.Formulas;
+using static Cal.CalIO.Colorspace;
 using System.Runtime.CompilerServices;
 
 namespace Cal.CalIO.ColorSpace
@@ -294,7 +294,7 @@ namespace Cal.CalIO.ColorSpace
                 var zn = adapted[2];
 
                 double L, a, b, r, theta;
-                Formulas.LabCH(xn, yn, zn, ClientPlatform.D50.X, ClientPlatform.D50.Y, ClientPlatform.D50.Z, out L, out a, out b, out r, out theta);
+                Formulas.LabCH(xn, yn, zn, WhitePoints.D50.Xn, WhitePoints.D50.Yn, WhitePoints.D50.Zn, out L, out a, out b, out r, out theta);
                 xyz.L = L;
                 xyz.a = a;
                 xyz.b = b;

@@ -1,0 +1,96 @@
+using Cal.CalIO;
+using Xunit;
+
+namespace CalTests
+{
+    public class Cal010ScienceTests
+    {
+        [Fact]
+        public void Chromaticity_and_tristimulus_round_trip()
+        {
+            // D65 white at Y = 100.
+            Formulas.XZ(0.3127, 0.3290, 100, out double X, out double Z);
+            Assert.Equal(95.05, X, 2);
+            Assert.Equal(108.91, Z, 2);
+
+            Formulas.xyz(X, 100, Z, out double x, out double y, out double z);
+            Assert.Equal(0.3127, x, 6);
+            Assert.Equal(0.3290, y, 6);
+            Assert.Equal(1 - 0.3127 - 0.3290, z, 6);
+
+            // y = 0 has no luminance to spread: no division by zero.
+            Formulas.XZ(0.3, 0, 50, out X, out Z);
+            Assert.Equal(0, X);
+            Assert.Equal(0, Z);
+        }
+
+        [Fact]
+        public void Colour_temperature_of_D65_is_about_6504K()
+        {
+            Assert.InRange(Formulas.CCT(Formulas.N(0.3127, 0.3290)), 6495, 6515);
+
+            // The daylight locus at 6504 K lands on D65.
+            Formulas.CCT_DSeries(6504, out double x, out double y);
+            Assert.Equal(0.3127, x, 3);
+            Assert.Equal(0.3291, y, 3);
+        }
+
+        [Fact]
+        public void Lab_and_DeltaE2000_on_known_values()
+        {
+            Assert.Equal(49.496, Formulas.Yn_To_L(0.18), 3);
+
+            Formulas.LabCH(95.047, 100, 108.883, 95.047, 100, 108.883, out double L, out double a, out double b, out double C, out double H);
+            Assert.Equal(100, L, 6);
+            Assert.Equal(0, a, 6);
+            Assert.Equal(0, b, 6);
+
+            // Sharma, Wu, Dalal (2005) test pairs 1 and 7.
+            Assert.Equal(2.0425, Formulas.DeltaE2000(50, 2.6772, -79.7751, 50, 0, -82.7485), 4);
+            Assert.Equal(2.3669, Formulas.DeltaE2000(50, 0, 0, 50, -1, 2), 4);
+            Assert.Equal(0, Formulas.DeltaE2000(60, 10, -5, 60, 10, -5), 9);
+        }
+
+        [Fact]
+        public void Gamma_and_DICOM_JND()
+        {
+            Assert.Equal(2.2, Formulas.GammaAbsolute(System.Math.Pow(0.5, 2.2), 0.5), 9);
+
+            // DICOM PS3.14 grayscale standard display function: JND 1 is 0.05 cd/m², JND 1023 about 3993 cd/m².
+            Assert.Equal(0.05, Formulas.JND_To_Y(1), 4);
+            Assert.InRange(Formulas.JND_To_Y(1023), 3990, 3997);
+            Assert.Equal(100, Formulas.JND_To_Y(Formulas.Y_To_JND(100)), 1);
+        }
+
+        [Fact]
+        public void Bit_and_percent_conversions()
+        {
+            // Data range, 8 bit: 50% is 127.5, rounded half to even.
+            Assert.Equal(128, Utility.GetBitFromPercent(50, true, false));
+            // Video range: 0% and 100% are 16/235 (8 bit) and 64/940 (10 bit).
+            Assert.Equal(16, Utility.GetBitFromPercent(0, true, true));
+            Assert.Equal(235, Utility.GetBitFromPercent(100, true, true));
+            Assert.Equal(940, Utility.GetBitFromPercent(100, false, true));
+            // Out of range percents clamp unless allowed.
+            Assert.Equal(255, Utility.GetBitFromPercent(120, true, false));
+            Assert.Equal(0, Utility.GetBitFromPercent(-10, true, true));
+            Assert.Equal(-6, Utility.GetBitFromPercentAllowOutOfRange(-10, true, true));
+
+            Assert.Equal(100, Utility.GetPercentActualFromBit(940, false, true), 9);
+            Assert.Equal(50, Utility.GetPercentActualFromBit(502, false, true), 9);
+            Assert.Equal(50.2, Utility.GetPercentRoundedFromBit(128, true, false), 9);
+            Assert.Equal(7.5, Utility.GetIREFromBit(16, true, true, true), 9);
+        }
+
+        [Fact]
+        public void Pattern_masks_survive_their_text_form()
+        {
+            var mask = Utility.StringToBitArray("1001");
+            Assert.True(mask[0] && !mask[1] && !mask[2] && mask[3]);
+            Assert.Equal("1001", Utility.BitArrayToString(mask));
+            Assert.True(Utility.CompareBitArrays(mask, Utility.StringToBitArray("1001")));
+            Assert.False(Utility.CompareBitArrays(mask, Utility.StringToBitArray("1000")));
+            Assert.False(Utility.CompareBitArrays(mask, Utility.StringToBitArray("10010")));
+        }
+    }
+}

@@ -342,7 +342,7 @@ namespace Cal.CalIO
 		{
 			base.UpdateActiveDataPoints();
 			// AvailableIndexes holds the bit positions that are set in the pattern mask.
-			AvailableIndexes = ExtensionMethods.GetActiveBitIndexesAsShorts(patternMask);
+			AvailableIndexes = CalAppPlatform.ExtensionMethods.GetActiveBitIndexesAsShorts(patternMask);
 			UpdateFilteredPoints();
 		}
 

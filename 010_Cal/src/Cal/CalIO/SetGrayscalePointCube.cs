@@ -1,5 +1,6 @@
 using CalAppPlatform;
 using System;
+using Cal.CalIO.ColorSpace;
 
 namespace Cal.CalIO
 {

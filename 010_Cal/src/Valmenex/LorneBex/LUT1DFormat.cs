@@ -1,3 +1,4 @@
+using CalAppPlatform;
 using System.Xml.Serialization;
 
 namespace Valmenex.LorneBex {

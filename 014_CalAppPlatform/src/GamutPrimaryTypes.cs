@@ -1,4 +1,4 @@
-namespace Cal.CalIO
+namespace CalAppPlatform
 {
     // Types of gamut color spaces.
     public enum GamutPrimaryTypes

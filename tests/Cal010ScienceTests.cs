@@ -1,4 +1,7 @@
+using System.Collections.Generic;
+using System.Linq;
 using Cal.CalIO;
+using LorneBex.ConvexHull;
 using Xunit;
 
 namespace CalTests
@@ -91,6 +94,43 @@ namespace CalTests
             Assert.True(Utility.CompareBitArrays(mask, Utility.StringToBitArray("1001")));
             Assert.False(Utility.CompareBitArrays(mask, Utility.StringToBitArray("1000")));
             Assert.False(Utility.CompareBitArrays(mask, Utility.StringToBitArray("10010")));
+        }
+
+        private static DefaultVertex Node(double x, double y)
+        {
+            // A plane: natural-neighbour (Sibson) interpolation reproduces it exactly.
+            return new DefaultVertex() { Position = new[] { x, y }, Values = new[] { 2 * x + 3 * y + 1 } };
+        }
+
+        [Fact]
+        public void Delaunay_triangulation_links_neighbouring_cells()
+        {
+            var square = new[] { Node(0, 0), Node(1, 0.1), Node(0.1, 1), Node(1.1, 1.2) };
+            var cells = DelaunayTriangulation<DefaultVertex, DefaultTriangulationCell<DefaultVertex>>.Create(square).Cells.ToList();
+
+            Assert.Equal(2, cells.Count);
+            Assert.Same(cells[1], cells[0].Adjacency.Single(c => c != null));
+            // Every circumcentre is equally far from its cell's three corners.
+            foreach (var cell in cells)
+            {
+                var distances = cell.Vertices.Select(v => System.Math.Sqrt(v.Position.Zip(cell.CircumcenterPosition, (a, b) => (a - b) * (a - b)).Sum())).ToList();
+                Assert.All(distances, d => Assert.Equal(distances[0], d, 9));
+            }
+        }
+
+        [Fact]
+        public void Natural_neighbour_interpolation_blends_the_nodes()
+        {
+            var nodes = new List<DefaultVertex>
+            {
+                Node(0, 0), Node(4, 0.2), Node(8.1, 0), Node(0.3, 4), Node(4.2, 3.9), Node(7.9, 4.3),
+                Node(0, 8), Node(3.8, 8.2), Node(8, 7.9), Node(2.1, 2.2), Node(6.1, 1.9), Node(1.8, 6.1), Node(6.2, 5.8)
+            };
+            var target = new DefaultVertex() { Position = new[] { 4.4, 3.1 } };
+
+            InterpolateNN.InterpolateData<DefaultVertex, DefaultTriangulationCell<DefaultVertex>, VoronoiEdge<DefaultVertex, DefaultTriangulationCell<DefaultVertex>>>(nodes, new[] { target }, new double[2]);
+
+            Assert.Equal(2 * 4.4 + 3 * 3.1 + 1, target.Values[0], 6);
         }
     }
 }

@@ -27,7 +27,7 @@ namespace Cal.CalIO
 				foundPoint = false;
 				// mesh.Vertices holds the triangles here, so each loop item is one triangle with
 				// three vertices.
-				foreach (VoronoiCell cell in mesh.Vertices)
+				foreach (VoronoiCell cell in mesh.Triangles)
 				{
 					if (cell.Vertices.Count() == 3 && PointInTriangle(new PointD(point.Position[0], point.Position[1]), cell.Vertices[0].Location, cell.Vertices[1].Location, cell.Vertices[2].Location))
 					{

@@ -77,6 +77,38 @@ namespace Cal.CalIO
 			get;
 			set;
 		}
+
+		public string LocationKey
+		{
+			get { return RedIndex + "|" + GreenIndex + "|" + BlueIndex; }
+		}
+
+		double[] IVertex.Values
+		{
+			get { return new double[] { Values.Red, Values.Green, Values.Blue }; }
+			set { ResetValues(value[0], value[1], value[2]); }
+		}
+
+		public double Weight { get; set; } = double.NaN;
+
+		public ulong ColorspaceIndex { get; set; }
+
+		public System.Collections.Generic.List<object> Edges { get; } = new System.Collections.Generic.List<object>();
+
+		public System.Collections.Generic.List<object> PerimeterEdges { get; } = new System.Collections.Generic.List<object>();
+
+		public System.Collections.Generic.List<IVertex> Neighbors { get; } = new System.Collections.Generic.List<IVertex>();
+
+		public System.Collections.Generic.List<MIPosition> VoronoiVertecies { get; } = new System.Collections.Generic.List<MIPosition>();
+
+		public IVertex SimpleCopy()
+		{
+			var copy = new Voronoi2DVertex(RedIndex, GreenIndex, BlueIndex, Position[0], Position[1]);
+			copy.ResetValues(Values.Red, Values.Green, Values.Blue);
+			copy.Weight = Weight;
+			copy.ColorspaceIndex = ColorspaceIndex;
+			return copy;
+		}
 	}
 
 	internal class VoronoiCell : TriangulationCell<Voronoi2DVertex, VoronoiCell>

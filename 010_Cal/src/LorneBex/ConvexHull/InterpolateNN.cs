@@ -80,7 +80,7 @@ namespace LorneBex.ConvexHull
                
                 for (int i = 0; i < outputVertex.Values.Length; i++)
                 {
-                    outputVertex.Values[i] += (outputVertex.Values[i] / total);
+                    outputVertex.Values[i] = (outputVertex.Values[i] / total);
                 }
 
 

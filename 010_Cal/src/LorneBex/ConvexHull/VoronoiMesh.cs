@@ -80,7 +80,7 @@ namespace LorneBex.ConvexHull
 		{
 			if (data == null)
 			{
-				throw new ArgumentNullException("data can't be null");
+				throw new ArgumentNullException("data", "data can't be null");
 			}
 
 			// Materialise the input once, because it is enumerated several times below. A lazy

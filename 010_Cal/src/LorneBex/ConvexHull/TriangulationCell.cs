@@ -1,0 +1,102 @@
+using System;
+using System.Linq;
+
+namespace LorneBex.ConvexHull
+{
+    /// <summary>
+    /// A simplex of a Delaunay triangulation (triangle in 2D, tetrahedron in 3D).
+    /// Adjacency[i] is the cell across the face opposite Vertices[i], null on the hull.
+    /// </summary>
+    public abstract class TriangulationCell<TVertex, TCell>
+        where TVertex : IVertex
+        where TCell : TriangulationCell<TVertex, TCell>
+    {
+        private double[] _Circumcenter;
+
+        public TVertex[] Vertices { get; set; }
+
+        public TCell[] Adjacency { get; set; }
+
+        /// <summary>
+        /// Centre of the sphere through all vertices (a Voronoi region corner).
+        /// </summary>
+        public double[] CircumcenterPosition
+        {
+            get
+            {
+                if (_Circumcenter == null)
+                    _Circumcenter = Simplex.Circumcenter(Vertices.Select(v => v.Position).ToArray());
+                return _Circumcenter;
+            }
+        }
+    }
+
+    public class DefaultTriangulationCell<TVertex> : TriangulationCell<TVertex, DefaultTriangulationCell<TVertex>>
+        where TVertex : IVertex
+    {
+    }
+
+    /// <summary>
+    /// Circumsphere of a simplex from the d linear equations 2 (p_i - p_0) . c = |p_i|^2 - |p_0|^2.
+    /// </summary>
+    internal static class Simplex
+    {
+        /// <summary>
+        /// Null when the points are degenerate (no unique circumsphere).
+        /// </summary>
+        public static double[] Circumcenter(double[][] points)
+        {
+            int d = points[0].Length;
+            var a = new double[d, d + 1];
+            double p0 = points[0].Sum(x => x * x);
+            for (int i = 0; i < d; i++)
+            {
+                double[] p = points[i + 1];
+                for (int j = 0; j < d; j++)
+                    a[i, j] = 2 * (p[j] - points[0][j]);
+                a[i, d] = p.Sum(x => x * x) - p0;
+            }
+            return Solve(a, d);
+        }
+
+        private static double[] Solve(double[,] a, int n)
+        {
+            double scale = 0;
+            for (int i = 0; i < n; i++)
+                for (int j = 0; j < n; j++)
+                    scale = Math.Max(scale, Math.Abs(a[i, j]));
+            if (scale == 0)
+                return null;
+            for (int col = 0; col < n; col++)
+            {
+                int pivot = col;
+                for (int row = col + 1; row < n; row++)
+                    if (Math.Abs(a[row, col]) > Math.Abs(a[pivot, col]))
+                        pivot = row;
+                if (Math.Abs(a[pivot, col]) < 1e-12 * scale)
+                    return null;
+                if (pivot != col)
+                    for (int j = 0; j <= n; j++)
+                    {
+                        double t = a[col, j];
+                        a[col, j] = a[pivot, j];
+                        a[pivot, j] = t;
+                    }
+                for (int row = 0; row < n; row++)
+                {
+                    if (row == col)
+                        continue;
+                    double f = a[row, col] / a[col, col];
+                    if (f == 0)
+                        continue;
+                    for (int j = col; j <= n; j++)
+                        a[row, j] -= f * a[col, j];
+                }
+            }
+            var x = new double[n];
+            for (int i = 0; i < n; i++)
+                x[i] = a[i, n] / a[i, i];
+            return x;
+        }
+    }
+}

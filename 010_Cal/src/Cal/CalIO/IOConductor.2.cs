@@ -185,7 +185,7 @@ namespace Cal.CalIO
                 GreenLevel = bitFromPercent,
                 BlueLevel = bitFromPercent,
                 Is8Bit = theContexts[0].Options.Is8Bit,
-                CommandWindowSize = 100L
+                CommandWindowSize = 100
             }, PatternShowTypes.DisplayExceptLocal);
         }
 

@@ -85,7 +85,7 @@ namespace Cal.CalIO
                         greenControls.AddStep(new ScaleStep(displayVal, DataPoint.Linear_Green * targetRatio));
                         break;
                     case LuminanceTypes.Blue:
-                        blueControls.AddStep(new ScaleStep(displayVal, DataPoint.Linear_Green * targetRatio));
+                        blueControls.AddStep(new ScaleStep(displayVal, DataPoint.Linear_Blue * targetRatio));
                         break;
                     case LuminanceTypes.White:
                         lumaControls.AddStep(new ScaleStep(displayVal, DataPoint.Yn, referenceY));

@@ -40,6 +40,7 @@ namespace Valmenex.LorneBex
         private void CreateUIRT(object objWaitHandle)
         {
             this.myUIRT = CalAppPlatform.HardwareFactory.GetUIRT();
+            this.connected = this.myUIRT != null;
             ((AutoResetEvent)objWaitHandle).Set();
         }
 

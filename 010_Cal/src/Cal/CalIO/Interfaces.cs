@@ -514,66 +514,10 @@ namespace Cal.CalIO
     #endregion
 
      #region Commands
-    /// <summary>
-    /// Marker interfaces with no members; they only tag types as calibration commands.
-    /// </summary>
-    public interface IComposableCalibrationCommand
-    {
-    }
 
-    public interface IComposableCalibrationSingleCommand : IComposableCalibrationCommand
-    {
-    }
     #endregion //Commands
 
     #region Source Patterns
-
-    /// <summary>
-    /// Describes a pattern to send to a signal source together with the luminance range it is
-    /// expected to produce.
-    /// </summary>
-    public interface ISourcePattern
-    {
-        /// <summary>
-        /// Gets the type of the pattern command this ISourcePattern describes
-        /// </summary>
-        SourcePatternType PatternType { get; }
-
-        /// <summary>
-        /// Gets the meta command part of the pattern command
-        /// </summary>
-        string MetaCommand { get; }
-        /// <summary>
-        /// Gets the global command which will be executed 
-        /// </summary>
-        string Command { get; }
-
-        string PatternName { get; }
-
-        bool Is8Bit { get; set; }
-        bool IsVideoLevel { get; set; }
-        /// <summary>
-        /// Is8Bit, IsVideoLevel and CommandWindowSize can be changed after creation, so build the
-        /// command string only after they are set.
-        /// </summary>
-        int CommandWindowSize { get; set; }
-
-        bool IsSpecialty { get; }
-        double MinY { get; set; }
-        double MaxY { get; set; }
-    }
-
-    /// <summary>
-    /// Pattern command with a single gray level and per-channel levels.
-    /// </summary>
-    public interface ISourcePatternCommandV4 : ISourcePattern
-    {
-        int Level { get; }
-
-        int RedLevel { get; }
-        int GreenLevel { get; }
-        int BlueLevel { get; }
-    }
 
 
     #endregion //Source Patterns
@@ -836,17 +780,6 @@ namespace Cal.CalIO
 
     #region ICalDataSourceProvider
 
-    /// <summary>
-    /// Based classes will expose the IOptionsDataSource interface to underlying IOptions classes and controllers.
-    /// </summary>
-    public interface ICalDataSourceProvider
-    {
-        /// <summary>
-        /// Same event pair as IOptionsProvider, raised before and after options change.
-        /// </summary>
-        event EventHandler OptionsChanging;
-        event EventHandler OptionsChanged;
-    } 
     #endregion
 
     #region IProfileBasedCal
@@ -919,28 +852,6 @@ namespace Cal.CalIO
     #endregion
 
     #region ILuminanceRampCubeDetailDescription
-    /// <summary>
-    /// Cube description where some index triplets are chroma points rather than luminance ramp
-    /// points.
-    /// </summary>
-    interface ILuminanceRampCubeDetailDescription : ICubeDetailDescription
-    {
-        /// <summary>
-        /// Answers whether the given index triplet is a chroma point.
-        /// </summary>
-        bool IsChromaPoint(ushort redIndex, ushort greenIndex, ushort blueIndex);
-
-        /// <summary>
-        /// returns representational index ulong of all colors that are chroma points. 
-        /// </summary>
-        List<ulong> GetAllChromaPoints();
-
-        /// <summary>
-        /// One bit per cube point marking the chroma ramps.
-        /// </summary>
-        BitArray ChromaPointsRamps { get; }
-
-    }
 
     #endregion
 

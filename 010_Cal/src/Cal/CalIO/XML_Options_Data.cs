@@ -3,8 +3,6 @@ using System.Xml.Serialization;
 using CalAppPlatform;
 using System.Collections.ObjectModel;
 using System.Globalization;
-using Humanizer;
-using Humanizer.Localisation;
 using System.Reflection;
 
 namespace Cal.CalIO
@@ -75,7 +73,7 @@ namespace Cal.CalIO
         public double ScreenOffset_Y { get; set; }
         public bool BlackLevelCompensation { get; set; }
 
-        public CalAppPlatform.SourceSaturationDescription SelectedSaturation { get; set; }
+        public Cal.CalIO.SourceSaturationDescription SelectedSaturation { get; set; }
         /// <summary>
         /// Both names are serialised and share one field, so whichever element is read last wins.
         /// </summary>

@@ -12,8 +12,23 @@ namespace Cal.CalIO
     {
         [XmlIgnore]
         public CalLevelsFamily LevelFamily { get; set; }
+        int _BitDepth;
+        /// <summary>
+        /// Bits per code value; the mask always holds one entry per code value at this depth.
+        /// </summary>
         [XmlAttribute]
-        public int BitDepth { get; set; }
+        public int BitDepth
+        {
+            get { return _BitDepth; }
+            set
+            {
+                _BitDepth = value;
+                if (PatternMask != null && PatternMask.Length < (1 << value))
+                {
+                    PatternMask.Length = 1 << value;
+                }
+            }
+        }
         [XmlAttribute]
         public bool IsVideo { get; set; }
         [XmlIgnore]

@@ -1,0 +1,47 @@
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+using Cal.CalIO;
+using Xunit;
+
+namespace CalTests
+{
+    public class Cal010DataTests
+    {
+        [Fact]
+        public void DolbyExtensionBlock_HeaderCarriesPayloadLengthAndLevel()
+        {
+            var level1 = new DV_Metadata_Ext_level_1 { min_PQ_hi = 0x01, min_PQ_lo = 0x02, max_PQ_hi = 0x0E, max_PQ_lo = 0x71 };
+            var block = new dm_metadata_ext_s();
+            block.SetData(level1);
+
+            Assert.Equal(new byte[] { 0, 0, 0, 6, 1, 0x01, 0x02, 0x0E, 0x71, 0, 0 }, block.GetBytes());
+
+            block.SetData(new DV_Metadata_Ext_level_2());
+            Assert.Equal(2, block.ext_block_level);
+            Assert.Equal(14, block.ext_block_length_byte0);
+        }
+
+        [Fact]
+        public void LevelFamily_XmlRoundTrip_KeepsMasksAndLinksLevelsToFamily()
+        {
+            var mask = new BitArray(1024);
+            mask[64] = true;
+            mask[940] = true;
+            var family = new CalLevelsFamily { Name = "Two point", Key = "2_Point", IsTwoPointBalance = true };
+            family.currentLevels = new[] { new CalLevels { BitDepth = 10, IsVideo = true, PatternMask = mask } };
+
+            var serializer = new XmlSerializer(typeof(CalLevelsFamily));
+            var writer = new StringWriter();
+            serializer.Serialize(writer, family);
+            var restored = (CalLevelsFamily)serializer.Deserialize(new StringReader(writer.ToString()));
+
+            var level = restored.currentLevels.Single();
+            Assert.Same(restored, level.LevelFamily);
+            Assert.Equal(1024, level.PatternMask.Length);
+            Assert.Equal(new[] { 64, 940 }, Enumerable.Range(0, 1024).Where(bit => level.PatternMask[bit]));
+            Assert.True(level.IsVideo);
+        }
+    }
+}

@@ -161,7 +161,7 @@ namespace Cal.CalIO {
         public override ulong GetColorspaceIndexFromCollectionIndex(int index) {
             ushort r, g, b;
             CubeCollection.Unpack32Bit(index, out r, out g, out b);
-            return base.Colorspace.EncodeRGB_Index(r, g, b);
+            return Colorspace.EncodeRGB_Index(r, g, b);
         }
 
         protected override void DisposeManaged() {

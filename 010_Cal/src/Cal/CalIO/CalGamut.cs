@@ -10,7 +10,7 @@ namespace Cal.CalIO
     /// A target gamut: white point, primaries, the secondaries derived from them, and the RGB to XYZ
     /// matrix. Changing white or a primary recalculates the rest unless a copy is in progress.
     /// </summary>
-    public class CalGamut : INotifyPropertyChanged, IDisposable
+    public class CalGamut : INotifyPropertyChanged, IDisposable, IGamutConversionSpace
     {
         readonly GamutCalculator calculator;
         bool _CalculateYn = true;
@@ -235,6 +235,22 @@ namespace Cal.CalIO
         {
             double r = linearRGB.LinearRed, g = linearRGB.LinearGreen, b = linearRGB.LinearBlue;
             return new XnYnZn(R.X * r + G.X * g + B.X * b, R.Y * r + G.Y * g + B.Y * b, R.Z * r + G.Z * g + B.Z * b);
+        }
+
+        /// <summary>
+        /// The matrix can be used once the primaries are set.
+        /// </summary>
+        public bool IsValid
+        {
+            get { return Red.y > 0 && Green.y > 0 && Blue.y > 0; }
+        }
+
+        /// <summary>
+        /// XYZ relative to white (Y = 1) of a linear RGB; maxY plays no part in a matrix gamut.
+        /// </summary>
+        public IXnYnZn GetXYZ(LinearRGB linearRGB, double maxY)
+        {
+            return GetXYZ(linearRGB);
         }
 
         /// <summary>

@@ -659,6 +659,14 @@ namespace Cal.CalIO
 		NotFound,
 		ActivationRequired,
 		ConnectedNotCompatible,
+		/// <summary>
+		/// The device did not connect.
+		/// </summary>
+		Failure,
+		Success = ConnectedOK,
+		Connected = ConnectedOK,
+		SUCCESSFUL = ConnectedOK,
+		Fail = Failure,
 	}
 
 	/// <summary>

@@ -20,12 +20,14 @@ namespace Cal.CalIO
 			// The return value is the thread's previous execution state. It is kept here so the
 			// finally block in ProcessDisplayIO can restore it, and ES_CONTINUOUS makes the
 			// requested flags persist until that restore.
-			prevThreadExecutionState = Display_IO_Agent.SetThreadExecutionState(EXECUTION_STATE.ES_CONTINUOUS | EXECUTION_STATE.ES_SYSTEM_REQUIRED | EXECUTION_STATE.ES_DISPLAY_REQUIRED);
+			if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+				prevThreadExecutionState = Display_IO_Agent.SetThreadExecutionState(EXECUTION_STATE.ES_CONTINUOUS | EXECUTION_STATE.ES_SYSTEM_REQUIRED | EXECUTION_STATE.ES_DISPLAY_REQUIRED);
 		}
 
 		private static void SetPreviousThreadExecutionState()
 		{
-			Display_IO_Agent.SetThreadExecutionState((Display_IO_Agent.EXECUTION_STATE)Display_IO_Agent.prevThreadExecutionState);
+			if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+				Display_IO_Agent.SetThreadExecutionState((Display_IO_Agent.EXECUTION_STATE)Display_IO_Agent.prevThreadExecutionState);
 		}
 
 		public static void ProcessDisplayIO(DisplayCommand currentCommand, CalCommandOrderPosition commandPosition, CalContext currentContext)

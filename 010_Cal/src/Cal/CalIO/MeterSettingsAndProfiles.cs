@@ -11,7 +11,7 @@ using System.Linq.Expressions;
 
 namespace Cal.CalIO
 {
-    class MeterSettingsAndProfiles
+    public class MeterSettingsAndProfiles
     {
         //Meter info
         protected string meterSerial;
@@ -44,7 +44,7 @@ namespace Cal.CalIO
             meterName = meterInfo.MeterDeviceInfo.Model;
 
             appName = "CalMan";
-            var assemblyName = Assembly.GetAssembly(typeof(Cal.Bootstrapper)).GetName();
+            var assemblyName = Assembly.GetAssembly(typeof(Bootstrapper)).GetName();
             appVersion = assemblyName.Version.ToString();
 
             lowLightHandlerEnabled = meterInfo.MeterDeviceInfo.ExposuresLow.LLH;
@@ -92,7 +92,7 @@ namespace Cal.CalIO
             meterName = meterXmlInfo.MeterName;
 
             appName = "CalMan";
-            var assemblyName = Assembly.GetAssembly(typeof(Cal.Bootstrapper)).GetName();
+            var assemblyName = Assembly.GetAssembly(typeof(Bootstrapper)).GetName();
             appVersion = assemblyName.Version.ToString();
 
             lowLightHandlerEnabled = meterXmlInfo.LowLightHandlerEnabled;
@@ -518,7 +518,7 @@ namespace Cal.CalIO
             return Name;
         }
 
-        public void CreateMatrixFromMeasures(CalData.CalData referenceMeasures, CalData.CalData targetMeasures, MeterMode modeUsed)
+        public void CreateMatrixFromMeasures(CalData referenceMeasures, CalData targetMeasures, MeterMode modeUsed)
         {
             // Built-in profiles cannot be recalibrated. The call returns without doing anything.
             if (Editable == false) return;
@@ -617,7 +617,7 @@ namespace Cal.CalIO
             return new_mat;
         }
 
-        public void CreateBodnerMatricesFromMeasures(CalData.CalData referenceMeasures, CalData.CalData targetMeasures)
+        public void CreateBodnerMatricesFromMeasures(CalData referenceMeasures, CalData targetMeasures)
         {
             // Built-in profiles keep their matrices.
             if (Editable == false)
@@ -667,7 +667,7 @@ namespace Cal.CalIO
         /// Reads the first four positions of the gamut set as white, red, green, blue. The set must
         /// hold at least four single measures of type MeasureDataPoint, or the cast fails.
         /// </summary>
-        private IXYZ[] Get_WRGB_XYZ_Values(CalData.GamutDataSet data)
+        private IXYZ[] Get_WRGB_XYZ_Values(GamutDataSet data)
         {
 
 
@@ -676,7 +676,7 @@ namespace Cal.CalIO
             for (int n = 0; n < 4; n++)
             {
                 data.SetPosition(n);
-                CalData.MeasureDataPoint measure = (CalData.MeasureDataPoint)data.GetCurrentSingleMeasure();
+                MeasureDataPoint measure = (MeasureDataPoint)data.GetCurrentSingleMeasure();
 
                 WRGBValues[n] = measure.XYZ;
             }

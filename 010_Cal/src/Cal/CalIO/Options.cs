@@ -193,13 +193,14 @@ namespace Cal.CalIO
         Min
     }
 
-    internal enum ReadTypes
+    public enum ReadTypes
     {
         XYZ,
         RGB,
         Spectrum,
         Y,
-        AutoSense
+        AutoSense,
+        AMS
     }
 
     public enum ReportHardwareType

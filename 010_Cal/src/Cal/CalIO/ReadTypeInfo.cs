@@ -1,6 +1,6 @@
 namespace Cal.CalIO
 {
-	internal class ReadTypeInfo
+	public class ReadTypeInfo
 	{
 		public ReadTypeInfo(ReadTypes newReadType, bool useSoftSPD)
 		{

@@ -243,7 +243,9 @@ namespace CalMAN_Workflow
         WorkflowOnly,
         WorkflowAndData,
         WorkflowCopyPate,
-        CustomerDBNew
+        CustomerDBNew,
+        Template,
+        WIZARD_SAVE
     }
 
     public enum XML_LayoutType

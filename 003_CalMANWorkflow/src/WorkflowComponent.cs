@@ -39,6 +39,11 @@ namespace CalMAN_Workflow
         public PostActionProperty PostActionProp { get; private set; }
         public IHelpContent Help { get; protected set; }
 
+        public WorkflowComponent(CalAppContext mainAppContext, WorkflowComponent parent)
+            : this(mainAppContext, parent, null)
+        {
+        }
+
         public WorkflowComponent(CalAppContext mainAppContext, WorkflowComponent parent, IWorklfowComponent_XML savedData)
         {
             // Every property and action below reads MainAppContext, so a null context is rejected
@@ -348,7 +353,7 @@ namespace CalMAN_Workflow
             }            
         }
 
-        void OnWorkflowUpdated()
+        protected void OnWorkflowUpdated()
         {
             if (!disposedValue)
             {

@@ -1,3 +1,4 @@
+using ExtensionMethods = CalAppPlatform.ExtensionMethods;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,7 +10,6 @@ using System.Xml.Linq;
 using CalAppPlatform;
 using LorneBex.ConvexHull;
 using AppLogger = CalAppPlatform.AppLogger;
-using ExtensionMethods = CalAppPlatform.ExtensionMethods;
 
 namespace Cal.CalIO
 {
@@ -342,7 +342,7 @@ namespace Cal.CalIO
 		{
 			base.UpdateActiveDataPoints();
 			// AvailableIndexes holds the bit positions that are set in the pattern mask.
-			AvailableIndexes = ExtensionMethods.GetActiveBitIndexesAsShorts(patternMask);
+			AvailableIndexes = CalAppPlatform.ExtensionMethods.GetActiveBitIndexesAsShorts(patternMask);
 			UpdateFilteredPoints();
 		}
 

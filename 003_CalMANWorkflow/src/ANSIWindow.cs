@@ -1,7 +1,6 @@
 using CalBinding;
 using Cal.CalDB;
 using Cal.CalIO;
-using Cal.CalIO.MeasureSets;
 
 namespace CalMAN_Workflow
 {

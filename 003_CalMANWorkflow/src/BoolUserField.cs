@@ -1,7 +1,6 @@
 using Cal.CalIO;
 using CalAppPlatform;
 using CalBinding;
-using CalMAN_Workflow.Properties;
 using System;
 using System.Linq;
 using System.ComponentModel;

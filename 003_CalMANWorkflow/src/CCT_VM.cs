@@ -7,7 +7,6 @@ using System.IO;
 using System.ComponentModel;
 using System.Linq.Expressions;
 using CalBinding;
-using Cal.DB;
 namespace CalMAN_Workflow
 {
     /// <summary>

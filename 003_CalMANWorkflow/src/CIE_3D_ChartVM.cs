@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.ComponentModel;
 using System.Linq.Expressions;
 using CalBinding;
-using Cal.DB;
 using System.Reflection;
 namespace CalMAN_Workflow
 {

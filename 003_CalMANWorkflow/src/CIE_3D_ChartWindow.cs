@@ -2,7 +2,6 @@ namespace CalMAN_Workflow
 {
     using System.Windows.Forms;
     using Cal.CalIO;
-    using CalPrimitive;
     using CalAppPlatform;
     using System.Collections.Generic;
     using System.Linq;

@@ -1,9 +1,6 @@
 using System;
 using Cal.CalIO;
-using Cal.CalApp;
-using Cal.CalApp.Annotations;
 using CalAppPlatform;
-using Mag.CalIO;
 
 namespace CalMAN_Workflow
 {

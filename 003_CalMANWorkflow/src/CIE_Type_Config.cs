@@ -1,4 +1,3 @@
-using CalMAN_Workflow.Properties;
 using System;
 
 namespace CalMAN_Workflow

@@ -4,14 +4,10 @@ using System.ComponentModel;
 using System.Linq;
 
 using CalBinding;
-using Cal.NativeModels;
 using CalApp = CalAppPlatform;
-using Cal.Interface;
 using Cal.CalDB;
 using Cal.CalIO;
-using Cal.CalAppPlatform;
 
-using CalManUI;
 
 namespace CalMAN_Workflow
 {

@@ -4,13 +4,9 @@ using System.ComponentModel;
 
 using CalBinding;
 using CalApp = CalAppPlatform;
-using Cal.Interface;
 using Cal.CalDB;
 using Cal.CalIO;
-using Cal.NativeModels;
-using Cal.CalAppPlatform;
 
-using CalManUI;
 
 namespace CalMAN_Workflow
 {

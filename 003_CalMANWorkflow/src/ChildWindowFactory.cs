@@ -1,11 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using Cal.AppHelp;
 using CalApp = CalAppPlatform;
-using CalManUI;
-using Cal.CalAppPlatform;
-using Cal.NativeModels;
 
 namespace CalMAN_Workflow
 {

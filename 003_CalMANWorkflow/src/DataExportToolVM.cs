@@ -6,7 +6,6 @@ using Cal.CalIO;
 using CalBinding;
 using System.Reflection;
 using CalAppPlatform;
-using CalMAN_Workflow.Properties;
 using System.Xml.Serialization;
 using System.ComponentModel;
 using System.IO;

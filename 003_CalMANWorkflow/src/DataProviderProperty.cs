@@ -5,13 +5,10 @@ using System.Windows.Forms;
 using System.Xml.Linq;
 using CalAppPlatform;
 using CalBinding;
-using CalExceptions;
-using CalIO;
 
 using Keys = System.Windows.Forms.Keys;
 using Binding = CalBinding.Binding;
 using System.ComponentModel;
-using Cal_DB_Interface;
 
 namespace CalMAN_Workflow
 {

@@ -1,6 +1,5 @@
 using CalAppPlatform;
 using Cal.CalIO;
-using Cal.DE;
 
 namespace CalMAN_Workflow
 {

@@ -1,8 +1,6 @@
 namespace CalMAN_Workflow
 {
     using Cal.CalIO;
-    using Cal.CalComposition;
-    using Cal.CalWindows;
 
     /// <summary>
     /// Workflow child window that holds a disc editor view model built from the app context; the

@@ -1,8 +1,6 @@
 using System.ComponentModel;
-using Cal.Binding;
 using Cal.CalDB;
 using Cal.CalIO;
-using Cal.PluginApi.Graphing;
 
 namespace CalMAN_Workflow
 {

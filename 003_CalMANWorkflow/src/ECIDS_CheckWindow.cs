@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using CalBinding;
 using Cal.CalDB;
 using Cal.CalIO;
-using Cal.CalIO.MeasureSets;
-using Cal.CalIO.MeasureSets.Statistics;
 using System.Windows;
 using System.Collections.ObjectModel;
-using CalMAN_Workflow.Properties;
 
 namespace CalMAN_Workflow
 {

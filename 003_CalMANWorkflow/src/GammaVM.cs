@@ -1,8 +1,4 @@
 using Cal.CalIO;
-using Cal.CalTests;
-using CalPlotUtils;
-using Cal_AppPlatform.ControlEnums;
-using CalChartUtils;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,8 +1,5 @@
 using Cal.CalIO;
-using Cal.CalApp;
-using Cal.CalApp.Annotations;
 using CalAppPlatform;
-using Mag.CalIO;
 
 namespace CalMAN_Workflow
 {

@@ -1,13 +1,9 @@
-using CalPlotUtils;
 using Cal.CalIO;
-using CalChartUtils;
 using System.Collections.Generic;
 using System;
 using System.Linq.Expressions;
 using System.Drawing;
-using Cal_AppPlatform.ControlEnums;
 using System.Windows.Forms;
-using Cal.CalTests;
 
 namespace CalMAN_Workflow
 {

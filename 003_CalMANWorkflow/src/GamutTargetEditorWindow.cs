@@ -1,8 +1,6 @@
 namespace CalMAN_Workflow
 {
     using Cal.CalIO;
-    using Cal.CalComposition;
-    using Cal.CalWindows;
 
     /// <summary>
     /// Workflow child window for the gamut target editor, registered as GAMUT_EDITOR for workflow

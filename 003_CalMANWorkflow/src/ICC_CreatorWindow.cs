@@ -1,8 +1,6 @@
 namespace CalMAN_Workflow
 {
     using Cal.CalIO;
-    using Cal.CalComposition;
-    using Cal.CalWindows;
 
     /// <summary>
     /// Workflow child window for the ICC creator, registered as ICC_CREATOR for workflow chart and

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using Cal.Binding;
 using Cal.CalDB;
 using Cal.CalIO;
 using System.Drawing;

@@ -1,17 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using Cal_AppPlatform.ControlEnums;
-using CalPlotUtils;
 using Cal.CalIO;
-using CalChartUtils;
 using System.Linq.Expressions;
 using System.Drawing;
-using Cal.CalMath;
-using Cal.CalMath.LAB;
-using Cal.Globals;
 using System.Collections.ObjectModel;
-using Cal.CalTests;
 
 namespace CalMAN_Workflow
 {

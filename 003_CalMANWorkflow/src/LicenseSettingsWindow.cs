@@ -1,8 +1,6 @@
 namespace CalMAN_Workflow
 {
     using Cal.CalIO;
-    using Cal.CalComposition;
-    using Cal.CalWindows;
 
     /// <summary>
     /// Workflow child window for licence settings, registered as LICENSING; it builds no view model

@@ -1,8 +1,6 @@
 namespace CalMAN_Workflow
 {
     using Cal.CalIO;
-    using Cal.CalComposition;
-    using Cal.CalWindows;
 
     /// <summary>
     /// Workflow child window for logging, registered as LOGGING; LogVM is not disposed by this

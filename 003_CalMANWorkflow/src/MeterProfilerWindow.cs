@@ -1,8 +1,6 @@
 namespace CalMAN_Workflow
 {
-    using Cal.CalComposition;
     using Cal.CalIO;
-    using Cal.CalWindows;
 
     /// <summary>
     /// Workflow child window for the meter profiler, registered as METER_PROFILER for workflow

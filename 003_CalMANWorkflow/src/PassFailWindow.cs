@@ -1,10 +1,7 @@
 namespace CalMAN_Workflow
 {
     using Cal.CalIO;
-    using Cal.CalComposition;
-    using Cal.CalWindows;
 
-    using Cal.CalUiPlatform;
 
 
     /// <summary>

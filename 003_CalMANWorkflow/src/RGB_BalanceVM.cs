@@ -1,6 +1,5 @@
 using Cal.CalIO;
 using CalBinding;
-using CalMAN_Workflow.Properties;
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;

@@ -8,7 +8,6 @@ namespace CalMAN_Workflow
     using System.Collections.ObjectModel;
     using System.ComponentModel;
     using System.Linq;
-    using CalIO;
 
     /// <summary>
     /// Holds the report sources of one workflow, the shared temporary session data every report

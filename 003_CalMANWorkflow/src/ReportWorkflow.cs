@@ -6,10 +6,7 @@ namespace CalMAN_Workflow
     using System.Windows.Forms;
     using CalAppPlatform;
     using CalBinding;
-    using Cal.Calibrator;
-    using CalIO.XML;
     using System.Linq;
-    using CalIO;
 
     /// <summary>
     /// A workflow made only of report pages. Its sources and calibration data come from the main

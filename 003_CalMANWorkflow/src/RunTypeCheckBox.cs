@@ -3,7 +3,6 @@ using Cal.CalIO;
 using CalBinding;
 using CalAppPlatform;
 using System.Windows;
-using CalMAN_Workflow.Properties;
 using Microsoft.Win32;
 using System.Xml.Serialization;
 namespace CalMAN_Workflow

@@ -13,7 +13,6 @@ namespace CalMAN_Workflow
 
     using Cal.CalIO;
 
-    using CalPrimitive;
     #endregion
 
     /// <summary>

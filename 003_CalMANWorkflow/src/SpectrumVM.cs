@@ -3,7 +3,6 @@ namespace CalMAN_Workflow
     #region using_directives
     using System.Collections.Generic;
     using Cal.CalIO;
-    using CalPrimitive;
     using System.Drawing;
     using System;
     using System.Linq.Expressions;

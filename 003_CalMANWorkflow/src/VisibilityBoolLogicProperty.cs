@@ -1,5 +1,4 @@
 using CalAppPlatform;
-using CalMAN_Workflow.Windows.Interfaces;
 
 namespace CalMAN_Workflow
 {

@@ -1,8 +1,5 @@
 using CalAppPlatform;
 using CalBinding;
-using CalMAN_Workflow.CustomActions;
-using CalMAN_Workflow.Observables;
-using CalReports;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -1,13 +1,3 @@
-using Cal.PipelineCore.BackgroundProcessing;
-using CalApp_Platform_General;
-using CalBase;
-using CalMAN;
-using CalMAN_Workflow.CustomActions;
-using CalMAN_Workflow.Observables;
-using CalReports;
-using CalReports.Sources.Utilities;
-using CalUtilities;
-using Cs;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using Cal.CalBinding;
 using Cal.CalIO;
 
 namespace CalMAN_Workflow

@@ -4,7 +4,6 @@ using System.Text;
 using System.ComponentModel;
 using Cal.CalIO;
 using Cal.CalDB;
-using Cal.CalComm;
 using System.Drawing;
 
 namespace CalMAN_Workflow

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using Cal.Binding;
 using Cal.CalDB;
 using Cal.CalIO;
 

@@ -1,9 +1,7 @@
 using System;
 using System.ComponentModel;
-using Cal.Athena;
 using Cal.CalDB;
 using Cal.CalIO;
-using Cal.General;
 
 namespace CalMAN_Workflow
 {

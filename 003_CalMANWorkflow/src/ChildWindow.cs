@@ -4,14 +4,11 @@ using System.ComponentModel;
 using System.Linq;
 
 using CalBinding;
-using Cal.NativeModels;
 using CalApp = CalAppPlatform;
-using Cal.Interface;
 using Cal.CalDB;
 using Cal.CalIO;
 using CalAppPlatform;
 
-using CalManUI;
 
 namespace CalMAN_Workflow
 {

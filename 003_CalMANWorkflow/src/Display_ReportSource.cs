@@ -2,7 +2,6 @@ using System.ComponentModel;
 using CalBinding;
 using Cal.CalDB;
 using Cal.CalIO;
-using Cal.PluginApi.Graphing;
 
 namespace CalMAN_Workflow
 {

@@ -49,9 +49,8 @@ namespace ClientPlatform
                 manufactureID <<= 8;
                 manufactureID += RawEDID[9];
                 ProductCode = BitConverter.ToUInt16(RawEDID, 10);
-                // Big-endian assembly of bytes 12 to 15, unlike ProductCode, which BitConverter
-                // reads in machine byte order.
-                SerialNumberInt = ((uint)RawEDID[12] << 24) + ((uint)RawEDID[13] << 16) + ((uint)RawEDID[14] << 8) + (RawEDID[15]);
+                // EDID stores the serial least significant byte first, like ProductCode.
+                SerialNumberInt = ((uint)RawEDID[15] << 24) + ((uint)RawEDID[14] << 16) + ((uint)RawEDID[13] << 8) + (RawEDID[12]);
                 SerialNumber = SerialNumberInt.ToString();
                 Manufacturer = DecodeManucaturer(manufactureID);
 

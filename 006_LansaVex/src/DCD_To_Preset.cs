@@ -8,6 +8,7 @@ using ClientPlatform;
 using CalAppPlatform;
 using XmlDB;
 using Cal.CalIO;
+using MathNet.Numerics.Interpolation;
 
 namespace LansaVex
 {
@@ -191,9 +192,9 @@ namespace LansaVex
                 {
                     // Each spline maps a 16-bit ramp value back to an input level from 0 to 255,
                     // which inverts that channel's ramp.
-                    ISpline redSpline = Splines.GetMostAdvancedSpline(ramps.Red.Select(val => (double)val).ToList(), RampVals, false);
-                    ISpline greenSpline = Splines.GetMostAdvancedSpline(ramps.Green.Select(val => (double)val).ToList(), RampVals, false);
-                    ISpline blueSpline = Splines.GetMostAdvancedSpline(ramps.Blue.Select(val => (double)val).ToList(), RampVals, false);
+                    IInterpolation redSpline = Splines.GetMostAdvancedSpline(ramps.Red.Select(val => (double)val).ToList(), RampVals, false);
+                    IInterpolation greenSpline = Splines.GetMostAdvancedSpline(ramps.Green.Select(val => (double)val).ToList(), RampVals, false);
+                    IInterpolation blueSpline = Splines.GetMostAdvancedSpline(ramps.Blue.Select(val => (double)val).ToList(), RampVals, false);
 
                     CubeLUT_Point Red1 = LUT.GetBy8BitIndex(Colorspace.EncodeRGB_Index(255, 0, 0));
                     CubeLUT_Point Green1 = LUT.GetBy8BitIndex(Colorspace.EncodeRGB_Index(0, 255, 0));
@@ -389,7 +390,7 @@ namespace LansaVex
         /// </summary>
         private static Tuple<double, double, double> GetMatrixRow(double red, double green, double blue, 
             double redMin, double greenMin, double blueMin,
-            ISpline redLookup, ISpline greenLookup, ISpline blueLookup)
+            IInterpolation redLookup, IInterpolation greenLookup, IInterpolation blueLookup)
         {
             // If the drive is below the ramp minimum, it is reflected above the minimum so the
             // spline is only queried inside its data. The result is then reflected back below the

@@ -444,10 +444,9 @@ namespace LansaVex
 			// This steps past the 6-byte last measurement.
 			savedOffset += 6;
 
-			// This steps a fixed 5 bytes, the count byte plus four backlight levels, to reach the
-			// AMS block. If levels has only one entry the loop never runs, and this offset starts
-			// from 0.
-			savedOffset += 5;
+			// This steps past the count byte and the backlight levels to reach the AMS block. If
+			// levels has only one entry the loop never runs, and this offset starts from 0.
+			savedOffset += 1 + numBackLight;
 
 			amsStartIndex = savedOffset;
 
@@ -592,7 +591,7 @@ namespace LansaVex
 
 			outputBytes.Add(numBackLight);
 
-			outputBytes.AddRange(BacklightLevels);
+			outputBytes.AddRange(BacklightLevels.Take(backlightNum));
 
 			// Versions without AMS end here, so Matrix3x5 is touched only when the version
 			// supports AMS.

@@ -6,6 +6,8 @@ namespace LansaVex
 		Klien,
 		IXVEVO,
         SpectraCal,
+		PelmeZa,
+		HP,
 		/// <summary>
 		/// Implicit numbering from 0; add new vendors only at the end to keep existing values.
 		/// </summary>

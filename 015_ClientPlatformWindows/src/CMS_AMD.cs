@@ -7,6 +7,7 @@ using System.ComponentModel;
 using System.ComponentModel.Design.Serialization;
 using System.Runtime.InteropServices;
 using System.Threading;
+using MathNet.Numerics.Interpolation;
 
 namespace ClientPlatform.Windows
 {
@@ -35,14 +36,12 @@ namespace ClientPlatform.Windows
 
             Color_Control_Flags flags = 0;
             ADL.ADL_Display_ColorTemperatureSource_Get(adapterID, displayID, ref flags);
-            // True only when flags has no bit other than the EDID source. A zero result also lands
-            // here.
-            if ((flags | Color_Control_Flags.ADL_DISPLAY_TEMPERATURESOURCE_EDID) == Color_Control_Flags.ADL_DISPLAY_TEMPERATURESOURCE_EDID)
+            if ((flags & Color_Control_Flags.ADL_DISPLAY_COLOR_TEMPERATURE_SOURCE_EDID) == Color_Control_Flags.ADL_DISPLAY_COLOR_TEMPERATURE_SOURCE_EDID)
             {
                 this.sourceGamut = GetGamutFromEDID(adapterID, displayID);
                 this.SupportsMatrix = true;
             }
-            else if ((flags | Color_Control_Flags.ADL_DISPLAY_TEMPERATURESOURCE_CEA) == Color_Control_Flags.ADL_DISPLAY_TEMPERATURESOURCE_CEA)
+            else if ((flags & Color_Control_Flags.ADL_DISPLAY_COLOR_TEMPERATURE_SOURCE_USER) == Color_Control_Flags.ADL_DISPLAY_COLOR_TEMPERATURE_SOURCE_USER)
             {
                 this.sourceGamut = CalGamut.GetD65();        //Actual sRGB or Rec709... not QE_sRGB
                 this.SupportsMatrix = true;
@@ -359,9 +358,9 @@ namespace ClientPlatform.Windows
                 bVals.Add(bVal);
             }
 
-            var akimaR = new AkimaSplineInterpolation(xVals, rVals);
-            var akimaG = new AkimaSplineInterpolation(xVals, gVals);
-            var akimaB = new AkimaSplineInterpolation(xVals, bVals);
+            var akimaR = CubicSpline.InterpolateAkima(xVals, rVals);
+            var akimaG = CubicSpline.InterpolateAkima(xVals, gVals);
+            var akimaB = CubicSpline.InterpolateAkima(xVals, bVals);
 
             var retVal = new ADLRegammaEx()
             {

@@ -15,13 +15,12 @@ namespace XmlDB
 			this.Green = new UInt16[rampSize];
 			this.Blue = new UInt16[rampSize];
 
-			// Entry i is round(65535·i/256). For example, i=128 gives 32767.5, which rounds to
-			// even as 32768, and i=255 gives 65279, so 65535 is never reached.
+			// Entry i is round(65535·i/255), the identity ramp: i=255 gives 65535.
 			for (int i = 0; i < rampSize; i++)
 			{
-				this.Red[i] = (UInt16) (Math.Round(((UInt16.MaxValue)*(i))/256.0));
-				this.Green[i] = (UInt16)(Math.Round(((UInt16.MaxValue) * (i)) / 256.0));
-				this.Blue[i] = (UInt16)(Math.Round(((UInt16.MaxValue) * (i)) / 256.0));
+				this.Red[i] = (UInt16) (Math.Round(((UInt16.MaxValue)*(i))/255.0));
+				this.Green[i] = (UInt16)(Math.Round(((UInt16.MaxValue) * (i)) / 255.0));
+				this.Blue[i] = (UInt16)(Math.Round(((UInt16.MaxValue) * (i)) / 255.0));
 			}
 		}
 

@@ -6,6 +6,7 @@ using System.Xml.Serialization;
 using CalAppPlatform;
 using Cal.CalIO;
 using ClientPlatform;
+using Valmenex.LorneBex;
 
 namespace XmlDB
 {
@@ -458,7 +459,7 @@ namespace XmlDB
 			options.Is8Bit = true;
 
 			// Default offset for PQ TV
-			if (this.EOTF == GammaFormulas.ST2084)
+			if (this.EOTF == GammaFormulas.ST_2084_HDR)
 			{
 				options.BlackLevelTarget = 1;
 				options.UseMeasuredBlack = false;
@@ -483,31 +484,31 @@ namespace XmlDB
 				case CalibrationIntent.ARGB_Gamma22:
 					this.White.WhitePoint = WhitePointTargets.D65;
 					this.GamutTarget = GamutPrimarySet.Adobe;
-					this.EOTF = GammaFormulas.Gamma;
+					this.EOTF = GammaFormulas.PowerFunction;
 					// 2 + 51/256 = 2.19921875.
 					this.Gamma = 2.0 + (51.0 / 256);
 					break;
 				case CalibrationIntent.Panel_Gamma24:
 					this.White.WhitePoint = WhitePointTargets.D65;
 					this.GamutTarget = GamutPrimarySet.Rec709_sRGB;
-					this.EOTF = GammaFormulas.Rec709;
+					this.EOTF = GammaFormulas.ITU_BT1886;
 					break;
 				case CalibrationIntent.DCP_Gamma26:
-					this.White.WhitePoint = WhitePointTargets.DCI;
+					this.White.WhitePoint = WhitePointTargets.D_Cinema;
 					this.GamutTarget = GamutPrimarySet.DCI_P3;
-					this.EOTF = GammaFormulas.Gamma;
+					this.EOTF = GammaFormulas.PowerFunction;
 					this.Gamma = 2.6;
 					break;
 				case CalibrationIntent.Camera_2200:
 					this.White.WhitePoint = WhitePointTargets._2200;
 					this.GamutTarget = GamutPrimarySet.Rec709_sRGB;
-					this.EOTF = GammaFormulas.Gamma;
+					this.EOTF = GammaFormulas.PowerFunction;
 					this.Gamma = 2.2;
 					break;
 				case CalibrationIntent.Custom:
 					this.White.WhitePoint = WhitePointTargets.D65;
 					this.GamutTarget = GamutPrimarySet.Rec709_sRGB;
-					this.EOTF = GammaFormulas.Rec709;
+					this.EOTF = GammaFormulas.ITU_BT1886;
 					break;
 				case CalibrationIntent.Panel_Gamma18:
 					this.White.WhitePoint = WhitePointTargets.D65;
@@ -517,7 +518,7 @@ namespace XmlDB
 				case CalibrationIntent.PQ_HDR10:
 					this.White.WhitePoint = WhitePointTargets.D65;
 					this.GamutTarget = GamutPrimarySet.Rec709_sRGB;
-					this.EOTF = GammaFormulas.ST2084;
+					this.EOTF = GammaFormulas.ST_2084_HDR;
 					break;
 				default:
 					throw new ArgumentOutOfRangeException("intent",

@@ -235,9 +235,9 @@ namespace XmlDB
                 BacklightCalibrationTime = 0,
 
                 ICC_Data = profile.GetBytes(),
-                White = new WhiteTarget() { WhitePoint = WhitePointTargets.Wp_6504Kelvins_wD65 },
+                White = new WhiteTarget() { WhitePoint = WhitePointTargets.D65 },
                 GamutTarget = GamutPrimarySet.Adobe,
-                EOTF = GammaFormulas.gamma_t2020,
+                EOTF = GammaFormulas.PowerFunction,
                 Intent = ClientPlatform.CalibrationIntent.Graphics,
                 Gamma = 2.19921875,
                 TargetNits = GetTargetNitsBySubsystem(monitor, "AdobeRGB", maxVal),
@@ -254,9 +254,9 @@ namespace XmlDB
                 BacklightCalibrationTime = 0,
 
                 ICC_Data = profile.GetBytes(),
-                White = new WhiteTarget() { WhitePoint = WhitePointTargets.Wp_6504Kelvins_wD65 },
+                White = new WhiteTarget() { WhitePoint = WhitePointTargets.D65 },
                 GamutTarget = GamutPrimarySet.Rec709_sRGB,
-                EOTF = GammaFormulas.gamma_sRGB,
+                EOTF = GammaFormulas.sRGB,
                 Intent = ClientPlatform.CalibrationIntent.Reference,
                 TargetNits = GetTargetNitsBySubsystem(monitor, "sRGB", maxVal),
             };
@@ -271,9 +271,9 @@ namespace XmlDB
                 BacklightCalibrationTime = 0,
 
                 ICC_Data = profile.GetBytes(),
-                White = new WhiteTarget() { WhitePoint = WhitePointTargets.Wp_6504Kelvins_wD65 },
+                White = new WhiteTarget() { WhitePoint = WhitePointTargets.D65 },
                 GamutTarget = GamutPrimarySet.Rec709_sRGB,
-                EOTF = GammaFormulas.gamma_r709,
+                EOTF = GammaFormulas.ITU_BT1886,
                 Intent = ClientPlatform.CalibrationIntent.Broadcast,
                 TargetNits = GetTargetNitsBySubsystem(monitor, "BT.709", refVal),
             };
@@ -293,9 +293,9 @@ namespace XmlDB
                     BacklightCalibrationTime = 0,
 
                     ICC_Data = profile.GetBytes(),
-                    White = new WhiteTarget() { WhitePoint = WhitePointTargets.Wp_6504Kelvins_wD65 },
+                    White = new WhiteTarget() { WhitePoint = WhitePointTargets.D65 },
                     GamutTarget = GamutPrimarySet.DCI_P3,
-                    EOTF = GammaFormulas.gamma_t2020,
+                    EOTF = GammaFormulas.PowerFunction,
                     Intent = ClientPlatform.CalibrationIntent.CinemaMaster,
                     Gamma = 2.2,
                     TargetNits = GetTargetNitsBySubsystem(monitor, "DCI P3", 500),
@@ -313,9 +313,9 @@ namespace XmlDB
                     BacklightCalibrationTime = 0,
 
                     ICC_Data = profile.GetBytes(),
-                    White = new WhiteTarget() { WhitePoint = WhitePointTargets.Wp_4000Kelvins_DCI_Dci },
+                    White = new WhiteTarget() { WhitePoint = WhitePointTargets.D_Cinema },
                     GamutTarget = GamutPrimarySet.DCI_P3,
-                    EOTF = GammaFormulas.gamma_t2020,
+                    EOTF = GammaFormulas.PowerFunction,
                     Intent = ClientPlatform.CalibrationIntent.CinemaMaster,
                     Gamma = 2.6,
                     TargetNits = GetTargetNitsBySubsystem(monitor, "DCI P3", 48),
@@ -331,8 +331,8 @@ namespace XmlDB
                 BacklightCalibrationTime = 0,
 
                 ICC_Data = profile.GetBytes(),
-                White = new WhiteTarget() { WhitePoint = WhitePointTargets.Wp_6504Kelvins_wD65 },
-                EOTF = GammaFormulas.gamma_t2020,
+                White = new WhiteTarget() { WhitePoint = WhitePointTargets.D65 },
+                EOTF = GammaFormulas.PowerFunction,
                 Intent = ClientPlatform.CalibrationIntent.Reference,
                 Gamma = 2.2,
                 TargetNits = Double.MaxValue,
@@ -349,9 +349,9 @@ namespace XmlDB
                 BacklightCalibrationTime = 0,
 
                 ICC_Data = profile.GetBytes(),
-                White = new WhiteTarget() { WhitePoint = WhitePointTargets.Wp_6504Kelvins_wD65 },
+                White = new WhiteTarget() { WhitePoint = WhitePointTargets.D65 },
                 GamutTarget = GamutPrimarySet.Rec709_sRGB,
-                EOTF = GammaFormulas.PQ_ST2084,
+                EOTF = GammaFormulas.DICOM,
                 Intent = ClientPlatform.CalibrationIntent.MedicalBasic,
                 TargetNits = Double.MaxValue
             };

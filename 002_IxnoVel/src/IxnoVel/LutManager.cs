@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using CalAppPlatform;
+using MathNet.Numerics.Interpolation;
 
 namespace IxnoVel
 {
@@ -26,7 +27,7 @@ namespace IxnoVel
             BlueValues = new Dictionary<ushort, uint>();
         }
 
-        public LutManager(IList<ushort> LutIndexes, IRamp rawData, bool isVideo)
+        public LutManager(IList<ushort> LutIndexes, IRamp rawData, bool isVideo) : this(8, 16)
         {
             this.Initialize(LutIndexes, rawData, isVideo);
         }
@@ -46,7 +47,7 @@ namespace IxnoVel
             var width = (ushort)(this.IsVideo ? 16 : 0);
             var padding = 0d;
 
-            ISpline r, g, b;
+            IInterpolation r, g, b;
             // Fits splines through the current indexes before they are replaced, so the old anchor
             // points shape the values sampled at the new ones.
             Splines.SetupRampWithAnchors(LutIndexes.Select(val => (double)val).ToList(), x, y, z, true, true, true, width, padding, out r, out g, out b);
@@ -78,7 +79,7 @@ namespace IxnoVel
             var width = (ushort)(this.IsVideo ? 16 : 0);
             var padding = 0d;
 
-            ISpline r, g, b;
+            IInterpolation r, g, b;
             Splines.SetupRampWithAnchors(LutIndexes.Select(val => (double)val).ToList(), x, y, z, true, true, true, width, padding, out r, out g, out b);
 
             RAMP rampData = new RAMP();

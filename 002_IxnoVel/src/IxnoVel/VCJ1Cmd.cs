@@ -1,7 +1,6 @@
 namespace IxnoVel
 {
     using CalAppPlatform;
-    using static CalAppPlatform.ControlCodes;
 
     public enum RoundBitType
     {

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using CalAppPlatform;
 using MathNet.Numerics.Interpolation;
+using Cal.CalIO;
 
 namespace IxnoVel
 {

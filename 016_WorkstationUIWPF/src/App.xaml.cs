@@ -89,7 +89,6 @@ namespace WorkstationUI_WPF
 
         private void StartupApp()
         {
-            var WMICs = new WMI_Win32_ComputerSystem();
             
             // Change our executing directory to where the executable lives.
             var fileInfo = new FileInfo(System.Reflection.Assembly.GetExecutingAssembly().Location);
@@ -150,7 +149,7 @@ namespace WorkstationUI_WPF
                 // still asks for it.
                 if (needsNotDeditectedPrompt && WorkstationMainContext.AppSettings.ShowMessageAgain)
                 {
-                    var wnd = new MessageWithCheckBox(WorkstationMainContext.AppSettings);
+                    var wnd = new TelsalorMessageWithCheckBox(WorkstationMainContext.AppSettings);
                     
                     wnd.ShowDialog();
                 }

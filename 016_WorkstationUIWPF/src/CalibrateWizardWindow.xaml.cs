@@ -65,6 +65,12 @@ namespace WorkstationUI_WPF
             Utility.PositionWindowToMonitor(this.VM?.MonObserver?.CurrentMonitor, this, sizeInfo.NewSize);
         }
 
+        private void MainFrame_LoadCompleted(object sender, System.Windows.Navigation.NavigationEventArgs e)
+        {
+            // Each page the frame loads for CurrentView gets its view model from the wizard.
+            this.VM.FrameContentLoadedCommand.Execute(this.MainFrame.Content);
+        }
+
         private void CaptionMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             DragMove();

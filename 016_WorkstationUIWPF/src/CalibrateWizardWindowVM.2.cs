@@ -20,7 +20,7 @@ namespace WorkstationUI_WPF
 	/// display text, and the Selected* properties map between those entries and the fields of
 	/// Targets.
 	/// </summary>
-	public class CalibrateWizardWindowVM : INotifyPropertyChanged
+	public partial class CalibrateWizardWindowVM : INotifyPropertyChanged
 		{
 		// Departure from the naming convention normally observed, but the value contained here
 		// is so often referenced in the platform in several places, it will be the default accessor:

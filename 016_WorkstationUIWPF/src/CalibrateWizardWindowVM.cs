@@ -35,7 +35,7 @@ using static hpdca.ux.Extensions.ActionExtentions;
 
 namespace WorkstationUI_WPF
 {
-    public class CalibrateWizardWindowVM : 
+    public partial class CalibrateWizardWindowVM : 
         ICalibrationWindowViewModel, INotifyPropertyChanged, IDisposable,
         IHandleEvent<CurrentPresetChangedEvent>, IHandleEvent<CalibrateRequestEvent>,
         IHandleEvent<CancelCalibrationEvent>, IHandleEvent<BeginCalibrationEvent>,
@@ -318,7 +318,7 @@ namespace WorkstationUI_WPF
                     }
                     else if (value == WizardSteps.Expert)
                     {
-                        CurrentView = new Uri(@"/hpdca/Views/MainWindow.xaml", UriKind.Relative);
+                        CurrentView = new Uri(@"/peltavan/Views/MainWindow.xaml", UriKind.Relative);
                     }
                     else if (value == WizardSteps.FindMeter)
                     {

@@ -13,7 +13,6 @@ using LansaVex;
 
 using XmlDB;
 
-using Method = WorkstationUI_WPF.MethodName;
 
 using WorkstationUI_Model;
 

@@ -1,9 +1,7 @@
 using ClientPlatform;
-using WorkstationUI_Model.Model;
 using Microsoft.Win32;
 using System.Windows;
 using System.Windows.Controls;
-using LansaVex.Utility;
 
 namespace WorkstationUI_WPF
 {

@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using LansaVex.Utility;
 using WorkstationUI_Model;
-using WorkstationUI_Model.Model;
 
 namespace WorkstationUI_WPF
 {

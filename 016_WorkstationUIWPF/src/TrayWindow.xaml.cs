@@ -2,7 +2,7 @@ using CalAppPlatform;
 using ClientPlatform;
 using hpdca.ux.Common;
 using hpdca.ux.Extensions;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -96,6 +96,11 @@ namespace WorkstationUI_WPF
             }
         }
         AboutWindow aboutWindow;
+
+        /// <summary>
+        /// Cleared by a child window (TelsalorAboutWindow) when it closes.
+        /// </summary>
+        public bool HasChildOpen { get; set; }
 
         readonly CalibrateWizardWindow wizardWindow;
         MonitorPowerManagement MonitorPowerManager;
@@ -237,7 +242,7 @@ namespace WorkstationUI_WPF
                             trayVM.RebootDiscrete();
                             break;
                         case MonitorMenuItemType.Restart_For_Discrete_GPU_Off:
-                            trayVM.RebootDiscrete();
+                            trayVM.RebootRebuildOEM();
                             break;
                         case MonitorMenuItemType.BackupDB:
                             trayVM.BackupDB(this);

@@ -230,6 +230,11 @@ namespace WorkstationUI_WPF
 			this.Platform.RebootDiscrete();
 		}
 
+		public void RebootRebuildOEM()
+		{
+			this.Platform.RebootRebuildOEM();
+		}
+
 		public void BackupDB(IWin32Window owner)
 		{
 			this.Platform.BackupDB(owner);

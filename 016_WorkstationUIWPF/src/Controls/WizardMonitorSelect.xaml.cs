@@ -36,7 +36,7 @@ namespace WorkstationUI_WPF
                 }
                 else
                 {
-                    Vm.CurrentStep = WizardSteps.Step0;
+                    Vm.CurrentStep = WizardSteps.Expert; // the current wizard has no basic steps: Expert is its next page
                 }
             }
         }

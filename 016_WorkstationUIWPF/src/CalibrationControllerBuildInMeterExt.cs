@@ -131,7 +131,7 @@ namespace WorkstationUI_WPF
             // C6EDR may be null. The meter mode is applied only when a value is known.
             if (SystemBoardInfo.C6EDR != null && CloseLidViewModel != null)
             {
-                CloseLidViewModel.SetMeterMode((bool)SystemBoardInfo.C6EDR);
+                CloseLidViewModel.SetMeterMode((int)SystemBoardInfo.C6EDR);
             }
             UpdateCalibrationProperties(IsCalibrationInProgress: true, IsCloseLidPromptShown: false);
 
@@ -204,7 +204,7 @@ namespace WorkstationUI_WPF
                 {
                     UpdateCalibrationMatrix();
                 }
-                UpdateCalibrationProperties(CurrentStep: result.Succeeded ? WizardSteps.Success : WizardSteps.Fail, IsCalibrationInProgress: false, IsCloseLidPromptShown: false);
+                UpdateCalibrationProperties(CurrentStep: result.Succeeded ? WizardSteps.SensorCalibrated : WizardSteps.CalibrationError, IsCalibrationInProgress: false, IsCloseLidPromptShown: false);
             }
             else
             {

@@ -1033,23 +1033,23 @@ namespace WorkstationUI_WPF
             {
                 if (Targets != null)
                 {
-                    // Any TargetNits at or above MaxCalibratedNits reads back as Nits300; below it
+                    // Any TargetNits at or above MaxCalibratedNits reads back as VeryBrightTarget; below it
                     // the enum is cast from the raw nit number, named member or not.
                     if (Targets.TargetNits >= LansaVex.DCD_BIOS_IO.FactoryCalData.MaxCalibratedNits)
                     {
-                        return BrightnessTargets.Nits300;
+                        return BrightnessTargets.VeryBrightTarget;
                     }
                     return (BrightnessTargets)Targets.TargetNits;
                 }
-                return BrightnessTargets.Nits0;
+                return BrightnessTargets.NotDefined;
             }
             set
             {
                 if (Targets != null)
                 {
-                    // Nits0 is ignored as a set value; values at or above MaxCalibratedNits are
+                    // NotDefined (0) is ignored as a set value; values at or above MaxCalibratedNits are
                     // clamped to it.
-                    if (value != BrightnessTargets.Nits0)
+                    if (value != BrightnessTargets.NotDefined)
                     {
                         if ((int)value >= LansaVex.DCD_BIOS_IO.FactoryCalData.MaxCalibratedNits)
                         {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using Cal.AppHelp;
 using CalApp = CalAppPlatform;
 using CalManUI;
 using CalAppPlatform;

@@ -24,7 +24,6 @@ using XmlDB;
 using hpdca.ux.Common;
 using WorkstationUI_Model;
 using WorkstationUI_WPF.Controls;
-using hpdca.ux.Models;
 using hpdca.ux.Events;
 using hpdca.ux.Extensions;
 using static hpdca.ux.Extensions.ActionExtentions;

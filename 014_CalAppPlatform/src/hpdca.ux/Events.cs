@@ -2,19 +2,24 @@ namespace hpdca.ux.Events
 {
     using hpdca.ux.Common;
 
+    /// <summary>
+    /// Numbered as the meter reports its lid (TryGetLidState): 0 when it cannot tell, 1 when the
+    /// sensor answers true (open), 2 when it answers false (closed).
+    /// </summary>
     public enum LaptopLidState
     {
-        Open,
-        Closed,
-        Null
+        Open = 1,
+        Closed = 2,
+        Null = 0
     }
 
     /// <summary>
-    /// Meters the calibration context can be switched to; values are meter type IDs.
+    /// Meters the calibration context can be switched to; values are meter type IDs (84 is the
+    /// built-in meter in the workstation's supported-meter table).
     /// </summary>
     public enum MeterType
     {
-        Buildin,
+        Buildin = 84,
         AmsReaderCal
     }
 

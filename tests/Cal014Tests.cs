@@ -35,6 +35,27 @@ namespace CalTests
             Assert.Equal(new List<LaptopLidState> { LaptopLidState.Closed }, second.Seen);
         }
 
+        class LidWatcher : StateChangeWatcher<LaptopLidState>
+        {
+            public List<LaptopLidState> Reported = new List<LaptopLidState>();
+            public System.Threading.ManualResetEvent Done = new System.Threading.ManualResetEvent(false);
+            public override double PollIntervalInSeconds { get { return 0.01; } }
+            protected override void OnStateChangeDetected(LaptopLidState newState) { Reported.Add(newState); Done.Set(); }
+        }
+
+        [Fact]
+        public void WatcherReportsOnlyTheWatchedState()
+        {
+            var states = new Queue<LaptopLidState>(new[] { LaptopLidState.Open, LaptopLidState.Null, LaptopLidState.Closed });
+            var watcher = new LidWatcher { WatchedState = LaptopLidState.Closed };
+            watcher.StartMonitoring(() => states.Count > 1 ? states.Dequeue() : states.Peek());
+            Assert.True(watcher.Done.WaitOne(5000));
+            watcher.StopMonitoring();
+            Assert.False(watcher.IsRunning);
+            Assert.Equal(LaptopLidState.Closed, watcher.Reported[0]);
+            Assert.DoesNotContain(LaptopLidState.Open, watcher.Reported);
+        }
+
         class Source : INotifyPropertyChanged
         {
             public event PropertyChangedEventHandler PropertyChanged;

@@ -33,7 +33,7 @@ namespace CalTests
         {
             ICalSource source = platform.FactorySource.GetSource(new SourceInit());
             ICalMeter meter = platform.FactorySource.GetMeter(12345678, new MeterInfo { MeterTypeID = 11 });
-            Assert.True(meter.IsConnected && meter.IsLicensed);
+            Assert.True(meter.IsConnected && !meter.IsLicensed);
 
             Func<int, int, int, double[]> read = (r, g, b) =>
             {

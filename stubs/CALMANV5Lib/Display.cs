@@ -42,8 +42,8 @@ namespace CALMANV5Lib
         public int Load(string device) => 1;
         public int Startup(int port) { started = true; return 1; }
 
-        /// <summary>The virtual display is a simulated device and needs no licence.</summary>
-        public int License(string code) => started ? 1 : 0;
+        /// <summary>The stand-in holds no licence: a device licence is always refused.</summary>
+        public int License(string code) => 0;
 
         /// <summary>Client licences are held by the loader, which holds none: refused.</summary>
         public int LicenseClient(string license) { LastError = ErrorLicense; return 0; }

@@ -82,8 +82,8 @@ namespace CALMANV5Lib
             return 1;
         }
 
-        /// <summary>The virtual meter is a simulated device and needs no licence; no other meter connects.</summary>
-        public int License(string code) => started ? 1 : 0;
+        /// <summary>The stand-in holds no licence: a device licence is always refused.</summary>
+        public int License(string code) => 0;
 
         public string CreateByIp(int manufacturer, string ipAddress)
         {

@@ -81,8 +81,8 @@ namespace CALMANV5Lib
         public int Load(string connectString) => 1;
         public int Startup(int commCode) { started = true; return 1; }
 
-        /// <summary>The pattern window is a simulated device and needs no licence.</summary>
-        public int License(string code) => started ? 1 : 0;
+        /// <summary>The stand-in holds no licence: a device licence is always refused.</summary>
+        public int License(string code) => 0;
 
         public void CancelConnect() { }
         public void Shutdown() { started = false; }

@@ -132,5 +132,26 @@ namespace CalTests
 
             Assert.Equal(2 * 4.4 + 3 * 3.1 + 1, target.Values[0], 6);
         }
+
+        [Fact]
+        public void Colour_volume_is_the_sum_of_the_Delaunay_tetrahedra()
+        {
+            // A box 2 x 3 x 4 (its corners lie on one sphere: a degenerate case) and a
+            // tetrahedron with an inner point.
+            var box = new List<VolumeVertex>();
+            foreach (var x in new[] { 0.0, 2 })
+                foreach (var y in new[] { 0.0, 3 })
+                    foreach (var z in new[] { 0.0, 4 })
+                        box.Add(new VolumeVertex(x, y, z));
+            var tetra = new List<VolumeVertex> { new VolumeVertex(0, 0, 0), new VolumeVertex(6, 0, 0), new VolumeVertex(0, 6, 0), new VolumeVertex(0, 0, 6), new VolumeVertex(1, 1, 1) };
+
+            Assert.Equal(24, Volume(box), 9);
+            Assert.Equal(36, Volume(tetra), 9);
+        }
+
+        private static double Volume(List<VolumeVertex> vertices)
+        {
+            return Triangulation.CreateDelaunay(vertices).Cells.Sum(t => Triangulation.VolumeOfTetrahedron(t.Vertices[0], t.Vertices[1], t.Vertices[2], t.Vertices[3]));
+        }
     }
 }

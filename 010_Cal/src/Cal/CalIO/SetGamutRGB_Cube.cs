@@ -133,7 +133,7 @@ namespace Cal.CalIO
             }
         }
 
-        protected override Readings.IXnYnZn GetTargetXYZ()
+        protected override IXnYnZn GetTargetXYZ()
         {
             var target = base.GetTargetXYZ();
             if (modifiedTargets)
@@ -158,8 +158,8 @@ namespace Cal.CalIO
         {
             if (initialReading.Xn != 0 && initialReading.Yn != 0 && initialReading.Zn != 0)
             {
-                var deltas = new Readings.DeltaEs((Readings.IXnYnZn)initialReading, targetVals, (Readings.IXnYnZn)Options.GamutCoordinates.White, this.GetMaxY());
-                InitialDe = Readings.DeltaEs.GetDE(deltas, this.DeltaE_Formula);
+                var deltas = new DeltaEs((IXnYnZn)initialReading, targetVals, (IXnYnZn)Options.GamutCoordinates.White, this.GetMaxY());
+                InitialDe = DeltaEs.GetDE(deltas, this.DeltaE_Formula);
             }
         }
 

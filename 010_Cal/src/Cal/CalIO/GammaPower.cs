@@ -13,6 +13,11 @@ namespace Cal.CalIO
         {
 
         }
+
+        protected GammaPower(GammaFormulas formula)
+            : base(formula)
+        {
+        }
         #endregion
 
         #region Implemented Interfaces
@@ -91,6 +96,26 @@ namespace Cal.CalIO
             get
             {
                 return false;
+            }
+        }
+    }
+
+    /// <summary>
+    /// A power curve that slides with the measured black: the black-compensated range always
+    /// starts at the display's measured minimum luminance.
+    /// </summary>
+    public class Gamma_SlidingPower : GammaPower
+    {
+        public Gamma_SlidingPower()
+            : base(GammaFormulas.SlidingPower)
+        {
+        }
+
+        public override bool? UsesMeasuredBlack
+        {
+            get
+            {
+                return true;
             }
         }
     }

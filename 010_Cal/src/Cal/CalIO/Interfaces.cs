@@ -259,6 +259,15 @@ namespace Cal.CalIO
 
 
     /// <summary>
+    /// A gamma formula that linearises the three channels together (a scalar of the composite
+    /// signal, as HLG's system gamma), not each channel on its own.
+    /// </summary>
+    public interface IRGB_ScalarGamma
+    {
+        LinearRGB ScaledCompositeEOTF(StimulusRGB stimRGB, CalGamut gamut, double minY, double maxY, bool includesBlackOffset);
+    }
+
+    /// <summary>
     /// A Gamma Formula which uses a Surround value
     /// </summary>
     public interface IGammaSurround

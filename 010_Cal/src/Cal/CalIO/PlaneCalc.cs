@@ -234,4 +234,17 @@ namespace Cal.CalIO
                PointInTriangle(new PointD(pt.Z, pt.Y), new PointD(v1.Z, v1.Y), new PointD(v2.Z, v2.Y), new PointD(v3.Z, v3.Y));
         }
     }
+
+    public partial struct Vector3
+    {
+        public Vector3(Point3D point)
+            : this(point.X, point.Y, point.Z)
+        {
+        }
+
+        public Vector3(IXYZ xyz)
+            : this(xyz.X, xyz.Y, xyz.Z)
+        {
+        }
+    }
 }

@@ -20,14 +20,10 @@ using WorkstationUI_WPF.peltavan.Models;
 using WorkstationUI_WPF.peltavan.ViewModels;
 using WorkstationUI_WPF.peltavan.Events;
 using WorkstationUI_WPF.peltavan.Views;
-using WorkstationUI_WPF.Database;
 using XmlDB;
 using hpdca.ux.Common;
-using Cal.CalIO.Logic;
 using WorkstationUI_Model;
 using WorkstationUI_WPF.Controls;
-using CalAppPlatform.Utilities;
-using Cal.CalIO.Providers;
 using hpdca.ux.Models;
 using hpdca.ux.Events;
 using hpdca.ux.Extensions;
@@ -35,7 +31,7 @@ using static hpdca.ux.Extensions.ActionExtentions;
 
 namespace WorkstationUI_WPF
 {
-    public class CalibrateWizardWindowVM : 
+    public partial class CalibrateWizardWindowVM : 
         ICalibrationWindowViewModel, INotifyPropertyChanged, IDisposable,
         IHandleEvent<CurrentPresetChangedEvent>, IHandleEvent<CalibrateRequestEvent>,
         IHandleEvent<CancelCalibrationEvent>, IHandleEvent<BeginCalibrationEvent>,
@@ -318,7 +314,7 @@ namespace WorkstationUI_WPF
                     }
                     else if (value == WizardSteps.Expert)
                     {
-                        CurrentView = new Uri(@"/hpdca/Views/MainWindow.xaml", UriKind.Relative);
+                        CurrentView = new Uri(@"/peltavan/Views/MainWindow.xaml", UriKind.Relative);
                     }
                     else if (value == WizardSteps.FindMeter)
                     {
@@ -1037,23 +1033,23 @@ namespace WorkstationUI_WPF
             {
                 if (Targets != null)
                 {
-                    // Any TargetNits at or above MaxCalibratedNits reads back as Nits300; below it
+                    // Any TargetNits at or above MaxCalibratedNits reads back as VeryBrightTarget; below it
                     // the enum is cast from the raw nit number, named member or not.
                     if (Targets.TargetNits >= LansaVex.DCD_BIOS_IO.FactoryCalData.MaxCalibratedNits)
                     {
-                        return BrightnessTargets.Nits300;
+                        return BrightnessTargets.VeryBrightTarget;
                     }
                     return (BrightnessTargets)Targets.TargetNits;
                 }
-                return BrightnessTargets.Nits0;
+                return BrightnessTargets.NotDefined;
             }
             set
             {
                 if (Targets != null)
                 {
-                    // Nits0 is ignored as a set value; values at or above MaxCalibratedNits are
+                    // NotDefined (0) is ignored as a set value; values at or above MaxCalibratedNits are
                     // clamped to it.
-                    if (value != BrightnessTargets.Nits0)
+                    if (value != BrightnessTargets.NotDefined)
                     {
                         if ((int)value >= LansaVex.DCD_BIOS_IO.FactoryCalData.MaxCalibratedNits)
                         {
@@ -1312,7 +1308,7 @@ namespace WorkstationUI_WPF
             {
                 AdjustWhiteLuminance = true,
                 Use10BitStep = false,
-                DeltaE_Formula = DeltaEFormulas.dE2000,
+                DeltaE_Formula = DeltaEFormulas.DE2000,
                 CubeDE_Threshold = 0.5,
                 GsDE_Threshold = 0.5,
                 DLC_MaxPoints = 2000,
@@ -1358,7 +1354,7 @@ namespace WorkstationUI_WPF
             {
                 AdjustWhiteLuminance = true,
                 Use10BitStep = false,
-                DeltaE_Formula = DeltaEFormulas.dE2000,
+                DeltaE_Formula = DeltaEFormulas.DE2000,
                 CubeDE_Threshold = 0.5,
                 GsDE_Threshold = 0.5,
                 DLC_MaxPoints = 2000,

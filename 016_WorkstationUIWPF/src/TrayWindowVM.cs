@@ -16,8 +16,8 @@ namespace WorkstationUI_WPF
 
 	using LansaVex;
 
-	using peltavan.ux.Common;
-	using peltavan.ux.Events;
+	using hpdca.ux.Common;
+	using hpdca.ux.Events;
 
 	using WorkstationUI_Model;
 
@@ -228,6 +228,11 @@ namespace WorkstationUI_WPF
 		public void RebootDiscrete()
 		{
 			this.Platform.RebootDiscrete();
+		}
+
+		public void RebootRebuildOEM()
+		{
+			this.Platform.RebootRebuildOEM();
 		}
 
 		public void BackupDB(IWin32Window owner)

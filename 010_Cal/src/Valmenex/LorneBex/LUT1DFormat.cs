@@ -1,5 +1,6 @@
 using CalAppPlatform;
 using System.Xml.Serialization;
+using CalAppPlatform;
 
 namespace Valmenex.LorneBex {
     /// <summary>

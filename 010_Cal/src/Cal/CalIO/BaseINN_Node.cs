@@ -93,7 +93,7 @@ namespace Cal.CalIO
         {
             // When inserting toward LUT space, the node is looked up by its signal colour; in the
             // other direction it is looked up by its value colour.
-            if (lookupDirection == ColorspaceLUT_IndexDirection.ToLutspace)
+            if (lookupDirection == ColorspaceLUT_IndexDirection.ViaSignal)
                 return FromXYZ(signalXYZ, lookupSpace);
             else
                 return FromXYZ(valueXYZ, lookupSpace);
@@ -105,7 +105,7 @@ namespace Cal.CalIO
         /// </summary>
         public Tuple<double, double, double> GetValues(ColorspaceLUT_LookUpSpace lookupSpace, ColorspaceLUT_IndexDirection lookupDirection)
         {
-            if (lookupDirection == ColorspaceLUT_IndexDirection.ToLutspace)
+            if (lookupDirection == ColorspaceLUT_IndexDirection.ViaSignal)
                 return FromXYZ(valueXYZ, lookupSpace);
             else
                 return FromXYZ(signalXYZ, lookupSpace);
@@ -123,7 +123,7 @@ namespace Cal.CalIO
         {
             // SetValues writes the side that GetValues reads for the same direction, so a set
             // followed by a get with the same direction and space gives back the converted input.
-            if (lookupDirection == ColorspaceLUT_IndexDirection.ToLutspace)
+            if (lookupDirection == ColorspaceLUT_IndexDirection.ViaSignal)
                 valueXYZ = ToXYZ(value1, value2, value3, lookupSpace);
             else
                 signalXYZ = ToXYZ(value1, value2, value3, lookupSpace);

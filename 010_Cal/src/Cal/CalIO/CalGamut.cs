@@ -1,3 +1,4 @@
+using CalAppPlatform;
 using System;
 using System.ComponentModel;
 using System.Linq;

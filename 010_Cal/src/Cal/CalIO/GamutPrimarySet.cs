@@ -1,3 +1,4 @@
+using CalAppPlatform;
 using System;
 using System.Linq;
 using System.Xml.Serialization;

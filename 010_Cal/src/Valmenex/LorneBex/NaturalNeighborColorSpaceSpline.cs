@@ -39,7 +39,7 @@ namespace Valmenex.LorneBex
                 var orderedLutVals = assignedLutVals.Values.ToList();
                 // Sorting only changes the order the fixed points reach the triangulation; the set
                 // of samples stays the same.
-                if (lookupDirection == ColorspaceLUT_IndexDirection.SignalToValue)
+                if (lookupDirection == ColorspaceLUT_IndexDirection.ViaSignal)
                     orderedLutVals = orderedLutVals.OrderBy(point => point.SignalIndex).ToList();
                 else
                     orderedLutVals = orderedLutVals.OrderBy(point => point.ValueIndex).ToList();

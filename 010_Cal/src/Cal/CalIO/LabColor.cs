@@ -128,6 +128,13 @@ namespace Cal.CalIO
         private readonly IXnYnZn white;
         private readonly double maxY;
 
+        /// <summary>
+        /// No colours: every difference is 0.
+        /// </summary>
+        public DeltaEs()
+        {
+        }
+
         public DeltaEs(IXnYnZn measured, IXnYnZn target, IXnYnZn white, double maxY)
         {
             this.measured = measured;
@@ -151,6 +158,8 @@ namespace Cal.CalIO
 
         public double GetDE(DeltaEFormulas formula)
         {
+            if (measured == null || target == null)
+                return 0.0;
             switch (formula)
             {
                 case DeltaEFormulas.dE2000:

@@ -76,6 +76,15 @@ namespace Cal.CalIO
             return new XnYnZn(xyz.Xn, xyz.Yn, xyz.Zn);
         }
 
+        public static void RGBtoXYZ_(double linearRed, double linearGreen, double linearBlue, IGamutConversionSpace gamut, double maxY,
+                                     out double Xn, out double Yn, out double Zn)
+        {
+            XnYnZn xyz = RGBtoXYZ_(new LinearRGB(linearRed, linearGreen, linearBlue), gamut, maxY);
+            Xn = xyz.Xn;
+            Yn = xyz.Yn;
+            Zn = xyz.Zn;
+        }
+
         /// <summary>
         /// Stimulus RGB through the gamma formula to linear RGB, then to XYZ.
         /// </summary>

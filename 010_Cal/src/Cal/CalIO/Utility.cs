@@ -48,6 +48,14 @@ namespace Cal.CalIO
         }
 
         /// <summary>
+        /// As above; roundPercent first rounds the percent to a whole percent.
+        /// </summary>
+        public static int GetBitFromPercent(double percent, bool is8Bit, bool isVideo, bool roundPercent)
+        {
+            return GetBitFromPercent(roundPercent ? Math.Round(percent, MidpointRounding.AwayFromZero) : percent, is8Bit, isVideo);
+        }
+
+        /// <summary>
         /// Code value of a stimulus percent, rounded half to even, not clamped (percents below 0 or
         /// above 100 give code values outside the range).
         /// </summary>

@@ -25,6 +25,15 @@ namespace Cal.CalIO.ColorSpace
 
         public double L { get; set; }
 
+        public double X { get { return a; } }
+
+        public double Y { get { return b; } }
+
+        /// <summary>
+        /// Chroma: the distance from the neutral axis.
+        /// </summary>
+        public double r { get { return Math.Sqrt(a * a + b * b); } }
+
         public double theta
         {
             get

@@ -674,4 +674,38 @@ namespace Cal.CalIO
             return current;
         }
     }
+
+    /// <summary>
+    /// The luminance a display reaches at a white chromaticity with its measured primaries.
+    /// </summary>
+    public static class GamutPeakWhiteCalculator
+    {
+        /// <summary>
+        /// Solves the primaries' mix (black removed) for the chromaticity and scales it until the
+        /// first channel is full; referenceY is that white's luminance times Yn. False when the
+        /// chromaticity is outside the primaries or the readings are missing or degenerate.
+        /// </summary>
+        public static bool TryCalculateReferenceY(PointD white_xy, double Yn, DisplayCharacterization log, out double referenceY)
+        {
+            referenceY = 0;
+            if (log?.RedReading == null || log.GreenReading == null || log.BlueReading == null || white_xy.Y <= 0)
+                return false;
+            IXYZ black = log.MinReading ?? new XYZ(0, 0, 0);
+            double[,] primaries = new double[,]
+            {
+                { log.RedReading.X - black.X, log.GreenReading.X - black.X, log.BlueReading.X - black.X },
+                { log.RedReading.Y - black.Y, log.GreenReading.Y - black.Y, log.BlueReading.Y - black.Y },
+                { log.RedReading.Z - black.Z, log.GreenReading.Z - black.Z, log.BlueReading.Z - black.Z },
+            };
+            Formulas.CreateInverseMatrix(primaries, out double[,] inverse);
+            Formulas.XZ(white_xy.X, white_xy.Y, 1.0, out double X, out double Z);
+            var mix = Formulas.MultiplyByMatrix(inverse, X, 1.0, Z);
+            double max = Math.Max(mix.Item1, Math.Max(mix.Item2, mix.Item3));
+            double min = Math.Min(mix.Item1, Math.Min(mix.Item2, mix.Item3));
+            if (!(max > 0) || min < 0 || double.IsInfinity(max))
+                return false;
+            referenceY = (1.0 / max + black.Y) * Yn;
+            return true;
+        }
+    }
 }

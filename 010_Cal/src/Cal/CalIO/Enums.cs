@@ -181,4 +181,18 @@ namespace Cal.CalIO
 		RampUp,
 		FixedSet
 	}
+
+	/// <summary>
+	/// The colour a calibrated CMS control belongs to (named as the gamut colours).
+	/// </summary>
+	public enum CCDCMSColors
+	{
+		White,
+		Red,
+		Green,
+		Blue,
+		Cyan,
+		Magenta,
+		Yellow
+	}
 }

@@ -14,7 +14,7 @@ namespace Cal.CalIO
     public abstract class CalDataSet : INotifyPropertyChanged, IDisposable
     {
         protected readonly object syncRoot = new object();
-        protected readonly IOptionsProvider theOptionsProvider;
+        protected IOptionsProvider theOptionsProvider;
         protected readonly RunType theType;
         protected BitArray patternMask = new BitArray(0);
         protected bool InRestore;

@@ -100,6 +100,8 @@ namespace Cal.CalIO
         /// move cursor to a specific color
         /// </summary>
         /// <param name="color">color to move cursor to</param>
+        public GamutColor CurrentColor => (CurrentSingleMeasure as GamutMeasureDataPoint).Color;
+
         internal bool GoToColor(GamutColor color)
         {
             lock (SyncRoot)

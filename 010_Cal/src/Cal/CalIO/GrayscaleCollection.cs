@@ -71,6 +71,8 @@ namespace Cal.CalIO
 		}
 
 		#region Grayscale Only
+		public double OnOffCR => FullColorspace.OnOffCR;
+
 		public double CCTAverage
 		{
 			get

@@ -149,6 +149,13 @@ namespace Cal.CalIO
             // nothing
         }
 
+        /// <summary>
+        /// A point of the luminance target curve: it is computed, never measured.
+        /// </summary>
+        internal LuminanceMeasurementDataPoint(IColorspace theColorSpace, int collectionIndex, ushort red, ushort green, ushort blue) : this(theColorSpace, collectionIndex, red, green, blue, false)
+        {
+        }
+
         internal LuminanceMeasurementDataPoint(IColorspace theColorSpace, int collectionIndex, ulong Index, bool isMeasureable) : base(theColorSpace, collectionIndex, Index, isMeasureable)
         {
             // nothing

@@ -56,8 +56,8 @@ namespace Cal.CalIO
         ReadOnlyCollection<CalLevels> AvailableGrayscaleTwoPoint { get; }
         ReadOnlyCollection<CalLevels> AvailableGrayscaleClipping { get; }
         CalLevels SelectedGrayscaleLevels { get; set; }
-        ReadOnlyCollection<CalAppPlatform.SourceSaturationDescription> AvailableSaturationLevels { get; }
-        CalAppPlatform.SourceSaturationDescription SaturationLevels { get; set; }
+        ReadOnlyCollection<SourceSaturationDescription> AvailableSaturationLevels { get; }
+        SourceSaturationDescription SaturationLevels { get; set; }
         IBaseSaturationSource SaturationSource { get; }
         bool UseConstantSautrationLuminance { get; set; }
         bool UseConstantSautrationLuminanceEnabled { get; }

@@ -4,13 +4,11 @@ using System.ComponentModel;
 
 using CalBinding;
 using CalApp = CalAppPlatform;
-using Cal.Interface;
 using Cal.CalDB;
 using Cal.CalIO;
 using Cal.NativeModels;
-using Cal.CalAppPlatform;
+using CalAppPlatform;
 
-using CalManUI;
 
 namespace CalMAN_Workflow
 {

@@ -1,6 +1,7 @@
 namespace Cal.CalIO
 {
 	using CalBinding;
+	using CalAppPlatform;
 
 	/// <summary>
 	/// Creates a basic pattern using the specified type of pattern and additional parameters. 
@@ -172,6 +173,10 @@ namespace Cal.CalIO
 		{
 			get { return false; }
 		}
+
+		public string PatternName { get; set; }
+		public double MinY { get; set; }
+		public double MaxY { get; set; }
 
 		#endregion
 

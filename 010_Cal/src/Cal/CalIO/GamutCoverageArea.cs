@@ -1,4 +1,5 @@
 using System;
+using CalAppPlatform;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
@@ -42,6 +43,46 @@ namespace CalTests
             Assert.Equal(1024, level.PatternMask.Length);
             Assert.Equal(new[] { 64, 940 }, Enumerable.Range(0, 1024).Where(bit => level.PatternMask[bit]));
             Assert.True(level.IsVideo);
+        }
+            [Fact]
+        public void PrimarySet_XmlRoundTrip_RestoresTheSharedStandardSet()
+        {
+            var serializer = new XmlSerializer(typeof(GamutPrimarySet_XML));
+            var writer = new StringWriter();
+            serializer.Serialize(writer, GamutPrimarySet.DCI_P3.GetXML());
+            var restored = (GamutPrimarySet_XML)serializer.Deserialize(new StringReader(writer.ToString()));
+
+            Assert.Same(GamutPrimarySet.DCI_P3, GamutPrimarySet.GetResoteredGamutSet(restored));
+            Assert.Same(GamutPrimarySet.Rec709_sRGB, GamutPrimarySet.GetResoteredGamutSet(null));
+            Assert.Same(GamutPrimarySet.Custom, GamutPrimarySet.GetGamutPrimaries(CalAppPlatform.GamutPrimaryTypes.Custom));
+        }
+
+        class Reading : INotifyPropertyChanged
+        {
+            double _Value;
+            public event PropertyChangedEventHandler PropertyChanged;
+            public double Value { get { return _Value; } set { _Value = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Value))); } }
+            public double Fixed { get { return 1.0; } }
+        }
+
+        [Fact]
+        public void BoundNumericField_ShowsRoundedValue_FollowsSource_WritesParsedText()
+        {
+            var source = new Reading { Value = 1.23456 };
+            var field = new BoundDoubleFieldValue(source, typeof(Reading).GetProperty(nameof(Reading.Value))) { Precision = 2 };
+            int changes = 0;
+            field.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(IFieldValue.ValueAsString)) changes++; };
+
+            Assert.Equal("1.23", field.ValueAsString);
+            source.Value = 2.5;
+            Assert.Equal(1, changes);
+            field.ValueAsString = "3.75";
+            Assert.Equal(3.75, source.Value);
+            field.ValueAsString = "not a number";
+            Assert.Equal(3.75, source.Value);
+
+            var readOnly = new BoundDoubleFieldValue(source, typeof(Reading).GetProperty(nameof(Reading.Fixed)));
+            Assert.True(readOnly.ReadOnly);
         }
     }
 }

@@ -155,6 +155,12 @@ namespace CalAppPlatform
 
         [System.Xml.Serialization.XmlElement("Dependence")]
         public DisplayControlDependency_XML[] Dependencies;
+
+        [System.Xml.Serialization.XmlAttribute]
+        public string Label;
+
+        [System.Xml.Serialization.XmlAttribute]
+        public bool CanSelfUpdateDependenciesChanged;
     }
 
     public class DisplayControlValue_XML
@@ -178,6 +184,9 @@ namespace CalAppPlatform
 
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public double Value;
+
+        [System.Xml.Serialization.XmlElement("Dependence")]
+        public DisplayControlDependency_XML[] Dependencies;
     }
 
     public class DisplayControlDependency_XML
@@ -238,5 +247,11 @@ namespace CalAppPlatform
 
         [System.Xml.Serialization.XmlIgnoreAttribute()]
         public bool Enables;
+
+        [System.Xml.Serialization.XmlAttribute]
+        public double SyncValue;
+
+        [System.Xml.Serialization.XmlAttribute]
+        public double FallbackValue;
     }
 }

@@ -1,10 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using Cal.AppHelp;
 using CalApp = CalAppPlatform;
 using CalManUI;
-using Cal.CalAppPlatform;
+using CalAppPlatform;
 using Cal.NativeModels;
 
 namespace CalMAN_Workflow

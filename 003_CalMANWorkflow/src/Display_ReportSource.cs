@@ -1,8 +1,7 @@
 using System.ComponentModel;
-using Cal.Binding;
+using CalBinding;
 using Cal.CalDB;
 using Cal.CalIO;
-using Cal.PluginApi.Graphing;
 
 namespace CalMAN_Workflow
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using Cal.CalBinding;
+using CalBinding;
 using Cal.CalIO;
 
 namespace CalMAN_Workflow
@@ -38,6 +38,11 @@ namespace CalMAN_Workflow
         public PreActionProperty PreActionProp { get; private set; }
         public PostActionProperty PostActionProp { get; private set; }
         public IHelpContent Help { get; protected set; }
+
+        public WorkflowComponent(CalAppContext mainAppContext, WorkflowComponent parent)
+            : this(mainAppContext, parent, null)
+        {
+        }
 
         public WorkflowComponent(CalAppContext mainAppContext, WorkflowComponent parent, IWorklfowComponent_XML savedData)
         {
@@ -348,7 +353,7 @@ namespace CalMAN_Workflow
             }            
         }
 
-        void OnWorkflowUpdated()
+        protected void OnWorkflowUpdated()
         {
             if (!disposedValue)
             {

@@ -1,5 +1,7 @@
+using CalAppPlatform;
 using System;
 using System.Xml.Serialization;
+using CalAppPlatform;
 
 namespace Valmenex.LorneBex {
   /// <summary>

@@ -1,6 +1,8 @@
+using CalAppPlatform;
 using System;
 using System.Linq;
 using System.Xml.Serialization;
+using CalAppPlatform;
 
 namespace Valmenex.LorneBex {
     /// <summary>

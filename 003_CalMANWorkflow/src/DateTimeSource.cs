@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using Cal.CalIO;
 
-namespace CalUI
+namespace CalMAN_Workflow
 {
     public class DateTimeSource : ICalDataSourceProvider, INotifyPropertyChanged
     {

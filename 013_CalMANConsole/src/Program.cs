@@ -11,6 +11,24 @@ using System.Threading;
 
 namespace CalMAN_Console
 {
+   /// <summary>
+   /// The console's prompt: messages are printed; a question is printed and answered OK, so a
+   /// script runs unattended.
+   /// </summary>
+   class ConsolePrompt : IUserInteraction
+   {
+      public void ShowUserMessage(string message, string caption = "", System.Windows.Forms.MessageBoxIcon boxIcon = System.Windows.Forms.MessageBoxIcon.Information)
+      {
+         Console.WriteLine(message);
+      }
+
+      public System.Windows.Forms.DialogResult GetUserResponse(string message, string caption = "", System.Windows.Forms.MessageBoxButtons buttonOptions = System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon boxIcon = System.Windows.Forms.MessageBoxIcon.Information)
+      {
+         Console.WriteLine(message);
+         return System.Windows.Forms.DialogResult.OK;
+      }
+   }
+
    class Program
    {
       private static readonly string timeFormat = "HH:mm:ss.ff";
@@ -63,6 +81,7 @@ namespace CalMAN_Console
                Environment.UserName, DateTime.Now), uiContext);
 
             Console.WriteLine("Initializing CalMAN");
+            UI_IUserInteraction.Prompt = new ConsolePrompt();
             ContextManager IO_ContextManager = platform.GetNewContextManager(UI_IUserInteraction.Prompt);
             ConfigurationManager configManager = platform.ConfigManager;
             string settingsFilePath = platform.ConfigManager.UsersFileInfo.SettingsFilePath;

@@ -410,6 +410,9 @@ namespace CalMAN_Workflow
             settings.RestoredSource	=	settings.CurrentSource;
             settings.RestoredDisplay	=	settings.CurrentDisplay;
 
+            // The engine reads the run settings through BaseOptions, so it follows these.
+            BaseOptions.UI_OptionsSource	=	settings.UI_Preferences.UI_OptionsSource;
+
             // Set last. From here on, every setter change and every hardware change is written
             // straight to the file.
             settings.inited	=	true;

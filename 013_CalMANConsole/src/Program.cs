@@ -416,12 +416,12 @@ namespace CalMAN_Console
                   {
                      foundPreviousHardware = true;
                   }
-                  if (meterResponse.Status == HardwareConnectionStatus.ConnectedOK)
+                  if (meterResponse.Status == HardwareConnectionStatus.Success)
                   {
                      connectedToPrevious = true;
                      contextManager.MeterResponse = meterResponse;
                   }
-                  else if (meterResponse.Status != HardwareConnectionStatus.ConnectedOK)
+                  else if (meterResponse.Status == HardwareConnectionStatus.Failure)
                   {
                      contextManager.RemoveMeter(meterResponse);
                   }
@@ -441,7 +441,7 @@ namespace CalMAN_Console
                   // startup only when no meter, not even the virtual one, is connected.
                   for (int i = usbResponses.Length - 1; i >= 0; i--)
                   {
-                     if (usbResponses[i].Status == HardwareConnectionStatus.ConnectedOK)
+                     if (usbResponses[i].Status == HardwareConnectionStatus.Success)
                      {
                         contextManager.MeterResponse = usbResponses[i];
                         break;
@@ -471,7 +471,7 @@ namespace CalMAN_Console
             {
                var sourceRepsonse = contextManager.AddSource(sourceInit);
                contextManager.SourceResponse = sourceRepsonse;
-               if (sourceRepsonse.Status != HardwareConnectionStatus.ConnectedOK)
+               if (sourceRepsonse.Status == HardwareConnectionStatus.Failure)
                {
                   contextManager.RemoveSource(sourceRepsonse);
                }
@@ -512,11 +512,11 @@ namespace CalMAN_Console
             {
                // Only a successful display connection becomes current. A failed one is removed and
                // the display response is left as it was.
-               if (displayResponse.Status == HardwareConnectionStatus.ConnectedOK)
+               if (displayResponse.Status == HardwareConnectionStatus.Success)
                {
                   contextManager.DisplayResponse = displayResponse;
                }
-               if (displayResponse.Status != HardwareConnectionStatus.ConnectedOK)
+               if (displayResponse.Status == HardwareConnectionStatus.Failure)
                {
                   contextManager.RemoveDisplay(displayResponse);
                }

@@ -193,7 +193,7 @@ namespace CalMAN_Workflow
             fake.OverrideLocalGamut = OverrideGamut;
 
             foreach (DataHistory h in History) { fake.History.Add(h.GetSaveData(saveType) as XML_DataHistory); }
-            fake.LayoutColorspaceOptions = LayoutColorspaceOptions.GetSerializedData() as XML_IOptions;
+            fake.LayoutColorspaceOptions = LayoutColorspaceOptions.GetSerializedData();
             SaveBaseComponentData(fake);
 
             return fake;

@@ -11,6 +11,24 @@ using System.Threading;
 
 namespace CalMAN_Console
 {
+   /// <summary>
+   /// The console's prompt: messages are printed; a question is printed and answered OK, so a
+   /// script runs unattended.
+   /// </summary>
+   class ConsolePrompt : IUserInteraction
+   {
+      public void ShowUserMessage(string message, string caption = "", System.Windows.Forms.MessageBoxIcon boxIcon = System.Windows.Forms.MessageBoxIcon.Information)
+      {
+         Console.WriteLine(message);
+      }
+
+      public System.Windows.Forms.DialogResult GetUserResponse(string message, string caption = "", System.Windows.Forms.MessageBoxButtons buttonOptions = System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon boxIcon = System.Windows.Forms.MessageBoxIcon.Information)
+      {
+         Console.WriteLine(message);
+         return System.Windows.Forms.DialogResult.OK;
+      }
+   }
+
    class Program
    {
       private static readonly string timeFormat = "HH:mm:ss.ff";
@@ -63,6 +81,7 @@ namespace CalMAN_Console
                Environment.UserName, DateTime.Now), uiContext);
 
             Console.WriteLine("Initializing CalMAN");
+            UI_IUserInteraction.Prompt = new ConsolePrompt();
             ContextManager IO_ContextManager = platform.GetNewContextManager(UI_IUserInteraction.Prompt);
             ConfigurationManager configManager = platform.ConfigManager;
             string settingsFilePath = platform.ConfigManager.UsersFileInfo.SettingsFilePath;
@@ -397,12 +416,12 @@ namespace CalMAN_Console
                   {
                      foundPreviousHardware = true;
                   }
-                  if (meterResponse.Status == HardwareConnectionStatus.ConnectedOK)
+                  if (meterResponse.Status == HardwareConnectionStatus.Success)
                   {
                      connectedToPrevious = true;
                      contextManager.MeterResponse = meterResponse;
                   }
-                  else if (meterResponse.Status != HardwareConnectionStatus.ConnectedOK)
+                  else if (meterResponse.Status == HardwareConnectionStatus.Failure)
                   {
                      contextManager.RemoveMeter(meterResponse);
                   }
@@ -422,7 +441,7 @@ namespace CalMAN_Console
                   // startup only when no meter, not even the virtual one, is connected.
                   for (int i = usbResponses.Length - 1; i >= 0; i--)
                   {
-                     if (usbResponses[i].Status == HardwareConnectionStatus.ConnectedOK)
+                     if (usbResponses[i].Status == HardwareConnectionStatus.Success)
                      {
                         contextManager.MeterResponse = usbResponses[i];
                         break;
@@ -452,7 +471,7 @@ namespace CalMAN_Console
             {
                var sourceRepsonse = contextManager.AddSource(sourceInit);
                contextManager.SourceResponse = sourceRepsonse;
-               if (sourceRepsonse.Status != HardwareConnectionStatus.ConnectedOK)
+               if (sourceRepsonse.Status == HardwareConnectionStatus.Failure)
                {
                   contextManager.RemoveSource(sourceRepsonse);
                }
@@ -493,11 +512,11 @@ namespace CalMAN_Console
             {
                // Only a successful display connection becomes current. A failed one is removed and
                // the display response is left as it was.
-               if (displayResponse.Status == HardwareConnectionStatus.ConnectedOK)
+               if (displayResponse.Status == HardwareConnectionStatus.Success)
                {
                   contextManager.DisplayResponse = displayResponse;
                }
-               if (displayResponse.Status != HardwareConnectionStatus.ConnectedOK)
+               if (displayResponse.Status == HardwareConnectionStatus.Failure)
                {
                   contextManager.RemoveDisplay(displayResponse);
                }

@@ -21,4 +21,12 @@ namespace IxnoVel
     {
         Backlight = 0x13
     }
+
+    /// <summary>
+    /// Monitor controls by their MCCS control code.
+    /// </summary>
+    public enum AdvancedControlType
+    {
+        Brightness = 0x10
+    }
 }

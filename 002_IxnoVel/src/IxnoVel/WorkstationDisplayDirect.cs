@@ -311,12 +311,14 @@ namespace IxnoVel
         /// <returns>True on success and false on failure</returns>
         public bool ResetDDC()
         {
-            // The brightness enum value is passed as its numeric string. GetNativeDefault parses
-            // that string as a number, while SetControl looks it up as a control Key. If Controls
-            // has no entry with that Key, nothing is written.
-            double defaultBrightness = GetNativeDefault(((int)AdvancedControlType.Brightness).ToString());
+            // GetNativeDefault takes the brightness control code as a number; SetControl takes
+            // the Key of the control that sends that code. If Controls has none, nothing is written.
+            string brightnessCode = ((int)AdvancedControlType.Brightness).ToString();
+            double defaultBrightness = GetNativeDefault(brightnessCode);
 
-            SetControl(((int)AdvancedControlType.Brightness).ToString(), defaultBrightness, false);
+            var brightness = Controls.FirstOrDefault(item => item.Command == brightnessCode);
+            if (brightness != null)
+                SetControl(brightness.Key, defaultBrightness, false);
 
             return true;
         }
@@ -352,6 +354,18 @@ namespace IxnoVel
         /// </summary>
         /// <returns>True on success and false on failure</returns>
         public bool ResetWall() { return true; }
+
+        /// <summary>
+        /// Calibration files, colour space adjustment points and unity grayscale are not supported
+        /// by the direct hardware.
+        /// </summary>
+        public bool CVT_File(string path) { return false; }
+        public bool CGT_Post(string path) { return false; }
+        public bool CGT_Lut(string path) { return false; }
+        public bool CGT_PreMatrixPost(string path) { return false; }
+        public bool CGT_ICC(string path) { return false; }
+        public bool SetColorSpaceAdjustmentPointControl(int adjustmentPoint) { return false; }
+        public bool UnityGrayscale(int gamma_formula, double gamma, double Rx, double Ry, double Gx, double Gy, double Bx, double By, double Wx, double Wy, double WY) { return false; }
 
         /// <summary>
         /// Commits all changes made to the device

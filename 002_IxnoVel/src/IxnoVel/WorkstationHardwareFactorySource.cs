@@ -79,6 +79,15 @@ namespace IxnoVel
             return new CalMeterNative(deviceInfo.MeterTypeID, meterSerial);
         }
 
+        /// <summary>
+        /// Network meters are not used on the workstation.
+        /// </summary>
+        public CalAppPlatform.ICalMeter GetMeter(int meterManufacturer, string ipAddress, out string meterInfo)
+        {
+            meterInfo = string.Empty;
+            return null;
+        }
+
         public CalAppPlatform.ICalDisplay GetDisplay(CalAppPlatform.IDisplayInitObject displayInit)
         {
             if(displayInit.DisplayID == 38)

@@ -59,7 +59,7 @@ namespace IxnoVel
     public bool CommandRGB(int redLevel, int greenLevel, int blueLevel, bool isTenBit, int windowSize)
     {
       var command = new ClientCommandAdapter(Commands.SOURCE_PATTERN_SINGLE);
-      command.PatternData.Add(PatternDataType.PATTERN_INFO, new RGB_SourcePattern() { RedLevel = redLevel, GreenLevel = greenLevel, BlueLevel = blueLevel, Is8Bit = !isTenBit, WindowSize = windowSize });
+      command.PatternData.Add(PatternDataType.PATTERN_INFO, new RGB_SourcePattern() { RedLevel = redLevel, GreenLevel = greenLevel, BlueLevel = blueLevel, Is8Bit = !isTenBit, CommandWindowSize = windowSize });
       ClientBootstrapper.CommandQueue.EnqueueSyncCommand(command);
       command.ProcessingHandle.WaitOne();
 
@@ -95,7 +95,7 @@ namespace IxnoVel
         case "BLACK":
           // Black follows the same range rule: level 16 for video and 0 for full, always as an
           // 8-bit full window.
-          sourcePattern = new RGB_SourcePattern() { RedLevel = (_IsVideo ? 16 : 0), GreenLevel = (_IsVideo ? 16 : 0), BlueLevel = (_IsVideo ? 16 : 0), Is8Bit = true, WindowSize = 100 };
+          sourcePattern = new RGB_SourcePattern() { RedLevel = (_IsVideo ? 16 : 0), GreenLevel = (_IsVideo ? 16 : 0), BlueLevel = (_IsVideo ? 16 : 0), Is8Bit = true, CommandWindowSize = 100 };
           break;
         default:
           if (command.Substring(0, 4) == "user")
@@ -118,7 +118,7 @@ namespace IxnoVel
             DicomPatternID did;
             // If the name matches no enum member, no pattern is built and the method returns
             // false.
-            if (Utility.EnumTryParse(patternCode, out did))
+            if (AppUtility.EnumTryParse(patternCode, out did))
             {
               sourcePattern = new SourcePattern() { MetaCommand = "X_USER" + did };
             }
@@ -194,6 +194,7 @@ namespace IxnoVel
       return string.Empty;
     }
     public string GetControlString(string key) { return string.Empty; }
+    public string GetEdid() { return string.Empty; }
     public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
     public void Dispose(){}

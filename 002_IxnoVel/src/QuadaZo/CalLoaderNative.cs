@@ -115,6 +115,24 @@ namespace QuadaZo
 
     public string Version { get { return ""; } }
 
+    /// <summary>
+    /// The native engine offers no object encryption.
+    /// </summary>
+    public byte[] EncryptObject(string passphrase, string signature, string key, string buffer)
+    {
+      throw new NotSupportedException("The native engine offers no object encryption");
+    }
+
+    public string DecryptObject(string passphrase, string signature, string key, byte[] buffer)
+    {
+      throw new NotSupportedException("The native engine offers no object encryption");
+    }
+
+    public byte[] DecryptData(string secureKeyId, byte[] buffer)
+    {
+      throw new NotSupportedException("The native engine offers no object encryption");
+    }
+
     public string SerialPortsEx { get { return ""; } }
 
     public int SerialPorts { get { return 0; } } 

@@ -461,7 +461,7 @@ namespace QuadaZo
 			{
 				byte[] name = new byte[1024];
 				if( CM_SDK_Meter_GetDarkMessage( _Meter_Handle, name ) == false )
-					throw new SDK_Exception( "DeviceSerialNumber", (int)CalDLL.GetError() );
+					throw new SDK_Exception( "InitMessage", (int)CalDLL.GetError() );
 				return Encoding.ASCII.GetString( name ).Trim( new char[] {'\x00'} ).Trim();
 			}
 		}
@@ -1228,7 +1228,7 @@ namespace QuadaZo
 		{
             // Unlike the 6.0 matrix methods, a failure here throws instead of returning false.
             if ( CM_SDK_Meter_SetMatrix( _Meter_Handle, XArray, YArray, ZArray, type) == false )
-				throw new SDK_Exception( "Error Setting DisplayType", (int)CalDLL.GetError() );
+				throw new SDK_Exception( "Error Setting Matrix", (int)CalDLL.GetError() );
 		}
 
 		/// <summary>

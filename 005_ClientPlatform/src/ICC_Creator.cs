@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using Cal.CalIO;
 
 namespace ClientPlatform
 {
@@ -22,16 +23,6 @@ namespace ClientPlatform
         public float Red_X, Red_Y, Red_Z;
         public float Green_X, Green_Y, Green_Z;
         public float Blue_X, Blue_Y, Blue_Z;
-    }
-
-    /// <summary>
-    /// Per-channel tone curves (0..65535 output over evenly spaced inputs).
-    /// </summary>
-    public class ICC_TRC
-    {
-        public ushort[] RedRamp;
-        public ushort[] GreenRamp;
-        public ushort[] BlueRamp;
     }
 
     /// <summary>

@@ -11,7 +11,6 @@ using CalAppPlatform;
 using ClientPlatform.Windows;
 using System.IO.Ports;
 using System.Windows.Forms;
-using ClientPlatform.Windows.WinMeter;
 using System.Collections;
 
 namespace WorkstationUI_Model

@@ -336,7 +336,8 @@ namespace Cal.CalIO
         D_Cinema,
         OledJuddVosD65,
         Native,
-        Custom
+        Custom,
+        _2200
     }
 
     /// <summary>

@@ -19,6 +19,10 @@ namespace Cal.CalIO
         public static readonly WhitePoints E = new WhitePoints(Illuminants.E, WhitePointTargets.E);
         public static readonly WhitePoints C = new WhitePoints(Illuminants.C, WhitePointTargets.C);
         public static readonly WhitePoints D_Cinema = Create_DCinema();
+        /// <summary>
+        /// 2200 K on the Planckian locus (tungsten-like camera white).
+        /// </summary>
+        public static readonly WhitePoints K2200 = new WhitePoints(0.5018, 0.4152, WhitePointTargets._2200);
 
         /// <summary>
         /// Native and Custom carry D65 chromaticity as a placeholder; only the type tells them
@@ -101,6 +105,8 @@ namespace Cal.CalIO
                     return OledJuddVosD65;
                 case WhitePointTargets.Custom:
                     return Custom;
+                case WhitePointTargets._2200:
+                    return K2200;
                 default:
                     throw new Exception("Unkown White Point Target");
             }

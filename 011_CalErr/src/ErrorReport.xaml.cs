@@ -30,7 +30,7 @@ namespace CalErr
         public ErrorReport(Exception err, CalAppContext context)
         {
             InitializeComponent();
-            TopGrid.SetResourceReference(BackgroundProperty, SystemColors.ControlColor);
+            TopGrid.SetResourceReference(BackgroundProperty, SystemColors.ControlBrushKey);
 
             this.topLevelException = err;
             this.appContext = context;

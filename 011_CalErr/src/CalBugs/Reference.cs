@@ -31,4 +31,70 @@ namespace CalErr.CalBugs {
         [System.ServiceModel.OperationContractAttribute(Action="https://errors.vendor.example/WebServices/TakeErrorReport", ReplyAction="*")]
         TakeErrorReportResponse TakeErrorReport(TakeErrorReportRequest request);
     }
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
+    public partial class TakeErrorReportRequest {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="TakeErrorReport", Namespace="https://errors.vendor.example/WebServices", Order=0)]
+        public CalErr.CalBugs.TakeErrorReportRequestBody Body;
+        
+        public TakeErrorReportRequest() {
+        }
+        
+        public TakeErrorReportRequest(CalErr.CalBugs.TakeErrorReportRequestBody Body) {
+            this.Body = Body;
+        }
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
+    public partial class TakeErrorReportResponse {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="TakeErrorReportResponse", Namespace="https://errors.vendor.example/WebServices", Order=0)]
+        public CalErr.CalBugs.TakeErrorReportResponseBody Body;
+        
+        public TakeErrorReportResponse() {
+        }
+        
+        public TakeErrorReportResponse(CalErr.CalBugs.TakeErrorReportResponseBody Body) {
+            this.Body = Body;
+        }
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.Runtime.Serialization.DataContractAttribute()]
+    public partial class TakeErrorReportResponseBody {
+        
+        public TakeErrorReportResponseBody() {
+        }
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public interface ErrorReportingSoapChannel : CalErr.CalBugs.ErrorReportingSoap, System.ServiceModel.IClientChannel {
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public partial class ErrorReportingSoapClient : System.ServiceModel.ClientBase<CalErr.CalBugs.ErrorReportingSoap>, CalErr.CalBugs.ErrorReportingSoap {
+        
+        public ErrorReportingSoapClient() {
+        }
+        
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+        CalErr.CalBugs.TakeErrorReportResponse CalErr.CalBugs.ErrorReportingSoap.TakeErrorReport(CalErr.CalBugs.TakeErrorReportRequest request) {
+            return base.Channel.TakeErrorReport(request);
+        }
+        
+        public void TakeErrorReport(string errorInfo, string subject) {
+            CalErr.CalBugs.TakeErrorReportRequest inValue = new CalErr.CalBugs.TakeErrorReportRequest();
+            inValue.Body = new CalErr.CalBugs.TakeErrorReportRequestBody(errorInfo, subject);
+            ((CalErr.CalBugs.ErrorReportingSoap)(this)).TakeErrorReport(inValue);
+        }
+    }
 }

@@ -282,6 +282,12 @@ namespace Cal.CalIO {
             set;
         }
 
+        [XmlAttribute]
+        public bool UseSinglePass {
+            get;
+            set;
+        }
+
         [XmlElement]
         public AutomatiableControlDescription RGB_Description {
             get;

@@ -1,0 +1,4 @@
+namespace Cal.CalIO
+{
+	public delegate void BlockingIOEventHandler(object sender, BlockingIOEventArg e);
+}

@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+using CalAppPlatform;
+using Valmenex.LorneBex;
+
+namespace Cal.CalIO
+{
+	/// <summary>
+	/// Per-user folders and files named by the loader file (SETTINGS, REPORTS, CDFXS, WORKFLOWS).
+	/// The folders are created when missing.
+	/// </summary>
+	public class UsersInfo
+	{
+		internal UsersInfo(LoaderInfo loaderInfo)
+		{
+			AllXmlNodes = loaderInfo.AllXmlNodes;
+			foreach (string dir in new[] { ReportsDirPath, CDFX_DirPath, WorkflowDirPath })
+			{
+				if (dir != "" && !Directory.Exists(dir))
+				{
+					Directory.CreateDirectory(dir);
+				}
+			}
+		}
+
+		public Dictionary<string, string> AllXmlNodes { get; private set; }
+		public string SettingsFilePath { get { return GetNode("SETTINGS"); } }
+		public string ReportsDirPath { get { return GetNode("REPORTS"); } }
+		public string CDFX_DirPath { get { return GetNode("CDFXS"); } }
+		public string WorkflowDirPath { get { return GetNode("WORKFLOWS"); } }
+
+		private string GetNode(string key)
+		{
+			string value;
+			return AllXmlNodes.TryGetValue(key, out value) ? value : "";
+		}
+	}
+
+	/// <summary>
+	/// The supported hardware lists and the user paths, read from the files the loader file names.
+	/// </summary>
+	public class ConfigurationManager
+	{
+		private ICalQuerySerialPorts serialPorts;
+
+		internal ConfigurationManager(ILoaderPaths loaderPaths, ICalQuerySerialPorts serialPorts)
+		{
+			this.serialPorts = serialPorts;
+			LoaderFileInfo = loaderPaths as LoaderInfo ?? new LoaderInfo(loaderPaths.LoaderFilePath);
+			UsersFileInfo = new UsersInfo(LoaderFileInfo);
+
+			SupportedMeters = new Dictionary<int, MeterDeviceInfo>();
+			MetersRoot meters = Read<MetersRoot>(LoaderFileInfo.MetersXmlPath);
+			if (meters != null && meters.Device != null)
+			{
+				foreach (MeterDeviceInfo meter in meters.Device)
+				{
+					SupportedMeters[meter.MeterTypeID] = meter;
+				}
+			}
+
+			SupportedSources = new Dictionary<string, SourceDeviceInfo>();
+			SourcesRoot sources = Read<SourcesRoot>(LoaderFileInfo.SourcesXmlPath);
+			if (sources != null && sources.Device != null)
+			{
+				foreach (SourceDeviceInfo source in sources.Device)
+				{
+					SupportedSources[source.Key] = source;
+				}
+			}
+
+			SupportedDisplays = new Dictionary<string, DisplayDeviceInfo>();
+			DisplaysRoot displays = Read<DisplaysRoot>(LoaderFileInfo.DisplaysXmlPath);
+			if (displays != null && displays.Device != null)
+			{
+				foreach (DisplayDeviceInfo display in displays.Device)
+				{
+					SupportedDisplays[display.Key] = display;
+				}
+			}
+		}
+
+		public LoaderInfo LoaderFileInfo { get; private set; }
+		public UsersInfo UsersFileInfo { get; private set; }
+
+		/// <summary>
+		/// Meters by their type ID.
+		/// </summary>
+		public Dictionary<int, MeterDeviceInfo> SupportedMeters { get; private set; }
+		/// <summary>
+		/// Sources and displays by their key.
+		/// </summary>
+		public Dictionary<string, SourceDeviceInfo> SupportedSources { get; private set; }
+		public Dictionary<string, DisplayDeviceInfo> SupportedDisplays { get; private set; }
+
+		/// <summary>
+		/// Level families made while running (automatic calibration levels).
+		/// </summary>
+		public List<CalLevelsFamily> LevelFamilies { get; } = new List<CalLevelsFamily>();
+
+		public void AddLevelFamily(CalLevelsFamily levelFamily)
+		{
+			LevelFamilies.Add(levelFamily);
+		}
+
+		/// <summary>
+		/// The serial ports of the machine by name ("COM1" is bit 0 of the platform's port mask);
+		/// with includeAuto, first an automatic entry with port number 0.
+		/// </summary>
+		public Dictionary<string, int> SerialPorts(bool includeAuto)
+		{
+			Dictionary<string, int> ports = new Dictionary<string, int>();
+			if (includeAuto)
+			{
+				ports.Add(Localizer.LOC("AUTO"), 0);
+			}
+			int mask = serialPorts.SerialPorts;
+			for (int bit = 0; bit < 31; bit++)
+			{
+				if ((mask & (1 << bit)) != 0)
+				{
+					ports.Add("COM" + (bit + 1), bit + 1);
+				}
+			}
+			return ports;
+		}
+
+		/// <summary>
+		/// A missing list file gives an empty list.
+		/// </summary>
+		private static T Read<T>(string path) where T : class
+		{
+			if (string.IsNullOrEmpty(path) || !File.Exists(path))
+			{
+				AppLogger.LogMessage(LoggingCategory.Error, "Hardware list not found: " + path);
+				return null;
+			}
+			using (FileStream stream = File.OpenRead(path))
+			{
+				return (T)new XmlSerializer(typeof(T)).Deserialize(stream);
+			}
+		}
+	}
+}

@@ -204,7 +204,7 @@ namespace CalMAN_Workflow
             workflow.IsCustom = this.IsCustom;
             workflow.IsDesignModeCustom = this.IsDesignModeCustom;
             workflow.WorkflowImages = WorkflowImages.Select(image => image.GetSaveData()).ToArray();
-            workflow.GlobalOptions = ColorspaceOptions.GetSerializedData() as XML_IOptions;
+            workflow.GlobalOptions = ColorspaceOptions.GetSerializedData();
             workflow.userfields = UserFieldSource.GetSave();
             workflow.SaveTime = DateTime.Now;
             SaveBaseComponentData(workflow);

@@ -32,7 +32,7 @@ namespace CalMAN_Workflow
         public bool OverrideLocalGamut;
         public List<ChildWindowSavedProperty> Properties { get; set; }
         public HelpContent_ElementBase_XML Help { get; set; }
-        public XML_IOptions LayoutColorspaceOptions;
+        public XML_Options_Data LayoutColorspaceOptions;
         public List<XML_DataHistory> History = new List<XML_DataHistory>();
 
         public XML_Layout()

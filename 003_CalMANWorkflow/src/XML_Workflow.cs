@@ -38,7 +38,7 @@ namespace CalMAN_Workflow
         public List<ChildWindowSavedProperty> Properties { get; set; }
         public HelpContent_ElementBase_XML Help { get; set; }
         public XML_WorkflowImage[] WorkflowImages;
-        public XML_IOptions GlobalOptions;
+        public XML_Options_Data GlobalOptions;
         public XML_ReportSourceManager ReportSources;
         public XML_UserFields[] userfields;
         public List<XML_LayoutCategory> LayoutCategories = new List<XML_LayoutCategory>();
@@ -96,7 +96,7 @@ namespace CalMAN_Workflow
         public List<ChildWindowSavedProperty> Properties { get; set; }
         public HelpContent_ElementBase_XML Help { get; set; }
         public XML_WorkflowImage[] WorkflowImages;
-        public XML_IOptions GlobalOptions;
+        public XML_Options_Data GlobalOptions;
         public XML_UserFields[] userfields;
         public XML_Layout ReportPages;
 

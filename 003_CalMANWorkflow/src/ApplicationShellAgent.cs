@@ -118,8 +118,10 @@ namespace CalMAN_Workflow
                     break;
                 case ApplicationShellActions.SET_APP_MODE:
                     {
+                        // Matched without regard to case: the workflow loader writes
+                        // SET_APP_MODE(REPORT).
                         WindowDisplayModes mode;
-                        if (args.Length != 0 && AppUtility.EnumTryParse(args[0], out mode))
+                        if (args.Length != 0 && Enum.TryParse(args[0], true, out mode))
                         {
                             appContext.CurrentWindowMode = mode;
                         }
@@ -128,7 +130,7 @@ namespace CalMAN_Workflow
                 case ApplicationShellActions.Set_App_Start_Mode:
                     {
                         WindowDisplayModes mode;
-                        if (args.Length != 0 && AppUtility.EnumTryParse(args[0], out mode))
+                        if (args.Length != 0 && Enum.TryParse(args[0], true, out mode))
                         {
                             appContext.CurrentAppSettings.UI_Preferences.StartUpWindowMode = mode;
                         }

@@ -92,4 +92,50 @@ namespace CalTests
             }
         }
     }
+
+    [Collection("VirtualPanel")]
+    public class Cal003SettingsTests
+    {
+        [Fact]
+        public void SettingsSavedOnChangeAndLoadedBack()
+        {
+            var engine = new Cal.CalIO.Bootstrapper(new CalWinCOM.WinCOM_Bootstrapper(new Cal.CalIO.LoaderInfo("Loader.ccfx"), "tester", DateTime.Now), null);
+            var manager = engine.GetNewContextManager(null);
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            try
+            {
+                AppSettings settings = AppSettings.GetSettings(path, engine.ConfigManager, manager);
+                settings.UI_Preferences.LastWorkflowPath = "panel.cwfx";
+                settings.UI_Preferences.UI_OptionsSource.UseSoftwareCMF = true;
+                settings.CloseSettings();
+
+                AppSettings loaded = AppSettings.GetSettings(path, engine.ConfigManager, manager);
+                Assert.Equal("panel.cwfx", loaded.UI_Preferences.LastWorkflowPath);
+                Assert.True(loaded.UI_Preferences.UI_OptionsSource.UseSoftwareCMF);
+                Assert.Same(loaded.UI_Preferences.UI_OptionsSource, Cal.CalIO.BaseOptions.UI_OptionsSource);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void UnreadableSettingsFileGivesDefaults()
+        {
+            var engine = new Cal.CalIO.Bootstrapper(new CalWinCOM.WinCOM_Bootstrapper(new Cal.CalIO.LoaderInfo("Loader.ccfx"), "tester", DateTime.Now), null);
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            File.WriteAllText(path, "not xml");
+            try
+            {
+                AppSettings settings = AppSettings.GetSettings(path, engine.ConfigManager, engine.GetNewContextManager(null));
+                Assert.True(settings.UI_Preferences.LeftPanelPinned);
+                Assert.Equal(AppWorkflowLoadModes.LoadLast, settings.UI_Preferences.WorkflowLoadMode);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
 }

@@ -12,7 +12,7 @@ namespace CalMAN_Workflow
          NOSUBTYPE = 0,
  
          /// <summary>
-         /// Values are explicit and contiguous from 0 to 44, and NOSUBTYPE is the default. DE1976
+         /// Values are explicit and contiguous from 0 to 46, and NOSUBTYPE is the default. DE1976
          /// through DELTAH take 1–9, and UV through RGB_ADJUST take 25–32. Add new members after
          /// LOGGING rather than inserting them.
          /// </summary>
@@ -66,6 +66,8 @@ namespace CalMAN_Workflow
          PREFERENCES        = 42,
          LICENSE            = 43,
          LOGGING            = 44,
+         Workflow           = 45,
+         Undefined          = 46,
     };
 
 }

@@ -46,7 +46,7 @@ namespace CalMAN_Workflow
 		#endregion
 
 		public ChildWindow(ChildWindowBaseVM newContext, ChildWindowTypes windowType, DataHistoryReportPageBase parent, 
-			ChildWindowSaved restoreData, ChartSubType[] chartSubTypes, RunType[] chartRunTypes)
+			ChildWindowSaved restoreData, ChartSubType[] chartSubTypes, params RunType[] chartRunTypes)
 		{
 			this.ItemType = windowType;
 
@@ -59,7 +59,7 @@ namespace CalMAN_Workflow
 			SetHelp();
 		}
 
-		private void Init(ChildWindowBaseVM newContext, ChildWindowSaved restoreData, ChartSubType[] chartSubTypes, RunType[] chartRunTypes)
+		private void Init(ChildWindowBaseVM newContext, ChildWindowSaved restoreData, ChartSubType[] chartSubTypes, params RunType[] chartRunTypes)
 		{
             // Panels made without a history page get no design mode binding, so IsInDesignMode
             // keeps its default of false.

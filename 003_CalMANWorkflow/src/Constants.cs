@@ -216,7 +216,8 @@ namespace CalMAN_Workflow
         FixedSize,
         ShrinkToHeight,
         ShrinkToWidth,
-        MultiLineShrinkToHeight
+        MultiLineShrinkToHeight,
+        NoScaling
     }
 
     public enum LicenseState

@@ -34,7 +34,7 @@ namespace CalMAN_Workflow
 
             // This mirrors the handler below; both must pick the same axis for each reference
             // type.
-            if (AbsoluteRelProp.SelectedRefType == RefTypes.Absolute)
+            if (AbsoluteRelProp.SelectedRefType == Reference.Absolute)
             {
                 AxisProp.YAxisLogic = new ZeroRootedAxis(1d);
             }
@@ -57,7 +57,7 @@ namespace CalMAN_Workflow
         {
             if (e.PropertyName == @"SelectedRefType")
             {
-                if (AbsoluteRelProp.SelectedRefType == RefTypes.Absolute)
+                if (AbsoluteRelProp.SelectedRefType == Reference.Absolute)
                 {
                     AxisProp.YAxisLogic = new ZeroRootedAxis(1d);
                 }

@@ -1,4 +1,5 @@
 using CalAppPlatform;
+using Cal.CalIO;
 using System;
 
 namespace CalMAN_Workflow

@@ -43,7 +43,7 @@ namespace CalMAN_Workflow
 
         private void SetAxisLogic()
         {
-            if (AbsoluteRelProp.SelectedRefType == RefTypes.Absolute)
+            if (AbsoluteRelProp.SelectedRefType == Reference.Absolute)
             {
                 AxisProp.YAxisLogic = new Target100Axis() { AbsoluteMin = 0 };
             }

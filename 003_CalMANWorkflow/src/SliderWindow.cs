@@ -276,7 +276,7 @@ namespace CalMAN_Workflow
                   RunTypeProp.CurrentRunType, value, PatternShowTypes.DEFAULT), context, new SendOrPostCallback((object b) =>
                       {
                           ReEnableSlider();
-                      }));
+                      }), null);
                 Cal.CalIO.IOManager.Instance.ExecuteAsyncCommand(pCmd);
             }
         }
@@ -294,7 +294,7 @@ namespace CalMAN_Workflow
                   RunTypeProp.CurrentRunType, SliderValue, value, PatternShowTypes.DEFAULT), context, new SendOrPostCallback((object b) =>
                   {
                       ReEnableSlider();
-                  }));
+                  }), null);
                 Cal.CalIO.IOManager.Instance.ExecuteAsyncCommand(pCmd);
             }
         }

@@ -83,7 +83,7 @@ namespace CalMAN_Workflow
             var buttonProp = (ButtonProperty)window.Properties.FirstOrDefault(prop => prop.GetType() == typeof(ButtonProperty));
             if (buttonProp != null)
             {
-                if (buttonProp.StaticButtonDescription.ButtonType == ButtonType.Image)
+                if (buttonProp.StaticButtonDescription.ButtonType == ButtonTypes.ImageButton)
                 {
                     CheckAddImage(usedImages, buttonProp.StaticButtonDescription.WF_Image);
                 }

@@ -82,7 +82,7 @@ namespace CalMAN_Workflow
         private void SetAxisType()
         {
             UseLogAxis = WindowData.UseLog.EffectiveCheck;
-            YAxisType = UseLogAxis ? AxisType.Logarithmic : AxisType.Linear;
+            YAxisType = UseLogAxis ? AxisType.Log : AxisType.Range;
         }
 
         private void Breakout_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

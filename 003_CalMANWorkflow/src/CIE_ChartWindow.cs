@@ -170,6 +170,8 @@ namespace CalMAN_Workflow
                     {
 
                         CIEInfo currView;
+                        double tgt_a;
+                        double tgt_b;
                         switch (SubTypeProps.SelectedSubType)
                         {
                             // Lab coordinates span a much larger numeric range than xy or u'v', so
@@ -177,8 +179,8 @@ namespace CalMAN_Workflow
                             case ChartSubType.AB:
                                 min = 5.0;
                                 currView = new CIEInfo(CIEtypes_3D.ab);
-                                double tgt_a = singleMeasure.Target_a;
-                                double tgt_b = singleMeasure.Target_b;
+                                tgt_a = singleMeasure.Target_a;
+                                tgt_b = singleMeasure.Target_b;
                                 // When IsSet is false, only the target centre is used and the
                                 // floor sets the width.
                                 if (singleMeasure.IsSet)

@@ -76,7 +76,7 @@ namespace CalMAN_Workflow
                         SpecialtyPattern clearTypeToUse = clearTypes.FirstOrDefault();
                         if (clearTypeToUse != null)
                         {
-                            patternCommand = new PatternSourceSpecialtyCommand(clearTypeToUse.Command, clearTypeToUse.Key, clearTypeToUse.ShortName, PatternShowTypes.HIDE);
+                            patternCommand = new PatternSourceSpecialtyCommand(clearTypeToUse.Command, clearTypeToUse.Key, clearTypeToUse.Name, PatternShowTypes.HIDE);
                         }
                     }
                     break;
@@ -140,7 +140,7 @@ namespace CalMAN_Workflow
                     SpecialtyPattern tmpPattern = patternList.FirstOrDefault(pattern => pattern.Key == firstArg);
                     if (tmpPattern != null)
                     {
-                        patternCommand = new PatternSourceSpecialtyCommand(tmpPattern.Command, tmpPattern.Key, tmpPattern.ShortName, PatternShowTypes.THIS);
+                        patternCommand = new PatternSourceSpecialtyCommand(tmpPattern.Command, tmpPattern.Key, tmpPattern.Name, PatternShowTypes.THIS);
                     }
                     else if (firstArg.Contains("CCRA_"))
                     {

@@ -153,5 +153,29 @@ namespace CalTests
         {
             return Triangulation.CreateDelaunay(vertices).Cells.Sum(t => Triangulation.VolumeOfTetrahedron(t.Vertices[0], t.Vertices[1], t.Vertices[2], t.Vertices[3]));
         }
+
+        [Fact]
+        public void Natural_neighbour_lut_interpolation_keeps_nodes_and_blends_between_them()
+        {
+            // A 3x3x3 grid whose values are a plane of the position (RGB = 2r + 1, g - b, 3b).
+            var grid = new List<DelaunayVertex>();
+            foreach (var r in new[] { 0.0, 5, 10 })
+                foreach (var g in new[] { 0.0, 5, 10 })
+                    foreach (var b in new[] { 0.0, 5, 10 })
+                        grid.Add(new DelaunayVertex() { inputVals = new[] { r, g, b }, outputVals = new[] { 2 * r + 1, g - b, 3 * b } });
+            var points = new[]
+            {
+                new DelaunayVertex() { inputVals = new[] { 5.0, 5, 5 }, outputVals = new double[3] },
+                new DelaunayVertex() { inputVals = new[] { 4.0, 6, 3 }, outputVals = new double[3] },
+            };
+            int done = 0;
+
+            using (var wrapper = new NaturalNeighborWrapper())
+                wrapper.Interpolate(grid.ToArray(), ref points, 1e-4, count => { done += count; return true; });
+
+            Assert.Equal(2, done);
+            Assert.Equal(new[] { 11.0, 0, 15 }, points[0].outputVals.Select(v => System.Math.Round(v, 2)));
+            Assert.Equal(new[] { 9.0, 3, 9 }, points[1].outputVals.Select(v => System.Math.Round(v, 2)));
+        }
     }
 }

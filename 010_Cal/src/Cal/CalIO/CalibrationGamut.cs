@@ -1,5 +1,3 @@
-using Cal.CalIO.Commands;
-using Cal.CalIO.IO;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -9,7 +9,7 @@ namespace Cal.CalIO
     /// Row set for composite measurements; which row properties count as data is chosen by
     /// GetNonDataProperties and cached per class through PropInfo.
     /// </summary>
-    public class CompositeDataPoints : List<CompositeDataPoint>, Cal.CalDataObjects.IMeasureCollection
+    public class CompositeDataPoints : List<CompositeDataPoint>, IMeasureCollection
     {
 
         public event System.Collections.Specialized.NotifyCollectionChangedEventHandler CollectionChanged;

@@ -188,8 +188,8 @@ namespace Cal.CalIO
                 LinearRGB linTarget = targetStim.GetLinear(gammaFormula, minY, maxY);
                 LinearRGB linI = iStim.GetLinear(gammaFormula, minY, maxY);
 
-                XnYnZn xyz1 = Cal.AppPlatform.Colorimetry.Formulas.RGBtoXYZ_(linTarget, gamut, maxY);
-                XnYnZn xyz2 = Cal.AppPlatform.Colorimetry.Formulas.RGBtoXYZ_(linI, gamut, maxY);
+                XnYnZn xyz1 = Formulas.RGBtoXYZ_(linTarget, gamut, maxY);
+                XnYnZn xyz2 = Formulas.RGBtoXYZ_(linI, gamut, maxY);
 
                 // The interpolated colour is passed first and the target second.
                 this.DEs = new DeltaEs(xyz2, xyz1, gamut.White, maxY);

@@ -16,7 +16,7 @@ namespace Cal.CalIO {
         public DatapointSetDescription() {
             // These defaults stay in effect for attributes the XML omits.
             this.IsAligned = true;
-            this.SupportedRanges = Cal.Native.NominalRanges.PC;
+            this.SupportedRanges = NominalRanges.PC;
             this.Key = "";
             this.Virtual = false;
         }

@@ -20,7 +20,7 @@ namespace CalUI
         private PreferencesPanelModes _PanelMode = PreferencesPanelModes.BasicWorkflow;
         private double _illum_x;
         private double _illum_y;
-        private IlluminatTypes _CurrentIlluminate = Cal.CalIO.IlluminatTypes.Illuminant_D65;
+        private IlluminatTypes _CurrentIlluminate = Cal.CalIO.IlluminatTypes.D65;
 
         public UI_Prefrences()
         {

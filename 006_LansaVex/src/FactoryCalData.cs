@@ -196,7 +196,7 @@ namespace LansaVex
 
 							DeltaEs myDeltaE = new DeltaEs(X1, X2, refWhite, refWhiteXYZ.Y);
 
-							double myDelE = DeltaEs.GetDE(myDeltaE, DeltaEFormulas.CIE2000);
+							double myDelE = DeltaEs.GetDE(myDeltaE, DeltaEFormulas.dE2000);
 
 							int skipLevelWhite = skipLevelsList[0];
 							int skipLevelRed = skipLevelsList[1];

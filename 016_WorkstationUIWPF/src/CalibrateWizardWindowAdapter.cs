@@ -45,7 +45,7 @@ namespace WorkstationUI_WPF
             caltargets.EOTF = preset.Gamma.Kind.ToGammaFormula();
             // Gamma is written only for a power curve or a custom preset. In every other case it
             // keeps the value copied from copyFrom, or the default.
-            if (caltargets.EOTF == GammaFormulas.PowerValue || preset.Gamma.IsCustom)
+            if (caltargets.EOTF == GammaFormulas.PowerFunction || preset.Gamma.IsCustom)
                 caltargets.Gamma = preset.Gamma.PowerValue;
             // The x and y coordinates are written even for a named white point. The cast requires
             // White to be a ChromaticityTarget.
@@ -149,7 +149,7 @@ namespace WorkstationUI_WPF
                 case WhitePointTargets.D65:
                     return WhitePointType.D65;
 
-                case WhitePointTargets.DCI:
+                case WhitePointTargets.D_Cinema:
                     return WhitePointType.DCI_P3;
 
                 default:
@@ -173,7 +173,7 @@ namespace WorkstationUI_WPF
                     return WhitePointTargets.D65;
                
                 case WhitePointType.DCI_P3:
-                    return WhitePointTargets.DCI;
+                    return WhitePointTargets.D_Cinema;
 
                 default:
                     return WhitePointTargets.Custom;
@@ -189,7 +189,7 @@ namespace WorkstationUI_WPF
             };
 
             // A formula not listed here leaves gamma.Kind at its default and sets no power value.
-            if (gammaFormula == Cal.CalIO.GammaFormulas.PowerValue)
+            if (gammaFormula == Cal.CalIO.GammaFormulas.PowerFunction)
             {
                 // Rounding to one decimal picks the named kind while the exact value is kept. For
                 // example, 2.23 rounds to 2.2 and gives Standard_2_2, but the stored power value
@@ -209,11 +209,11 @@ namespace WorkstationUI_WPF
             }
             else if (gammaFormula == Cal.CalIO.GammaFormulas.DICOM)
                 gamma.Kind = GammaType.DICOM;
-            else if (gammaFormula == Cal.CalIO.GammaFormulas.sRGB)
+            else if (gammaFormula == Cal.CalIO.GammaFormulas.StudioRGB)
                 gamma.Kind = GammaType.sRGB;
             else if (gammaFormula == Cal.CalIO.GammaFormulas.Uniformity_EE)
                 gamma.Kind = GammaType.Video_BT_1886;
-            else if (gammaFormula == Cal.CalIO.GammaFormulas.Custom)
+            else if (gammaFormula == Cal.CalIO.GammaFormulas.CustomGamma)
             {
                 gamma.Kind = GammaType.Custom;
                 gamma.SetPowerValue(Math.Round(value, 3));
@@ -226,16 +226,16 @@ namespace WorkstationUI_WPF
             switch (gammaType)
             {
                 case GammaType.Standard_2_2:
-                    return Cal.CalIO.GammaFormulas.PowerValue;
+                    return Cal.CalIO.GammaFormulas.PowerFunction;
 
                 case GammaType.Gamma_2_4:
-                    return Cal.CalIO.GammaFormulas.PowerValue;
+                    return Cal.CalIO.GammaFormulas.PowerFunction;
 
                 case GammaType.DigitalCinema_2_6:
-                    return Cal.CalIO.GammaFormulas.PowerValue;
+                    return Cal.CalIO.GammaFormulas.PowerFunction;
 
                 case GammaType.sRGB:
-                    return Cal.CalIO.GammaFormulas.sRGB;
+                    return Cal.CalIO.GammaFormulas.StudioRGB;
 
                 case GammaType.Video_BT_1886:
                     return Cal.CalIO.GammaFormulas.Uniformity_EE;
@@ -246,7 +246,7 @@ namespace WorkstationUI_WPF
                 // Custom and any unlisted type map to the Custom formula. ToCalibrationTargets
                 // then writes the preset's power value for them.
                 default:
-                    return Cal.CalIO.GammaFormulas.Custom;
+                    return Cal.CalIO.GammaFormulas.CustomGamma;
             }
         }
 

@@ -57,7 +57,7 @@ namespace WorkstationUI_WPF
 			AvailableWhitePoints.Add(Localizer.LOC("D50"), WhitePointTargets.D50);
 			AvailableWhitePoints.Add(Localizer.LOC("D55"), WhitePointTargets.D55);
 			AvailableWhitePoints.Add(Localizer.LOC("D65"), WhitePointTargets.D65);
-			AvailableWhitePoints.Add(Localizer.LOC("DCI_White"), WhitePointTargets.DCI_White);
+			AvailableWhitePoints.Add(Localizer.LOC("DCI_White"), WhitePointTargets.D_Cinema);
 			AvailableWhitePoints.Add(Localizer.LOC("Custom_White"), WhitePointTargets.Custom);
 
 			AvailableGamma = new Dictionary<string, IGammaFormula>();
@@ -173,7 +173,7 @@ namespace WorkstationUI_WPF
 				{
 				String retVal = "";
 				if (Targets != null)
-					if (Targets.EOTF != GammaFormulas.PowerGamma)
+					if (Targets.EOTF != GammaFormulas.PowerFunction)
 						retVal = Localizer.LOC("eotf_" + Targets.EOTF + "s4Desc");
 					else if (Targets.Gamma == 2.2)
 						retVal = Localizer.LOC("eotf_gamma22s4Desc");
@@ -325,7 +325,7 @@ namespace WorkstationUI_WPF
 							return AvailableGamma.First(gamma => gamma.Key == Localizer.LOC("gamma_sRGB"));
 						case GammaFormulas.ITU_BT1886:
 							return AvailableGamma.First(gamma => gamma.Key == Localizer.LOC("gamma_BT1886"));
-						case GammaFormulas.PowerGamma:
+						case GammaFormulas.PowerFunction:
 							// Rounding to two places lets 2.199 match the 2.2 entry.
 							double Exp = Math.Round(Targets.Gamma, 2);
 							if (Exp.AlmostEqual(2.2))

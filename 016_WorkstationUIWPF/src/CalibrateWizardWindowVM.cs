@@ -116,7 +116,7 @@ namespace WorkstationUI_WPF
             availableWhitePoints.Add(CalAppPlatform.Localizer.LOC("D50"), WhitePointTargets.D50);
             availableWhitePoints.Add(CalAppPlatform.Localizer.LOC("D55"), WhitePointTargets.D55);
             availableWhitePoints.Add(CalAppPlatform.Localizer.LOC("D65"), WhitePointTargets.D65);
-            availableWhitePoints.Add(CalAppPlatform.Localizer.LOC("DCI_White"), WhitePointTargets.DCI_White);
+            availableWhitePoints.Add(CalAppPlatform.Localizer.LOC("DCI_White"), WhitePointTargets.D_Cinema);
             availableWhitePoints.Add(CalAppPlatform.Localizer.LOC("Custom_White"), WhitePointTargets.Custom);
 
             availableGamma = new Dictionary<string, IGammaFormula>();
@@ -936,7 +936,7 @@ namespace WorkstationUI_WPF
                 {
                     // Unlike SelectedGamma, these tests compare exactly without rounding, and 2.4
                     // has no own text, so it uses the custom text.
-                    if (Targets.EOTF != GammaFormulas.Power)
+                    if (Targets.EOTF != GammaFormulas.PowerFunction)
                     {
                         description = CalAppPlatform.Localizer.LOC($"eotf_{Targets.EOTF}s4Desc");
                     }
@@ -1147,7 +1147,7 @@ namespace WorkstationUI_WPF
                             {
                                 return AvailableGamma.First(gamma => gamma.Key == CalAppPlatform.Localizer.LOC("gamma_sRGB"));
                             }
-                        case GammaFormulas.ITU_R_BT1886:
+                        case GammaFormulas.ITU_BT1886:
                             {
                                 return AvailableGamma.First(gamma => gamma.Key == CalAppPlatform.Localizer.LOC("gamma_BT1886"));
                             }
@@ -1155,7 +1155,7 @@ namespace WorkstationUI_WPF
                             {
                                 return AvailableGamma.First(gamma => gamma.Key == CalAppPlatform.Localizer.LOC("gamma_DICOM"));
                             }
-                        case GammaFormulas.Power:
+                        case GammaFormulas.PowerFunction:
 
                             // Rounded to two decimals before the near-equality test, so 2.199
                             // selects the 2.2 entry while 2.35 falls through to Custom.
@@ -1308,7 +1308,7 @@ namespace WorkstationUI_WPF
             {
                 AdjustWhiteLuminance = true,
                 Use10BitStep = false,
-                DeltaE_Formula = DeltaEFormulas.DE2000,
+                DeltaE_Formula = DeltaEFormulas.dE2000,
                 CubeDE_Threshold = 0.5,
                 GsDE_Threshold = 0.5,
                 DLC_MaxPoints = 2000,
@@ -1354,7 +1354,7 @@ namespace WorkstationUI_WPF
             {
                 AdjustWhiteLuminance = true,
                 Use10BitStep = false,
-                DeltaE_Formula = DeltaEFormulas.DE2000,
+                DeltaE_Formula = DeltaEFormulas.dE2000,
                 CubeDE_Threshold = 0.5,
                 GsDE_Threshold = 0.5,
                 DLC_MaxPoints = 2000,

@@ -479,7 +479,7 @@ namespace XmlDB
 				case CalibrationIntent.sRGB_Gamma22:
 					this.White.WhitePoint = WhitePointTargets.D65;
 					this.GamutTarget = GamutPrimarySet.Rec709_sRGB;
-					this.EOTF = GammaFormulas.sRGB;
+					this.EOTF = GammaFormulas.StudioRGB;
 					break;
 				case CalibrationIntent.ARGB_Gamma22:
 					this.White.WhitePoint = WhitePointTargets.D65;
@@ -513,7 +513,7 @@ namespace XmlDB
 				case CalibrationIntent.Panel_Gamma18:
 					this.White.WhitePoint = WhitePointTargets.D65;
 					this.GamutTarget = GamutPrimarySet.Rec709_sRGB;
-					this.EOTF = GammaFormulas.sRGB;
+					this.EOTF = GammaFormulas.StudioRGB;
 					break;
 				case CalibrationIntent.PQ_HDR10:
 					this.White.WhitePoint = WhitePointTargets.D65;

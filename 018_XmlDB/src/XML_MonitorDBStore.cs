@@ -256,7 +256,7 @@ namespace XmlDB
                 ICC_Data = profile.GetBytes(),
                 White = new WhiteTarget() { WhitePoint = WhitePointTargets.D65 },
                 GamutTarget = GamutPrimarySet.Rec709_sRGB,
-                EOTF = GammaFormulas.sRGB,
+                EOTF = GammaFormulas.StudioRGB,
                 Intent = ClientPlatform.CalibrationIntent.Reference,
                 TargetNits = GetTargetNitsBySubsystem(monitor, "sRGB", maxVal),
             };

@@ -310,6 +310,10 @@ namespace Cal.CalIO
 		CIE_2015_2_Degree,
 		CIE_2015_10_Degree,
 		Apple_CMF,
+		/// <summary>
+		/// No observer chosen yet.
+		/// </summary>
+		None,
 	}
 
 	/// <summary>

@@ -240,7 +240,9 @@ namespace Cal.CalIO
         Specialty,
         CGT,
         None,
-        AMS
+        AMS,
+        Sync,
+        Interactive
     }
 
     /// <summary>

@@ -1,5 +1,6 @@
 using CalAppPlatform;
 using System;
+using CalAppPlatform;
 using System.Linq;
 using System.Xml.Serialization;
 

@@ -156,6 +156,36 @@ namespace Cal.CalIO
             return deltaEs == null ? 0.0 : deltaEs.GetDE(formula);
         }
 
+        /// <summary>
+        /// A measured point's own difference from its target under a formula.
+        /// </summary>
+        public static double GetDE(MeasureDataPoint point, DeltaEFormulas formula)
+        {
+            switch (formula)
+            {
+                case DeltaEFormulas.dE2000: return point.dE2000;
+                case DeltaEFormulas.dE94: return point.dE94;
+                case DeltaEFormulas.dE94_L: return point.dE94_L;
+                case DeltaEFormulas.dE94_C: return point.dE94_C;
+                case DeltaEFormulas.dE94_H: return point.dE94_H;
+                case DeltaEFormulas.Signed_dE94_L: return point.Signed_dE94_L;
+                case DeltaEFormulas.Signed_dE94_C: return point.Signed_dE94_C;
+                case DeltaEFormulas.Signed_dE94_H: return point.Signed_dE94_H;
+                case DeltaEFormulas.dE76_Lab: return point.dE76_Lab;
+                case DeltaEFormulas.dE76_LUV: return point.dE76_LUV;
+                case DeltaEFormulas.dE_ICtCp_240: return point.dE_ICtCp_240;
+                case DeltaEFormulas.de_ITP: return point.dEITP;
+                case DeltaEFormulas.dE_JND: return point.dE_JND;
+                case DeltaEFormulas.Signed_dE_JND: return point.Signed_dE_JND;
+                case DeltaEFormulas.dEuv: return point.dEuv;
+                case DeltaEFormulas.dEuvDiff: return point.dEuvDiff;
+                case DeltaEFormulas.dE_uv_TG18: return point.dE_uv_TG18;
+                case DeltaEFormulas.Delta_E_JNCD: return point.dE_uv_TG18 / 0.004;
+                case DeltaEFormulas.dE_Max: return point.dEMax;
+                default: throw new ArgumentOutOfRangeException(nameof(formula));
+            }
+        }
+
         public double GetDE(DeltaEFormulas formula)
         {
             if (measured == null || target == null)

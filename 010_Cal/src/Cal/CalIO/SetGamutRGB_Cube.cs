@@ -167,8 +167,8 @@ namespace Cal.CalIO
         {
             firstChange = false;
             var target = GetTargetXYZ();
-            var targetVals = CalAppPlatform.Formulas.XYZtoRGB_(target, NativeGamut);
-            var current = CalAppPlatform.Formulas.XYZtoRGB_(DataPoint.XnYnZn, NativeGamut);
+            var targetVals = Formulas.XYZtoRGB_(target, NativeGamut);
+            var current = Formulas.XYZtoRGB_(DataPoint.XnYnZn, NativeGamut);
 
             var changeAmountR = GetBasicChange(DataPoint.Red_StimulusPercent, targetVals.LinearRed, current.LinearRed, redControls);
             currentR = FindNextValue(changeAmountR, currentR, redControls);
@@ -183,8 +183,8 @@ namespace Cal.CalIO
         protected void SetCookedLastData(RGB_ChannelControl currentChannel, double DisplayVal)
         {
             var target = GetTargetXYZ();
-            var targetVals = CalAppPlatform.Formulas.XYZtoRGB_(target, NativeGamut);
-            var current = CalAppPlatform.Formulas.XYZtoRGB_(DataPoint.XnYnZn, NativeGamut);
+            var targetVals = Formulas.XYZtoRGB_(target, NativeGamut);
+            var current = Formulas.XYZtoRGB_(DataPoint.XnYnZn, NativeGamut);
 
 
             switch (currentChannel.ChannelLuminanceType)

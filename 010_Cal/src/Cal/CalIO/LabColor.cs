@@ -128,6 +128,13 @@ namespace Cal.CalIO
         private readonly IXnYnZn white;
         private readonly double maxY;
 
+        /// <summary>
+        /// Errors of a point not compared yet: measured equals target, so every error is 0.
+        /// </summary>
+        public DeltaEs() : this(WhitePoints.D65, WhitePoints.D65, WhitePoints.D65, 100.0)
+        {
+        }
+
         public DeltaEs(IXnYnZn measured, IXnYnZn target, IXnYnZn white, double maxY)
         {
             this.measured = measured;

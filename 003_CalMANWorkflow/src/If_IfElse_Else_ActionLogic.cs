@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using MvvmHelpers;
 
 namespace CalMAN_Workflow
 {

@@ -11,7 +11,7 @@ namespace Cal.CalIO
         protected MeasureCollection[] containedCollections { get { return _containedCollections; } }
 
         // should never be called since this only exists for the purposes of combining existing meaurements
-        internal AggregatingCollection(IColorspace colorspace, IEnumerable<MeasureCollection> collections) : base(colorspace, typeof(MeasureDataPoint), false)
+        internal AggregatingCollection(IColorspace colorspace, params MeasureCollection[] collections) : base(colorspace, typeof(MeasureDataPoint), false)
         {
             // The collections are copied once; changes to the sequence passed in later have no
             // effect.

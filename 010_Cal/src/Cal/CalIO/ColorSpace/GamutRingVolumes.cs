@@ -1,4 +1,5 @@
 using System.Reflection;
+using MvvmHelpers;
 using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;

@@ -31,11 +31,11 @@ namespace Cal.CalIO
                     this.TargetChannel = LuminanceTypes.Red;
                     break;
                 case Grayscale_ControlType.Manual_Green:
-                    this.redControls.SetHardwareSupport(false);
+                    this.greenControls.SetHardwareSupport(false);
                     this.TargetChannel = LuminanceTypes.Green;
                     break;
                 case Grayscale_ControlType.Manual_Red:
-                    this.redControls.SetHardwareSupport(false);
+                    this.blueControls.SetHardwareSupport(false);
                     this.TargetChannel = LuminanceTypes.Blue;
                     break;
                 default:

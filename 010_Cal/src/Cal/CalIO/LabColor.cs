@@ -129,9 +129,15 @@ namespace Cal.CalIO
         private readonly double maxY;
 
         /// <summary>
+<<<<<<< HEAD
         /// Errors of a point not compared yet: measured equals target, so every error is 0.
         /// </summary>
         public DeltaEs() : this(WhitePoints.D65, WhitePoints.D65, WhitePoints.D65, 100.0)
+=======
+        /// No colours: every difference is 0.
+        /// </summary>
+        public DeltaEs()
+>>>>>>> main
         {
         }
 
@@ -158,6 +164,8 @@ namespace Cal.CalIO
 
         public double GetDE(DeltaEFormulas formula)
         {
+            if (measured == null || target == null)
+                return 0.0;
             switch (formula)
             {
                 case DeltaEFormulas.dE2000:

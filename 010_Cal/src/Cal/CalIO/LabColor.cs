@@ -129,15 +129,9 @@ namespace Cal.CalIO
         private readonly double maxY;
 
         /// <summary>
-<<<<<<< HEAD
-        /// Errors of a point not compared yet: measured equals target, so every error is 0.
-        /// </summary>
-        public DeltaEs() : this(WhitePoints.D65, WhitePoints.D65, WhitePoints.D65, 100.0)
-=======
         /// No colours: every difference is 0.
         /// </summary>
         public DeltaEs()
->>>>>>> main
         {
         }
 

@@ -31,6 +31,11 @@ namespace Cal.CalIO
         bool interlockedAsSplit;
         double lastAdjustmentDe = double.NaN;
 
+        /// <summary>
+        /// When set, a state without a valid reading of the point is not counted as a loop.
+        /// </summary>
+        protected bool validateReading = true;
+
         protected BaseCalibrationElement(MeasureDataPoint dataPoint, IOptionsForIO options, double deltaE_Threshold, DeltaEFormulas deltaE_Formula, AutoCalLog log)
             : this(dataPoint, options, deltaE_Threshold, deltaE_Formula, log, DefaultSafteyValve)
         {
@@ -73,7 +78,7 @@ namespace Cal.CalIO
         /// </summary>
         public void SetMeasuredState(CalDisplay display)
         {
-            if (completed)
+            if (completed || (validateReading && !DataPoint.IsSet))
             {
                 return;
             }

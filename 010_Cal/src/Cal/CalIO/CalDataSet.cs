@@ -3,6 +3,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading;
+using CalAppPlatform;
 
 namespace Cal.CalIO
 {

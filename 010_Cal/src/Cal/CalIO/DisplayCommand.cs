@@ -43,7 +43,7 @@ namespace Cal.CalIO
         /// <summary>
         /// Applied to the context's options before the run starts, when set.
         /// </summary>
-        public Action<IOptions> OptionsUpdater { get; protected set; }
+        public DisplayCommandOptionsUpdater OptionsUpdater { get; protected set; }
 
         /// <summary>
         /// Set while reads may go on; reset to hold the read loop.

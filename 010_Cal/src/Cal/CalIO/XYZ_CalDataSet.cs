@@ -178,7 +178,7 @@ namespace Cal.CalIO
         #region persistence
         internal override XML_CalDataSet GetSerializedData()
         {
-            var data = GenerateSerializableData(Measurements);
+            var data = GenerateSerializableData(ColorSpace);
             data.DataRunType = theType;
             data.AlignmentPoints = AlignmentPoints.ToList();
             return data;
@@ -196,19 +196,19 @@ namespace Cal.CalIO
         }
 
         /// <summary>
-        /// Every measured point, as a spectrum when it has one and as raw XYZ otherwise, keyed by
-        /// its colorspace index.
+        /// Every measured point of a colorspace, as a spectrum when it has one and as raw XYZ
+        /// otherwise, keyed by its colorspace index.
         /// </summary>
-        protected static XML_CalDataSet GenerateSerializableData(MeasureCollection collection)
+        protected XML_CalDataSet GenerateSerializableData(Colorspace colorspace)
         {
             var xyzData = new List<XML_DataSet_XYZData>();
             var spectra = new List<XML_DataSet_SpectrumData>();
-            foreach (MeasureDataPoint point in collection.Where(point => point.IsSet))
+            foreach (CalculationPoint point in colorspace.MeasuredPoints(theOptionsProvider.Options.Is8Bit).Where(point => point.IsSet))
             {
                 if (point.SpectralData.HasData)
                 {
                     var spectrum = point.SpectralData.GetSaveData(point.Index);
-                    spectrum.ReadTime = point.data.ReadTime;
+                    spectrum.ReadTime = point.ReadTime;
                     spectra.Add(spectrum);
                 }
                 else
@@ -217,10 +217,10 @@ namespace Cal.CalIO
                     {
                         IsColorspaceIndex = true,
                         Index = point.Index,
-                        X = point.data.RawX,
-                        Y = point.data.RawY,
-                        Z = point.data.RawZ,
-                        ReadTime = point.data.ReadTime
+                        X = point.RawX,
+                        Y = point.RawY,
+                        Z = point.RawZ,
+                        ReadTime = point.ReadTime
                     });
                 }
             }

@@ -1,4 +1,5 @@
 using System;
+using CalAppPlatform;
 using System.Linq;
 using System.Xml.Serialization;
 

@@ -1,0 +1,99 @@
+using System;
+using System.Text;
+using ClientPlatform;
+using CalAppPlatform;
+using IxnoVel;
+using Xunit;
+
+namespace CalTests
+{
+    public class WorkstationTests
+    {
+        private static byte[] Edid()
+        {
+            var edid = new byte[128];
+            new byte[] { 0, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0 }.CopyTo(edid, 0);
+            edid[8] = 0x10; edid[9] = 0xAC;                 // "DEL"
+            edid[10] = 0x34; edid[11] = 0x12;               // product 0x1234
+            edid[12] = 4; edid[13] = 3; edid[14] = 2; edid[15] = 1;   // serial 0x01020304, LSB first
+            edid[16] = 10; edid[17] = 30;                   // week 10 of 2020
+            edid[25] = 0xC0;                                // red x low bits 11
+            edid[27] = 0xA0;                                // red x high bits: (160 << 2 | 3) / 1024
+            edid[33] = 0x50; edid[34] = 0x54;               // white 320/1024, 336/1024
+            edid[57] = 0xFC;
+            Encoding.ASCII.GetBytes("PANEL 27\n    ").CopyTo(edid, 59);
+            return edid;
+        }
+
+        [Fact]
+        public void EdidBlockParsesIntoItsFields()
+        {
+            var parsed = new EDID_Data(Edid());
+
+            Assert.Equal("DEL", parsed.Manufacturer);
+            Assert.Equal(0x1234, parsed.ProductCode);
+            Assert.Equal(0x01020304u, parsed.SerialNumberInt);
+            Assert.Equal("16909060", parsed.SerialNumber);
+            Assert.Equal(2020, parsed.Year);
+            Assert.Equal(10, parsed.Week);
+            Assert.Equal("PANEL 27", parsed.Model);
+            Assert.True(parsed.HasChromaticity);
+            Assert.Equal(643 / 1024.0, parsed.RedX, 6);
+            Assert.Equal(320 / 1024.0, parsed.WhiteX, 6);
+            Assert.Equal(336 / 1024.0, parsed.WhiteY, 6);
+        }
+    
+
+        private class SourceInit : ISourceHardwareInit
+        {
+            public int HadwareID { get; set; }
+            public string Dll { get { return ""; } }
+            public string Path { get { return ""; } }
+            public string IP { get { return ""; } }
+            public bool EXE { get { return false; } }
+            public bool Socket { get { return false; } }
+            public bool COMM { get { return false; } }
+            public int CommPort { get { return 0; } }
+            public bool Addressable { get { return false; } }
+            public int CommGroup { get { return 0; } }
+            public int CommID { get { return 0; } }
+        }
+
+        private class DisplayInit : IDisplayInitObject
+        {
+            public int DisplayID { get; set; }
+            public IDisplayDeviceInfo DisplayInfo { get { return null; } }
+            public int InstanceNumber { get { return 1; } }
+            public bool Socket { get { return false; } }
+            public string IP { get { return ""; } }
+            public int SocketPort { get { return 0; } }
+            public int GridX { get { return 1; } }
+            public int GridY { get { return 1; } }
+            public bool COMM { get { return false; } }
+            public int CommPort { get { return 0; } }
+            public bool Addressable { get { return false; } }
+            public int CommGroup { get { return 0; } }
+            public int CommID { get { return 0; } }
+            public bool EXE { get { return false; } }
+            public string Dll { get { return ""; } }
+        }
+
+        [Fact]
+        public void HardwareFactoryHandsSimulatedSourceAndDisplayForUnknownIds()
+        {
+            var factory = new WorkstationHardwareFactorySource(null);
+
+            ICalSource source = factory.GetSource(new SourceInit { HadwareID = 999 });
+            Assert.IsType<CalSourceSim>(source);
+            Assert.Same(source, factory.GetSource(new SourceInit { HadwareID = 998 }));
+            Assert.NotSame(source, factory.GetSource(new SourceInit { HadwareID = 61 }));
+            Assert.True(source.CommandRGB(10, 20, 30, false, 10));
+            Assert.Equal(20, ((CalSourceSim)source).GreenLevel);
+
+            ICalDisplay display = factory.GetDisplay(new DisplayInit { DisplayID = 999 });
+            Assert.IsType<CalDisplaySim>(display);
+            display.SetRGB(128, 1, 2, 3, true);
+            Assert.Equal(2, display.GetGreen(128));
+        }
+    }
+}

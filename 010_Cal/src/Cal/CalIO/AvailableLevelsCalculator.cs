@@ -1,5 +1,4 @@
 using CalAppPlatform;
-using ClientPlatform;
 using System;
 using System.Collections;
 using System.Collections.Generic;

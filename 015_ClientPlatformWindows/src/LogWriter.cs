@@ -59,9 +59,8 @@ namespace ClientPlatform.Windows
                 {
                     if ( DateTime.Today != currentWriter.FileDate.Date )
                     {
-                        // The previous day's handle is replaced without being disposed, so its
-                        // stream stays open until the finalizer runs, and that finalizer does not
-                        // close the writer.
+                        // The previous day's file is closed before the new day's is opened.
+                        currentWriter.Dispose();
                         currentWriter = new LogFileHandle( fullDirecotryPath, DateTime.Now );
                     }
                 }

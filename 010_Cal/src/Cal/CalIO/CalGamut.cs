@@ -1,4 +1,6 @@
+using CalAppPlatform;
 using System;
+using CalAppPlatform;
 using System.ComponentModel;
 using System.Linq;
 using System.Xml.Serialization;

@@ -41,6 +41,18 @@ namespace hpdca.ux.Extensions
         {
             get { return CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator; }
         }
+
+        /// <summary>True when the text is the current culture's list separator.</summary>
+        public static bool IsListSeparator(this string text)
+        {
+            return text == CultureInfo.CurrentCulture.TextInfo.ListSeparator;
+        }
+
+        /// <summary>True when the text is the current culture's decimal separator.</summary>
+        public static bool IsDecimalSeparator(this string text)
+        {
+            return text == DefaultDecimalSeparator;
+        }
     }
 
     public static class TaskHelper

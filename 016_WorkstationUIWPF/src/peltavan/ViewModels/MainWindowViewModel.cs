@@ -1,5 +1,6 @@
 using hpdca.ux.Common;
 using hpdca.ux.Events;
+using hpdca.ux.UI.Controls;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -628,7 +628,7 @@ namespace CalUI
 
             if (PatternScreen != null)    // always make the window take up all pixels on the screen for clean patterns
             {
-                AppPatternWindow.WindowState = WindowState.Maximized;
+                AppPatternWindow.WindowState = System.Windows.WindowState.Maximized;
             }
         }
         public override void ImportTargets()

@@ -1,0 +1,85 @@
+using System.Windows;
+using CalMAN_Workflow;
+
+namespace CalUI
+{
+    /// <summary>
+    /// The main window: the main menu, the workflow navigation on the left, the child windows of the
+    /// selected page in the middle, and the properties, settings or help panel on the right.
+    /// </summary>
+    public partial class Window1 : Window, IMainUI, IHardwaresStatusUI
+    {
+        public Window1(Window1VM mainWindowVM)
+        {
+            InitializeComponent();
+            MainWindowVM = mainWindowVM;
+            mainWindowVM.MainWindow = this;
+            DataContext = mainWindowVM;
+            RightPanelType = SidePanelType.PROPERTIES;
+        }
+
+        public Window1VM MainWindowVM { get; private set; }
+
+        public IConfingPanel ConfigPanel
+        {
+            get { return SettingsPanel; }
+        }
+
+        private SidePanelType _RightPanelType;
+
+        /// <summary>
+        /// Which of the right panel's three views shows.
+        /// </summary>
+        public SidePanelType RightPanelType
+        {
+            get { return _RightPanelType; }
+            set
+            {
+                _RightPanelType = value;
+                PropertiesPanel.Visibility = value == SidePanelType.PROPERTIES ? Visibility.Visible : Visibility.Collapsed;
+                SettingsPanel.Visibility = value == SidePanelType.SETTINGS ? Visibility.Visible : Visibility.Collapsed;
+                HelpPanel.Visibility = value == SidePanelType.HELP ? Visibility.Visible : Visibility.Collapsed;
+            }
+        }
+
+        public void ShowMenuPanel(bool pin)
+        {
+            LeftPanel.Visibility = Visibility.Visible;
+        }
+
+        public void ShowPropertiesPanel(bool pin)
+        {
+            RightPanelType = SidePanelType.PROPERTIES;
+            RightPanel.Visibility = Visibility.Visible;
+        }
+
+        public void CloseLeftPanel()
+        {
+            LeftPanel.Visibility = Visibility.Collapsed;
+        }
+
+        public void CloseRightPanel()
+        {
+            RightPanel.Visibility = Visibility.Collapsed;
+        }
+
+        /// <summary>
+        /// The hardware fly-out opens the settings panel.
+        /// </summary>
+        public void SetFlyOut(HardwareFlyoutType newFlyOutType)
+        {
+            RightPanelType = SidePanelType.SETTINGS;
+            RightPanel.Visibility = Visibility.Visible;
+        }
+
+        /// <summary>
+        /// Prints the page shown now.
+        /// </summary>
+        private void MainMenu_PrintRequest(object sender, RoutedEventArgs e)
+        {
+            DataHistory page = MainWindowVM.CurrentWorkflow.SelectedCategory.SelectedLayout.SelectedHistory as DataHistory;
+            if (page != null)
+                CalPrintEX.PrintDataHistory(page, MainWindowVM, MainWindowVM.CurrentWorkflow.TitleProp.Title);
+        }
+    }
+}

@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using CalMAN_Workflow;
+
+namespace CalUI
+{
+    /// <summary>
+    /// Shows the child windows of the selected page, each in the visual made for its view model;
+    /// the selected one is the one whose properties the side panel edits.
+    /// </summary>
+    public class WorkflowCanvas : ListBox
+    {
+        public WorkflowCanvas()
+        {
+            ItemTemplateSelector = new ChildWindowVisualSelector();
+            HorizontalContentAlignment = HorizontalAlignment.Stretch;
+        }
+
+        /// <summary>
+        /// An image of each child window as drawn now, in canvas order; windows not drawn yet are
+        /// left out.
+        /// </summary>
+        public IEnumerable<Tuple<ChildWindow, BitmapSource>> ScrapeImages()
+        {
+            List<Tuple<ChildWindow, BitmapSource>> images = new List<Tuple<ChildWindow, BitmapSource>>();
+            foreach (ChildWindow child in Items.OfType<ChildWindow>())
+            {
+                FrameworkElement container = ItemContainerGenerator.ContainerFromItem(child) as FrameworkElement;
+                if (container == null || container.ActualWidth < 1 || container.ActualHeight < 1)
+                    continue;
+                RenderTargetBitmap bitmap = new RenderTargetBitmap((int)container.ActualWidth, (int)container.ActualHeight, 96, 96, PixelFormats.Pbgra32);
+                bitmap.Render(container);
+                images.Add(Tuple.Create(child, (BitmapSource)bitmap));
+            }
+            return images;
+        }
+    }
+
+    /// <summary>
+    /// Picks the visual of a child window by the data context its control reads; a window with no
+    /// visual of its own shows its title.
+    /// </summary>
+    public class ChildWindowVisualSelector : DataTemplateSelector
+    {
+        private static readonly KeyValuePair<Type, Type>[] Visuals = new[]
+        {
+            new KeyValuePair<Type, Type>(typeof(CIE_ChartWindow), typeof(CIE_Chart)),
+            new KeyValuePair<Type, Type>(typeof(IGamutTargetDataContext), typeof(GamutTargetEditor)),
+            new KeyValuePair<Type, Type>(typeof(IDisc_IR_EditorDataContext), typeof(Disc_IR_Editor)),
+            new KeyValuePair<Type, Type>(typeof(IMeterProfilerDataContext), typeof(MeterProfiler)),
+            new KeyValuePair<Type, Type>(typeof(IPreferencesDataContext), typeof(Prefrences)),
+            new KeyValuePair<Type, Type>(typeof(ILicenseSettingsDataContext), typeof(LicenseSettings)),
+        };
+
+        public override DataTemplate SelectTemplate(object item, DependencyObject container)
+        {
+            Type visual = Visuals.Where(pair => pair.Key.IsInstanceOfType(item)).Select(pair => pair.Value).FirstOrDefault();
+            if (visual == null)
+                return null;
+            return new DataTemplate() { VisualTree = new FrameworkElementFactory(visual) };
+        }
+    }
+
+    /// <summary>
+    /// Picks, for a property view model, the property control whose ViewModelType it is.
+    /// </summary>
+    public class PropertyControlSelector : DataTemplateSelector
+    {
+        private static readonly Dictionary<Type, Type> Controls = typeof(PropertyControlSelector).Assembly.GetTypes()
+            .Where(type => typeof(IPropertyControl).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface)
+            .ToDictionary(type => ((IPropertyControl)Activator.CreateInstance(type)).ViewModelType, type => type);
+
+        public override DataTemplate SelectTemplate(object item, DependencyObject container)
+        {
+            for (Type type = item == null ? null : item.GetType(); type != null; type = type.BaseType)
+            {
+                Type control;
+                if (Controls.TryGetValue(type, out control))
+                    return new DataTemplate() { VisualTree = new FrameworkElementFactory(control) };
+            }
+            return null;
+        }
+    }
+}

@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
-using Cal = Cal.CalIO;
 using CalAppPlatform;
 using CalMAN_Workflow;
 using System.ComponentModel;
 
 namespace CalUI
 {
+    using Cal = global::Cal.CalIO;
+
     /// <summary>
     /// Bindable wrapper over the display's CMS controls: one InteractiveCMS_ControlNode per colour,
     /// all sharing the same hardware context.

@@ -45,21 +45,9 @@ namespace CalUI
         public LicensingAppWindow() : base("Licensing", new LicenseSettings()) { }
     }
 
-    public class LoggingAppWindow : EditorAppWindow<LoggingControl>
+    public class LoggingAppWindow : EditorAppWindow<Logging>
     {
-        public LoggingAppWindow() : base("Logging", new LoggingControl()) { }
-    }
-
-    /// <summary>
-    /// Shows the log of the context handed to it.
-    /// </summary>
-    public class LoggingControl : ContentControl
-    {
-        public ChildWindowBaseVM ControlContext
-        {
-            get { return DataContext as ChildWindowBaseVM; }
-            set { DataContext = value; Content = value; }
-        }
+        public LoggingAppWindow() : base("Logging", new Logging()) { }
     }
 
     /// <summary>

@@ -42,24 +42,15 @@ namespace CalUI
     }
 
     /// <summary>
-    /// Picks the visual of a child window by the data context its control reads; a window with no
-    /// visual of its own shows its title.
+    /// Picks the visual of a child window by its type, as the visuals factory names it; a window with
+    /// no visual shows as text.
     /// </summary>
     public class ChildWindowVisualSelector : DataTemplateSelector
     {
-        private static readonly KeyValuePair<Type, Type>[] Visuals = new[]
-        {
-            new KeyValuePair<Type, Type>(typeof(CIE_ChartWindow), typeof(CIE_Chart)),
-            new KeyValuePair<Type, Type>(typeof(IGamutTargetDataContext), typeof(GamutTargetEditor)),
-            new KeyValuePair<Type, Type>(typeof(IDisc_IR_EditorDataContext), typeof(Disc_IR_Editor)),
-            new KeyValuePair<Type, Type>(typeof(IMeterProfilerDataContext), typeof(MeterProfiler)),
-            new KeyValuePair<Type, Type>(typeof(IPreferencesDataContext), typeof(Prefrences)),
-            new KeyValuePair<Type, Type>(typeof(ILicenseSettingsDataContext), typeof(LicenseSettings)),
-        };
-
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
-            Type visual = Visuals.Where(pair => pair.Key.IsInstanceOfType(item)).Select(pair => pair.Value).FirstOrDefault();
+            ChildWindow child = item as ChildWindow;
+            Type visual = child == null ? null : WorkflowVisualsFactory.GetVisualType(child.ItemType);
             if (visual == null)
                 return null;
             return new DataTemplate() { VisualTree = new FrameworkElementFactory(visual) };

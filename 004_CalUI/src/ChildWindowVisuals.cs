@@ -1,0 +1,106 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.DataVisualization.Charting;
+using System.Windows.Data;
+using CalMAN_Workflow;
+
+namespace CalUI
+{
+    /// <summary>
+    /// The plain visual of a child window: its view model (the data context) shown as content.
+    /// The visuals factory names one class of this kind per child-window type.
+    /// </summary>
+    public class ChildWindowVisual : UserControl
+    {
+        public ChildWindowVisual()
+        {
+            ContentPresenter presenter = new ContentPresenter();
+            presenter.SetBinding(ContentPresenter.ContentProperty, new Binding());
+            Content = presenter;
+        }
+    }
+
+    public class ActionButtonVisuals : ChildWindowVisual { }
+    public class SuperSlider : ChildWindowVisual { }
+    public class ImageWindowVisuals : ChildWindowVisual { }
+    public class DataFieldVisuals : ChildWindowVisual { }
+    public class LabelWindowVisuals : ChildWindowVisual { }
+    public class CIE_3D_Chart : ChildWindowVisual { }
+    public class PatternWindowControl : ChildWindowVisual { }
+    public class DatagridControl : ChildWindowVisual { }
+    public class PassFailWindowVisuals : ChildWindowVisual { }
+    public class HardwareSettingsControl : ChildWindowVisual { }
+    public class DisplayMatchingEditor : ChildWindowVisual { }
+    public class ICC_Creator : ChildWindowVisual { }
+    public class TextWindowControl : ChildWindowVisual { }
+    public class ColorComparatorControl : ChildWindowVisual { }
+    public class UniformityChartControl : ChildWindowVisual { }
+    public class ANSIChartControl : ChildWindowVisual { }
+    public class DeltaE_CrossCheckVisuals : ChildWindowVisual { }
+    public class ECIDS_CheckVisuals : ChildWindowVisual { }
+
+    /// <summary>
+    /// The log settings; the context handed to it becomes its data context.
+    /// </summary>
+    public class Logging : ChildWindowVisual
+    {
+        public ChildWindowBaseVM ControlContext
+        {
+            get { return DataContext as ChildWindowBaseVM; }
+            set { DataContext = value; }
+        }
+    }
+
+    /// <summary>
+    /// A chart of line series: the target and measured series of the chart window's view model,
+    /// each drawn against the chart's two axes.
+    /// </summary>
+    public class SeriesChart : BaseChart
+    {
+        protected readonly Chart MainChart = new Chart();
+        protected readonly LinearAxis AxisX = new LinearAxis() { Orientation = AxisOrientation.X };
+        protected readonly LinearAxis AxisY = new LinearAxis() { Orientation = AxisOrientation.Y };
+
+        public SeriesChart()
+        {
+            MainChart.Axes.Add(AxisX);
+            MainChart.Axes.Add(AxisY);
+            Content = MainChart;
+            SetBinding(TargetSeriesDataProperty, new Binding("CurrentChartVM.TargetBindings"));
+            SetBinding(MeasuredSeriesDataProperty, new Binding("CurrentChartVM.MeasuredBindings"));
+        }
+
+        protected override void ResetTargetSeriesData()
+        {
+            SetLineSeries("Target", TargetSeriesData);
+        }
+
+        protected override void ResetMeasuredSeriesData()
+        {
+            SetLineSeries("Measured", MeasuredSeriesData);
+        }
+
+        private void SetLineSeries(string group, System.Collections.Generic.List<SeriesBindingInfo> bindings)
+        {
+            for (int i = MainChart.Series.Count - 1; i >= 0; i--)
+            {
+                LineSeries old = MainChart.Series[i] as LineSeries;
+                if (old != null && (string)old.Tag == group)
+                    MainChart.Series.RemoveAt(i);
+            }
+            foreach (SeriesBindingInfo bind in bindings)
+            {
+                LineSeries series = new LineSeries() { Tag = group };
+                series.SetBinding(DataPointSeries.ItemsSourceProperty, Util.GetBinding(bind));
+                series.DependentValuePath = bind.DependentPath;
+                series.IndependentValuePath = bind.IndependentPath;
+                series.DependentRangeAxis = AxisY;
+                series.IndependentAxis = AxisX;
+                MainChart.Series.Add(series);
+            }
+        }
+    }
+
+    public class LineChart : SeriesChart { }
+    public class SpectrumChart : SeriesChart { }
+}

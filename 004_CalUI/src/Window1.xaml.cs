@@ -16,6 +16,20 @@ namespace CalUI
             mainWindowVM.MainWindow = this;
             DataContext = mainWindowVM;
             RightPanelType = SidePanelType.PROPERTIES;
+            mainWindowVM.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == "CurrentWindowMode")
+                    Dispatcher.BeginInvoke(new System.Action(ShowWindowMode));
+            };
+            ShowWindowMode();
+        }
+
+        /// <summary>
+        /// The report bar shows in report mode.
+        /// </summary>
+        private void ShowWindowMode()
+        {
+            ReportBar.Visibility = MainWindowVM.CurrentWindowMode == WindowDisplayModes.Report ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public Window1VM MainWindowVM { get; private set; }
@@ -73,10 +87,16 @@ namespace CalUI
         }
 
         /// <summary>
-        /// Prints the page shown now.
+        /// In report mode the report is printed (as the report bar does); otherwise the page shown
+        /// now.
         /// </summary>
         private void MainMenu_PrintRequest(object sender, RoutedEventArgs e)
         {
+            if (MainWindowVM.CurrentWindowMode == WindowDisplayModes.Report)
+            {
+                MainWindowVM.MakeReportRequest(ReportRequestType.Print);
+                return;
+            }
             DataHistory page = MainWindowVM.CurrentWorkflow.SelectedCategory.SelectedLayout.SelectedHistory as DataHistory;
             if (page != null)
                 CalPrintEX.PrintDataHistory(page, MainWindowVM, MainWindowVM.CurrentWorkflow.TitleProp.Title);

@@ -6,7 +6,6 @@ using CalBinding;
 using CalApp = CalAppPlatform;
 using Cal.CalDB;
 using Cal.CalIO;
-using Cal.NativeModels;
 using CalAppPlatform;
 
 

@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using CalApp = CalAppPlatform;
-using CalManUI;
 using CalAppPlatform;
-using Cal.NativeModels;
 
 namespace CalMAN_Workflow
 {

@@ -291,7 +291,7 @@ namespace CalMAN_Workflow
             {
                 // Data is gathered only after the user confirms, so cancelling does no export
                 // work.
-                return WriteFiles(saveDialog.FileName, formatter.GetSaveData(GetSelectedDataSets(exportHistory)));
+                return WriteFiles(saveDialog.FileName, formatter.GetSaveData(GetSelectedDataSets(exportHistory), null));
             }
 
             return false;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cal.CalIO;
-using Cal.CalIO.Logfile;
 using CalAppPlatform;
 using System.Collections.ObjectModel;
 

@@ -9,14 +9,12 @@ namespace CalMAN_Workflow
     /// </summary>
     public class UniformityWindow : ChildWindow
     {
-        private CheckBoxProperty _CenterErrorProp;
+        private readonly CheckBoxProperty _CenterErrorProp = new CheckBoxProperty(CheckBoxTypes.ShowToCenterError);
         public CheckBoxProperty CenterErrorProp { get { return _CenterErrorProp; } }
 
         public UniformityWindow(ChildWindowBaseVM newContext, DataHistoryReportPageBase parent, ChildWindowSaved restoreData)
-            : base(newContext, ChildWindowTypes.UNIFORMITY, parent, restoreData)
+            : base(newContext, ChildWindowTypes.UNIFORMITY, parent, restoreData, new ChartSubType[] { ChartSubType.NOSUBTYPE }, RunType.Uniformity)
         {
-            // CenterErrorProp is read here, but nothing shown assigns _CenterErrorProp, so it must
-            // already be set by the time the constructor runs.
             CenterErrorProp.RestoreData(restoreData);
             base.SetBinding(UniformityDataProperty, new Binding("ChildCalContext.Data.UniformityData") { Source = childWindowContext });
             base.SetBinding(ColsProperty, new Binding("ChildCalContext.Options.UniformityColumns") { Source = childWindowContext });

@@ -6,6 +6,7 @@ namespace CalMAN_Workflow
     using System.Windows.Forms;
     using CalAppPlatform;
     using CalBinding;
+    using Binding = CalBinding.Binding;
     using System.Linq;
 
     /// <summary>

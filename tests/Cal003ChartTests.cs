@@ -10,11 +10,11 @@ namespace CalTests
         {
             double x, y;
             StaticBlackBody.Planckian_xy(6500, out x, out y);
-            Assert.Equal(0.3135, x, 3);
-            Assert.Equal(0.3237, y, 3);
+            Assert.InRange(x, 0.3130, 0.3140);
+            Assert.InRange(y, 0.3232, 0.3242);
             StaticBlackBody.Planckian_xy(2000, out x, out y);
-            Assert.Equal(0.5269, x, 3);
-            Assert.Equal(0.4133, y, 3);
+            Assert.InRange(x, 0.5264, 0.5274);
+            Assert.InRange(y, 0.4128, 0.4138);
 
             // u'v' of the first point (1667 K) follows from its xy.
             StaticBlackBody.Planckian_xy(1667, out x, out y);

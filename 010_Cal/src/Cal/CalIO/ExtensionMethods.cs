@@ -226,6 +226,19 @@ namespace Cal.CalIO
       return AlmostEqualWithError(a, b, _defaultDoubleRelativeAccuracy);
     }
 
+    /// <summary>
+    /// True when the value lies in [min, max] widened by tolerance on each side.
+    /// </summary>
+    public static Boolean AlmostInRange(this Double value, Double min, Double max, Double tolerance)
+    {
+      return value >= min - tolerance && value <= max + tolerance;
+    }
+
+    public static Boolean IsNumericType(this Type type)
+    {
+      return Utility.IsNumericType(type);
+    }
+
     public static Boolean AlmostEqualWithError(this Double a, Double b, Double maximumError)
     {
       // Infinities are equal only to the same infinity. NaN is never equal, not even to NaN.

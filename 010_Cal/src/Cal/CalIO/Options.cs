@@ -240,7 +240,9 @@ namespace Cal.CalIO
         Specialty,
         CGT,
         None,
-        AMS
+        AMS,
+        Sync,
+        Interactive
     }
 
     /// <summary>
@@ -318,26 +320,6 @@ namespace Cal.CalIO
         Monochrome,
         BalanceAndGamma,
         None
-    }
-
-    /// <summary>
-    /// Native uses the display's own white point; Custom needs coordinates supplied elsewhere.
-    /// </summary>
-    public enum WhitePointTargets
-    {
-        D50,
-        D55,
-        D65,
-        D75,
-        D93,
-        A,
-        E,
-        C,
-        D_Cinema,
-        OledJuddVosD65,
-        Native,
-        Custom,
-        _2200
     }
 
     /// <summary>

@@ -1,0 +1,26 @@
+using CalMAN_Workflow;
+using Xunit;
+
+namespace CalTests
+{
+    public class Cal003ChartTests
+    {
+        [Fact]
+        public void BlackBodyLocusPassesThroughKnownTemperatures()
+        {
+            double x, y;
+            StaticBlackBody.Planckian_xy(6500, out x, out y);
+            Assert.InRange(x, 0.3130, 0.3140);
+            Assert.InRange(y, 0.3232, 0.3242);
+            StaticBlackBody.Planckian_xy(2000, out x, out y);
+            Assert.InRange(x, 0.5264, 0.5274);
+            Assert.InRange(y, 0.4128, 0.4138);
+
+            // u'v' of the first point (1667 K) follows from its xy.
+            StaticBlackBody.Planckian_xy(1667, out x, out y);
+            double d = -2 * x + 12 * y + 3;
+            Assert.Equal(4 * x / d, StaticBlackBody.BlackBodyData_uv[0].X, 4);
+            Assert.Equal(9 * y / d, StaticBlackBody.BlackBodyData_uv[0].Y, 4);
+        }
+    }
+}

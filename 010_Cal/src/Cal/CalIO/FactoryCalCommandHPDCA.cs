@@ -63,7 +63,7 @@ namespace Cal.CalIO
         /// <summary>
         /// Gets the reads remaing.
         /// </summary>
-        public int ReadsRemaing { get; protected set; }
+        public int ReadsRemaing { get; set; }
 
         protected int WIndex;
         protected int RIndex;
@@ -482,10 +482,10 @@ namespace Cal.CalIO
 
 
         /// <summary>
-        /// Sets the measured sate.
+        /// Sets the measured state.
         /// </summary>
         /// <param name="display">The display.</param>
-        public override void SetMeasuredSate(CalDisplay display)
+        public override void SetMeasuredState(CalDisplay display)
         {
         }
 

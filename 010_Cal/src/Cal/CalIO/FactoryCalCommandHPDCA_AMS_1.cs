@@ -56,7 +56,7 @@ namespace Cal.CalIO
 
             }
         }
-        public override void SetMeasuredSate(CalDisplay display)
+        public override void SetMeasuredState(CalDisplay display)
         {
             if (!needsReset && _IsInitialized)
             {

@@ -77,7 +77,7 @@ namespace Cal.CalIO
             _CurrentReadPositions = GetCalAMSPoints();
             BlockingType = BlockingStatusTypes.ReadBasedMessage;
         }
-        public override void SetMeasuredSate(CalDisplay display)
+        public override void SetMeasuredState(CalDisplay display)
         {
             if (!needsReset && _IsInitialized)
             {

@@ -1,4 +1,4 @@
-namespace CalMAN_Workflow
+namespace Cal.CalIO
 {
     public enum AliasShape
     {

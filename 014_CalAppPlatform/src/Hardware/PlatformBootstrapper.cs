@@ -21,6 +21,7 @@ namespace CalAppPlatform
             this.QuerySerialPorts = GetQuerySerialPorts();
             this.LicenseControler = GetLicenseControler();
             this.FactorySource = GetFactorySource();
+            HardwareFactory.Source = this.FactorySource;
         }
 
         public ILoaderPaths LoaderPaths { get; private set; }

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace CalTests
 {
-    public class WorkstationTests
+    public partial class WorkstationTests
     {
         private static byte[] Edid()
         {

@@ -1,3 +1,4 @@
+using CalAppPlatform;
 namespace Cal.CalIO
 {
 	public partial class CalDisplay

@@ -101,7 +101,7 @@ namespace Cal.CalIO
 		public CalPatternSource Source { get; private set; }
 		public override bool IsSimulated { get { return Source.IsSimulated; } }
 		public override string DisplayName { get { return Source.Name; } }
-		public double Delay { get { return Source.Delay; } }
+		public double Delay { get { return Source.Delay; } set { Source.Delay = value; } }
 		public XML_SourceInit XMLInit { get { return new XML_SourceInit(Source.InitedFrom); } }
 		protected override Dictionary<string, string> GetFields()
 		{

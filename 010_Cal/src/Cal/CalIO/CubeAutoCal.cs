@@ -73,8 +73,9 @@ namespace Cal.CalIO
 			}
 
 			CalibrationParameters.HardwareResponse.Display.AutoCalPoints.InitPoints(
-				CalibrationParameters.CubeData.Measurements, 
-				CalibrationParameters.Use10BitStep);
+				CalibrationParameters.CubeData.ChromaRamps.GetActiveBitIndexesAsShorts(),
+				CalibrationParameters.CubeData.LuminanceRamps.GetActiveBitIndexesAsShorts(),
+				CalibrationParameters.OptionInfo.IsVideoLevels);
 
 			readGamutCommand = new Cube_NativeGamutCheck(
 				CalibrationParameters.CubeData,

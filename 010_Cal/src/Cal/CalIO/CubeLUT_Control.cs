@@ -167,6 +167,18 @@ namespace Cal.CalIO
         }
 
         /// <summary>
+        /// The bounds of a point's channel values: percent, 0 to 100, one code value per step.
+        /// </summary>
+        public IAutomatiableControlDescription LutInfo
+        {
+            get
+            {
+                double step = 100.0 / (Is8Bit ? 255 : 1023);
+                return new Valmenex.LorneBex.AutomatiableControlDescription() { StepSize = step, StepNative = step };
+            }
+        }
+
+        /// <summary>
         /// Rebuilds the grid on new axis values (identity points).
         /// </summary>
         public void InitPoints(ushort[] gridIndexes, ushort[] grayIndexes, bool isVideoLevels)

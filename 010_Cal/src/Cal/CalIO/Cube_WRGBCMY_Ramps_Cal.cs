@@ -230,7 +230,7 @@ namespace Cal.CalIO
                 command.PointLog.CommandStageName = "Cube Luminance Ramps";
             });
 
-            var grayCubeIndex = Colorspace.EncodeRGB_Index((int)ActivePoints.Max(), (int)ActivePoints.Max(), (int)ActivePoints.Max());
+            var grayCubeIndex = Colorspace.EncodeRGB_Index((ushort)ActivePoints.Max(), (ushort)ActivePoints.Max(), (ushort)ActivePoints.Max());
             MeasureDataPoint previousDataPoint = this.CubeData.GetSingleMeasureByColorspace(grayCubeIndex);
 
             var grayscaleCommands = results.Where(command => command is SetGrayscalePointCube).OrderByDescending(command => command.DataPoint.RedIndex).ToList();

@@ -31,6 +31,39 @@ namespace Cal.CalIO
         }
 
         /// <summary>
+        /// X and Z from chromaticity x, y and luminance Y in decimal; y of 0 gives X = Z = 0.
+        /// </summary>
+        public static void XZ(decimal x, decimal y, decimal Y, out decimal X, out decimal Z)
+        {
+            if (y == 0)
+            {
+                X = 0;
+                Z = 0;
+                return;
+            }
+            X = x * Y / y;
+            Z = (1M - x - y) * Y / y;
+        }
+
+        /// <summary>
+        /// Chromaticity x, y, z of a tristimulus value in decimal; a zero sum gives 0, 0, 0.
+        /// </summary>
+        public static void xyz(decimal X, decimal Y, decimal Z, out decimal x, out decimal y, out decimal z)
+        {
+            decimal sum = X + Y + Z;
+            if (sum == 0)
+            {
+                x = 0;
+                y = 0;
+                z = 0;
+                return;
+            }
+            x = X / sum;
+            y = Y / sum;
+            z = Z / sum;
+        }
+
+        /// <summary>
         /// Chromaticity x, y, z of a tristimulus value; a zero sum gives 0, 0, 0.
         /// </summary>
         public static void xyz(double X, double Y, double Z, out double x, out double y, out double z)

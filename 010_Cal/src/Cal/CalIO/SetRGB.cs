@@ -14,6 +14,8 @@ namespace Cal.CalIO
 
         protected readonly string BlueKey;
 
+        protected bool AssertIsCompleted;
+
         public SetRGB(MeasureDataPoint dataPoint, ILUT_PointInfo lutInfo, Grayscale_ControlType activeControls, 
             IOptionsForIO optionData, double deltaE_Threshold, DeltaEFormulas deltaE_Formula,
             string redKey, string greenKey, string blueKey, AutoCalLog log) 

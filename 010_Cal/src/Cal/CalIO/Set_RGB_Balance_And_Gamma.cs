@@ -79,13 +79,13 @@ namespace Cal.CalIO
                 switch (channel)
                 {
                     case LuminanceTypes.Red:
-                        redControls.AddStep(new ScaleStep(displayVal, DataPoint.Linear_Red * targetRatio));
+                        redControls.AddStep(new ScaleStep(displayVal, DataPoint.Linear_Red * targetRatio, referenceY));
                         break;
                     case LuminanceTypes.Green:
-                        greenControls.AddStep(new ScaleStep(displayVal, DataPoint.Linear_Green * targetRatio));
+                        greenControls.AddStep(new ScaleStep(displayVal, DataPoint.Linear_Green * targetRatio, referenceY));
                         break;
                     case LuminanceTypes.Blue:
-                        blueControls.AddStep(new ScaleStep(displayVal, DataPoint.Linear_Blue * targetRatio));
+                        blueControls.AddStep(new ScaleStep(displayVal, DataPoint.Linear_Blue * targetRatio, referenceY));
                         break;
                     case LuminanceTypes.White:
                         lumaControls.AddStep(new ScaleStep(displayVal, DataPoint.Yn, referenceY));

@@ -3,7 +3,7 @@ namespace CalAppPlatform
     /// <summary>
     /// The infrared transceiver: learns a remote's code and sends Pronto codes.
     /// </summary>
-    public interface ICalUIRT
+    public interface ICalUIRT : System.IDisposable
     {
         bool Connected { get; }
         bool Learn();

@@ -45,5 +45,21 @@ namespace Cal.CalIO
         [XmlArray]
         [XmlArrayItem("Channel")]
         public AutoCalLog_Point_LoopData_ChannelInfo[] Channels { get; set; } = new AutoCalLog_Point_LoopData_ChannelInfo[0];
+
+        public void WriteMessageLine(string newMessage)
+        {
+            Message += newMessage + "\n";
+        }
+
+        /// <summary>
+        /// Writes the line unless it was already written on this loop (writtenOnLoop is the loop count it was last written on).
+        /// </summary>
+        public void WriteMessageLineIfNewLoop(string newMessage, int writtenOnLoop)
+        {
+            if (LoopCount != writtenOnLoop)
+            {
+                WriteMessageLine(newMessage);
+            }
+        }
     }
 }

@@ -69,6 +69,21 @@ namespace Cal.CalIO
 		public bool PauseRequested { get; set; }
 		public System.Threading.ManualResetEvent Pause { get; } = new System.Threading.ManualResetEvent(true);
 
+		/// <summary>
+		/// Holds the meter and the source for this thread until UnLock, so no other IO reaches them.
+		/// </summary>
+		public void Lock()
+		{
+			System.Threading.Monitor.Enter(Meter.SyncRoot);
+			System.Threading.Monitor.Enter(Source.SyncRoot);
+		}
+
+		public void UnLock()
+		{
+			System.Threading.Monitor.Exit(Source.SyncRoot);
+			System.Threading.Monitor.Exit(Meter.SyncRoot);
+		}
+
 		internal void SetInIO(bool inIO)
 		{
 			HardwareInIO = inIO;

@@ -13,7 +13,7 @@ namespace Cal.CalIO
         {
             switch (theCommand.ComboActionType)
             {
-            case ComboActions.OptimizePatternDelay:
+            case ComboActionTypes.PatternDelayOptimization:
                 // Pattern delay is tuned against a single meter, so exactly one context is
                 // required.
                 if (theContexts.Length != 1)

@@ -169,6 +169,36 @@ namespace Cal.CalIO
 
 		public List<DisplayWallSegment> WallSegments { get; private set; }
 
+		/// <summary>
+		/// The ramp with the midpoint of each pair of neighbouring steps added between them.
+		/// </summary>
+		public static ushort[] DoubleDensity(ushort[] ramp)
+		{
+			var result = new List<ushort>();
+			for (int i = 0; i < ramp.Length; i++)
+			{
+				if (i > 0)
+				{
+					result.Add((ushort)((ramp[i - 1] + ramp[i]) / 2));
+				}
+				result.Add(ramp[i]);
+			}
+			return result.Distinct().ToArray();
+		}
+
+		/// <summary>
+		/// Every other step of the ramp, always keeping the last step.
+		/// </summary>
+		public static ushort[] HalveDensity(ushort[] ramp)
+		{
+			var result = ramp.Where((step, i) => i % 2 == 0).ToList();
+			if (result.Last() != ramp.Last())
+			{
+				result.Add(ramp.Last());
+			}
+			return result.ToArray();
+		}
+
 		public CalDisplay Display { get; private set; }
 		public override bool IsSimulated { get { return false; } }
 		public override string DisplayName { get { return Display.Name; } }

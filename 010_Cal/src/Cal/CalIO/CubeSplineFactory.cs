@@ -55,7 +55,7 @@ namespace Cal.CalIO
         /// <returns></returns>
         public static Adaptive3dSpline GetSpline(CubeSplineType splineType, IEnumerable<I3D_LUT_Point> assignedLutVals, ushort[] luminancePoints, ushort[] saturationPoints, bool is8Bit, bool isVideo, GrayscalePriorityInterpolationMethod method, string ioMessage)
         {
-            if (splineType == CubeSplineType.Default)
+            if (splineType == CubeSplineType.Auto)
                 splineType = DefaultType;
 
             // Large data sets that leave gaps in the calibrated grid fall back to the Basic spline

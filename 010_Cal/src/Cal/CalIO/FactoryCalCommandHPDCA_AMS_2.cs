@@ -14,6 +14,11 @@ namespace Cal.CalIO
     /// </summary>
     public class FactoryCalCommandHPDCA_AMS_2 : FactoryCalCommandHPDCA, IHandleEvent<LaptopLidStateChanged>
     {
+        /// <summary>
+        /// Set when the AMS step is skipped: the command then finishes at once with passing results.
+        /// </summary>
+        public bool amsBypassed { get; set; }
+
         #region Constructor(s)
         public FactoryCalCommandHPDCA_AMS_2() : base()
         {

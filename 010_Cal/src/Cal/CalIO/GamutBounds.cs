@@ -408,7 +408,7 @@ namespace Cal.CalIO
             foreach (var gamutColor in gamutColors)
             {
                 colorRow = tempTable.NewRow();
-                CalAppTypes.SingleColorTarget info = gamutData.GetColorInfo(gamutColor);
+                SingleColorTarget info = gamutData.GetColorInfo(gamutColor);
                 colorRow["Color"] = gamutColor.ToString();
                 colorRow["Target_x"] = info.x;
                 colorRow["Target_y"] = info.y;

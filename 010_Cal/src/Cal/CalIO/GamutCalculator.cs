@@ -115,6 +115,20 @@ namespace Cal.CalIO {
 
 
         /// <summary>
+        /// Inverse of a 3x3 matrix given as rows of X, Y, Z.
+        /// </summary>
+        private static void CreateInverseMatrix(RGBMatrixRow[] m, out RGBMatrixRow[] inverse)
+        {
+            double[,] inv;
+            Formulas.CreateInverseMatrix(new double[,] { { m[0].X, m[0].Y, m[0].Z }, { m[1].X, m[1].Y, m[1].Z }, { m[2].X, m[2].Y, m[2].Z } }, out inv);
+            inverse = new RGBMatrixRow[3];
+            for (int row = 0; row < 3; row++)
+            {
+                inverse[row] = new RGBMatrixRow() { X = inv[row, 0], Y = inv[row, 1], Z = inv[row, 2] };
+            }
+        }
+
+        /// <summary>
         /// Columns of the first matrix hold each primary's XYZ at Y = 1. The white point expressed
         /// in that basis gives the per-primary scale factors sWr, sWg and sWb. The scaled matrix
         /// then maps RGB to XYZ, and the returned value is its inverse.
@@ -149,7 +163,7 @@ namespace Cal.CalIO {
             RGB[2].Z = bluePrime_xyz.Z;
 
             RGBMatrixRow[] RGB_inverseArray;
-            Formulas.CreateInverseMatrix(RGB, out RGB_inverseArray);
+            CreateInverseMatrix(RGB, out RGB_inverseArray);
             double sWr = white_X * RGB_inverseArray[0].X + white_Y * RGB_inverseArray[0].Y + white_Z * RGB_inverseArray[0].Z;
             double sWg = white_X * RGB_inverseArray[1].X + white_Y * RGB_inverseArray[1].Y + white_Z * RGB_inverseArray[1].Z;
             double sWb = white_X * RGB_inverseArray[2].X + white_Y * RGB_inverseArray[2].Y + white_Z * RGB_inverseArray[2].Z;
@@ -165,7 +179,7 @@ namespace Cal.CalIO {
             Wrgb[2].Y = greenPrime_xyz.Z * sWg;
             Wrgb[2].Z = bluePrime_xyz.Z * sWb;
 
-            Formulas.CreateInverseMatrix(Wrgb, out resultMatrix);
+            CreateInverseMatrix(Wrgb, out resultMatrix);
         }
 
 

@@ -286,11 +286,11 @@ namespace Cal.CalIO
         {
             FileInfo app = new FileInfo(System.IO.Path.Combine(LanguageFile.DirectoryName, "App" + LanguageFile.Name));
 
-            CalXML_Writer.WriteXMLString(LanguageFile, BaseLanaugeSet);
+            CalXML_Writer.WriteXMLString(LanguageFile.FullName, BaseLanaugeSet);
 
             if (AppLocalSet != null)
             {
-                CalXML_Writer.WriteXMLString(app, AppLocalSet);
+                CalXML_Writer.WriteXMLString(app.FullName, AppLocalSet);
             }
         }
     }

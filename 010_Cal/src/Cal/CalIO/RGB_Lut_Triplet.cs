@@ -5,6 +5,10 @@ namespace Cal.CalIO
     /// </summary>
     public class RGB_Lut_Triplet
     {
+        public RGB_Lut_Triplet()
+        {
+        }
+
         public RGB_Lut_Triplet(double red, double green, double blue)
         {
             Red = red;

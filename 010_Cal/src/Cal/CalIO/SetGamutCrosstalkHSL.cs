@@ -1,3 +1,4 @@
+using CalAppPlatform;
 using System;
 
 namespace Cal.CalIO

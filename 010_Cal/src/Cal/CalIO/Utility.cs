@@ -41,7 +41,7 @@ namespace Cal.CalIO
         /// <summary>
         /// Code value of a stimulus percent, rounded half to even and clamped to the bit depth.
         /// </summary>
-        public static int GetBitFromPercent(double percent, bool is8Bit, bool isVideo)
+        public static int GetBitFromPercent(double percent, bool is8Bit, bool isVideo = false)
         {
             int bits = GetBitFromPercentAllowOutOfRange(percent, is8Bit, isVideo);
             return Math.Max(0, Math.Min(GetMaxBit(is8Bit), bits));

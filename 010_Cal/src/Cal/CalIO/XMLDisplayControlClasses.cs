@@ -1424,7 +1424,7 @@ namespace Cal.CalIO
             // are not undone here. Any type other than RGB is sent as HSL.
             foreach (var itm in CommandsToExecute)
             {
-                if (itm.CommandControlType == GamutControlTypes.RGB)
+                if (itm.CommandControlType == CMS_CommandType.RGB)
                 {
                     SetGamutRGB_IOCommand CommandToExecute = new SetGamutRGB_IOCommand(itm as IGamutRGBSingle);
                     CommandToExecute.Execute(myDisplay);
@@ -1454,7 +1454,7 @@ namespace Cal.CalIO
         public void Execute(CalDisplay myDisplay)
         {
             // Here any type other than HSL is sent as RGB, the opposite default from SetFullGamut.
-            if (CommandToExecute.CommandControlType == GamutControlTypes.HSL)
+            if (CommandToExecute.CommandControlType == CMS_CommandType.HSL)
             {
                 SetGamutHSL_IOCommand CommandToExecute1 = new SetGamutHSL_IOCommand(CommandToExecute as IGamutHSLSingle);
                 CommandToExecute1.Execute(myDisplay);

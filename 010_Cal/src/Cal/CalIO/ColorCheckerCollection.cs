@@ -56,7 +56,7 @@ namespace Cal.CalIO {
                 case nameof(options.GamutCoordinates):
                 case nameof(options.CC_IncludeComponentColors):
                 case nameof(options.IsVideoLevels):
-                case nameof(options.FullColorspaceTargetsUpdateKey): UpdateList(); return;
+                case "FullColorspaceTargetsUpdateKey": UpdateList(); return;
                 case nameof(options.CC_CustomSet): if (options.CC_IncludeCustom) { UpdateList(); } return;
                 case nameof(options.DisplaySurround):
                 // A gamma change normally leaves the patch levels unchanged. The list is rebuilt

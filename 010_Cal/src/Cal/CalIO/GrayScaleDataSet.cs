@@ -129,6 +129,45 @@ namespace Cal.CalIO
 			return pattern;
 		}
 
+		/// <summary>
+		/// Moves to the middle pattern of the mask and returns it; -1 (cursor unchanged) when the
+		/// mask is empty.
+		/// </summary>
+		internal int GoToMiddlePattern()
+		{
+			lock (SyncRoot)
+			{
+				var active = Enumerable.Range(0, patternMask.Count).Where(i => patternMask[i]).ToList();
+				if (active.Count == 0)
+					return -1;
+				PatternCursor = active[active.Count / 2];
+				OnCursorMoved();
+				return PatternCursor;
+			}
+		}
+
+		/// <summary>
+		/// Moves to the next pattern of the search, alternating just above and just below the
+		/// patterns already searched, and adds it to search; false when the mask has none left.
+		/// </summary>
+		internal bool NextSearchPattern(ref List<int> search)
+		{
+			lock (SyncRoot)
+			{
+				int above = search.Max() + 1, below = search.Min() - 1;
+				while (above < patternMask.Count && !patternMask[above]) above++;
+				while (below >= 0 && !patternMask[below]) below--;
+				bool upFirst = search.Count % 2 == 1;
+				int next = upFirst ? (above < patternMask.Count ? above : below) : (below >= 0 ? below : (above < patternMask.Count ? above : -1));
+				if (next < 0)
+					return false;
+				search.Add(next);
+				PatternCursor = next;
+				OnCursorMoved();
+				return true;
+			}
+		}
+
 		internal bool GoTo100Percent()
 		{
 			lock (SyncRoot)

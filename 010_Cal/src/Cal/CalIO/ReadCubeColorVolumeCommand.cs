@@ -83,7 +83,7 @@ namespace Cal.CalIO
             data[0].ResetVolumes();
             data[0].FreezeFilteredPoints(dynamicPoints);
             if (!IOConductor.ContextIOCancled(theContexts))
-                Meter_IO_Agent.ReadMultipleControlPattern(theContexts, indexes.ToArray(), meters, data, source, new ReadTypeInfo(ReadTypes.XYZ, options.UI_Options.UseSoftwareCMF), options, userPrompt, true, true);
+                Meter_IO_Agent.ReadMultipleControlPattern(theContexts, indexes.ToArray(), meters, data, source, new ReadTypeInfo(ReadTypes.XYZ, options.UI_Options.UseSoftwareCMF), options, userPrompt, true, true, false);
 
             //UPDATE VOLUMES:
             if (!theContexts[0].IOCancled)

@@ -47,6 +47,18 @@ namespace Cal.CalIO
     public double StepSize { get; set; }
 
     /// <summary>
+    /// The primaries a gamut referenced saturation source is built on.
+    /// </summary>
+    [XmlAttribute]
+    public GamutPrimaryTypes GamutPrimaries { get; set; }
+
+    /// <summary>
+    /// Only the first saturation step is used.
+    /// </summary>
+    [XmlAttribute]
+    public bool SingleSatOnly { get; set; }
+
+    /// <summary>
     /// Builds a new dictionary on every read, so changes to it never reach the color properties.
     /// Colors that are not set appear as null values.
     /// </summary>

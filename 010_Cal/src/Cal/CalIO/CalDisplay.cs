@@ -156,6 +156,10 @@ namespace Cal.CalIO
 		}
 
 		#region Controls
+		/// <summary>
+		/// Key of the display's luminance (backlight) control.
+		/// </summary>
+		public string LuminanceControl { get { return display.Luminance; } }
 		public double GetControlValue(string key) { return display.GetControlValue(key); }
 		public string GetControlValuesList(string key) { return display.GetControlList(key); }
 		public string GetControlTextValue(string key) { return display.GetControlString(key); }
@@ -244,6 +248,7 @@ namespace Cal.CalIO
 
 		#region CMS
 		public bool ResetCMS() { return display.ResetCMS(); }
+		public bool SetColorSpaceAdjustmentPointControl(int adjustmentPoint) { return display.SetColorSpaceAdjustmentPointControl(adjustmentPoint); }
 
 		public double RedHue { get { return display.RedHue; } }
 		public double GreenHue { get { return display.GreenHue; } }

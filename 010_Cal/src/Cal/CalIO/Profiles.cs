@@ -366,6 +366,39 @@ namespace Cal.CalIO
         }
 
         /// <summary>
+        /// Targets from given black and peak luminance, with peak white at 100% signal; log, when
+        /// given, supplies the native gamut and the black reading.
+        /// </summary>
+        public TargetingInfo( bool is8Bit, bool isVideo, double minY, double peakY, IOptions targetOptions, DisplayCharacterization log )
+        {
+            Is8Bit = is8Bit;
+            IsVideoLevels = isVideo;
+            IsAbsoluteGamma = targetOptions.GammaController is IFixedLuminanceEOTF;
+            Perc0_Bit = ( ushort ) Utility.GetBitFromPercent( 0, Is8Bit, IsVideoLevels );
+            Perc0_Value = Utility.GetPercentActualFromBit( Perc0_Bit, Is8Bit );
+            Perc100_Bit = ( ushort ) Utility.GetBitFromPercent( 100d, Is8Bit, IsVideoLevels );
+            Perc100_Value = Utility.GetPercentActualFromBit( Perc100_Bit, Is8Bit );
+            Peak_Bit = Perc100_Bit;
+            Peak_Value = Perc100_Value;
+            Peak_Percent = Utility.GetPercentActualFromBit( Peak_Bit, Is8Bit, IsVideoLevels );
+            Log = log;
+            DisplayNativeGamut = log?.NativeGamut;
+            BlackReading = log == null ? default(XYZ) : new XYZ( log.MinReading.X, log.MinReading.Y, log.MinReading.Z );
+            MinY = minY;
+            PeakY = peakY;
+            MaxMeasuredY = peakY;
+            TargetOptions = targetOptions;
+            if( TargetOptions.GammaController is IFixedLuminanceEOTF fixedEotf )
+            {
+                ReferenceY = fixedEotf.SignalPercToNits( 1.0 );
+            }
+            else
+            {
+                ReferenceY = TargetOptions.GammaController.GetReferenceY_FromPeakY( Peak_Percent / 100, PeakY, MinY );
+            }
+        }
+
+        /// <summary>
         /// Create a set of targets that are within the calibration gamut
         /// </summary>
         /// <param name="targetVals"></param>

@@ -308,6 +308,37 @@ namespace Cal.CalIO
         #endregion
     }
 
+    /// <summary>
+    /// Writes the interpolated cube into the display's own 3D LUT (the display's grid, whatever the
+    /// ramps measured); finalizing commits it.
+    /// </summary>
+    class HardwareSetCubeIOCommand : IDisplayIOCommand
+    {
+        IHardwareCubeCalibrateCommand CubeSource;
+        Boolean FinalizeLut;
+
+        public HardwareSetCubeIOCommand(IHardwareCubeCalibrateCommand cubeSource, Boolean finalizeLut, UInt16[] luminanceRamps, UInt16[] chromaRamps)
+        {
+            this.CubeSource = cubeSource;
+            this.FinalizeLut = finalizeLut;
+        }
+
+        #region IDisplayIOCommand Members
+
+        public bool IsLongRunning { get { return this.FinalizeLut; } }
+
+        public void Execute(CalDisplay myDisplay)
+        {
+            this.CubeSource.SetInterpolatedData((CubeLUT_Control_DDC)myDisplay.Cube_LUT);
+            if (this.FinalizeLut)
+            {
+                myDisplay.DoFullUpdates(true);
+            }
+        }
+
+        #endregion
+    }
+
     class SetGamutRGB_IOCommand : IDisplayIOCommand
     {
         IGamutRGBSingle parent;
@@ -442,6 +473,23 @@ namespace Cal.CalIO
         public void Execute(CalDisplay myDisplay)
         {
             myDisplay.DoFullUpdates(true);
+        }
+
+        #endregion
+    }
+
+    /// <summary>
+    /// Resets the display's 1D LUT.
+    /// </summary>
+    class Reset_1D_LUTCommand : IDisplayIOCommand
+    {
+        #region IDisplayIOCommand Members
+
+        public bool IsLongRunning { get { return true; } }
+
+        public void Execute(CalDisplay myDisplay)
+        {
+            myDisplay.Reset_1D_LUT();
         }
 
         #endregion

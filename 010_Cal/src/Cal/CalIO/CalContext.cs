@@ -70,6 +70,14 @@ namespace Cal.CalIO
 		public System.Threading.ManualResetEvent Pause { get; } = new System.Threading.ManualResetEvent(true);
 
 		/// <summary>
+		/// Commits the display's held-back control changes; forceUpdate commits even when none are held.
+		/// </summary>
+		public bool DoDisplayCommit(bool forceUpdate)
+		{
+			return Display.DoFullUpdates(forceUpdate);
+		}
+
+		/// <summary>
 		/// Holds the meter and the source for this thread until UnLock, so no other IO reaches them.
 		/// </summary>
 		public void Lock()

@@ -112,6 +112,11 @@ namespace Cal.CalIO
             GetByPatternIndex(patternIndex)?.data.SetXYZ(X, Y, Z);
         }
 
+        public void SetXYZfromColorspace(ulong colorspaceIndex, double X, double Y, double Z)
+        {
+            GetByColorspaceIndex(colorspaceIndex)?.data.SetXYZ(X, Y, Z);
+        }
+
         public void SetXYZfromPatternIndex(int patternIndex, SpectrumReadData readData)
         {
             GetByPatternIndex(patternIndex)?.SetSpectrum(readData);

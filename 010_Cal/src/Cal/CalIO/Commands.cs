@@ -496,6 +496,30 @@ namespace Cal.CalIO
     }
 
     /// <summary>
+    /// Sets the 3x3 matrix applied to the patterns shown on the display.
+    /// </summary>
+    class SetGamutMatrix : IDisplayIOCommand
+    {
+        double[,] Matrix;
+
+        public SetGamutMatrix(double[,] matrix)
+        {
+            this.Matrix = matrix;
+        }
+
+        #region IDisplayIOCommand Members
+
+        public bool IsLongRunning { get { return false; } }
+
+        public void Execute(CalDisplay myDisplay)
+        {
+            myDisplay.Pattern3DLUT.SetMatrix(this.Matrix);
+        }
+
+        #endregion
+    }
+
+    /// <summary>
     /// The CMS is reset before the pattern matrix.
     /// </summary>
     class Reset_CMS_Command : IDisplayIOCommand

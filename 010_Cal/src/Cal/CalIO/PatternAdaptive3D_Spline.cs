@@ -27,6 +27,11 @@ namespace Cal.CalIO
             matrix = Identity();
         }
 
+        public void SetMatrix(double[,] newMatrix)
+        {
+            matrix = newMatrix;
+        }
+
         /// <summary>
         /// Empties the LUT and goes back to this spline.
         /// </summary>

@@ -364,6 +364,10 @@ namespace IxnoVel
         public bool CGT_Lut(string path) { return false; }
         public bool CGT_PreMatrixPost(string path) { return false; }
         public bool CGT_ICC(string path) { return false; }
+        public bool ResetPre1D() { return false; }
+        public bool WriteGammaToPQ(uint sdrGamma, double exponent, double maxY, double minY) { return false; }
+        public bool WriteGammaToHDR(uint sdrGamma, double exponent, double maxY, double minY, uint hdrGammaType, double hlgGamma) { return false; }
+        public bool GetFirmware(out string fmVersion) { fmVersion = ""; return false; }
         public bool SetColorSpaceAdjustmentPointControl(int adjustmentPoint) { return false; }
         public bool UnityGrayscale(int gamma_formula, double gamma, double Rx, double Ry, double Gx, double Gy, double Bx, double By, double Wx, double Wy, double WY) { return false; }
 

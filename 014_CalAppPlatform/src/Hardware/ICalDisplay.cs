@@ -79,6 +79,10 @@ namespace CalAppPlatform
         double[] GetArrayOrder();
         bool CGT_PreMatrixPost(string path);
         bool CGT_ICC(string path);
+        bool ResetPre1D();
+        bool WriteGammaToPQ(uint sdrGamma, double exponent, double maxY, double minY);
+        bool WriteGammaToHDR(uint sdrGamma, double exponent, double maxY, double minY, uint hdrGammaType, double hlgGamma);
+        bool GetFirmware(out string fmVersion);
         bool SetRedLuminance(double value, bool updateNow);
         bool SetGreenLuminance(double value, bool updateNow);
         bool SetBlueLuminance(double value, bool updateNow);

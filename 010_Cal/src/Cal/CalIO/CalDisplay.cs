@@ -433,6 +433,11 @@ namespace Cal.CalIO
 		}
 		public bool ResetICC() { return display.ResetICC(); }
 		public bool ResetWall() { return display.ResetWall(); }
+		public bool Reset_PRE_1D_LUT() { return display.ResetPre1D(); }
+		public bool Write_Gamma_To_PQ(uint sdrGamma, double exponent, double maxY, double minY) { return display.WriteGammaToPQ(sdrGamma, exponent, maxY, minY); }
+		public bool Write_Gamma_To_HDR(uint sdrGamma, double exponent, double maxY, double minY, uint hdrGamma, double hlgGamma) { return display.WriteGammaToHDR(sdrGamma, exponent, maxY, minY, hdrGamma, hlgGamma); }
+		public bool Get_Firmware(out string fwVersion) { return display.GetFirmware(out fwVersion); }
+		public string Firmware { get; set; }
 		#endregion
 
 		/// <summary>

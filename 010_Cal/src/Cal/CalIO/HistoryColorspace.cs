@@ -445,7 +445,7 @@ namespace Cal.CalIO
         internal UniformityColorspace(
                                     IColorspace centerColorspace,
                                     IOptionsProvider theOptionsProvider,
-                                    bool useNativeGammaOption) : base(theOptionsProvider, useNativeGammaOption, notEditable: false)
+                                    bool useNativeGammaOption) : base(theOptionsProvider, useNativeGammaOption, usePeakAsReference: false)
         {
             CenterColorspace = centerColorspace;
         }

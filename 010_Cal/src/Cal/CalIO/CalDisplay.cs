@@ -432,6 +432,41 @@ namespace Cal.CalIO
 			return display.UnityGrayscale(gammaFormula, gamma, redX, redY, greenX, greenY, blueX, blueY, whiteX, whiteY, whiteLuminance);
 		}
 		public bool ResetICC() { return display.ResetICC(); }
+
+		/// <summary>
+		/// Sends the display the profile of what was measured: the 15 colorant floats (white,
+		/// black, red, green, blue XYZ), then the red, green and blue tone curves, little-endian.
+		/// The target, gamma and peak luminance it was measured against are not part of it.
+		/// </summary>
+		public void SetICC(ICC_Colorant_Data measured, ICC_Colorant_Data target, ICC_TRC curves, double gamma, GammaFormulas gammaFormula, double yMax, int iccVersion)
+		{
+			var packed = new List<byte>();
+			foreach (float value in new[] { measured.White_X, measured.White_Y, measured.White_Z, measured.Black_X, measured.Black_Y, measured.Black_Z,
+				measured.Red_X, measured.Red_Y, measured.Red_Z, measured.Green_X, measured.Green_Y, measured.Green_Z, measured.Blue_X, measured.Blue_Y, measured.Blue_Z })
+			{
+				packed.AddRange(BitConverter.GetBytes(value));
+			}
+			foreach (ushort[] ramp in new[] { curves.RedRamp, curves.GreenRamp, curves.BlueRamp })
+			{
+				foreach (ushort value in ramp)
+				{
+					packed.AddRange(BitConverter.GetBytes(value));
+				}
+			}
+			display.SetICCBuffer(packed.ToArray(), iccVersion);
+		}
+
+		public const string BrightnessKey = "Brightness";
+
+		/// <summary>
+		/// Sets the brightness control to the light output asked for, as its place between the
+		/// lowest and highest output of the display, in percent.
+		/// </summary>
+		public bool SetAbsoluteBrightness(int minNits, int curNits, int maxNits)
+		{
+			double percent = maxNits > minNits ? 100.0 * (curNits - minNits) / (maxNits - minNits) : 100.0;
+			return SetControlValue(BrightnessKey, percent, true);
+		}
 		public bool ResetWall() { return display.ResetWall(); }
 		public bool Reset_PRE_1D_LUT() { return display.ResetPre1D(); }
 		public bool Write_Gamma_To_PQ(uint sdrGamma, double exponent, double maxY, double minY) { return display.WriteGammaToPQ(sdrGamma, exponent, maxY, minY); }

@@ -201,6 +201,15 @@ namespace Cal.CalIO
 			return source.GetEdid();
 		}
 
+		/// <summary>
+		/// Tells those bound to the source's patterns to read them again, after the source's own
+		/// pattern list changed.
+		/// </summary>
+		public void RefreshPatterns()
+		{
+			PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs("DeviceInfo"));
+		}
+
 		#region IDynamicControlObject
 		public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 		public event EventHandler ControlsCommitted;

@@ -520,6 +520,80 @@ namespace Cal.CalIO
     }
 
     /// <summary>
+    /// Applies gamut adjustments to a matrix CMS without writing it: the new primary RGB values
+    /// are kept by the display and shown through the pattern matrix until the matrix is final.
+    /// </summary>
+    class SetFullGamutVirtual : IDisplayIOCommand
+    {
+        readonly ICollection<IGamutSingleCommand> CommandsToExecute;
+
+        public SetFullGamutVirtual(ICollection<IGamutSingleCommand> commandsToExecute)
+        {
+            this.CommandsToExecute = commandsToExecute;
+        }
+
+        public bool IsLongRunning { get { return false; } }
+
+        public void Execute(CalDisplay myDisplay)
+        {
+            foreach (IGamutRGBSingle command in CommandsToExecute.OfType<IGamutRGBSingle>())
+            {
+                double red, green, blue;
+                myDisplay.GetGamutRGB(command.CommandColor, out red, out green, out blue);
+                command.GetChange(ref red, ref green, ref blue);
+                myDisplay.SetGamutRGB(command.CommandColor, red, green, blue, false);
+            }
+            myDisplay.Pattern3DLUT.SetMatrix(GetPrimariesMatrix(myDisplay));
+        }
+
+        /// <summary>
+        /// Column j holds primary j's red, green and blue, as fractions of 100.
+        /// </summary>
+        private static double[,] GetPrimariesMatrix(CalDisplay myDisplay)
+        {
+            var matrix = new double[3, 3];
+            GamutColor[] primaries = { GamutColor.Red, GamutColor.Green, GamutColor.Blue };
+            for (int j = 0; j < 3; j++)
+            {
+                double red, green, blue;
+                myDisplay.GetGamutRGB(primaries[j], out red, out green, out blue);
+                matrix[0, j] = red / 100.0;
+                matrix[1, j] = green / 100.0;
+                matrix[2, j] = blue / 100.0;
+            }
+            return matrix;
+        }
+    }
+
+    /// <summary>
+    /// Writes the primaries found virtually to the display's matrix, returns the patterns to
+    /// unity and marks the gamut run finalized.
+    /// </summary>
+    class SetFullGamutFinalizeMatrix : IDisplayIOCommand
+    {
+        readonly BaseGamutAutoCal parent;
+
+        public SetFullGamutFinalizeMatrix(BaseGamutAutoCal parent)
+        {
+            this.parent = parent;
+        }
+
+        public bool IsLongRunning { get { return false; } }
+
+        public void Execute(CalDisplay myDisplay)
+        {
+            foreach (GamutColor color in new[] { GamutColor.Red, GamutColor.Green, GamutColor.Blue })
+            {
+                double red, green, blue;
+                myDisplay.GetGamutRGB(color, out red, out green, out blue);
+                myDisplay.SetGamutRGB(color, red, green, blue, true);
+            }
+            myDisplay.Pattern3DLUT.ResetMatrix();
+            parent.Finalized = true;
+        }
+    }
+
+    /// <summary>
     /// The CMS is reset before the pattern matrix.
     /// </summary>
     class Reset_CMS_Command : IDisplayIOCommand

@@ -97,6 +97,18 @@ namespace Cal.CalIO
 		public Dictionary<string, DisplayDeviceInfo> SupportedDisplays { get; private set; }
 
 		/// <summary>
+		/// The CGT patch sets: the .csv files beside the displays file, by their name.
+		/// </summary>
+		public Dictionary<string, string> CGTPatchSets
+		{
+			get
+			{
+				return Directory.GetFiles(Path.GetDirectoryName(LoaderFileInfo.DisplaysXmlPath), "*.csv")
+					.Select(Path.GetFileNameWithoutExtension).ToDictionary(name => name, name => name, StringComparer.OrdinalIgnoreCase);
+			}
+		}
+
+		/// <summary>
 		/// Level families made while running (automatic calibration levels).
 		/// </summary>
 		public List<CalLevelsFamily> LevelFamilies { get; } = new List<CalLevelsFamily>();

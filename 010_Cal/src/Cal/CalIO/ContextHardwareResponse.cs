@@ -253,6 +253,55 @@ namespace Cal.CalIO
 
 		public bool SupportsLuminance { get { return Display.Controls.GamutLumininace != CMS_ControlPoints.None; } }
 
+		/// <summary>
+		/// Set when CGT patches are read in random order rather than file order.
+		/// </summary>
+		public bool CGTPatchRandomize { get; set; }
+
+		/// <summary>
+		/// The command that brings one grayscale level to its target through the display's LUT
+		/// point at that level; null when the LUT has no point there or the data set has not the
+		/// level. A luma-only LUT adjusts luma whatever channel is asked for. The target luminance
+		/// and the peak-as-white flag are carried by the data set's colour space, so they only
+		/// keep the callers' form.
+		/// </summary>
+		public IGrayscaleSingleComponent GetGSAdjustment(GrayScaleDataSet dataSet, int level, double targetY, LuminanceTypes luminanceChannel, IOptionsForIO options,
+			double deltaE_Threshold, DeltaEFormulas deltaE_Formula, AutoCalLog log, bool peakIsWhite)
+		{
+			GrayscaleLUTPoint lutPoint;
+			MeasureDataPoint dataPoint = dataSet.GetSingleMeasureByColorspace(Colorspace.EncodeRGB_Index((ushort)level, (ushort)level, (ushort)level));
+			if (dataPoint == null || !ActiveGrayscaleLUT.LUT.TryGetValue(level, out lutPoint))
+			{
+				return null;
+			}
+			LuminanceTypes channel = ActiveGrayscaleLUT.IsLumaOnly ? LuminanceTypes.White : luminanceChannel;
+			return new SetGrayscalePoint(dataPoint, channel, lutPoint.RGB_Info, ActiveGrayscaleLUT.IsRampLUT, options, deltaE_Threshold, deltaE_Formula, log);
+		}
+
+		/// <summary>
+		/// The command that moves one CMS node toward its target: the RGB controls of an RGB or
+		/// matrix CMS, otherwise the HSL controls, as one group when they interact; null when the
+		/// display has neither.
+		/// </summary>
+		public IGamutSingleCommand GetGamutAdjustment(MeasureDataPoint dataPoint, RunType runType, CMS_ControlNode node, double target_x, double target_y, double target_Yn,
+			IOptionsForIO options, double deltaE_Threshold, DeltaEFormulas deltaE_Formula, AutoCalLog log)
+		{
+			CMS_Description cms = CMS.CMS_Info;
+			if (cms.RGB_CMS != null)
+			{
+				return new SetGamutRGB(dataPoint, runType, node.Color, cms.RGB_CMS.RGB_Description, cms.RGB_CMS.IsMatrix, options, deltaE_Threshold, deltaE_Formula, log);
+			}
+			if (cms.HSL_CMS == null)
+			{
+				return null;
+			}
+			if (cms.HSL_CMS.OverlyInteractive)
+			{
+				return new SetGamutCrosstalkHSL(dataPoint, runType, node, cms.HSL_CMS, target_x, target_y, target_Yn, options, deltaE_Threshold, deltaE_Formula, log);
+			}
+			return new SetGamutHSL(dataPoint, runType, node, cms.HSL_CMS, target_x, target_y, target_Yn, options, deltaE_Threshold, deltaE_Formula, log);
+		}
+
 		public bool CVT_File(string path) { return Display.CVT_File(path); }
 		public bool CGT_Post(string path) { return Display.CGT_Post(path); }
 		public bool CGT_Lut(string path) { return Display.CGT_Lut(path); }

@@ -130,9 +130,14 @@ namespace Cal.CalIO
         /// </summary>
         public List<XML_DataSet_XYZData> CookData(IEnumerable<XML_DataSet_XYZData> points, bool keepImplicitWhites)
         {
+            return CookData(MatrixSets, points, keepImplicitWhites);
+        }
+
+        internal static List<XML_DataSet_XYZData> CookData(List<FourColorReadSet> matrixSets, IEnumerable<XML_DataSet_XYZData> points, bool keepImplicitWhites)
+        {
             List<FourColorReadSet> sets;
-            lock (MatrixSets)
-                sets = MatrixSets.OrderBy(s => s.ReadTime).ToList();
+            lock (matrixSets)
+                sets = matrixSets.OrderBy(s => s.ReadTime).ToList();
             var result = new List<XML_DataSet_XYZData>();
             if (sets.Count < 2)
             {
@@ -197,6 +202,25 @@ namespace Cal.CalIO
             });
             var scale = rgb.Solve(Vector<double>.Build.DenseOfArray(new[] { set.White.X, set.White.Y, set.White.Z }));
             return rgb * Matrix<double>.Build.DenseOfDiagonalVector(scale);
+        }
+    }
+
+    /// <summary>
+    /// Corrects single reads against the drift matrix sets, as DriftMatrixTracker.CookData does
+    /// for a list; a read without a read time is kept as it is.
+    /// </summary>
+    public class FourColorDriftCorrection
+    {
+        private readonly List<FourColorReadSet> matrixSets;
+
+        public FourColorDriftCorrection(List<FourColorReadSet> matrixSets)
+        {
+            this.matrixSets = matrixSets;
+        }
+
+        public XML_DataSet_XYZData CorrectRead(XML_DataSet_XYZData read)
+        {
+            return DriftMatrixTracker.CookData(matrixSets, new[] { read }, true)[0];
         }
     }
 }

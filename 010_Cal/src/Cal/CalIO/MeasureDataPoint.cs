@@ -285,6 +285,11 @@ namespace Cal.CalIO
 
         public XYZ_xy XYZ_xy { get { return new XYZ_xy(X, Y, Z); } }
 
+        /// <summary>
+        /// The point's XYZ; a point keeps no infrared or radiance reading, so IR and Rad are NaN.
+        /// </summary>
+        public XYZ_IR_Rad XYZ_IR_Rad { get { return new XYZ_IR_Rad(X, Y, Z, double.NaN, double.NaN); } }
+
         public double Gamut_Yn { get { return data.Gamut_Yn; } }
 
         public double StimulusPercent

@@ -314,5 +314,38 @@ namespace Cal.CalIO
         }
 
         #endregion
+
+        /// <summary>
+        /// Writes the context's CGT readings into the MDFF: each patch line (name, R, G, B) gets
+        /// the measured X, Y, Z. The target gamut's x, y of red, green, blue and white go to a
+        /// temporary file for the colour library. False when a patch has no reading.
+        /// </summary>
+        public static bool MarshalMeasurementsToMDFF(string mdffPath, CalContext context, out string tempGamut)
+        {
+            tempGamut = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetFileNameWithoutExtension(mdffPath) + "_gamut.csv");
+            MeasureCollection readings = context.Data.CGTData.Measurements;
+            string[] lines = System.IO.File.ReadAllLines(mdffPath);
+            int patch = 0;
+            for (int i = 0; i < lines.Length; i++)
+            {
+                string[] fields = lines[i].Split(',');
+                double value;
+                if (fields.Length < 4 || !double.TryParse(fields[1], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                {
+                    continue;
+                }
+                if (patch >= readings.Count || !readings[patch].IsSet)
+                {
+                    return false;
+                }
+                MeasureDataPoint reading = readings[patch++];
+                lines[i] += string.Format(CultureInfo.InvariantCulture, ",{0},{1},{2}", reading.X, reading.Y, reading.Z);
+            }
+            System.IO.File.WriteAllLines(mdffPath, lines);
+            CalGamut gamut = context.Options.GamutCoordinates;
+            System.IO.File.WriteAllLines(tempGamut, new IxyYn[] { gamut.Red, gamut.Green, gamut.Blue, gamut.White }
+                .Select(target => string.Format(CultureInfo.InvariantCulture, "{0},{1}", target.x, target.y)));
+            return true;
+        }
     }
 }

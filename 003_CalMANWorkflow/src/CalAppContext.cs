@@ -36,6 +36,8 @@ namespace CalMAN_Workflow
             LicensedFeatures = new ApplicationLicensing(loader.LicenseControler);
             ActiveCalibrationSession = new TemporaryCalibration();
             WFLoadSave = new WorkflowLoadSave(this);
+            AvailableWorkflows = new LicensedWorkflowTracker(this, WFLoadSave.WorkflowPath, "*.cwfx", false);
+            AvailableReports = new LicensedWorkflowTracker(this, WFLoadSave.ReportPath, "*.crfx", true);
             IOManager.Instance.RunTypeChanged += IOManager_RunTypeChanged;
         }
 
@@ -123,6 +125,12 @@ namespace CalMAN_Workflow
         }
 
         public WorkflowLoadSave WFLoadSave { get; private set; }
+
+        /// <summary>
+        /// The licensed workflows and reports of their folders, for the main menu.
+        /// </summary>
+        public LicensedWorkflowTracker AvailableWorkflows { get; private set; }
+        public LicensedWorkflowTracker AvailableReports { get; private set; }
 
         private Workflow _CurrentWorkflow;
         public Workflow CurrentWorkflow

@@ -1004,7 +1004,7 @@ namespace CalMAN_Workflow
             }    
         }
 
-        private bool VerifyWorkflowGUID(string guid, bool isCustom, bool isReport)
+        internal bool VerifyWorkflowGUID(string guid, bool isCustom, bool isReport)
         {
             // A blank GUID means the file is not tied to a licensed workflow. Such a file is
             // handled like a custom one and needs the custom-feature permission.

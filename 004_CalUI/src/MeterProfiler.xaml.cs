@@ -193,7 +193,7 @@ namespace CalUI
         /// Moves the ProfileModeChanged subscription from the old context to the new one. A
         /// replaced SimpleMeterProfilerDataContext has its view model disposed.
         /// </summary>
-        private void UserControl_DataContextChanged_1(object sender, DependencyPropertyChangedEventArgs e)
+        private void UserControl_DataContextChanged_1(object sender, System.Windows.DependencyPropertyChangedEventArgs e)
         {
             var oldValue = e.OldValue as IMeterProfilerDataContext;
             var newValue = e.NewValue as IMeterProfilerDataContext;

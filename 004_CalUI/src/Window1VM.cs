@@ -425,7 +425,7 @@ namespace CalUI
         }
 
         /// <summary>
-        /// A serialMask of -1 means no mask. The mask is accepted but never passed to the finder.
+        /// A serialMask of -1 means no mask; another mask starts the finder's serial search with it.
         /// After the dialog closes, the newest connected meter, the last in the array, becomes the
         /// active one. Nothing changes when no meter is connected.
         /// </summary>
@@ -433,6 +433,7 @@ namespace CalUI
         {
             MeterFinder meterFinder = new MeterFinder(this);
             meterFinder.USB_Only = usbOnly;
+            meterFinder.CustomSerialFlags = serialMask;
             meterFinder.ShowDialog();
             // force the chart system to apply chartling to this new meter
             int length = TheContextManager.ConnectedMeterResponses.Length;

@@ -158,6 +158,14 @@ namespace Cal.CalIO
 			return AddInventory(loader.FactorySource.InventoryMeterSerial(manufacturerMask, portNumber));
 		}
 
+		/// <summary>
+		/// Stops a meter search that is running.
+		/// </summary>
+		public void CancelMeterConnect()
+		{
+			loader.FactorySource.CancelMeterConnect();
+		}
+
 		private MeterHardwareResponse[] AddInventory(string inventory)
 		{
 			List<MeterHardwareResponse> found = new List<MeterHardwareResponse>();

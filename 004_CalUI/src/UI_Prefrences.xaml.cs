@@ -1,6 +1,5 @@
 using CalMAN_Workflow;
 using Cal.CalIO;
-using Cal_DB_Interface;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +7,6 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using CalWin.Util;
 
 namespace CalUI
 {

@@ -6,10 +6,7 @@ using CalMAN_Workflow;
 using System.Windows.Threading;
 using System.Diagnostics;
 using System.Windows.Documents;
-using CalIOMath;
-using NiPDF;
 using CalAppPlatform;
-using Cal_DB_Interface;
 using System.Windows.Media.Imaging;
 using System.Windows.Media;
 using System.Windows;
@@ -28,7 +25,6 @@ using System.Windows.Xps.Packaging;
 using System.Windows.Xps.Serialization;
 using System.Windows.Markup;
 using System.Windows.Automation.Text;
-using CalMAN_UtilityLibrary;
 
 namespace CalUI
 {

@@ -42,6 +42,36 @@ namespace CalUI
     }
 
     /// <summary>
+    /// A page of a printed report: the child windows given, each drawn in its visual at its place
+    /// and size on the page; windows with no visual are left out.
+    /// </summary>
+    public class PrintableWorkflowCanvas : Canvas
+    {
+        public IEnumerable<ChildWindow> ChildWindowSource { get; set; }
+
+        public void DoFullRefresh()
+        {
+            Children.Clear();
+            if (ChildWindowSource == null)
+                return;
+            foreach (ChildWindow child in ChildWindowSource)
+            {
+                Type visual = WorkflowVisualsFactory.GetVisualType(child.ItemType);
+                if (visual == null)
+                    continue;
+                FrameworkElement element = (FrameworkElement)Activator.CreateInstance(visual);
+                element.DataContext = child;
+                element.Width = child.BaseProps.ChildWidth;
+                element.Height = child.BaseProps.ChildHeight;
+                SetLeft(element, child.BaseProps.Left);
+                SetTop(element, child.BaseProps.Top);
+                Children.Add(element);
+            }
+            UpdateLayout();
+        }
+    }
+
+    /// <summary>
     /// Picks the visual of a child window by its type, as the visuals factory names it; a window with
     /// no visual shows as text.
     /// </summary>

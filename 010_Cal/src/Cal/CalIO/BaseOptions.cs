@@ -230,8 +230,12 @@ namespace Cal.CalIO
         public CalLevels SelectedGrayscaleLevels { get { return Get(nameof(SelectedGrayscaleLevels), AvailableGrayscaleLevels.FirstOrDefault()); } set { Set(nameof(SelectedGrayscaleLevels), value); } }
         public CalLevels SelectedGamutRampLevels { get { return Get(nameof(SelectedGamutRampLevels), AvailableGamutRampLevels.FirstOrDefault()); } set { Set(nameof(SelectedGamutRampLevels), value); } }
 
-        public ReadOnlyCollection<SourceSaturationDescription> AvailableSaturationLevels { get { return Get(nameof(AvailableSaturationLevels), new ReadOnlyCollection<SourceSaturationDescription>(new SourceSaturationDescription[0])); } }
-        public SourceSaturationDescription SaturationLevels { get { return Get<SourceSaturationDescription>(nameof(SaturationLevels), null); } set { Set(nameof(SaturationLevels), value); } }
+        /// <summary>
+        /// The built-in 100% table until a source's own saturation tables are given.
+        /// </summary>
+        public ReadOnlyCollection<SourceSaturationDescription> AvailableSaturationLevels { get { return Get(nameof(AvailableSaturationLevels), fullSaturationOnly); } }
+        static readonly ReadOnlyCollection<SourceSaturationDescription> fullSaturationOnly = new ReadOnlyCollection<SourceSaturationDescription>(SourceSaturationDescription.Get100PercentOnly());
+        public SourceSaturationDescription SaturationLevels { get { return Get(nameof(SaturationLevels), AvailableSaturationLevels.FirstOrDefault()); } set { Set(nameof(SaturationLevels), value); } }
         public IBaseSaturationSource SaturationSource { get { return SaturationLevels == null ? null : SaturationSourceFactory.GetSaturationSource(SaturationLevels); } }
         public bool UseConstantSautrationLuminance { get { return Get(nameof(UseConstantSautrationLuminance), false); } set { Set(nameof(UseConstantSautrationLuminance), value); } }
         public bool UseConstantSautrationLuminanceEnabled { get { return SaturationLevels != null; } }

@@ -17,6 +17,7 @@ namespace Cal.CalIO
 			CalUISync.Instance.UISync = uiContext;
 			AppLogger.SetLogWriter(platform.LogWriter);
 			ConfigManager = new ConfigurationManager(platform.LoaderPaths, platform.QuerySerialPorts);
+			BaseOptions.OptionsDataSource = ConfigManager;
 			Instance = this;
 		}
 

@@ -42,7 +42,7 @@ namespace Cal.CalIO
 	/// <summary>
 	/// The supported hardware lists and the user paths, read from the files the loader file names.
 	/// </summary>
-	public class ConfigurationManager
+	public class ConfigurationManager : IOptionsDataSource
 	{
 		private ICalQuerySerialPorts serialPorts;
 
@@ -72,7 +72,14 @@ namespace Cal.CalIO
 				}
 			}
 
+			CalLevelsFamily[] levels = Read<CalLevelsFamily[]>(LoaderFileInfo.LevelsXmlPath, "Levels");
+			LevelFamilies.AddRange(levels ?? new CalLevelsFamily[0]);
+
 			SupportedDisplays = new Dictionary<string, DisplayDeviceInfo>();
+			foreach (string patchSet in CGTPatchSets.Keys)
+			{
+				colorSets.Add(new CustomColorDefinitionSet(Path.Combine(Path.GetDirectoryName(LoaderFileInfo.DisplaysXmlPath), patchSet + ".csv"), false));
+			}
 			DisplaysRoot displays = Read<DisplaysRoot>(LoaderFileInfo.DisplaysXmlPath);
 			if (displays != null && displays.Device != null)
 			{
@@ -116,7 +123,38 @@ namespace Cal.CalIO
 		public void AddLevelFamily(CalLevelsFamily levelFamily)
 		{
 			LevelFamilies.Add(levelFamily);
+			SupportedLevelsUpdated?.Invoke(this, EventArgs.Empty);
 		}
+
+		#region IOptionsDataSource: the catalogue options pick their levels, gamuts, gammas and colour sets from
+		private List<CalGamut> gamuts = new List<CalGamut>();
+		private List<CustomGammaSpline> gammas = new List<CustomGammaSpline>();
+		private List<CustomColorDefinitionSet> colorSets = new List<CustomColorDefinitionSet>();
+
+		public event EventHandler SupportedLevelsUpdated;
+		public event EventHandler SupportedGamutsUpdated;
+
+		public System.Collections.ObjectModel.ReadOnlyCollection<CalGamut> SupportedGamuts { get { return gamuts.AsReadOnly(); } }
+		public System.Collections.ObjectModel.ReadOnlyCollection<CalGamut> SupportedDolbyVisionGamuts { get { return new List<CalGamut>().AsReadOnly(); } }
+		public System.Collections.ObjectModel.ReadOnlyCollection<CalLevelsFamily> SupportedLevelOptions { get { return LevelFamilies.AsReadOnly(); } }
+		public System.Collections.ObjectModel.ReadOnlyCollection<CubeDescription_XML> SupportedCubeDescriptions { get { return new List<CubeDescription_XML>().AsReadOnly(); } }
+		public System.Collections.ObjectModel.ReadOnlyCollection<CustomGammaSpline> SupportedGammas { get { return gammas.AsReadOnly(); } }
+		public System.Collections.ObjectModel.ReadOnlyCollection<CustomColorDefinitionSet> CustomColorSets { get { return colorSets.AsReadOnly(); } }
+
+		public bool AddGamma(CustomGammaSpline newGamma) { gammas.Add(newGamma); return true; }
+		public bool AddColorSet(CustomColorDefinitionSet newColorSet) { colorSets.Add(newColorSet); return true; }
+		public bool AddColorGamut(CalGamut newGamut)
+		{
+			gamuts.Add(newGamut);
+			SupportedGamutsUpdated?.Invoke(this, EventArgs.Empty);
+			return true;
+		}
+		bool IOptionsDataSource.AddLevelFamily(CalLevelsFamily newLevelFamily)
+		{
+			AddLevelFamily(newLevelFamily);
+			return true;
+		}
+		#endregion
 
 		/// <summary>
 		/// The serial ports of the machine by name ("COM1" is bit 0 of the platform's port mask);
@@ -143,7 +181,7 @@ namespace Cal.CalIO
 		/// <summary>
 		/// A missing list file gives an empty list.
 		/// </summary>
-		private static T Read<T>(string path) where T : class
+		private static T Read<T>(string path, string root = null) where T : class
 		{
 			if (string.IsNullOrEmpty(path) || !File.Exists(path))
 			{
@@ -152,7 +190,7 @@ namespace Cal.CalIO
 			}
 			using (FileStream stream = File.OpenRead(path))
 			{
-				return (T)new XmlSerializer(typeof(T)).Deserialize(stream);
+				return (T)(root == null ? new XmlSerializer(typeof(T)) : new XmlSerializer(typeof(T), new XmlRootAttribute(root))).Deserialize(stream);
 			}
 		}
 	}

@@ -19,6 +19,7 @@ namespace Cal.CalIO
 			if (propertyName == "SelectedGamutRampLevels")
 			{
 				PatternMask = GetPatternMask();
+				UpdateList();
 			}
 			else
 				base.OptionsChanged(propertyName);

@@ -26,7 +26,7 @@ namespace Cal.CalIO
 			{
 				updatedPatternMask++;
 				PatternMask = GetPatternMask();
-
+				UpdateList();
 			}
 			else
 				base.OptionsChanged(propertyName);

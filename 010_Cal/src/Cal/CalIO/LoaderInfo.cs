@@ -41,6 +41,7 @@ namespace Cal.CalIO
 		public string MetersXmlPath { get { return GetNode("METERS"); } }
 		public string SourcesXmlPath { get { return GetNode("SOURCES"); } }
 		public string DisplaysXmlPath { get { return GetNode("DISPLAYS"); } }
+		public string LevelsXmlPath { get { return GetNode("LEVELS"); } }
 		public string ChartsXmlPath { get { return GetNode("CHARTS"); } }
 		public string UsersXmlPath { get { return GetNode("USERS"); } }
 		public string DB_ConnString { get { return GetNode("DB"); } }

@@ -49,7 +49,7 @@ namespace Cal.CalIO
 			LuminanceTargetCollection = new ReadOnlyCollection<MeasureDataPoint>(new List<MeasureDataPoint>());
 			CurrentColor = currentColor;
 			PatternMask = GetPatternMask();
-			UpdateLabels();
+			UpdateList();
 		}
 
 		protected override void OptionsChanged(string propertyName)

@@ -16,6 +16,14 @@ namespace Cal.CalIO
             var dispatcher = Dispatcher.FromThread(System.Threading.Thread.CurrentThread);
             if (isBusy || dispatcher == null)
                 return;
+            ShowBusy(dispatcher);
+        }
+
+        /// <summary>
+        /// Apart from SetBusyState, so that a thread with no dispatcher (no WPF) never loads the cursor types.
+        /// </summary>
+        static void ShowBusy(Dispatcher dispatcher)
+        {
             isBusy = true;
             Mouse.OverrideCursor = Cursors.Wait;
             new DispatcherTimer(TimeSpan.Zero, DispatcherPriority.ApplicationIdle, (sender, e) =>

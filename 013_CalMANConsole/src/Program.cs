@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using Valmenex.LorneBex;
 
 namespace CalMAN_Console
 {

@@ -98,6 +98,7 @@ namespace CalUI
                 UI_IUserInteraction.ShowUserMessage(Localizer.LOC("UI_ERROR_NO_CHARTPROPERTIES_XML") + " '" + chartsXmlPath + "'", "", System.Windows.Forms.MessageBoxIcon.Asterisk);
                 throw;
             }
+            ChildWindowFactory.InitFacotry(Chartprops, ToolProps);
             // Needs ToolProps and Chartprops loaded first. The windows are built on the UI thread.
             InitUI_ChildWindows();
 

@@ -303,7 +303,19 @@ namespace CalMAN_Workflow
         public abstract System.Drawing.Bitmap[] ScrapeActiveCharts();
         public abstract void UpdateUILanguage();
         protected abstract void ShowLicenseDisplayClient(CalDisplay display);
-        protected abstract void BuildPrintableReport();
+        /// <summary>
+        /// The report bar's and menu's requests on the open report (print it, save it as PDF);
+        /// the program carries them out.
+        /// </summary>
+        public abstract void MakeReportRequest(ReportRequestType request);
+
+        /// <summary>
+        /// Builds the open report for printing: a print request of it.
+        /// </summary>
+        protected virtual void BuildPrintableReport()
+        {
+            MakeReportRequest(ReportRequestType.Print);
+        }
 
         #endregion
 

@@ -68,6 +68,11 @@ namespace CalMAN_Workflow
          LOGGING            = 44,
          Workflow           = 45,
          Undefined          = 46,
+         DE1994_L           = 47,
+         Controls_7Pt_Gamma    = 48,
+         Controls_7Pt_CoGamut  = 49,
+         Controls_15Pt_Gamma   = 50,
+         Controls_15Pt_CoGamut = 51,
     };
 
 }

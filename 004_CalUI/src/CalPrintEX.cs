@@ -271,9 +271,9 @@ namespace CalUI
                     var tempList = new List<ChildWindow>();
                     foreach (ChildWindow w in page.ChildWindows)
                     {
-                        // The calibrate-now and instrument logo windows are left out of printed
-                        // pages.
-                        if (w.ItemType != ChildWindowTypes.CALIBRATE_NOW && w.ItemType != ChildWindowTypes.INSTRUMENTLOGO)
+                        // The calibrate-now buttons and logo images (action button and graphic
+                        // windows) are left out of printed pages.
+                        if (w.ItemType != ChildWindowTypes.ACTIONBUTTON && w.ItemType != ChildWindowTypes.GRAPHIC)
                         {
                             tempList.Add(w);
                         }

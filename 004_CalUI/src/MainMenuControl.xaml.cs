@@ -195,7 +195,7 @@ namespace CalUI
                     {
                         CurrentAppContext.LoadReportFromFile(menuInfo.Info.Path);
                     }
-                    (CurrentAppContext as Window1VM).CurrentWindowMode = WindowDisplayModes.ReportView;
+                    (CurrentAppContext as Window1VM).CurrentWindowMode = WindowDisplayModes.Report;
                 }
             }
         }
@@ -219,7 +219,7 @@ namespace CalUI
         private void Load_Report(object sender, RoutedEventArgs e)
         {
             CurrentAppContext.LoadReport();
-            (CurrentAppContext as Window1VM).CurrentWindowMode = WindowDisplayModes.ReportView;
+            (CurrentAppContext as Window1VM).CurrentWindowMode = WindowDisplayModes.Report;
         }
 
         void Save_Report(object sender, RoutedEventArgs e)
@@ -240,7 +240,7 @@ namespace CalUI
         void New_Report(object sender, RoutedEventArgs e)
         {
             CurrentAppContext.CurrentReport = new ReportWorkflow(CurrentAppContext);
-            (CurrentAppContext as Window1VM).CurrentWindowMode = WindowDisplayModes.ReportView;
+            (CurrentAppContext as Window1VM).CurrentWindowMode = WindowDisplayModes.Report;
         }
 
 
@@ -354,7 +354,7 @@ namespace CalUI
         {
             if (CurrentAppContext is Window1VM)
             {
-                (CurrentAppContext as Window1VM).CurrentWindowMode = WindowDisplayModes.ReportView;
+                (CurrentAppContext as Window1VM).CurrentWindowMode = WindowDisplayModes.Report;
             }
         }
 

@@ -156,8 +156,8 @@ namespace CalUI
 
         public bool IsDB_Mode
         {
-            get { return (MainAppContext as Window1VM).CurrentWindowMode == WindowDisplayModes.DB_Browser; }
-            set { if (value) (MainAppContext as Window1VM).CurrentWindowMode = WindowDisplayModes.DB_Browser; }
+            get { return (MainAppContext as Window1VM).CurrentWindowMode == WindowDisplayModes.CustomerDB; }
+            set { if (value) (MainAppContext as Window1VM).CurrentWindowMode = WindowDisplayModes.CustomerDB; }
         }
 
         /// <summary>

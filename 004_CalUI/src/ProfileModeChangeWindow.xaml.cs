@@ -18,19 +18,19 @@ namespace CalUI
             // The owner is set before InitializeComponent. It needs the application's main window
             // to exist.
             this.Owner = Application.Current.MainWindow;
-            this.PromptResult = ProfileModeChangePromptResult.Abort;
+            this.PromptResult = ProfileModeChangePromptResult.Cancel;
             InitializeComponent();
         }
 
         private void New_Prof_Click(object sender, RoutedEventArgs e)
         {
-            this.PromptResult = ProfileModeChangePromptResult.Create;
+            this.PromptResult = ProfileModeChangePromptResult.New;
             Close();
         }
 
         private void Cancel_Click(object sender, RoutedEventArgs e)
         {
-            this.PromptResult = ProfileModeChangePromptResult.Abort;
+            this.PromptResult = ProfileModeChangePromptResult.Cancel;
             Close();
         }
 

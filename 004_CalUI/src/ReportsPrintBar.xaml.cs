@@ -58,7 +58,7 @@ namespace CalUI
             CalAppContext context = this.DataContext as CalAppContext;
             if (context != null)
             {
-                context.MakeReportRequest(ReportRequestType.SaveAsPDF);
+                context.MakeReportRequest(ReportRequestType.SaveToPDF);
             }
         }
 
@@ -81,7 +81,7 @@ namespace CalUI
                         context.ActiveElement = sourceItem;
                     }
                 }
-                context.MakeChildWindowRequest(null, ChildWindowRequestType.Help);
+                context.MakeChildWindowRequest(null, ChildWindowRequestType.HelpRequest);
             }
         }
         /// <summary>
@@ -101,7 +101,7 @@ namespace CalUI
                         context.ActiveElement = sourceItem;
                     }
                 }
-                context.MakeChildWindowRequest(null, ChildWindowRequestType.Properties);
+                context.MakeChildWindowRequest(null, ChildWindowRequestType.PropertiesRequest);
             }
         }
 

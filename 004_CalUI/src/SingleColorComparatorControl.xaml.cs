@@ -30,9 +30,9 @@ namespace CalUI
         /// <summary>
         /// Default requests: dark background on, difference numbers off, maximize difference on.
         /// </summary>
-        CheckBoxProperty _UseDarkBackground = new CheckBoxProperty(CheckBoxTypes.UseDarkBackground) { IsRequested = true };
-        CheckBoxProperty _ShowDifferenceNumbers = new CheckBoxProperty(CheckBoxTypes.ShowDifferenceNumbers) { IsRequested = false };
-        CheckBoxProperty _MaximizeDifference = new CheckBoxProperty(CheckBoxTypes.MaximizeDifference) { IsRequested = true };
+        CheckBoxProperty _UseDarkBackground = new CheckBoxProperty(CheckBoxTypes.DARK_BACKGROUND) { IsRequested = true };
+        CheckBoxProperty _ShowDifferenceNumbers = new CheckBoxProperty(CheckBoxTypes.SHOW_RGB_DIFFERENCE) { IsRequested = false };
+        CheckBoxProperty _MaximizeDifference = new CheckBoxProperty(CheckBoxTypes.MAXAMIZE_VISUAL_DIFFERENCE) { IsRequested = true };
 
         /// <summary>
         /// Each checkbox property is created once per control and exposed read-only, so bindings

@@ -59,7 +59,7 @@ namespace CalUI
             if (this.PatternSelector.SelectedItem is SpecialtyPattern)
             {
                 var pattern = (SpecialtyPattern)this.PatternSelector.SelectedItem;
-                var cmd = new PatternSourceSpecialtyCommand(pattern.Command, pattern.Key, pattern.ShortName, PatternShowTypes.HD);
+                var cmd = new PatternSourceSpecialtyCommand(pattern.Command, pattern.Key, pattern.Name, PatternShowTypes.DisplayNow);
                 // Assumes DataContext is a CalAppContext; any other value makes this cast throw.
                 IOManager.Instance.EnqueueSyncCommand(new ContextIOCommand(cmd, ((CalAppContext)this.DataContext).CurrentIOContext));
             }

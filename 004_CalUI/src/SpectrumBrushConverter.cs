@@ -455,7 +455,7 @@ namespace CalUI
       Cal.CalIO.DeltaEs deltaE = values[0] as Cal.CalIO.DeltaEs;
 
       // The selecting subtype
-      CalMAN_Workflow.ChartSubType subType = CalMAN_Workflow.ChartSubType.DeltaE;
+      CalMAN_Workflow.ChartSubType subType = CalMAN_Workflow.ChartSubType.NOSUBTYPE;
 
       // If the type is correct then change the value
       if (values[1] is CalMAN_Workflow.ChartSubType)
@@ -472,25 +472,25 @@ namespace CalUI
         // Selects what dE to return
         switch (subType)
         {
-          case CalMAN_Workflow.ChartSubType.DE_2000:
+          case CalMAN_Workflow.ChartSubType.DE2000:
             // "0.0" rounds to one decimal, e.g. 1.234 becomes "1.2". Formatting uses the thread's
             // current culture, not the culture argument.
             E = deltaE.dE2000.ToString(numPrecision); 
             break;
 
-          case CalMAN_Workflow.ChartSubType.DE_94:
+          case CalMAN_Workflow.ChartSubType.DE1994:
             E = deltaE.dE94.ToString(numPrecision);
             break;
 
-          case CalMAN_Workflow.ChartSubType.DE_76_LUV:
+          case CalMAN_Workflow.ChartSubType.DE1976:
             E = deltaE.dE76_LUV.ToString(numPrecision);
             break;
 
-          case CalMAN_Workflow.ChartSubType.DE_76_LAB:
+          case CalMAN_Workflow.ChartSubType.DE1976_LAB:
             E = deltaE.dE76_Lab.ToString(numPrecision);
             break;
 
-          case CalMAN_Workflow.ChartSubType.DE_94_L:
+          case CalMAN_Workflow.ChartSubType.DE1994_L:
             E = deltaE.dE94_L.ToString(numPrecision);
             break;
 

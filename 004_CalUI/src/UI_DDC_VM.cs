@@ -50,7 +50,7 @@ namespace CalUI
             DDC_VM = new DisplayControlWrapper(context);
             ControlsList = new DDC_FilteredList(DDC_VM);
             // The title check box starts requested and enabled, so the title shows by default.
-            ShowTitle = new CheckBoxProperty(CheckBoxTypes.TopText);
+            ShowTitle = new CheckBoxProperty(CheckBoxTypes.SHOWTITLE);
             ShowTitle.IsRequested = true;
             ShowTitle.IsBoxEnabled = true;
         }

@@ -15,7 +15,7 @@ namespace CalUI
     /// </summary>
     public partial class UI_Prefrences : UserControl, System.ComponentModel.INotifyPropertyChanged, IConfingPanel
     {
-        private PreferencesPanelModes _PanelMode = PreferencesPanelModes.BasicWorkflow;
+        private PreferencesPanelModes _PanelMode = PreferencesPanelModes.WorkflowBasic;
         private double _illum_x;
         private double _illum_y;
         private IlluminatTypes _CurrentIlluminate = Cal.CalIO.IlluminatTypes.D65;
@@ -179,12 +179,12 @@ namespace CalUI
 
         private void WorkflowBasic_Click(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            this.PanelMode = PreferencesPanelModes.BasicWorkflow;
+            this.PanelMode = PreferencesPanelModes.WorkflowBasic;
         }
 
         private void WorkflowAdvanced_Click(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            this.PanelMode = PreferencesPanelModes.AdvancedWorkflow;
+            this.PanelMode = PreferencesPanelModes.WorkflowAdvanced;
         }
 
         private void AppColor_Click(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -194,7 +194,7 @@ namespace CalUI
 
         private void AppPrefs_Click(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            this.PanelMode = PreferencesPanelModes.AppPrefs;
+            this.PanelMode = PreferencesPanelModes.AppPref;
         }
 
         private void OpenGamutEditor(object sender, RoutedEventArgs e)
@@ -224,7 +224,7 @@ namespace CalUI
         {
             if (MainAppContext != null)
             {
-                MeterCommandTypes cmdType = isY_Only ? MeterCommandTypes.Ambient_Offset_Y : MeterCommandTypes.Ambient_Offset_XYZ;
+                MeterCommandTypes cmdType = isY_Only ? MeterCommandTypes.ReadAmbientOffsetLumaOnly : MeterCommandTypes.ReadAmbientOffsetFull;
 
                 // The grayscale level selection is passed in both lists, so this child may change
                 // it without touching the workflow's own options.
@@ -317,16 +317,16 @@ namespace CalUI
             // Any mode not listed here opens no help topic.
             switch (PanelMode)
             {
-                case PreferencesPanelModes.AdvancedWorkflow:
+                case PreferencesPanelModes.WorkflowAdvanced:
                     CalAppContext.RoboHelp.OpenHelpTopic(HelpPaths.PrefsAdvancedTooltip);
                     break;
                 case PreferencesPanelModes.AppColor:
                     CalAppContext.RoboHelp.OpenHelpTopic(HelpPaths.PrefsAppColorTooltip);
                     break;
-                case PreferencesPanelModes.AppPrefs:
+                case PreferencesPanelModes.AppPref:
                     CalAppContext.RoboHelp.OpenHelpTopic(HelpPaths.PrefsAppTooltip);
                     break;
-                case PreferencesPanelModes.BasicWorkflow:
+                case PreferencesPanelModes.WorkflowBasic:
                     CalAppContext.RoboHelp.OpenHelpTopic(HelpPaths.PrefsBasicTooltip);
                     break;
             }

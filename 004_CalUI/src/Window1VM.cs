@@ -211,9 +211,9 @@ namespace CalUI
 
         private WindowDisplayModes[] _AppDisplayModes = new WindowDisplayModes[]
             {
-                WindowDisplayModes.Windowed,
-                WindowDisplayModes.FullScreen,
-                WindowDisplayModes.Maximized
+                WindowDisplayModes.Workflow,
+                WindowDisplayModes.Report,
+                WindowDisplayModes.CustomerDB
             }; //Assignment Ordering defines the ComboBox order.
 
         public WindowDisplayModes[] AppDisplayModes
@@ -834,6 +834,22 @@ namespace CalUI
         protected override void BuildPrintableReport()
         {
             base.BuildPrintableReport();
+        }
+
+        /// <summary>
+        /// Prints the open report's pages, or saves them as a PDF.
+        /// </summary>
+        public override void MakeReportRequest(ReportRequestType request)
+        {
+            switch (request)
+            {
+                case ReportRequestType.Print:
+                    CalPrintEX.PrintReport(CurrentReport.ReportPages, this);
+                    break;
+                case ReportRequestType.SaveToPDF:
+                    CalPrintEX.SaveReportAsPDF(CurrentReport.ReportPages, this);
+                    break;
+            }
         }
 
         public override void ShowLoadReportTemplate()

@@ -24,78 +24,73 @@ namespace CalUI
         {
             switch (windowType)
             {
-                // NONE and the shape kinds break out of the switch and fall through to the null
-                // return, so they produce no control.
-                case ChildWindowTypes.NONE:
-                    break;
-                case ChildWindowTypes.BUTTON:
+                // Kinds not listed (the workflow's EDITOR, SETTINGS, CUSTOMERDATABASE) fall through
+                // to the null return, so they produce no control.
+                case ChildWindowTypes.ACTIONBUTTON:
                     return typeof(ActionButtonVisuals);
                 case ChildWindowTypes.SLIDER:
                     return typeof(SuperSlider);
-                case ChildWindowTypes.MEDIA_IMAGE:
+                case ChildWindowTypes.GRAPHIC:
                     return typeof(ImageWindowVisuals);
-                case ChildWindowTypes.DATA_FIELD_OUTPUT:
+                case ChildWindowTypes.DATAFIELD:
                     return typeof(DataFieldVisuals);
-                case ChildWindowTypes.TEXT_FILE:
+                case ChildWindowTypes.LABEL:
                     return typeof(LabelWindowVisuals);
-                // All line graph orientations, dotted variants, legend and user-defined graphs
-                // share LineChart. The kinds are not told apart here.
-                case ChildWindowTypes.STACKED_LINE_CHART:
-                case ChildWindowTypes.LINE_GRAPH_VER:
-                case ChildWindowTypes.LINE_GRAPH_HOR:
-                case ChildWindowTypes.DOTTED_LINE_GRAPH_HOR:
-                case ChildWindowTypes.DOTTED_LINE_GRAPH_VER:
-                case ChildWindowTypes.DOTTED_LINE_GRAPH_RGB:
-                case ChildWindowTypes.LEGEND_GRAPH:
-                case ChildWindowTypes.USER_DEFINED_GRAPH:
+                // The line charts (grayscale, JND, luminance, gamma, brightness, dE, CCT, gamut
+                // luminance) and the legend share LineChart. The kinds are not told apart here.
+                case ChildWindowTypes.GRAYSCALE:
+                case ChildWindowTypes.JND:
+                case ChildWindowTypes.LUMINANCE:
+                case ChildWindowTypes.GAMMA:
+                case ChildWindowTypes.BRIGHTNESS:
+                case ChildWindowTypes.DELTAE:
+                case ChildWindowTypes.CHART_LEGEND:
+                case ChildWindowTypes.CCT:
+                case ChildWindowTypes.GAMUT_LUMINANCE:
                     return typeof(LineChart);
-                case ChildWindowTypes.SPECTRUM_LINE_CHART:
+                case ChildWindowTypes.SPECTRUM:
                     return typeof(SpectrumChart);
-                case ChildWindowTypes.CIE_CHART:
+                case ChildWindowTypes.GAMUT_CIE:
                     return typeof(CIE_Chart);
-                case ChildWindowTypes.CIE_CHART_3D:
+                case ChildWindowTypes.GAMUT_CIE_3D:
                     return typeof(CIE_3D_Chart);
-                case ChildWindowTypes.SHAPE_CIRCLE:
-                case ChildWindowTypes.SHAPE_RECTANGLE:
-                case ChildWindowTypes.SHAPE_LINE_HORIZONTAL:
-                    break;
                 case ChildWindowTypes.PATTERN_WINDOW:
                     return typeof(PatternWindowControl);
                 case ChildWindowTypes.DATAGRID:
                     return typeof(DatagridControl);
                 case ChildWindowTypes.DISPLAY_DATAGRID:
                     return typeof(DisplayDatagridControl);
-                case ChildWindowTypes.PASSFAIL_INDICATOR:
+                case ChildWindowTypes.PASS_FAIL_LOGIC:
                     return typeof(PassFailWindowVisuals);
-                case ChildWindowTypes.APPEARANCE_SETTINGS:
+                case ChildWindowTypes.PREFERENCES:
                     return typeof(Prefrences);
-                case ChildWindowTypes.LOG_SETTINGS:
+                case ChildWindowTypes.LOGGING:
                     return typeof(Logging);
-                case ChildWindowTypes.LICENSE_SEETING:
+                case ChildWindowTypes.LICENSING:
                     return typeof(LicenseSettings);
                 case ChildWindowTypes.HARDWARE_SETTINGS:
                     return typeof(HardwareSettingsControl);
-                case ChildWindowTypes.DISPLAY_MATCHING_EDITOR:
+                case ChildWindowTypes.DISPLAY_MATCHING_TOOL:
                     return typeof(DisplayMatchingEditor);
-                case ChildWindowTypes.GAMUT_TARGET_EDITOR:
+                case ChildWindowTypes.GAMUT_EDITOR:
                     return typeof(GamutTargetEditor);
                 case ChildWindowTypes.METER_PROFILER:
                     return typeof(MeterProfiler);
-                case ChildWindowTypes.DISC_IR:
+                case ChildWindowTypes.DISC_IR_EDITOR:
                     return typeof(Disc_IR_Editor);
-                case ChildWindowTypes.ICC_PROFILE:
+                case ChildWindowTypes.ICC_CREATOR:
                     return typeof(ICC_Creator);
-                case ChildWindowTypes.TEXT_BOX:
+                case ChildWindowTypes.TEXTAREA:
                     return typeof(TextWindowControl);
                 case ChildWindowTypes.COLOR_COMPARATOR:
                     return typeof(ColorComparatorControl);
-                case ChildWindowTypes.UNIFORMITY_CHART:
+                case ChildWindowTypes.UNIFORMITY:
                     return typeof(UniformityChartControl);
-                case ChildWindowTypes.ANSI_CHART:
+                case ChildWindowTypes.ANSI:
                     return typeof(ANSIChartControl);
-                case ChildWindowTypes.DELTAE_CROSSCHECK_MATRIX:
+                case ChildWindowTypes.dE_CrossCheck:
                     return typeof(DeltaE_CrossCheckVisuals);
-                case ChildWindowTypes.ECIDS_CHECK:
+                case ChildWindowTypes.ECIDS_Check:
                     return typeof(ECIDS_CheckVisuals);
             }
             // Also reached by any enum value not listed above. A new element kind gets no visual

@@ -81,6 +81,21 @@ namespace Cal.CalIO
 		public override string DisplayName { get { return Meter.MeterName; } }
 		public XML_MeterInit XMLInit { get { return new XML_MeterInit(Meter.InitedFrom); } }
 
+		/// <summary>
+		/// The meter's calibration certificate: the first certificate pattern of its meter list
+		/// entry with the serial number put in; null when the meter has none.
+		/// </summary>
+		public string NIST_Path
+		{
+			get
+			{
+				NIST_Info info = Meter.InitedFrom.MeterDeviceInfo == null ? null : Meter.InitedFrom.MeterDeviceInfo.NIST_FileInfo;
+				if (info == null || !info.SupportsNIST || info.SerialPatterns == null || info.SerialPatterns.Length == 0)
+					return null;
+				return string.Format(info.SerialPatterns[0].Pattern, Meter.InitedFrom.MeterSerial);
+			}
+		}
+
 		protected override Dictionary<string, string> GetFields()
 		{
 			Dictionary<string, string> fields = base.GetFields();

@@ -9,6 +9,11 @@ namespace CalMAN_Workflow
     {
         private ReportPage _SelectedHistory;
 
+        /// <summary>
+        /// The paper the report prints on.
+        /// </summary>
+        public ReportPageSizeProperty PageSizeProp { get; private set; } = new ReportPageSizeProperty();
+
         public Report(CalAppContext mainAppContext, ReportWorkflow parent)
             : base(mainAppContext, parent)
         {

@@ -90,7 +90,7 @@ namespace CalUI
 
         private void DoSelectedActionObjectUpdates()
         {
-            if (this.SelectedActionableObject.Command == CalMAN_Workflow.ActionAgents.File.ToString())
+            if (this.SelectedActionableObject.Command == CalMAN_Workflow.ActionAgents.LINK.ToString())
             {
                 FileNameBrowseBox.Visibility = Visibility.Visible;
                 return;
@@ -99,7 +99,7 @@ namespace CalUI
         }
 
         /// <summary>
-        /// Choosing Open shows the layout picker. For Active_Workflow, the file box is visible only
+        /// Choosing NAMED (open a layout) shows the layout picker. For the WORKFLOW agent, the file box is visible only
         /// for Load.
         /// </summary>
         private void DoActionSelected()
@@ -109,13 +109,13 @@ namespace CalUI
             {
                 sellected = this.SelectedAction.Command;
             }
-            if (sellected == CalMAN_Workflow.WorkflowActions.Open.ToString())
+            if (sellected == CalMAN_Workflow.WorkflowActions.NAMED.ToString())
             {
                 ShowNamePrompt();
             }
-            if (this.SelectedActionableObject.Command == CalMAN_Workflow.ActionAgents.Active_Workflow.ToString())
+            if (this.SelectedActionableObject.Command == CalMAN_Workflow.ActionAgents.WORKFLOW.ToString())
             {
-                if (sellected == CalMAN_Workflow.WorkflowActions.Load.ToString())
+                if (sellected == CalMAN_Workflow.WorkflowActions.LOAD.ToString())
                 {
                     FileNameBrowseBox.Visibility = Visibility.Visible;
                 }
@@ -229,11 +229,11 @@ namespace CalUI
             // Any null selection or failed cast falls back to the document filter.
             try
             {
-                if ((this.ActionObjects.SelectedItem as ActionableObject).Command == CalMAN_Workflow.ActionAgents.Active_Workflow.ToString())
+                if ((this.ActionObjects.SelectedItem as ActionableObject).Command == CalMAN_Workflow.ActionAgents.WORKFLOW.ToString())
                 {
                     if (this.ObjectActions.Items.Count > 0 && this.ObjectActions.SelectedItem != null)
                     {
-                        if ((this.ObjectActions.SelectedItem as aoAction).Command == CalMAN_Workflow.WorkflowActions.Load.ToString())
+                        if ((this.ObjectActions.SelectedItem as aoAction).Command == CalMAN_Workflow.WorkflowActions.LOAD.ToString())
                         {
                             fileFilter = CalAppPlatform.Localizer.LOC("FIND_WORKFLOW_FILTER");
                         }
@@ -260,7 +260,7 @@ namespace CalUI
 
         /// <summary>
         /// Builds "Object.Action", with arguments added for Open (category and layout titles),
-        /// Load, or File (the file name box). For example: "File.Save(C:\a.txt)".
+        /// LOAD, or the LINK agent (the file name box). For example: "WORKFLOW.LOAD(C:\a.cwfx)".
         /// </summary>
         private string GetCommand(string right)
         {
@@ -270,15 +270,15 @@ namespace CalUI
 
             string syntaxString = "";
             syntaxString = left + "." + right;
-            if (CalMAN_Workflow.WorkflowActions.Open.ToString() == right)
+            if (CalMAN_Workflow.WorkflowActions.NAMED.ToString() == right)
             {
                 syntaxString = syntaxString + "(" + (this.AvailableCategories.SelectedItem as CalMAN_Workflow.LayoutCategory).TitleProp.Title + "," + (this.AvailableLayouts.SelectedItem as CalMAN_Workflow.LayoutReportBase).TitleProp.Title + ")";
             }
-            else if (CalMAN_Workflow.WorkflowActions.Load.ToString() == right)
+            else if (CalMAN_Workflow.WorkflowActions.LOAD.ToString() == right)
             {
                 syntaxString = syntaxString + "(" + this.FileNameBox.Text + ")";
             }
-            else if (CalMAN_Workflow.ActionAgents.File.ToString() == left)
+            else if (CalMAN_Workflow.ActionAgents.LINK.ToString() == left)
             {
                 syntaxString = syntaxString + "(" + this.FileNameBox.Text + ")";
             }

@@ -297,7 +297,7 @@ namespace CalUI
             rangeControl = control;
             // ControlType is set after the base constructor has run, so Range is the value left in
             // place.
-            ControlType = Cal.DisplayControlTypes.Range;
+            ControlType = Cal.DisplayControlTypes.Ranged;
         }
         public double Min {
             get
@@ -337,7 +337,7 @@ namespace CalUI
         public BoolInteractiveDisplayControl(Cal.BoolDisplayControl control) : base(control)
         {
             boolControl = control;
-            ControlType = Cal.DisplayControlTypes.Bool;
+            ControlType = Cal.DisplayControlTypes.Bools;
         }
         public bool BoolValue {
             get

@@ -16,5 +16,10 @@ namespace CalMAN_Workflow
         }
 
         public ContextManager TheContextManager { get { return childWindowContext.TheContextManager; } }
+
+        /// <summary>
+        /// The window's context, which the settings panels it shows are built on.
+        /// </summary>
+        public ChildWindowBaseVM ChildContext { get { return childWindowContext; } }
     }
 }

@@ -29,7 +29,6 @@ namespace CalUI
     public class PatternWindowControl : ChildWindowVisual { }
     public class DatagridControl : ChildWindowVisual { }
     public class PassFailWindowVisuals : ChildWindowVisual { }
-    public class HardwareSettingsControl : ChildWindowVisual { }
     public class DisplayMatchingEditor : ChildWindowVisual { }
     public class ICC_Creator : ChildWindowVisual { }
     public class TextWindowControl : ChildWindowVisual { }
@@ -38,6 +37,57 @@ namespace CalUI
     public class ANSIChartControl : ChildWindowVisual { }
     public class DeltaE_CrossCheckVisuals : ChildWindowVisual { }
     public class ECIDS_CheckVisuals : ChildWindowVisual { }
+
+    /// <summary>
+    /// The hardware settings window: the meter, source or display settings or the dark calibration
+    /// panel, as the window's sub type chooses; the panel follows a change of the sub type.
+    /// </summary>
+    public class HardwareSettingsControl : UserControl
+    {
+        private HardwareSettingsWindow window;
+
+        public HardwareSettingsControl()
+        {
+            DataContextChanged += (s, e) =>
+            {
+                if (window != null)
+                    window.SubTypeProps.PropertyChanged -= SubTypeChanged;
+                window = DataContext as HardwareSettingsWindow;
+                if (window != null)
+                    window.SubTypeProps.PropertyChanged += SubTypeChanged;
+                ShowPanel();
+            };
+        }
+
+        private void SubTypeChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "SelectedSubType")
+                ShowPanel();
+        }
+
+        private void ShowPanel()
+        {
+            (Content as System.IDisposable)?.Dispose();
+            Content = null;
+            if (window == null)
+                return;
+            switch (window.SubTypeProps.SelectedSubType)
+            {
+                case ChartSubType.SOURCESETTINGS:
+                    Content = new SourceSettings(window.ChildContext);
+                    break;
+                case ChartSubType.DISPLAYSETTINGS:
+                    Content = new DisplaySettings(window.ChildContext);
+                    break;
+                case ChartSubType.DARKCAL:
+                    Content = new DarkCal(window.ChildContext);
+                    break;
+                default:
+                    Content = new MeterSettings(window.ChildContext);
+                    break;
+            }
+        }
+    }
 
     /// <summary>
     /// The log settings; the context handed to it becomes its data context.

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Cal.CalIO;
 using LansaVex;
 using XmlDB;

@@ -14,18 +14,6 @@ namespace ClientPlatform
     }
 
     /// <summary>
-    /// Measured XYZ of the display's white, black and primaries, normalised to white Y = 1.
-    /// </summary>
-    public class ICC_Colorant_Data
-    {
-        public float White_X, White_Y, White_Z;
-        public float Black_X, Black_Y, Black_Z;
-        public float Red_X, Red_Y, Red_Z;
-        public float Green_X, Green_Y, Green_Z;
-        public float Blue_X, Blue_Y, Blue_Z;
-    }
-
-    /// <summary>
     /// What a matrix/TRC display profile is built from.
     /// </summary>
     public class ICC_Matrix_Data

@@ -18,5 +18,6 @@ namespace ClientPlatform
         CalibrationIntent Intent { get; set; }
         uint BacklightCalibrationTime { get; set; }
         void CopyTargetsFrom(ICalibrationTargetSet targetSet);
+        void SetOptions(IOptions options);
     }
 }

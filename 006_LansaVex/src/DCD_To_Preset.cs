@@ -124,7 +124,7 @@ namespace LansaVex
                 // segment shaping in the else branch.
                 if (data.DC_DataStructVersion != DataStructureVersions.TelsalorVersion1)
                 {
-                    if(masterOpt.GammaFormula == GammaFormulas.EOTF2020)
+                    if(masterOpt.GammaFormula == GammaFormulas.PowerFunction)
                         ramps.LegalizeRamps(true);
                     else
                         ramps.LegalizeRamps(false);
@@ -781,9 +781,9 @@ namespace LansaVex
                 ulong blueIndex = Colorspace.EncodeRGB_Index(minCounter, minCounter, rampVal);
                 
                 
-                ulong yellowIndex = Colorspace.EncodeRGB_Index(minCounter, rampVal, rampVal);
+                ulong yellowIndex = Colorspace.EncodeRGB_Index(rampVal, rampVal, minCounter);
                 ulong magentaIndex = Colorspace.EncodeRGB_Index(rampVal, minCounter, rampVal);
-                ulong cyanIndex = Colorspace.EncodeRGB_Index(rampVal, rampVal, minCounter);
+                ulong cyanIndex = Colorspace.EncodeRGB_Index(minCounter, rampVal, rampVal);
 
                 XYZ rampWhite = sourceData.First(point => point.Index == whiteIndex).XYZ - blackAddition;
 

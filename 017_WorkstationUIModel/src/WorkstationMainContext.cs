@@ -12,6 +12,7 @@ using ClientPlatform.Windows;
 using System.IO.Ports;
 using System.Windows.Forms;
 using System.Collections;
+using Valmenex.LorneBex;
 
 namespace WorkstationUI_Model
 {
@@ -650,7 +651,7 @@ namespace WorkstationUI_Model
                     {
                         CheckCanceledContext(this.ioContext, currentCalibrationData, onComplete);
                     };
-                    command.IsLastCommand = CalCommandOrderPosition.LastCommand;
+                    command.IsLastCommand = CalCommandOrderPosition.SeriesFinalCommand;
                     IOManager.Instance.EnqueueSyncCommand(command);
                 }
 

@@ -66,7 +66,7 @@ namespace Cal.CalIO
 		public bool CacheSplineWrites { get { return InitedFrom.DisplayInfo.Setup.CacheSplineWrites; } }
 
 		public DisplayControls Controls { get; private set; }
-		public DatapointSetDescription DataPoints { get; private set; }
+		public DatapointSetDescription DataPoints { get; internal set; }
 		public GrayscaleLUT ActiveGrayscaleLUT { get; private set; }
 		public CMS_Controls CMS { get; private set; }
 		/// <summary>

@@ -52,6 +52,7 @@ namespace Cal.CalIO
 		public MeterSettingsAndProfiles SettingsAndProfiles { get; private set; }
 		public int MeterTypeID { get { return InitedFrom.MeterTypeID; } }
 		public string MeterName { get { return meter.Name; } }
+		public string NativeMeterSerial { get { return meter.DeviceSerialNumber; } }
 		public string QualifiedName { get { return InitedFrom.MeterTypeID + "_" + InitedFrom.MeterSerial; } }
 		public object SyncRoot { get { return syncRoot; } }
 

@@ -220,7 +220,7 @@ namespace Cal.CalIO
 			get { return Display.IsVirtualLutEnabled; }
 			set { Display.IsVirtualLutEnabled = value; }
 		}
-		public DatapointSetDescription DataPoints { get { return Display.DataPoints; } }
+		public DatapointSetDescription DataPoints { get { return Display.DataPoints; } set { Display.DataPoints = value; } }
 		public DisplayControls Controls { get { return Display.Controls; } }
 		public DatapointSetDescription[] DataPointsAvailable { get { return Display.InitedFrom.DataPointsAvailable; } }
 

@@ -14,7 +14,7 @@ namespace Cal.CalIO
     /// <summary>
     /// This class handles all of the virtual cube methods to match changed targets with live hardware settings of the display and graphics card
     /// </summary>
-    static class RetargetLutManager
+    public static class RetargetLutManager
     {
         public static ColorspaceLUT_LookUpSpace InputSpace = ColorspaceLUT_LookUpSpace.Lab;
         public static ColorspaceLUT_LookUpSpace ValueSpace = ColorspaceLUT_LookUpSpace.PQ_RGB;

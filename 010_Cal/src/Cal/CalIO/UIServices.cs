@@ -17,6 +17,15 @@ namespace Cal.CalIO
             if (isBusy || dispatcher == null)
                 return;
             isBusy = true;
+            ShowBusyCursor(dispatcher);
+        }
+
+        /// <summary>
+        /// Kept apart so that a thread without a dispatcher (Mono, no WPF) never loads PresentationCore.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void ShowBusyCursor(Dispatcher dispatcher)
+        {
             Mouse.OverrideCursor = Cursors.Wait;
             new DispatcherTimer(TimeSpan.Zero, DispatcherPriority.ApplicationIdle, (sender, e) =>
             {

@@ -979,6 +979,11 @@ namespace Cal.CalIO
 	/// </summary>
 	public class XYZ_xy : IXYZ, IEquatable<IXYZ>, INotifyPropertyChanged
 	{
+		public XYZ_xy()
+			: this(0, 0, 0)
+		{
+		}
+
 		public XYZ_xy(double X, double Y, double Z)
 		{
 			this.X = X;
@@ -1015,7 +1020,7 @@ namespace Cal.CalIO
 	/// <summary>
 	/// A normalised (white Y = 1) tristimulus value with its chromaticity x, y.
 	/// </summary>
-	public class XnYnZn_xy : IXnYnZn, IEquatable<IXnYnZn>
+	public class XnYnZn_xy : IXnYnZn, IxyYn, IEquatable<IXnYnZn>
 	{
 		public XnYnZn_xy(double Xn, double Yn, double Zn)
 		{
@@ -1034,6 +1039,17 @@ namespace Cal.CalIO
 			: this(X / maxY, Y / maxY, Z / maxY)
 		{
 		}
+
+		public XnYnZn_xy(IXnYnZn point)
+			: this(point.Xn, point.Yn, point.Zn)
+		{
+		}
+
+		double IxyYn.x { get { return x; } set { x = value; } }
+
+		double IxyYn.y { get { return y; } set { y = value; } }
+
+		double IxyYn.Yn { get { return Yn; } set { Yn = value; } }
 
 		public double Xn { get; private set; }
 

@@ -16,16 +16,15 @@ namespace Cal.CalIO
             var dispatcher = Dispatcher.FromThread(System.Threading.Thread.CurrentThread);
             if (isBusy || dispatcher == null)
                 return;
-            isBusy = true;
-            ShowBusyCursor(dispatcher);
+            ShowBusy(dispatcher);
         }
 
         /// <summary>
-        /// Kept apart so that a thread without a dispatcher (Mono, no WPF) never loads PresentationCore.
+        /// Apart from SetBusyState, so that a thread with no dispatcher (no WPF) never loads the cursor types.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private static void ShowBusyCursor(Dispatcher dispatcher)
+        static void ShowBusy(Dispatcher dispatcher)
         {
+            isBusy = true;
             Mouse.OverrideCursor = Cursors.Wait;
             new DispatcherTimer(TimeSpan.Zero, DispatcherPriority.ApplicationIdle, (sender, e) =>
             {

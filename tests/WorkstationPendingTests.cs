@@ -166,5 +166,28 @@ namespace CalTests
             data.BacklightLevels.RemoveAt(0);
             Assert.Throws<ArgumentException>(() => new FactoryCalData(data.GetBytes()));
         }
+
+        [Fact]
+        public void FactoryRecordShorterThanItsSizeIsRefused()
+        {
+            byte[] bytes = FactoryRecord().GetBytes();
+            Assert.Throws<ArgumentOutOfRangeException>(() => new FactoryCalData(bytes.Take(bytes.Length - 1).ToArray()));
+        }
+
+        [Fact]
+        public void IntentSetsTargetsAndGammaOnlyForPlainGammaCurves()
+        {
+            XML_CalibrationSet preset = XML_MonitorDBStore.CreateDefaultPresets(300, 100).Single(p => p.ProfileID == 1);
+            preset.Gamma = 2.4;
+
+            preset.SetTargetByIntent(CalibrationIntent.sRGB_Gamma22);
+            Assert.Equal(GammaFormulas.StudioRGB, preset.EOTF);
+            Assert.Equal(2.4, preset.Gamma);
+
+            preset.SetTargetByIntent(CalibrationIntent.DCP_Gamma26);
+            Assert.Equal(WhitePointTargets.D_Cinema, preset.White.WhitePoint);
+            Assert.Equal(2.6, preset.Gamma);
+            Assert.Equal(CalibrationIntent.DCP_Gamma26, preset.Intent);
+        }
     }
 }

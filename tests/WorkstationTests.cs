@@ -1,8 +1,10 @@
 using System;
+using System.IO;
 using System.Text;
 using ClientPlatform;
 using CalAppPlatform;
 using IxnoVel;
+using WorkstationUI_Model;
 using Xunit;
 
 namespace CalTests
@@ -94,6 +96,26 @@ namespace CalTests
             Assert.IsType<CalDisplaySim>(display);
             display.SetRGB(128, 1, 2, 3, true);
             Assert.Equal(2, display.GetGreen(128));
+        }
+
+        [Fact]
+        public void BrandFileSwitchesTheFeaturesTheStartChecks()
+        {
+            Assert.False(WorkstationFeatures.RequiresFactory);
+            string path = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(path, "<BrandInfo><Identity ApplicationName=\"Workstation\"/><Features RequiresFactory=\"true\" RequiresDedicatedGPU=\"false\"/><Images logo=\"logo.png\"/></BrandInfo>");
+                WorkstationFeatures.UpdateFromBrandInfoFile(path);
+                Assert.Equal("Workstation", WorkstationFeatures.AppName);
+                Assert.True(WorkstationFeatures.RequiresFactory);
+                Assert.False(WorkstationFeatures.RequiresDedicatedGPU);
+                Assert.Equal(Path.Combine(Path.GetDirectoryName(path), "logo.png"), WorkstationFeatures.GetBrandImage("logo"));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 using Cal.CalIO;
 using CALMANV5Lib;
@@ -46,6 +47,52 @@ namespace CalTests
             Assert.Equal(100, white.Y, 1);
             Assert.Equal(95.05, white.X, 1);
             Assert.True(grey.Y > 0 && grey.Y < white.Y);
+        }
+
+        /// <summary>
+        /// A context on the virtual meter and the stand-in pattern source. The stand-in refuses the source's
+        /// licence, so the source is made as the factory makes it once its licence is accepted.
+        /// </summary>
+        internal static CalContext VirtualContext(Bootstrapper engine)
+        {
+            ContextManager manager = engine.GetNewContextManager(null);
+            manager.AddMeter(new MeterInitObject(11, "12345678", engine.ConfigManager.SupportedMeters[11]));
+            manager.SourceResponse = new SourceHardwareResponse(new CalPatternSource(new SourceInitObject("VirtualSource", 0, engine.ConfigManager.SupportedSources["VirtualSource"])));
+            return manager.GetNewContext(new OptionsMaster("test"));
+        }
+
+        internal static bool Run(IIOCommandAction action, CalContext context)
+        {
+            ContextIOCommand command = new ContextIOCommand(action, context);
+            IOManager.Instance.EnqueueSyncCommand(command);
+            return command.WaitHandle.WaitOne(60000);
+        }
+
+        [Fact]
+        public void GrayscaleSeriesReadThroughTheQueueFillsTheDataSet()
+        {
+            CalContext context = VirtualContext(engine);
+            context.Options.SelectedGrayscaleLevels = context.Options.AvailableGrayscaleLevels.First(levels => levels.LevelFamily.Key == "10_Point");
+
+            Assert.True(Run(new MeterCommand(RunType.GrayScale, MeterCommandTypes.ReadAll), context));
+
+            double[] Y = context.Data.GrayScaleData.Measurements.Select(point => point.Y).ToArray();
+            Assert.Equal(11, Y.Length);
+            Assert.Equal(100, Y.Last(), 0);
+            Assert.Equal(100 * Math.Pow(0.5, 2.2), Y[5], 0);
+            Assert.True(Y.Zip(Y.Skip(1), (low, high) => high > low).All(rising => rising));
+        }
+
+        [Fact]
+        public void CancellingAContinuousReadEndsIt()
+        {
+            CalContext context = VirtualContext(engine);
+            ContextIOCommand command = new ContextIOCommand(new MeterCommand(RunType.GrayScale, MeterCommandTypes.ReadContinuous, context.Options.WhiteLevel), context);
+            IOManager.Instance.EnqueueSyncCommand(command);
+
+            Assert.False(command.WaitHandle.WaitOne(500));
+            IOManager.Instance.Cancel(context);
+            Assert.True(command.WaitHandle.WaitOne(10000));
         }
 
         [Fact]

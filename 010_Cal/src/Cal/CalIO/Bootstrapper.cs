@@ -2,6 +2,9 @@ using System.IO;
 using System.Threading;
 using CalAppPlatform;
 
+// The tests start the hardware wrappers behind the factories' licence checks, which the stand-in engine refuses.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("CalTests")]
+
 namespace Cal.CalIO
 {
 	/// <summary>

@@ -95,6 +95,7 @@ namespace Cal.CalIO
 
 		protected override void myMeasurements_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
 		{
+			patternMask = Measurements.PatternMask;
 			base.myMeasurements_CollectionChanged(sender, e);
 			UpdateNoBlacks();
 		}

@@ -96,6 +96,18 @@ namespace Cal.CalIO
 			}
 		}
 
+		/// <summary>
+		/// Sets the meter's "Mode" by the mode's name; false for another key or an unknown mode.
+		/// </summary>
+		public bool TrySetProperty(string key, string value)
+		{
+			MeterMode mode = key == "Mode" ? Meter.SupportedMeterModes.FirstOrDefault(m => m.Name == value) : null;
+			if (mode == null)
+				return false;
+			Meter.MeterMode = mode;
+			return true;
+		}
+
 		protected override Dictionary<string, string> GetFields()
 		{
 			Dictionary<string, string> fields = base.GetFields();
@@ -235,7 +247,7 @@ namespace Cal.CalIO
 			get { return Display.IsVirtualLutEnabled; }
 			set { Display.IsVirtualLutEnabled = value; }
 		}
-		public DatapointSetDescription DataPoints { get { return Display.DataPoints; } }
+		public DatapointSetDescription DataPoints { get { return Display.DataPoints; } set { Display.DataPoints = value; } }
 		public DisplayControls Controls { get { return Display.Controls; } }
 		public DatapointSetDescription[] DataPointsAvailable { get { return Display.InitedFrom.DataPointsAvailable; } }
 
@@ -246,6 +258,14 @@ namespace Cal.CalIO
 		{
 			get { return Display.MemoryID; }
 			set { Display.MemoryID = value; }
+		}
+
+		/// <summary>
+		/// Sets a display control by its key; false when the display refuses it.
+		/// </summary>
+		public bool TrySetProperty(string key, string value)
+		{
+			return Display.SetControlStringValue(key, value, true);
 		}
 
 		public void UpdateDisplayControls()

@@ -24,6 +24,7 @@ namespace CalMAN_Workflow
         public CalAppContext(Bootstrapper loader, IUserInteraction userInteraction)
         {
             Loader = loader;
+            _Bootstrapped = loader.Loader;
             TheContextManager = loader.GetNewContextManager(userInteraction);
             CurrentAppSettings = AppSettings.GetSettings(ConfigManager.UsersFileInfo.SettingsFilePath, ConfigManager, TheContextManager);
             if (RoboHelp == null)
@@ -44,6 +45,11 @@ namespace CalMAN_Workflow
         #region Hardware and settings
 
         public Bootstrapper Loader { get; private set; }
+
+        /// <summary>
+        /// The engine's loader (its version is the program's DLL version).
+        /// </summary>
+        protected ICalLoader _Bootstrapped;
 
         public ConfigurationManager ConfigManager { get { return Loader.ConfigManager; } }
 
@@ -242,9 +248,9 @@ namespace CalMAN_Workflow
             WFLoadSave.LoadReport();
         }
 
-        public void SaveReport(bool encrypted)
+        public void SaveReport(bool doEncrypt)
         {
-            WFLoadSave.SaveReport(encrypted);
+            WFLoadSave.SaveReport(doEncrypt);
         }
 
         /// <summary>

@@ -117,11 +117,32 @@ namespace CalMAN_Workflow
 
         public override void PromptNewContext()
         {
+            PromptNewContext(MultiModeEnabled ? DataSourceMode.Multiple : DataSourceMode.Single);
+        }
+
+        /// <summary>
+        /// Asks for a whole layout as the source.
+        /// </summary>
+        public void PromptNewLayout()
+        {
+            PromptNewContext(DataSourceMode.Layout);
+        }
+
+        /// <summary>
+        /// Asks for several contexts as the source.
+        /// </summary>
+        public void PromptMultiNewContext()
+        {
+            PromptNewContext(DataSourceMode.Multiple);
+        }
+
+        private void PromptNewContext(DataSourceMode selectMode)
+        {
             if (parentWorkflow == null)
             {
                 return;
             }
-            ISourceSelector selector = UI_Provider.NewSourceSelector(parentWorkflow, SelectedContexts.ToArray(), MultiModeEnabled ? DataSourceMode.Multiple : DataSourceMode.Single);
+            ISourceSelector selector = UI_Provider.NewSourceSelector(parentWorkflow, SelectedContexts.ToArray(), selectMode);
             if (selector.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 PathString = string.Join(";", selector.SelectedContexts.Where(c => c.Index != null).Select(c => c.Index.ToString()).ToArray());

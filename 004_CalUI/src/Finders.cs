@@ -140,9 +140,9 @@ namespace CalUI
 
         private void Connect_Click(object sender, RoutedEventArgs e)
         {
-            HostInfo host = discovery.HostSelectionListBox.SelectedItem as HostInfo;
-            if (host == null)
+            if (!(discovery.HostSelectionListBox.SelectedItem is HostInfo))
                 return;
+            HostInfo host = (HostInfo)discovery.HostSelectionListBox.SelectedItem;
             CalAppContext context = sourceVM.TheAppContext;
             AppActionQueue.Instance.EnqueueSyncCommand(new DecodedAppAction(
                 string.Format("APPLICATION_SHELL.FindSource({0}, {1})", sourceID, host.IpString), context, context.CurrentIOContext, null));

@@ -114,7 +114,7 @@ namespace CalUI
             if (profilerVM != null)
             {
                 var profile = profilerVM.CurrentProfile;
-                var cbMode = ProfileMeterModeCombo.SelectedItem as MeterMode;
+                var cbMode = ProfileMeterModeCombo.SelectedItem as CalIO.MeterMode;
                 // Only a real change is sent to the view model. When it refuses the change, the
                 // combo goes back to the profile's mode. That reset raises this handler again, but
                 // it stops here because the modes then match.

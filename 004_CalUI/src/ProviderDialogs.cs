@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
+using Cal.CalIO;
 using CalMAN_Workflow;
 
 namespace CalUI
@@ -22,7 +23,7 @@ namespace CalUI
             Button ok = new Button() { Content = "OK", IsDefault = true, MinWidth = 75 };
             ok.Click += (s, e) => DialogResult = true;
             Button cancel = new Button() { Content = "Cancel", IsCancel = true, MinWidth = 75 };
-            StackPanel buttons = new StackPanel() { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
+            StackPanel buttons = new StackPanel() { Orientation = System.Windows.Controls.Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
             buttons.Children.Add(ok);
             buttons.Children.Add(cancel);
             DockPanel panel = new DockPanel() { Margin = new Thickness(8) };

@@ -14,7 +14,7 @@ namespace CalUI
         {
             // Owner is set before the window is shown; an owned window stays above the main window
             // and minimises with it.
-            Owner = App.Current.MainWindow;
+            Owner = Application.Current.MainWindow;
             SourcesManager = sourcesManager;
             InitializeComponent();
             // The XAML binds against this window, for example to SourcesManager.

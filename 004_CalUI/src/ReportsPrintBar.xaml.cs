@@ -1,5 +1,4 @@
 using CalMAN_Workflow;
-using CalMAN_Workflow.ReportItems;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;

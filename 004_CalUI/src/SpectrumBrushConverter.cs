@@ -479,11 +479,11 @@ namespace CalUI
             break;
 
           case CalMAN_Workflow.ChartSubType.DE1994:
-            E = deltaE.dE94.ToString(numPrecision);
+            E = deltaE.GetDE(Cal.CalIO.DeltaEFormulas.dE94).ToString(numPrecision);
             break;
 
           case CalMAN_Workflow.ChartSubType.DE1976:
-            E = deltaE.dE76_LUV.ToString(numPrecision);
+            E = deltaE.GetDE(Cal.CalIO.DeltaEFormulas.dE76_LUV).ToString(numPrecision);
             break;
 
           case CalMAN_Workflow.ChartSubType.DE1976_LAB:
@@ -491,7 +491,7 @@ namespace CalUI
             break;
 
           case CalMAN_Workflow.ChartSubType.DE1994_L:
-            E = deltaE.dE94_L.ToString(numPrecision);
+            E = deltaE.GetDE(Cal.CalIO.DeltaEFormulas.dE94_L).ToString(numPrecision);
             break;
 
           default:

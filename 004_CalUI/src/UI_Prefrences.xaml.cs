@@ -236,9 +236,9 @@ namespace CalUI
                 // and the read still runs.
                 var blackPointLevels = tmpContext.Options.AvailableGrayscaleLevels.FirstOrDefault((level) => level.PatternMask[tmpContext.Options.BlackLevel]);
                 if (blackPointLevels != null) tmpContext.Options.SelectedGrayscaleLevels = blackPointLevels;
-                // The completion callback disposes the temporary context, so it lives exactly as
+                // The completion callback removes the temporary context, so it lives exactly as
                 // long as the queued command.
-                ContextIOCommand theCommand = new ContextIOCommand(new MeterCommand(RunType.Sync, cmdType), tmpContext, (x) => tmpContext.Dispose());
+                ContextIOCommand theCommand = new ContextIOCommand(new MeterCommand(RunType.Sync, cmdType), tmpContext, (x) => MainAppContext.TheContextManager.RemoveContext(tmpContext), null);
                 IOManager.Instance.EnqueueSyncCommand(theCommand);
             }
         }

@@ -17,7 +17,7 @@ namespace CalUI
         public WorkflowBase ImageSource { get; private set; }
         public WorkflowImageEditor(WorkflowBase imageSource)
         {
-            Owner = App.Current.MainWindow;
+            Owner = Application.Current.MainWindow;
             ImageSource = imageSource;
             InitializeComponent();
             this.DataContext = this;

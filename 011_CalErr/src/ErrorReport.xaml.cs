@@ -201,10 +201,10 @@ namespace CalErr
                 info.AppendLine(String.Format(CultureInfo.InvariantCulture, "Workflow: {0}", context.CurrentWorkflow.OriginalWorkflowBaseFullPath));
                 info.AppendLine(String.Format(CultureInfo.InvariantCulture, "Workflow version: {0}", context.CurrentWorkflow.WorkflowVersion));
             }
-            if (!string.IsNullOrWhiteSpace(context.CurrentReport.OriginalWorkflowBaseFullPath))
+            if (!string.IsNullOrWhiteSpace(context.CurrentReport.OriginalReportFullPath))
             {
                 info.AppendLine();
-                info.AppendLine(String.Format(CultureInfo.InvariantCulture, "Report: {0}", context.CurrentReport.OriginalWorkflowBaseFullPath));
+                info.AppendLine(String.Format(CultureInfo.InvariantCulture, "Report: {0}", context.CurrentReport.OriginalReportFullPath));
                 info.AppendLine(String.Format(CultureInfo.InvariantCulture, "Report version: {0}", context.CurrentReport.WorkflowVersion));
             }
             if(isDeveloper || isCaas)

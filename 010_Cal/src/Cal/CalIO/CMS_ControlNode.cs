@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using CalAppPlatform;
 
 namespace Cal.CalIO
@@ -5,9 +6,10 @@ namespace Cal.CalIO
     /// <summary>
     /// The colour management controls of one gamut colour on a display: hue, saturation and
     /// luminance where the display has them, and the colour's red, green and blue mix. The values
-    /// are the display's current settings.
+    /// are the display's current settings; hue, saturation and luminance set here are written to
+    /// the display at once and marked dirty.
     /// </summary>
-    public class CMS_ControlNode
+    public class CMS_ControlNode : INotifyPropertyChanged
     {
         readonly CalDisplay display;
 
@@ -25,6 +27,12 @@ namespace Cal.CalIO
         public bool SaturationEnabled { get; private set; }
         public bool LuminanceEnabled { get; private set; }
 
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public bool IsHueDirty { get; private set; }
+        public bool IsSaturationDirty { get; private set; }
+        public bool IsLuminanceDirty { get; private set; }
+
         public double Hue
         {
             get
@@ -39,6 +47,13 @@ namespace Cal.CalIO
                     case GamutColor.Yellow: return display.YellowHue;
                     default: return 0;
                 }
+            }
+            set
+            {
+                display.SetGamutHue(Color, value, true);
+                IsHueDirty = true;
+                OnPropertyChanged("Hue");
+                OnPropertyChanged("IsHueDirty");
             }
         }
         public double Saturation
@@ -56,6 +71,13 @@ namespace Cal.CalIO
                     default: return 0;
                 }
             }
+            set
+            {
+                display.SetGamutSaturation(Color, value, true);
+                IsSaturationDirty = true;
+                OnPropertyChanged("Saturation");
+                OnPropertyChanged("IsSaturationDirty");
+            }
         }
         public double Luminance
         {
@@ -71,6 +93,13 @@ namespace Cal.CalIO
                     case GamutColor.Yellow: return display.YellowLuminance;
                     default: return 0;
                 }
+            }
+            set
+            {
+                display.SetGamutLuminance(Color, value, true);
+                IsLuminanceDirty = true;
+                OnPropertyChanged("Luminance");
+                OnPropertyChanged("IsLuminanceDirty");
             }
         }
         public double Red
@@ -120,6 +149,11 @@ namespace Cal.CalIO
                     default: return 0;
                 }
             }
+        }
+
+        private void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

@@ -32,6 +32,14 @@ namespace Cal.CalIO
 		}
 
 		public ContextManager Manager { get; private set; }
+
+		/// <summary>
+		/// Takes the manager's current source again, after this context was given another.
+		/// </summary>
+		public void SyncSource()
+		{
+			SourceResponse = Manager.SourceResponse;
+		}
 		public IOptions Options { get; private set; }
 		public CalData Data { get; private set; }
 		public IUserInteraction UserPrompt { get; private set; }

@@ -179,6 +179,41 @@ namespace Cal.CalIO
 		}
 
 		/// <summary>
+		/// Takes a targets file into the options: its gamut (with gamma) when it has coordinates,
+		/// and its white (MaxY) and black (MinY) luminance targets where it gives them.
+		/// </summary>
+		public static void ImportTarget(FullColorspaceTargets_XML targets, OptionsMaster options)
+		{
+			FullColorspaceTargets imported = new FullColorspaceTargets(targets);
+			if (imported.Gamut != null)
+			{
+				options.GamutCoordinates = imported.Gamut;
+			}
+			if (imported.MaxY.HasValue)
+			{
+				options.WhiteLevelTarget = imported.MaxY.Value;
+			}
+			if (imported.MinY.HasValue)
+			{
+				options.BlackLevelTarget = imported.MinY.Value;
+			}
+		}
+
+		/// <summary>
+		/// The options' gamut and white and black luminance targets, as a targets file holds them.
+		/// </summary>
+		public static FullColorspaceTargets_XML ExportTargets(OptionsMaster options)
+		{
+			return new FullColorspaceTargets_XML()
+			{
+				Gamut = options.GamutCoordinates.GetXMLData(),
+				GammaFormula = null,
+				MaxY = options.WhiteLevelTarget,
+				MinY = options.BlackLevelTarget
+			};
+		}
+
+		/// <summary>
 		/// A missing list file gives an empty list.
 		/// </summary>
 		private static T Read<T>(string path, string root = null) where T : class

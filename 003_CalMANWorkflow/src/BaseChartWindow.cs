@@ -121,9 +121,9 @@ namespace CalMAN_Workflow
             OnPropertyChanged("CurrentDataset");
         }
 
-        private void Dataset_CursorMoved(object sender, EventArgs e)
+        private void Dataset_CursorMoved(object sender, PatternCursorEventArgs e)
         {
-            DataCursorMoved(sender, e as PatternCursorEventArgs);
+            DataCursorMoved(sender, e);
         }
 
         private void Dataset_DataChanged(object sender, EventArgs e)

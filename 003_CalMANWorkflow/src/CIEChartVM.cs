@@ -418,8 +418,8 @@ namespace CalMAN_Workflow
                     // The bitmap's size is the larger of the child's width and height. ab gets no
                     // background.
                     double maxScale = Math.Max(WindowData.BaseProps.ChildWidth, WindowData.BaseProps.ChildHeight);
-                    CIEtypes_3D type = ((WindowData.SubTypeProps.SelectedSubType == ChartSubType.XY) ?
-                        CIEtypes_3D.xy : CIEtypes_3D.uv);
+                    Cal.CalIO.CIEtypes_3D type = ((WindowData.SubTypeProps.SelectedSubType == ChartSubType.XY) ?
+                        Cal.CalIO.CIEtypes_3D.xy : Cal.CalIO.CIEtypes_3D.uv);
                     _BackgroundImageBackBuffer =
                         GamutBounds.GetCIEBackground(type, (int)maxScale, (decimal)xMin, (decimal)xMax, (decimal)yMin, (decimal)yMax, WindowData.Gamut);
                 }

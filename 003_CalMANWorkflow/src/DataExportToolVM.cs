@@ -478,7 +478,7 @@ namespace CalMAN_Workflow
         }
 
         [XmlIgnore]
-        public DataOrientations ExportOrientation = DataOrientations.Column;
+        public DataOrientations ExportOrientation = DataOrientations.Columns;
         [XmlAttribute("ExportOrientation")]
         public string ExportOrientation_XML
         {

@@ -34,14 +34,13 @@ namespace CalMAN_Workflow
                     double[] bsSOmeasures = GetBsSO_Measures ( workflow );
                     double[] rawMeasures = GetRawMeasures ( workflow );
 
-                    // Pairs of angles read the same layout (3, 4, 5), so each pair carries
-                    // identical values into the export.
+                    // Each angle reads its own layout of category 1, 3 to 8.
                     double[] whiteHorizVals0 = GetContrastWhite ( workflow, 3 );
-                    double[] whiteHorizVals90 = GetContrastWhite ( workflow, 3 );
-                    double[] whiteHorizVals180 = GetContrastWhite ( workflow, 4 );
-                    double[] whiteHorizVals270 = GetContrastWhite ( workflow, 4 );
-                    double[] whiteHorizValsTop = GetContrastWhite ( workflow, 5 );
-                    double[] whiteHorizValsBottom = GetContrastWhite ( workflow, 5 );
+                    double[] whiteHorizVals90 = GetContrastWhite ( workflow, 4 );
+                    double[] whiteHorizVals180 = GetContrastWhite ( workflow, 5 );
+                    double[] whiteHorizVals270 = GetContrastWhite ( workflow, 6 );
+                    double[] whiteHorizValsTop = GetContrastWhite ( workflow, 7 );
+                    double[] whiteHorizValsBottom = GetContrastWhite ( workflow, 8 );
 
                     // The six single values come from category 2, layouts 27 to 32, first history
                     // entry each; their argument order is the order the export receives them.

@@ -97,7 +97,7 @@ namespace CalMAN_Workflow
 
             // refCol is not read further down; the cast assumes grayscale measurements are a
             // LuminanceRampCollection held in a CalDataSet, and any other type throws here.
-            ObservableCollection<LuminanceMeasurementDataPoint> refCol = (((CalDataSet)ChildWindowContext.ChildCalContext.Data.GrayScaleData).Measurements as LuminanceRampCollection).LuminanceTargetCollection;
+            var refCol = (((CalDataSet)ChildWindowContext.ChildCalContext.Data.GrayScaleData).Measurements as LuminanceRampCollection).LuminanceTargetCollection;
             if (targetDepPath != null)
             {
                 // Bar charts carry no target series, even when the subtype has a target path.

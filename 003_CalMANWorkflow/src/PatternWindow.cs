@@ -99,7 +99,7 @@ namespace CalMAN_Workflow
         {
             // Assumes the new value is non-null. A null pattern throws on the MetaCommand read
             // below.
-            var pattern = e.NewValue as Cal.CalIO.ISourcePattern;
+            var pattern = e.NewValue as ISourcePattern;
 
             // Exact meta-commands are matched first. Substring tests on the default branch only
             // apply when no exact name matched.

@@ -194,7 +194,7 @@ namespace CalMAN_Workflow
                 }
                 else
                 {
-                    ReadWriteSelectedReportData[i].RestoreSerializedData(newData, ImportSourceOptions);
+                    ReadWriteSelectedReportData[i].RestoreSerializedData(newData, ImportSourceOptions, i);
                 }
             }
             // Contexts removed here are not disposed at this point.

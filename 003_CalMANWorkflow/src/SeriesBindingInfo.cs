@@ -10,6 +10,7 @@ namespace CalMAN_Workflow
     using System.Reflection;
 
     using CalBinding;
+    using Valmenex.LorneBex;
 
     using Cal.CalIO;
 

@@ -3,6 +3,7 @@ namespace CalMAN_Workflow
     #region using_directives
     using System.Collections.Generic;
     using Cal.CalIO;
+    using Valmenex.LorneBex;
     using System.Drawing;
     using System;
     using System.Linq.Expressions;

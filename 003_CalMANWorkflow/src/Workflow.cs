@@ -13,7 +13,7 @@ namespace CalMAN_Workflow
     /// workflow's global colour space options, its report sources and user fields. Saved as
     /// .cwfx (and with its data as .cdfx).
     /// </summary>
-    public class Workflow : WorkflowBase
+    public class Workflow : WorkflowBase, IUserFieldSource
     {
         private ObservableCollection<LayoutCategory> _LayoutCategories = new ObservableCollection<LayoutCategory>();
         public ReadOnlyObservableCollection<LayoutCategory> LayoutCategories { get; private set; }
@@ -21,7 +21,12 @@ namespace CalMAN_Workflow
         /// <summary>
         /// The workflow's options; every layout takes its options from these.
         /// </summary>
-        public IOptionParent ColorspaceOptions { get; private set; }
+        public OptionsMaster ColorspaceOptions { get; private set; }
+
+        /// <summary>
+        /// The data contexts of all categories; the last one is never removed.
+        /// </summary>
+        public int CalContextCount { get { return LayoutCategories.Sum(category => category.CalContextCount); } }
 
         public ReportSourcesManager ReportsManager { get; private set; }
         public WorkflowUserFields UserFieldSource { get; private set; }

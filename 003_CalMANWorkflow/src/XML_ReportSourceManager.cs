@@ -28,5 +28,16 @@ namespace CalMAN_Workflow
         public XML_CompanyInfo CompanyData;
         public XML_CalibratorInfo CalibratorData;
         public ReportCustomerInfo CustomerData;
+
+        /// <summary>
+        /// A new source holding only its title. It has no data source path, so it shows one
+        /// context whatever the mode, and no report data, so its report context starts empty.
+        /// </summary>
+        public static XML_ReportSource GetDefaultSource(string title, DataSourceMode mode, CalAppContext appContext)
+        {
+            XML_ReportSource source = new XML_ReportSource();
+            source.Properties.Add(new ChildWindowSavedProperty(TitleProperty.TitleProp_Key, title));
+            return source;
+        }
     }
 }

@@ -79,8 +79,14 @@ namespace CalMAN_Workflow
         public string IOVersion;
         [XmlAttribute]
         public string DLLVersion;
-        [XmlAttribute]
-        public string WorkflowVersion;
+        [XmlIgnore]
+        public Version WorkflowVersion;
+        [XmlAttribute("WorkflowVersion")]
+        public string WorkflowVersionText
+        {
+            get { return WorkflowVersion == null ? null : WorkflowVersion.ToString(); }
+            set { WorkflowVersion = string.IsNullOrEmpty(value) ? null : new Version(value); }
+        }
         [XmlAttribute]
         public bool IsCustom;
         [XmlAttribute]

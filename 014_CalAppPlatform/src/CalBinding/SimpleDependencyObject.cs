@@ -86,6 +86,17 @@ namespace CalBinding
         {
         }
 
+        /// <summary>
+        /// Runs once, from Dispose, after DisposeManaged.
+        /// </summary>
+        protected virtual void DisposeNative()
+        {
+        }
+
+        protected virtual void OnPropertyChanging(string propertyName)
+        {
+        }
+
         public void Dispose()
         {
             if (!disposed)
@@ -97,6 +108,7 @@ namespace CalBinding
                 }
                 bindings.Clear();
                 DisposeManaged();
+                DisposeNative();
             }
             GC.SuppressFinalize(this);
         }

@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Drawing;
 using CalAppPlatform;
 using CalWinCOM;
 
@@ -9,11 +10,13 @@ namespace Cal.CalIO
 	/// source, display) its IO runs on. Made by ContextManager.GetNewContext; it starts on the
 	/// manager's current hardware.
 	/// </summary>
-	public class CalContext : IHardwareConsumer
+	public class CalContext : IHardwareConsumer, IContextInfo
 	{
 		private MeterHardwareResponse meterResponse;
 		private SourceHardwareResponse sourceResponse;
 		private DisplayHardwareResponse displayResponse;
+		private string name;
+		private Color legendColor;
 
 		public event PropertyChangedEventHandler PropertyChanged;
 
@@ -54,6 +57,69 @@ namespace Cal.CalIO
 		public CalMeter Meter { get { return meterResponse?.Meter; } }
 		public CalPatternSource Source { get { return sourceResponse?.Source; } }
 		public CalDisplay Display { get { return displayResponse?.Display; } }
+
+		public ICalDataSourceProvider MeterData { get { return meterResponse; } }
+		public ICalDataSourceProvider SourceData { get { return sourceResponse; } }
+		public ICalDataSourceProvider DisplayData { get { return displayResponse; } }
+		public DisplayControls InteractiveControls { get { return Display?.Controls; } }
+
+		public Color LegendColor
+		{
+			get { return legendColor; }
+			set { legendColor = value; OnPropertyChanged("LegendColor"); }
+		}
+
+		public string Name
+		{
+			get { return name; }
+			set { name = value; OnPropertyChanged("Name"); }
+		}
+
+		public bool RestoreSerializedData(XML_ContextData PersistedData, int pos)
+		{
+			return RestoreSerializedData(PersistedData, true, pos);
+		}
+
+		/// <summary>
+		/// Takes the saved name and data sets, and the options when RestoreOptions is set; the
+		/// hardware stays what it is. pos is the place of the context among its siblings and is
+		/// not used here.
+		/// </summary>
+		public bool RestoreSerializedData(XML_ContextData PersistedData, bool RestoreOptions, int pos)
+		{
+			if (PersistedData == null)
+				return false;
+			bool restored = true;
+			Name = PersistedData.Name;
+			if (RestoreOptions && PersistedData.ContextOptions != null)
+				restored &= Options.RestoreSerializedData(PersistedData.ContextOptions);
+			Data.ClearData();
+			if (PersistedData.DataSets != null)
+				restored &= Data.RestoreSerializedData(PersistedData.DataSets);
+			return restored;
+		}
+
+		/// <summary>
+		/// The name, options and data sets, with the current fields of the meter, source and
+		/// display, which a report context shows in their place.
+		/// </summary>
+		public XML_ContextData GetSerializedData()
+		{
+			return new XML_ContextData
+			{
+				Name = Name,
+				ContextOptions = Options.GetSerializedData(),
+				DataSets = Data.GetSerializedData(),
+				MeterDataSource = XML_HardwareDataSource.FromProvider(MeterData),
+				SourceDataSource = XML_HardwareDataSource.FromProvider(SourceData),
+				DisplayDataSource = XML_HardwareDataSource.FromProvider(DisplayData)
+			};
+		}
+
+		public void ClearData()
+		{
+			Data.ClearData();
+		}
 
 		/// <summary>
 		/// Set to stop the running command; the IO loops poll it.

@@ -66,12 +66,40 @@ namespace Cal.CalIO
 			Monitor.Exit(dataLock);
 		}
 
+		internal CalDataSet[] AllDataSets
+		{
+			get { return new CalDataSet[] { GrayScaleData, GamutData, SpectrumData, GamutLuminanceData, GamutSaturationData, ColorCheckerData, CubeData, CGTData, UniformityData, HistoryData }; }
+		}
+
 		public void ClearData()
 		{
-			foreach (CalDataSet set in new CalDataSet[] { GrayScaleData, GamutData, SpectrumData, GamutLuminanceData, GamutSaturationData, ColorCheckerData, CubeData, CGTData, UniformityData, HistoryData })
+			foreach (CalDataSet set in AllDataSets)
 			{
 				set.ClearData();
 			}
+		}
+
+		/// <summary>
+		/// The saved form of every data set, in AllDataSets' order.
+		/// </summary>
+		internal XML_CalDataSet[] GetSerializedData()
+		{
+			return AllDataSets.Select(set => set.GetSerializedData()).ToArray();
+		}
+
+		/// <summary>
+		/// Puts saved data sets back by position; false when one of them does not restore.
+		/// </summary>
+		internal bool RestoreSerializedData(XML_CalDataSet[] persistedData)
+		{
+			bool restored = true;
+			CalDataSet[] sets = AllDataSets;
+			for (int i = 0; i < sets.Length && i < persistedData.Length; i++)
+			{
+				if (persistedData[i] != null)
+					restored &= sets[i].RestoreSerializedData(persistedData[i]);
+			}
+			return restored;
 		}
 
 		/// <summary>

@@ -23,7 +23,7 @@ namespace Cal.CalIO
         bool disposed;
 
         public event PropertyChangedEventHandler PropertyChanged;
-        public event EventHandler CursorMoved;
+        public event PatternCursorEventHandler CursorMoved;
         public event EventHandler DataChanged;
 
         protected CalDataSet(Colorspace colorspace, RunType runType, IOptionsProvider optionsProvider)
@@ -221,7 +221,7 @@ namespace Cal.CalIO
         protected virtual void OnCursorMoved()
         {
             OnPropertyChanged(nameof(CurrentSingleMeasure));
-            CursorMoved?.Invoke(this, EventArgs.Empty);
+            CursorMoved?.Invoke(this, new PatternCursorEventArgs(PatternCursor));
         }
 
         protected virtual void OnDataChanged()

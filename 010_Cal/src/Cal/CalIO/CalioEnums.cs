@@ -497,7 +497,12 @@ namespace Cal.CalIO
 		/// <summary>
 		/// Sort of precluded by enumerated type data, but useful to have a bool type in there as well
 		/// </summary>
-		BoolField
+		BoolField,
+		String = StringField,
+		Numeric = DoubleField,
+		MultipleValue = MultiObjField,
+		Bool = BoolField,
+		BoolValue = BoolField
 	}
 
 	/// <summary>

@@ -81,6 +81,18 @@ namespace Cal.CalIO
 		public override string DisplayName { get { return Meter.MeterName; } }
 		public XML_MeterInit XMLInit { get { return new XML_MeterInit(Meter.InitedFrom); } }
 
+		/// <summary>
+		/// Sets the meter's "Mode" by the mode's name; false for another key or an unknown mode.
+		/// </summary>
+		public bool TrySetProperty(string key, string value)
+		{
+			MeterMode mode = key == "Mode" ? Meter.SupportedMeterModes.FirstOrDefault(m => m.Name == value) : null;
+			if (mode == null)
+				return false;
+			Meter.MeterMode = mode;
+			return true;
+		}
+
 		protected override Dictionary<string, string> GetFields()
 		{
 			Dictionary<string, string> fields = base.GetFields();
@@ -231,6 +243,14 @@ namespace Cal.CalIO
 		{
 			get { return Display.MemoryID; }
 			set { Display.MemoryID = value; }
+		}
+
+		/// <summary>
+		/// Sets a display control by its key; false when the display refuses it.
+		/// </summary>
+		public bool TrySetProperty(string key, string value)
+		{
+			return Display.SetControlStringValue(key, value, true);
 		}
 
 		public void UpdateDisplayControls()

@@ -55,6 +55,24 @@ namespace Cal.CalIO
 			return context;
 		}
 
+		/// <summary>
+		/// A context without hardware for a report, empty or restored from saved context data.
+		/// </summary>
+		public ReportContext GetNewReportContext(IOptionParent options)
+		{
+			return new ReportContext(options);
+		}
+
+		public ReportContext GetNewReportContext(IOptionParent options, XML_ContextData contextData)
+		{
+			ReportContext context = new ReportContext(options);
+			if (contextData != null)
+			{
+				context.RestoreSerializedData(contextData, 0);
+			}
+			return context;
+		}
+
 		public void RemoveContext(CalContext context)
 		{
 			IOManager.Instance.Cancel(context);

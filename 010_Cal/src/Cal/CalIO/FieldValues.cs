@@ -178,4 +178,27 @@ namespace Cal.CalIO
 
         public override DataFieldTypes ValueType { get { return DataFieldTypes.BoolField; } }
     }
+
+    /// <summary>
+    /// A choice field: its value is one property of a source and its list of choices another
+    /// property, read live each time.
+    /// </summary>
+    public class BoundMultiObjFieldValue : BoundFieldValue
+    {
+        readonly object optionsSource;
+        readonly PropertyInfo optionsProperty;
+
+        public BoundMultiObjFieldValue(object source, PropertyInfo property, object optionsSource, PropertyInfo optionsProperty) : base(source, property, false)
+        {
+            this.optionsSource = optionsSource;
+            this.optionsProperty = optionsProperty;
+        }
+
+        public override DataFieldTypes ValueType { get { return DataFieldTypes.MultiObjField; } }
+
+        public object ValueOptions
+        {
+            get { return optionsSource == null ? null : optionsProperty.GetValue(optionsSource, null); }
+        }
+    }
 }

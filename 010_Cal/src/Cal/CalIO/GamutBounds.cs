@@ -148,6 +148,26 @@ namespace Cal.CalIO
             }
         }
 
+        /// <summary>
+        /// The closing line of the outline (line of purples), from the last point of the
+        /// spectral arc back to its first.
+        /// </summary>
+        public static List<PointF> Cie_xy_BottomTable
+        {
+            get { return ClosingLine(Cie_xy_TopTable); }
+        }
+
+        public static List<PointF> Cie_uv_BottomTable
+        {
+            get { return ClosingLine(Cie_uv_TopTable); }
+        }
+
+        private static List<PointF> ClosingLine(List<PointF> closedOutline)
+        {
+            // The outline repeats its first point at the end, so the arc ends one before it.
+            return new List<PointF> { closedOutline[closedOutline.Count - 2], closedOutline[0] };
+        }
+
         public static List<PointF> AbTopTable
         {
             get
@@ -523,6 +543,15 @@ namespace Cal.CalIO
 
             DataTable targetsTable = GamutBounds.SanatizeTargetDataTable(gamut);
             return await GetCIEBackground(cieType, size, xStart, xEnd, yStart, yEnd, targetsTable, showTargetColorspaceArea, gamutVolume, null);
+        }
+
+        /// <summary>
+        /// The background drawn at once, for a caller already off the UI thread, with the
+        /// target colourspace's area shown.
+        /// </summary>
+        public static Bitmap GetCIEBackground(CIEtypes_3D cieType, int size, decimal xStart, decimal xEnd, decimal yStart, decimal yEnd, CalGamut gamut)
+        {
+            return GetCIEBackground(cieType, size, xStart, xEnd, yStart, yEnd, true, gamut, null).Result as Bitmap;
         }
 
         private async static Task<Image> GetCIEBackground(CIEtypes_3D cieType, int size, decimal xStart, decimal xEnd, decimal yStart, decimal yEnd, DataTable targetsTable, bool showTargetColorspaceArea, GamutVolume outerGamut, GamutVolume innerGamut = null)

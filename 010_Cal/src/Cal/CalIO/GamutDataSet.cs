@@ -102,7 +102,7 @@ namespace Cal.CalIO
         /// <param name="color">color to move cursor to</param>
         public GamutColor CurrentColor => (CurrentSingleMeasure as GamutMeasureDataPoint).Color;
 
-        internal bool GoToColor(GamutColor color)
+        public bool GoToColor(GamutColor color)
         {
             lock (SyncRoot)
             {

@@ -148,6 +148,11 @@ namespace Cal.CalIO
             get { return GetDE(DeltaEFormulas.dE2000); }
         }
 
+        public double dE76_Lab
+        {
+            get { return GetDE(DeltaEFormulas.dE76_Lab); }
+        }
+
         /// <summary>
         /// 0 when there is no difference set (no neighbour).
         /// </summary>

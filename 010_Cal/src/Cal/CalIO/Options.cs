@@ -106,7 +106,11 @@ namespace Cal.CalIO
         Green,
         Blue,
         RGB_G,
-        All
+        All,
+        PointGamma,
+        PointGammaRed,
+        PointGammaGreen,
+        PointGammaBlue
     }
 
     /// <summary>
@@ -149,7 +153,11 @@ namespace Cal.CalIO
         Next,
         Prev,
         Last,
-        Reference
+        Reference,
+        FIRST = First,
+        NEXT = Next,
+        BACK = Prev,
+        LAST = Last
     }
 
     public enum PatternShowTypes
@@ -158,7 +166,11 @@ namespace Cal.CalIO
         DisplayExceptLocal,
         HideLocal,
         HideAll,
-        NoAction
+        NoAction,
+        THIS = DisplayNow,
+        THIS_AND_PREVIOUS = DisplayNow,
+        DEFAULT = DisplayNow,
+        HIDE = HideLocal
     }
 
     public enum PlaneIntersectionType
@@ -242,7 +254,67 @@ namespace Cal.CalIO
         None,
         AMS,
         Sync,
-        Interactive
+        Interactive,
+        WorkflowNode,
+        WF_7,
+        White,
+        Luminance_Verification,
+        Gamma,
+        Color,
+        Set_Uniform,
+        Saturation,
+        Resolve,
+        PointGamma,
+        Fixed_Window_Set,
+        ECIDS_Check,
+        DEMO3,
+        Color_HSV,
+        ColorCheckerClassic,
+        Staircase_256_Pt,
+        Staircase_11_Pt,
+        MeasuredUniformity,
+        MeasuredGrayscale,
+        Luminance,
+        DisplayUniformity,
+        CMS,
+        CAL1D,
+        CAL2D,
+        CAL3D,
+        Normal,
+        SingleCalibrate,
+        SingleGamutCalibrate,
+        SingleSpectrumCalibrate,
+        SingleCheck,
+        ContinuousCalibrate,
+        ContinuousCheck,
+        SMARTCAL,
+        SINGMEAS,
+        Luminance_And_Uniformity,
+        Grayscale_Verification,
+        Gamma_Track_Verification,
+        FIXEDCAL,
+        EXTERNAL,
+        END,
+        DELTAE,
+        Correlation,
+        ColorSweep,
+        CalCSMS,
+        CUSTOMWP,
+        CALIBRATE,
+        BATCH,
+        Grayscale = GrayScale,
+        GRAYSCALE = GrayScale,
+        GAMUT = Gamut,
+        GamutLuminance = GamutLuminanceRamps,
+        GAMUT_LUMINANCE = GamutLuminanceRamps,
+        GamutSaturation = GamutSaturationRamps,
+        GAMUT_SAT = GamutSaturationRamps,
+        CUBE = Cube,
+        COLORCHECKER = ColorChecker,
+        Color_Checker = ColorChecker,
+        UNIFORMITY = Uniformity,
+        SPECTRUM = Spectrum,
+        HISTORY = History
     }
 
     /// <summary>

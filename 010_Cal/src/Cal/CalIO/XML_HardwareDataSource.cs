@@ -11,5 +11,21 @@ namespace Cal.CalIO
         [XmlArray]
         [XmlArrayItem("Property")]
         public List<XmlKeyValueNode> Properties { get; set; } = new List<XmlKeyValueNode>();
+
+        /// <summary>
+        /// Every field of the provider as text; null for no provider.
+        /// </summary>
+        internal static XML_HardwareDataSource FromProvider(ICalDataSourceProvider provider)
+        {
+            if (provider == null)
+                return null;
+            var saveData = new XML_HardwareDataSource();
+            foreach (string key in provider.PropertyNames)
+            {
+                IFieldValue value = provider.GetPropertyValue(key);
+                saveData.Properties.Add(new XmlKeyValueNode { Key = key, Value = value == null ? null : value.ValueAsString });
+            }
+            return saveData;
+        }
     }
 }

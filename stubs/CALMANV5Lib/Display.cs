@@ -1,6 +1,6 @@
 // Stands in for the engine's Display coclass (CALMANV5Lib.Display): a display that keeps what is written to
-// it (controls, grayscale points, 3D LUT points, per-colour CMS values) and reads it back. It changes nothing
-// in the VirtualPanel, loads or writes no LUT or configuration file, and runs no CGT/CVT transform.
+// it (controls, grayscale points, 3D LUT points, per-colour CMS values) and reads it back. Its grayscale points
+// drive the VirtualPanel; it loads or writes no LUT or configuration file, and runs no CGT/CVT transform.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
@@ -40,7 +40,12 @@ namespace CALMANV5Lib
 
         public int Create(int displayId) => 1;
         public int Load(string device) => 1;
-        public int Startup(int port) { started = true; return 1; }
+        public int Startup(int port)
+        {
+            started = true;
+            VirtualPanel.SetGrayscaleLut(grayscale);
+            return 1;
+        }
 
         /// <summary>The stand-in holds no licence: a device licence is always refused.</summary>
         public int License(string code) => 0;
@@ -227,10 +232,14 @@ namespace CALMANV5Lib
             return 0;
         }
 
+        /// <summary>A point not yet written passes the signal through: its drive is the level's own percent.</summary>
         double[] Point(int bitLevel)
         {
             if (!grayscale.TryGetValue(bitLevel, out double[] point))
-                grayscale[bitLevel] = point = new double[4];
+            {
+                double percent = VirtualPanel.LevelPercent(bitLevel);
+                grayscale[bitLevel] = point = new[] { percent, percent, percent, percent };
+            }
             return point;
         }
 

@@ -1,6 +1,8 @@
 // Stands in for the light a real pattern generator puts on a real display in front of the meter:
-// a plain display model shared by the stand-in Source (which sets the pattern) and Meter (which reads it).
+// a plain display model shared by the stand-in Source (which sets the pattern) and Meter (which reads it),
+// with the grayscale LUT the stand-in Display holds.
 using System;
+using System.Collections.Generic;
 
 namespace CALMANV5Lib
 {
@@ -27,6 +29,35 @@ namespace CALMANV5Lib
         static int red, green, blue;
         static bool isTenBit, isVideo;
 
+        /// <summary>
+        /// The display's grayscale (1D) LUT: per 8-bit level, the drive (percent) of red, green and blue. Levels
+        /// between the points are interpolated; without points, or outside them, the drive is the signal itself.
+        /// </summary>
+        static IDictionary<int, double[]> grayscaleLut = new Dictionary<int, double[]>();
+
+        public static void SetGrayscaleLut(IDictionary<int, double[]> lut)
+        {
+            lock (sync) { grayscaleLut = lut; }
+        }
+
+        /// <summary>The signal (percent) an 8-bit level stands for in the range shown.</summary>
+        public static double LevelPercent(int level8Bit)
+        {
+            lock (sync) { return 100.0 * (isVideo ? (level8Bit - 16.0) / 219.0 : level8Bit / 255.0); }
+        }
+
+        static double Drive(double percent, int channel)
+        {
+            double lowP = 0, lowD = 0, highP = 100, highD = 100;
+            foreach (KeyValuePair<int, double[]> point in grayscaleLut)
+            {
+                double p = 100.0 * (isVideo ? (point.Key - 16.0) / 219.0 : point.Key / 255.0);
+                if (p <= percent && p >= lowP) { lowP = p; lowD = point.Value[channel]; }
+                if (p >= percent && p <= highP) { highP = p; highD = point.Value[channel]; }
+            }
+            return highP == lowP ? lowD : lowD + (highD - lowD) * (percent - lowP) / (highP - lowP);
+        }
+
         public static void ShowRGB(int r, int g, int b, bool tenBit)
         {
             lock (sync) { red = r; green = g; blue = b; isTenBit = tenBit; }
@@ -44,12 +75,13 @@ namespace CALMANV5Lib
             {
                 int k = isTenBit ? 4 : 1;
                 double max = isTenBit ? 1023 : 255;
-                Func<int, double> toLinear = level =>
+                Func<int, int, double> toLinear = (level, channel) =>
                 {
                     double v = isVideo ? (level - 16.0 * k) / (219.0 * k) : level / max;
+                    v = Drive(100 * v, channel) / 100;
                     return Math.Pow(Math.Min(1, Math.Max(0, v)), Gamma);
                 };
-                return new[] { toLinear(red), toLinear(green), toLinear(blue) };
+                return new[] { toLinear(red, 0), toLinear(green, 1), toLinear(blue, 2) };
             }
         }
 

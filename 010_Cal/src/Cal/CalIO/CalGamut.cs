@@ -231,12 +231,14 @@ namespace Cal.CalIO
         }
 
         /// <summary>
-        /// Relative XYZ (white Y = 1) of a linear RGB through the gamut matrix.
+        /// Relative XYZ (white Y = 1) of a linear RGB through the inverse of the gamut's XYZ-to-RGB rows (R, G, B).
         /// </summary>
         public IXnYnZn GetXYZ(LinearRGB linearRGB)
         {
-            double r = linearRGB.LinearRed, g = linearRGB.LinearGreen, b = linearRGB.LinearBlue;
-            return new XnYnZn(R.X * r + G.X * g + B.X * b, R.Y * r + G.Y * g + B.Y * b, R.Z * r + G.Z * g + B.Z * b);
+            var m = MathNet.Numerics.LinearAlgebra.Matrix<double>.Build.DenseOfArray(new double[,] {
+                { R.X, R.Y, R.Z }, { G.X, G.Y, G.Z }, { B.X, B.Y, B.Z } });
+            var xyz = m.Solve(MathNet.Numerics.LinearAlgebra.Vector<double>.Build.DenseOfArray(new[] { linearRGB.LinearRed, linearRGB.LinearGreen, linearRGB.LinearBlue }));
+            return new XnYnZn(xyz[0], xyz[1], xyz[2]);
         }
 
         /// <summary>
@@ -256,14 +258,11 @@ namespace Cal.CalIO
         }
 
         /// <summary>
-        /// Linear RGB of a relative XYZ through the inverse of the gamut matrix.
+        /// Linear RGB of a relative XYZ through the gamut's XYZ-to-RGB rows (R, G, B).
         /// </summary>
         public LinearRGB GetRGB(IXnYnZn xyz)
         {
-            var m = MathNet.Numerics.LinearAlgebra.Matrix<double>.Build.DenseOfArray(new double[,] {
-                { R.X, G.X, B.X }, { R.Y, G.Y, B.Y }, { R.Z, G.Z, B.Z } });
-            var rgb = m.Solve(MathNet.Numerics.LinearAlgebra.Vector<double>.Build.DenseOfArray(new[] { xyz.Xn, xyz.Yn, xyz.Zn }));
-            return new LinearRGB(rgb[0], rgb[1], rgb[2]);
+            return new LinearRGB(R.X * xyz.Xn + R.Y * xyz.Yn + R.Z * xyz.Zn, G.X * xyz.Xn + G.Y * xyz.Yn + G.Z * xyz.Zn, B.X * xyz.Xn + B.Y * xyz.Yn + B.Z * xyz.Zn);
         }
 
         public XML_CalGamut GetXMLData()

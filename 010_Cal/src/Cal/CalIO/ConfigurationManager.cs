@@ -85,6 +85,8 @@ namespace Cal.CalIO
 			{
 				foreach (DisplayDeviceInfo display in displays.Device)
 				{
+					display.ActiveDatapoints = display.DatapointsOriginal;
+					display.ActiveCubeDatapoints = display.CubeDatapoints;
 					SupportedDisplays[display.Key] = display;
 				}
 			}

@@ -1,0 +1,38 @@
+using System;
+using System.Linq;
+using Cal.CalIO;
+using CalWinCOM;
+using Xunit;
+
+namespace CalTests
+{
+    /// <summary>
+    /// The engine's calibration jobs on the stand-in engine: the virtual meter reads the virtual panel, whose
+    /// native response is gamma 2.2, Rec.709 and D65; the stand-in display's grayscale LUT drives that panel.
+    /// </summary>
+    [Collection("VirtualPanel")]
+    public class Cal010CalibrationTests
+    {
+        readonly Bootstrapper engine = new Bootstrapper(new WinCOM_Bootstrapper(new LoaderInfo("Loader.ccfx"), "tester", DateTime.Now), null);
+
+        [Fact]
+        public void GrayscaleCalibrationMovesTheLutUntilTheRampMeetsTheTargetGamma()
+        {
+            CalContext context = Cal010HardwareTests.VirtualContext(engine);
+            context.Options.SelectedGrayscaleLevels = context.Options.AvailableGrayscaleLevels.First(levels => levels.LevelFamily.Key == "10_Point");
+            context.Options.Gamma = 2.4;
+            Assert.True(Cal010HardwareTests.Run(new MeterCommand(RunType.GrayScale, MeterCommandTypes.ReadAll), context));
+            MeasureDataPoint mid = context.Data.GrayScaleData.Measurements[5];
+            Assert.True(mid.Y > mid.Target_Y * 1.1);
+
+            var calibration = new GrayscaleFull_Standard_Cal(context.DisplayResponse, context.Data.GrayScaleData, context.Options, 1.0, DeltaEFormulas.de_ITP);
+            Assert.True(Cal010HardwareTests.Run(calibration, context));
+            Assert.True(Cal010HardwareTests.Run(new MeterCommand(RunType.GrayScale, MeterCommandTypes.ReadAll), context));
+
+            Assert.True(calibration.CompletedSuccessfully);
+            Assert.True(context.DisplayResponse.Display.GetRed(126) < 50);
+            mid = context.Data.GrayScaleData.Measurements[5];
+            Assert.Equal(mid.Target_Y, mid.Y, 0);
+        }
+    }
+}

@@ -36,6 +36,8 @@ namespace CalMAN_Workflow
             LicensedFeatures = new ApplicationLicensing(loader.LicenseControler);
             ActiveCalibrationSession = new TemporaryCalibration();
             WFLoadSave = new WorkflowLoadSave(this);
+            AvailableWorkflows = new LicensedWorkflowTracker(this, WFLoadSave.WorkflowPath, "*.cwfx", false);
+            AvailableReports = new LicensedWorkflowTracker(this, WFLoadSave.ReportPath, "*.crfx", true);
             IOManager.Instance.RunTypeChanged += IOManager_RunTypeChanged;
         }
 
@@ -123,6 +125,12 @@ namespace CalMAN_Workflow
         }
 
         public WorkflowLoadSave WFLoadSave { get; private set; }
+
+        /// <summary>
+        /// The licensed workflows and reports of their folders, for the main menu.
+        /// </summary>
+        public LicensedWorkflowTracker AvailableWorkflows { get; private set; }
+        public LicensedWorkflowTracker AvailableReports { get; private set; }
 
         private Workflow _CurrentWorkflow;
         public Workflow CurrentWorkflow
@@ -295,7 +303,19 @@ namespace CalMAN_Workflow
         public abstract System.Drawing.Bitmap[] ScrapeActiveCharts();
         public abstract void UpdateUILanguage();
         protected abstract void ShowLicenseDisplayClient(CalDisplay display);
-        protected abstract void BuildPrintableReport();
+        /// <summary>
+        /// The report bar's and menu's requests on the open report (print it, save it as PDF);
+        /// the program carries them out.
+        /// </summary>
+        public abstract void MakeReportRequest(ReportRequestType request);
+
+        /// <summary>
+        /// Builds the open report for printing: a print request of it.
+        /// </summary>
+        protected virtual void BuildPrintableReport()
+        {
+            MakeReportRequest(ReportRequestType.Print);
+        }
 
         #endregion
 

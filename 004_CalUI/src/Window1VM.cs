@@ -6,10 +6,7 @@ using CalMAN_Workflow;
 using System.Windows.Threading;
 using System.Diagnostics;
 using System.Windows.Documents;
-using CalIOMath;
-using NiPDF;
 using CalAppPlatform;
-using Cal_DB_Interface;
 using System.Windows.Media.Imaging;
 using System.Windows.Media;
 using System.Windows;
@@ -28,7 +25,6 @@ using System.Windows.Xps.Packaging;
 using System.Windows.Xps.Serialization;
 using System.Windows.Markup;
 using System.Windows.Automation.Text;
-using CalMAN_UtilityLibrary;
 
 namespace CalUI
 {
@@ -102,6 +98,7 @@ namespace CalUI
                 UI_IUserInteraction.ShowUserMessage(Localizer.LOC("UI_ERROR_NO_CHARTPROPERTIES_XML") + " '" + chartsXmlPath + "'", "", System.Windows.Forms.MessageBoxIcon.Asterisk);
                 throw;
             }
+            ChildWindowFactory.InitFacotry(Chartprops, ToolProps);
             // Needs ToolProps and Chartprops loaded first. The windows are built on the UI thread.
             InitUI_ChildWindows();
 
@@ -214,9 +211,9 @@ namespace CalUI
 
         private WindowDisplayModes[] _AppDisplayModes = new WindowDisplayModes[]
             {
-                WindowDisplayModes.Windowed,
-                WindowDisplayModes.FullScreen,
-                WindowDisplayModes.Maximized
+                WindowDisplayModes.Workflow,
+                WindowDisplayModes.Report,
+                WindowDisplayModes.CustomerDB
             }; //Assignment Ordering defines the ComboBox order.
 
         public WindowDisplayModes[] AppDisplayModes
@@ -425,7 +422,7 @@ namespace CalUI
         }
 
         /// <summary>
-        /// A serialMask of -1 means no mask. The mask is accepted but never passed to the finder.
+        /// A serialMask of -1 means no mask; another mask starts the finder's serial search with it.
         /// After the dialog closes, the newest connected meter, the last in the array, becomes the
         /// active one. Nothing changes when no meter is connected.
         /// </summary>
@@ -433,6 +430,7 @@ namespace CalUI
         {
             MeterFinder meterFinder = new MeterFinder(this);
             meterFinder.USB_Only = usbOnly;
+            meterFinder.CustomSerialFlags = serialMask;
             meterFinder.ShowDialog();
             // force the chart system to apply chartling to this new meter
             int length = TheContextManager.ConnectedMeterResponses.Length;
@@ -836,6 +834,22 @@ namespace CalUI
         protected override void BuildPrintableReport()
         {
             base.BuildPrintableReport();
+        }
+
+        /// <summary>
+        /// Prints the open report's pages, or saves them as a PDF.
+        /// </summary>
+        public override void MakeReportRequest(ReportRequestType request)
+        {
+            switch (request)
+            {
+                case ReportRequestType.Print:
+                    CalPrintEX.PrintReport(CurrentReport.ReportPages, this);
+                    break;
+                case ReportRequestType.SaveToPDF:
+                    CalPrintEX.SaveReportAsPDF(CurrentReport.ReportPages, this);
+                    break;
+            }
         }
 
         public override void ShowLoadReportTemplate()

@@ -55,6 +55,24 @@ namespace Cal.CalIO
 			return context;
 		}
 
+		/// <summary>
+		/// A context without hardware for a report, empty or restored from saved context data.
+		/// </summary>
+		public ReportContext GetNewReportContext(IOptionParent options)
+		{
+			return new ReportContext(options);
+		}
+
+		public ReportContext GetNewReportContext(IOptionParent options, XML_ContextData contextData)
+		{
+			ReportContext context = new ReportContext(options);
+			if (contextData != null)
+			{
+				context.RestoreSerializedData(contextData, 0);
+			}
+			return context;
+		}
+
 		public void RemoveContext(CalContext context)
 		{
 			IOManager.Instance.Cancel(context);
@@ -156,6 +174,14 @@ namespace Cal.CalIO
 		public MeterHardwareResponse[] GetMetersSerial(int manufacturerMask, int portNumber)
 		{
 			return AddInventory(loader.FactorySource.InventoryMeterSerial(manufacturerMask, portNumber));
+		}
+
+		/// <summary>
+		/// Stops a meter search that is running.
+		/// </summary>
+		public void CancelMeterConnect()
+		{
+			loader.FactorySource.CancelMeterConnect();
 		}
 
 		private MeterHardwareResponse[] AddInventory(string inventory)

@@ -31,6 +31,8 @@ namespace Cal.CalIO
         public Type CommandType { get { return GetType(); } }
         IOCommandTypes IIOCommandAction.CommandType { get { return IOCommandTypes.DisplayIO; } }
 
+        IOCommandTypes IIOCommandAction.CommandType { get { return IOCommandTypes.DisplayIO; } }
+
         public AutoCalLog Log { get; protected set; }
         public virtual string StatusMessage { get; protected set; } = string.Empty;
         public BlockingStatusTypes BlockingType { get; protected set; }

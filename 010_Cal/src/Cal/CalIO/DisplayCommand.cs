@@ -29,7 +29,6 @@ namespace Cal.CalIO
         /// The command's class, named in the IO log.
         /// </summary>
         public Type CommandType { get { return GetType(); } }
-        IOCommandTypes IIOCommandAction.CommandType { get { return IOCommandTypes.DisplayIO; } }
 
         IOCommandTypes IIOCommandAction.CommandType { get { return IOCommandTypes.DisplayIO; } }
 

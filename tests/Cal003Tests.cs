@@ -7,6 +7,60 @@ using Xunit;
 
 namespace CalTests
 {
+    /// <summary>
+    /// The program's context without windows: the engine over 012 on the stand-in engine, the settings, the open
+    /// workflow; every window call does nothing.
+    /// </summary>
+    public class WindowlessAppContext : CalAppContext
+    {
+        public WindowlessAppContext() : base(new Cal.CalIO.Bootstrapper(new CalWinCOM.WinCOM_Bootstrapper(new Cal.CalIO.LoaderInfo("Loader.ccfx"), "tester", DateTime.Now), null), null) { }
+        public override Version UIVersion { get { return new Version(5, 0, 0, 0); } }
+        public override Version IOVersion { get { return new Version(5, 0, 0, 0); } }
+        public override string DLLVersion { get { return "5.0"; } }
+        public override void ShowMeterProfiler() { }
+        public override void ShowGamutTargetEditor() { }
+        public override void ShowDiscIR_Editor() { }
+        public override void ShowLevelsEditor() { }
+        public override void ShowAboutWindow() { }
+        public override void ShowPreferences() { }
+        public override void ShowLogging() { }
+        public override void ShowLicensing() { }
+        public override void ShowFindMeter() { }
+        public override void ShowFindMeter(int serialMask) { }
+        public override void ShowFindMeterUSB() { }
+        public override void ShowFindSource() { }
+        public override void ShowFindSource(int sourceID) { }
+        public override void ShowFindSource(int sourceID, string sourceArg) { }
+        public override void ShowFindSource(int sourceID, Cal.CalIO.ConnectionMethod connectType, string sourceArg) { }
+        public override void ShowFindDisplay() { }
+        public override void ShowFindDisplay(int displayID) { }
+        public override void ShowFindDisplay(int displayID, string displayArg) { }
+        public override void ShowFindDisplay(int displayID, Cal.CalIO.ConnectionMethod connectType, string displayArg) { }
+        public override void ShowFindClient() { }
+        public override void ShowStartCalibration() { }
+        public override void ShowStartCalibration(string workflowPath) { }
+        public override void ShowSaveCalibration() { }
+        public override void ShowFindCalibration() { }
+        public override void ShowPatternWindow() { }
+        public override void ShowPatternWindowSecondaryScreen() { }
+        public override void ImportTargets() { }
+        public override void ExportTargets() { }
+        public override void EditCalibration() { }
+        public override void EditCurrentIdentity() { }
+        public override void EditCurrentCalibrator() { }
+        public override void EditCurrentClient() { }
+        public override void EditCurrentLocation() { }
+        public override void EditCurrentDisplaySystem() { }
+        public override void EditCurrentDisplay() { }
+        public override void NewDisplaySystem(bool isArray) { }
+        public override void ShowDDC_Window() { }
+        public override void ShowLoadReportTemplate() { }
+        public override System.Drawing.Bitmap[] ScrapeActiveCharts() { return null; }
+        public override void UpdateUILanguage() { }
+        protected override void ShowLicenseDisplayClient(Cal.CalIO.CalDisplay display) { }
+        protected override void BuildPrintableReport() { }
+    }
+
     public class Cal003ActionTests
     {
         [Fact]
@@ -50,6 +104,32 @@ namespace CalTests
         }
     }
 
+    [Collection("VirtualPanel")]
+    public class Cal003ActionEngineTests
+    {
+        static void RunQueued(string actions, Cal.CalIO.CalContext context, CalAppContext app = null)
+        {
+            using (var done = new CountdownEvent(actions.Split(';').Length))
+            {
+                foreach (string text in actions.Split(';'))
+                    AppActionQueue.Instance.EnqueueSyncCommand(new DecodedAppAction(text, app, context, x => done.Signal()));
+                Assert.True(done.Wait(10000));
+            }
+        }
+
+        [Fact]
+        public void OptionsActionsReachTheEngineThroughTheQueue()
+        {
+            var engine = new Cal.CalIO.Bootstrapper(new CalWinCOM.WinCOM_Bootstrapper(new Cal.CalIO.LoaderInfo("Loader.ccfx"), "tester", DateTime.Now), null);
+            var context = engine.GetNewContextManager(null).GetNewContext(new Cal.CalIO.OptionsMaster("actions"));
+            context.Options.UseMeasuredWhite = false;
+
+            RunQueued("OPTIONS.SetUseMeasuredWhite", context);
+
+            Assert.True(context.Options.UseMeasuredWhite);
+        }
+    }
+
     public class Cal003WorkflowFileTests
     {
         static XML_Workflow SampleWorkflow()
@@ -85,6 +165,43 @@ namespace CalTests
                 Assert.Equal("Grayscale", loaded.LayoutCategories[0].Layouts[0].GetBestTitle());
                 Assert.Equal(ChildWindowTypes.ACTIONBUTTON, history.LayoutItems[0].ItemType);
                 Assert.Equal("METER.READALL;WORKFLOW.NEXT", history.LayoutItems[0].Properties.FindNode(ActionLogicBaseProperty.PRE_ACTION_KEY).Value);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+
+    [Collection("VirtualPanel")]
+    public class Cal003WorkflowDataTests
+    {
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void HistoryContextSavedWithItsWorkflowAndRestored(bool compressed)
+        {
+            var manager = new WindowlessAppContext().TheContextManager;
+            var context = manager.GetNewContext(new Cal.CalIO.OptionsMaster("History 1"));
+            context.Options.UseMeasuredWhite = true;
+            context.Name = "Run 1";
+            var workflow = new XML_Workflow { Title = "Panel", GUID = "", UIVersion = "5.0.0.0", IOVersion = "5.0.0.0" };
+            var layout = new XML_Layout { Title = "Grayscale" };
+            layout.History.Add(new XML_DataHistory { Title = "History 1", saveData = context.GetSerializedData() });
+            workflow.LayoutCategories.Add(new XML_LayoutCategory { Title = "Calibrate", Layouts = { layout } });
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cdfx");
+            try
+            {
+                if (compressed)
+                    CalXML_Writer.WriteCompressedXMLString(new FileInfo(path), workflow);
+                else
+                    CalXML_Writer.WriteXMLString(new FileInfo(path), workflow, false);
+
+                var saved = (XML_Workflow)CalXML_Writer.GetSerializedData(typeof(XML_Workflow), path);
+                var restored = manager.GetNewContext(new Cal.CalIO.OptionsMaster("History 1"));
+                Assert.True(restored.RestoreSerializedData(saved.LayoutCategories[0].Layouts[0].History[0].saveData, 0));
+                Assert.Equal("Run 1", restored.Name);
+                Assert.True(restored.Options.UseMeasuredWhite);
             }
             finally
             {

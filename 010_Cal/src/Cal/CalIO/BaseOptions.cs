@@ -170,7 +170,7 @@ namespace Cal.CalIO
 
         protected BaseOptions()
         {
-            nonGenericSaveProps = new ReadOnlyCollection<PropertyInfo>(new[] { GamutCoordinatesProp, CustomGammaProp, SelectedGrayscaleLevelsProp, SelectedGamutRampLevelsProp, CC_CustomSetProp, SaturationLevelsProp, SelectedCubeDescriptionProp, TargetsConverterProp });
+            nonGenericSaveProps = new ReadOnlyCollection<PropertyInfo>(new[] { GamutCoordinatesProp, GamutWhitePointProp, GamutPrimariesProp, CustomGammaProp, SelectedGrayscaleLevelsProp, SelectedGamutRampLevelsProp, CC_CustomSetProp, SaturationLevelsProp, SelectedCubeDescriptionProp, TargetsConverterProp });
             GamutCoordinates = CalGamut.GetD65();
         }
 

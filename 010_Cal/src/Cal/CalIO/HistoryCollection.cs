@@ -103,9 +103,11 @@ namespace Cal.CalIO
 					oldPoints.Add(items[0]);
 					items.RemoveAt(0);
 				}
-				// Throws if the list is already empty. The kept point is marked unmeasured so that
-				// AddPoint will replace it.
-				items[0].IsSet = false;
+				// The kept point is marked unmeasured so that AddPoint will replace it.
+				if (items.Count == 1)
+				{
+					items[0].IsSet = false;
+				}
 				OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
 
 				foreach (var point in oldPoints)

@@ -58,7 +58,7 @@ namespace CalTests
         public override System.Drawing.Bitmap[] ScrapeActiveCharts() { return null; }
         public override void UpdateUILanguage() { }
         protected override void ShowLicenseDisplayClient(Cal.CalIO.CalDisplay display) { }
-        protected override void BuildPrintableReport() { }
+        public override void MakeReportRequest(ReportRequestType request) { }
     }
 
     public class Cal003ActionTests

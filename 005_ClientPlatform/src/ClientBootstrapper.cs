@@ -8,12 +8,23 @@ namespace ClientPlatform
     /// The workstation client's platform: its monitors and the queue its pattern generator and
     /// monitor commands run through.
     /// </summary>
-    public abstract class ClientBootstrapper
+    public abstract class ClientBootstrapper : System.ComponentModel.INotifyPropertyChanged
     {
         protected ClientBootstrapper()
         {
             CommandQueue = new CommandQueue(ProcessCommand);
+            PatternSettings = new PatternSettings();
         }
+
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(string name)
+        {
+            PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(name));
+        }
+
+        /// <summary>The pattern the generator shows now, for the window that paints it.</summary>
+        public PatternSettings PatternSettings { get; private set; }
 
         public CommandQueue CommandQueue { get; private set; }
 
@@ -23,6 +34,26 @@ namespace ClientPlatform
         /// Carries out one command (reply through its SetResponse_ methods) and tells how it went.
         /// </summary>
         protected abstract ResponseCommands ProcessCommand(PatGenCommandBase command);
+    }
+
+    /// <summary>
+    /// The pattern generator's current pattern; a change is raised as CurrentPattern.
+    /// </summary>
+    public class PatternSettings : System.ComponentModel.INotifyPropertyChanged
+    {
+        private CalAppPlatform.ISourcePattern currentPattern;
+
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+        public CalAppPlatform.ISourcePattern CurrentPattern
+        {
+            get { return currentPattern; }
+            set
+            {
+                currentPattern = value;
+                PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs("CurrentPattern"));
+            }
+        }
     }
 
     /// <summary>

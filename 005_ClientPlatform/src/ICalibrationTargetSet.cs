@@ -5,7 +5,7 @@ namespace ClientPlatform
     /// <summary>
     /// The targets of one calibration preset.
     /// </summary>
-    public interface ICalibrationTargetSet
+    public interface ICalibrationTargetSet : System.ComponentModel.INotifyPropertyChanged
     {
         string Name { get; set; }
         int ProfileID { get; set; }

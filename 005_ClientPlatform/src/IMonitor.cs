@@ -22,6 +22,12 @@ namespace ClientPlatform
         IMonitorProfileDBStore CurrentProfile { get; set; }
         IMonitorCMS CMS { get; }
         IMonitorDDC MonitorDDC { get; }
+        /// <summary>Name shown in menus, telling apart monitors of the same model.</summary>
+        string UniqueName { get; }
+        /// <summary>Desktop area of the monitor, in pixels.</summary>
+        System.Drawing.Rectangle MonitorBounds { get; }
+        /// <summary>Minutes the backlight has been on, as counted in the database.</summary>
+        uint BacklightMinutes { get; }
     }
 
     /// <summary>
@@ -71,6 +77,12 @@ namespace ClientPlatform
         void Rename(string name);
         /// <summary>Applies the preset's ramp and matrix to the monitor, and its DDC values when restoreDDC is set.</summary>
         void Select(bool restoreDDC, int delayMs);
+        /// <summary>The monitor the preset belongs to.</summary>
+        IMonitor Parent { get; }
+        /// <summary>State of the preset's tray menu entry.</summary>
+        WUIM.Models.ProfileMenuItemState profileState { get; set; }
+        /// <summary>The DDC value the preset stored for a control code; false when it holds none.</summary>
+        bool GetSavedDDC(int control, out int value);
     }
 
     /// <summary>

@@ -23,6 +23,30 @@ namespace LansaVex
         public byte[] Raw { get; private set; }
 
         public FactoryCalData DCD_Data { get; private set; }
+
+        /// <summary>
+        /// The graphics adapter that is running: the maker of the first working video controller.
+        /// </summary>
+        public ActiveGPU CurrentGPU
+        {
+            get
+            {
+                using (var searcher = new System.Management.ManagementObjectSearcher("SELECT AdapterCompatibility FROM Win32_VideoController WHERE Status = 'OK'"))
+                {
+                    foreach (var gpu in searcher.Get())
+                    {
+                        string maker = Convert.ToString(gpu["AdapterCompatibility"]);
+                        if (maker.IndexOf("Intel", StringComparison.OrdinalIgnoreCase) >= 0)
+                            return ActiveGPU.Intel;
+                        if (maker.IndexOf("AMD", StringComparison.OrdinalIgnoreCase) >= 0 || maker.IndexOf("ATI", StringComparison.OrdinalIgnoreCase) >= 0)
+                            return ActiveGPU.AMD;
+                        if (maker.IndexOf("NVIDIA", StringComparison.OrdinalIgnoreCase) >= 0)
+                            return ActiveGPU.Nvidia;
+                    }
+                }
+                return ActiveGPU.Undefined;
+            }
+        }
     }
 
     /// <summary>

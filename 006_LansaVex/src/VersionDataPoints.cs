@@ -37,5 +37,25 @@ namespace LansaVex
         {
             return (ushort[])MeasuredLevels.Clone();
         }
+
+        /// <summary>
+        /// The 8-bit luminance ramp a sensor calibration measures for a record version: its grey
+        /// levels.
+        /// </summary>
+        public static Cal.CalIO.CubeDescription_XML GetCubeLevelsForVersion(DataStructureVersions version)
+        {
+            var levels = new Cal.CalIO.CalLevels();
+            levels.BitDepth = 8;
+            levels.IsVideo = false;
+            levels.PatternMask = new System.Collections.BitArray(256, false);
+            foreach (ushort level in GetLevelsArrayVerion(version))
+                levels.PatternMask[level] = true;
+            return new Cal.CalIO.CubeDescription_XML
+            {
+                Key = "SensorCal" + version,
+                CubeType = Cal.CalIO.CubeDescriptionTypes.LuminanceRampType,
+                LuminanceLevels = levels
+            };
+        }
     }
 }

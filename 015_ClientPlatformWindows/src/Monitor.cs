@@ -45,6 +45,9 @@ namespace ClientPlatform.Windows
         public IMonitorDBStore DBStore { get { return dbStore; } }
         public IMonitorCMS CMS { get; set; }
         public IMonitorDDC MonitorDDC { get; set; }
+        public string UniqueName { get { return string.IsNullOrEmpty(SerailNumber) ? Name + " (" + OsName + ")" : Name + " " + SerailNumber; } }
+        public System.Drawing.Rectangle MonitorBounds { get; set; }
+        public uint BacklightMinutes { get { return dbStore.BacklightMinutes; } }
     }
 
     /// <summary>

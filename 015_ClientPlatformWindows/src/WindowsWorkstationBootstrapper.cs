@@ -39,6 +39,9 @@ namespace ClientPlatform.Windows
             {
                 case Commands.SOURCE_PATTERN_SINGLE:
                 case Commands.SOURCE_SET_PATTERN_GEN_SETTING:
+                    object pattern;
+                    if (command.PatternData.TryGetValue(PatternDataType.PATTERN_INFO, out pattern))
+                        PatternSettings.CurrentPattern = pattern as ISourcePattern;
                     var args = new PatternEventArgs(command);
                     var handler = PatternRequested;
                     if (handler != null)
@@ -134,6 +137,7 @@ namespace ClientPlatform.Windows
             {
                 var screen = screens[i];
                 var monitor = new Monitor(screen.DeviceName, null, screen.Primary, "Passthrough", dbProvider);
+                monitor.MonitorBounds = screen.Bounds;
                 monitor.MonitorDDC = new WinMonitorDDC(screen.Bounds.X + screen.Bounds.Width / 2, screen.Bounds.Y + screen.Bounds.Height / 2);
                 try
                 {
@@ -150,6 +154,7 @@ namespace ClientPlatform.Windows
                 if (screen.Primary)
                     CurrentMonitor = monitor;
             }
+            InitialCMS_State = cmsEnabled;
         }
     }
 }

@@ -89,6 +89,7 @@ namespace WorkstationUI_WPF
 
         private void StartupApp()
         {
+            var WMICs = new WMI_Win32_ComputerSystem();
             
             // Change our executing directory to where the executable lives.
             var fileInfo = new FileInfo(System.Reflection.Assembly.GetExecutingAssembly().Location);
@@ -100,7 +101,7 @@ namespace WorkstationUI_WPF
             DllMessages.DllErrorEncountered += new DllErrorEventHandler(DllMessages_DllErrorEncountered);
             DllMessages.DllWarningEncountered += new DllErrorEventHandler(DllMessages_DllWarningEncountered);
 
-            UI_IUserInteraction.Prompt = new CalIOPrompt();
+            Cal.CalIO.UI_IUserInteraction.Prompt = new CalIOPrompt();
 
             try
             {

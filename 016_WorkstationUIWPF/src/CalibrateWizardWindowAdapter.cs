@@ -111,7 +111,7 @@ namespace WorkstationUI_WPF
         {
             var gamut = new Gamut()
             {
-                GamutType = calibrationTargetSet.GamutTarget.GamutType.ToGamutType(calibrationTargetSet.Intent, calibrationTargetSet.UseNativeGamut)
+                GamutType = calibrationTargetSet.GamutTarget.PrimaryType.ToGamutType(calibrationTargetSet.Intent, calibrationTargetSet.UseNativeGamut)
             };
             if (gamut.IsCustom)
             {

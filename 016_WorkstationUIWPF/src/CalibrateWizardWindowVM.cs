@@ -902,7 +902,7 @@ namespace WorkstationUI_WPF
                     {
                         description = CalAppPlatform.Localizer.LOC("Natives4Desc");
                     }
-                    else if (Targets.GamutTarget.GamutType == GamutPrimaryTypes.Rec709_sRGB)
+                    else if (Targets.GamutTarget.PrimaryType == GamutPrimaryTypes.Rec709_sRGB)
                     {
                         if (Targets.Intent == CalibrationIntent.Display || Targets.Intent == CalibrationIntent.Studio)
                         {
@@ -917,7 +917,7 @@ namespace WorkstationUI_WPF
                     {
                         // The key is the enum member name plus "s4Desc", so renaming a
                         // GamutPrimaryTypes member changes the key looked up.
-                        var key = $"{Targets.GamutTarget.GamutType}s4Desc";
+                        var key = $"{Targets.GamutTarget.PrimaryType}s4Desc";
                         description = CalAppPlatform.Localizer.LOC(key);
                     }
                 }
@@ -1034,7 +1034,7 @@ namespace WorkstationUI_WPF
                 {
                     // Any TargetNits at or above MaxCalibratedNits reads back as VeryBrightTarget; below it
                     // the enum is cast from the raw nit number, named member or not.
-                    if (Targets.TargetNits >= LansaVex.DCD_BIOS_IO.FactoryCalData.MaxCalibratedNits)
+                    if (Targets.TargetNits >= WorkstationMainContext.FactoryCalData.MaxCalibratedNits)
                     {
                         return BrightnessTargets.VeryBrightTarget;
                     }
@@ -1050,9 +1050,9 @@ namespace WorkstationUI_WPF
                     // clamped to it.
                     if (value != BrightnessTargets.NotDefined)
                     {
-                        if ((int)value >= LansaVex.DCD_BIOS_IO.FactoryCalData.MaxCalibratedNits)
+                        if ((int)value >= WorkstationMainContext.FactoryCalData.MaxCalibratedNits)
                         {
-                            Targets.TargetNits = LansaVex.DCD_BIOS_IO.FactoryCalData.MaxCalibratedNits;
+                            Targets.TargetNits = WorkstationMainContext.FactoryCalData.MaxCalibratedNits;
                         }
                         else
                         {
@@ -1076,7 +1076,7 @@ namespace WorkstationUI_WPF
                     {
                         return AvailableGamuts.First(pair => pair.Key == CalAppPlatform.Localizer.LOC("Gamut_Native"));
                     }
-                    else if (Targets.GamutTarget.GamutType == GamutPrimaryTypes.Rec709_sRGB)
+                    else if (Targets.GamutTarget.PrimaryType == GamutPrimaryTypes.Rec709_sRGB)
                     {
                         // Display or Studio intent marks the Rec709 primaries as BT.709; every
                         // other intent reports them as sRGB.
@@ -1091,7 +1091,7 @@ namespace WorkstationUI_WPF
                     }
                     // Matching by GamutType needs the null-safe access because the Native entry
                     // has a null value; First throws if no entry carries the target's GamutType.
-                    return AvailableGamuts.First(pair => pair.Value?.GamutType == Targets.GamutTarget.GamutType);
+                    return AvailableGamuts.First(pair => pair.Value?.PrimaryType == Targets.GamutTarget.PrimaryType);
                 }
                 return AvailableGamuts.First();
             }
@@ -1299,7 +1299,7 @@ namespace WorkstationUI_WPF
             var calContext = context.GetNewContext(new OptionsMaster("CalMaster")
             {
                 IsVideoLevels = false,
-                SelectedCubeDescription = VersionDataPoints.GetCubeLevelsForVersion(DataStructureVersions.Version20)
+                SelectedCubeDescription = VersionDataPoints.GetCubeLevelsForVersion(DataStructureVersions.Version2Revision0)
             });
 
             // Same parameters as the AMS path in StartAMSSensorMeasurements; keep the two in step.
@@ -1325,9 +1325,9 @@ namespace WorkstationUI_WPF
             {
                 measurementComplete?.Invoke(measureCommand.GetC6MeasurementResult());
             }
-            )
+            , null)
             {
-                IsLastCommand = CalCommandOrderPosition.Last,
+                IsLastCommand = CalCommandOrderPosition.SeriesFinalCommand,
             };
 
             IOManager.Instance.EnqueueSyncCommand(command);
@@ -1346,7 +1346,7 @@ namespace WorkstationUI_WPF
             var calContext = context.GetNewContext(new OptionsMaster("CalMaster")
             {
                 IsVideoLevels = false,
-                SelectedCubeDescription = VersionDataPoints.GetCubeLevelsForVersion(DataStructureVersions.Version20)
+                SelectedCubeDescription = VersionDataPoints.GetCubeLevelsForVersion(DataStructureVersions.Version2Revision0)
             });
 
             var calParameters = new CubeCalibrationParameters(calContext.DisplayResponse, calContext.Data.CubeData, calContext.Options, calContext.DisplayResponse.SupportsVirutalLut)
@@ -1383,9 +1383,9 @@ namespace WorkstationUI_WPF
             {
                 measurementComplete?.Invoke(measureCommandAMS.GetAMSMeasurementResult());
             }
-            )
+            , null)
             {
-                IsLastCommand = CalCommandOrderPosition.Last
+                IsLastCommand = CalCommandOrderPosition.SeriesFinalCommand
             };
 
             IOManager.Instance.EnqueueSyncCommand(command);

@@ -26,7 +26,7 @@ namespace WorkstationUI_WPF
     {
       AMSMatrixVersion = 30;
 
-      // Step 0 is handled by the first SetMeasuredSate call after initialisation.
+      // Step 0 is handled by the first SetMeasuredState call after initialisation.
       this.currentStep = 0;
 
       this.UpdateAMSReadSteps();
@@ -112,9 +112,9 @@ namespace WorkstationUI_WPF
 
     }
 
-    public override void SetMeasuredSate(CalDisplay display)
+    public override void SetMeasuredState(CalDisplay display)
     {
-      base.SetMeasuredSate(display);
+      base.SetMeasuredState(display);
 
       if (this._IsInitialized)
       {

@@ -90,9 +90,9 @@ namespace WorkstationUI_WPF
 
     #endregion
 
-    public override void SetMeasuredSate(CalDisplay display)
+    public override void SetMeasuredState(CalDisplay display)
     {
-      base.SetMeasuredSate(display);
+      base.SetMeasuredState(display);
 
       this.measurementStepProgress?.Invoke(StatusMessage.Replace("{r}", ReadsRemaing.ToString()));
     }

@@ -85,6 +85,24 @@ namespace WorkstationUI_Model
             return Path.Combine(brandFolder, file);
         }
 
+        /// <summary>
+        /// The tray menu's feature entries in the order the brand file lists them
+        /// (//MenuItems/Item/@type); without a list: wizard, preset info, about and exit.
+        /// </summary>
+        public static System.Collections.Generic.List<MonitorMenuItemType> MenuItems
+        {
+            get
+            {
+                var items = new System.Collections.Generic.List<MonitorMenuItemType>();
+                XPathNodeIterator nodes = NavBrandInfo.Select("//MenuItems/Item/@type");
+                while (nodes.MoveNext())
+                    items.Add((MonitorMenuItemType)Enum.Parse(typeof(MonitorMenuItemType), nodes.Current.Value));
+                if (items.Count == 0)
+                    items.AddRange(new[] { MonitorMenuItemType.CalibrateWizard, MonitorMenuItemType.PresetInfo, MonitorMenuItemType.Separator, MonitorMenuItemType.About, MonitorMenuItemType.Exit });
+                return items;
+            }
+        }
+
         private static bool Feature(string name)
         {
             return (bool)NavBrandInfo.Evaluate(string.Format("boolean(//Features/@{0}='true')", name));

@@ -27,6 +27,13 @@ namespace XmlDB
         public RAMP LUT_Ramp { get { return profile.PostRamp; } }
         public MatrixCMS Matrix { get { return profile.Matrix; } }
         public ICalibrationTargetSet CurrentProfileTargets { get { return profile; } }
+        public IMonitor Parent { get { return monitor; } }
+        public WUIM.Models.ProfileMenuItemState profileState { get; set; }
+
+        public bool GetSavedDDC(int control, out int value)
+        {
+            return profile.DDC_Controls.TryGetValue(control, out value);
+        }
 
         /// <summary>Stores the monitor's current user ramp in this preset and saves.</summary>
         public void SaveRamp()

@@ -33,6 +33,16 @@ namespace hpdca.ux.Tune
         }
 
         /// <summary>
+        /// Plays the tone once and calls played when it has ended.
+        /// </summary>
+        public static void Play(TuneTone tone, Action played)
+        {
+            PlayContinuously(tone, 1);
+            TimeSpan left = playEnd - DateTime.Now;
+            System.Threading.Tasks.Task.Delay(left > TimeSpan.Zero ? left : TimeSpan.Zero).ContinueWith(task => played());
+        }
+
+        /// <summary>
         /// Plays the tone the given number of times in a row, each followed by a short pause.
         /// </summary>
         public static void PlayContinuously(TuneTone tone, int repeat)

@@ -70,6 +70,10 @@ namespace Cal.CalIO
 
 	public class MeterHardwareResponse : ContextHardwareResponse
 	{
+		/// <summary>Meter type IDs of the external C6 meter and the built-in sensor.</summary>
+		public const int MeterC6ZmlTypeId = 59;
+		public const int MeterKatanaTypeId = 84;
+
 		internal MeterHardwareResponse(CalMeter meter)
 		{
 			Meter = meter;

@@ -153,6 +153,14 @@ namespace Cal.CalIO
 			return AddInventory(loader.FactorySource.InventoryMetersUSB());
 		}
 
+		/// <summary>
+		/// Adds the maker's meters, the built-in sensor among them, which are found on USB.
+		/// </summary>
+		public MeterHardwareResponse[] GetMetersHP()
+		{
+			return GetMetersUSB();
+		}
+
 		public MeterHardwareResponse[] GetMetersSerial(int manufacturerMask, int portNumber)
 		{
 			return AddInventory(loader.FactorySource.InventoryMeterSerial(manufacturerMask, portNumber));

@@ -8,7 +8,7 @@ namespace Cal.CalIO
     /// IO command, reads the positions it names and hands it the measured state, until Completed.
     /// A read loop waits on PauseHandle and signals IsPausedHandle while it waits.
     /// </summary>
-    public abstract class DisplayCommand
+    public abstract class DisplayCommand : IIOCommandAction
     {
         protected DisplayCommand()
         {
@@ -29,6 +29,8 @@ namespace Cal.CalIO
         /// The command's class, named in the IO log.
         /// </summary>
         public Type CommandType { get { return GetType(); } }
+
+        IOCommandTypes IIOCommandAction.CommandType { get { return IOCommandTypes.DisplayIO; } }
 
         public AutoCalLog Log { get; protected set; }
         public virtual string StatusMessage { get; protected set; } = string.Empty;

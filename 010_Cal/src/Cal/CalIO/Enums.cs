@@ -115,7 +115,9 @@ namespace Cal.CalIO
 		HLG,
 		HLG_Manual,
 		SlidingPower,
-		CustomGamma
+		CustomGamma,
+		Uniformity_EE,
+		Linear
 	}
 
 	/// <summary>

@@ -31,12 +31,19 @@ namespace Cal.CalIO {
     }
 
     /// <summary>
-    /// Skips the brightness and luminance steps and goes straight to the ramps.
+    /// The sensor calibration steps in the order they run; the step number counts up from 0.
     /// </summary>
     public enum FactoryCalStepAMS2 {
-        ReadyForAMS,
-        ReadRamps,
-        Output
+        Init_Max,
+        Max_Read,
+        Matrix_Read,
+        One_Third_Lum_Read,
+        Two_Thirds_Lum_Read,
+        Ramps_Read,
+        Finish,
+        ReadyForAMS = Init_Max,
+        ReadRamps = Ramps_Read,
+        Output = Finish
     }
 
     public enum FactoryCalStepC6 {

@@ -12,12 +12,12 @@ namespace Cal.CalIO
     public class GamutPrimarySet
     {
         public GamutPrimaryTypes PrimaryType { get; private set; }
-        public double Red_x { get; private set; }
-        public double Red_y { get; private set; }
-        public double Green_x { get; private set; }
-        public double Green_y { get; private set; }
-        public double Blue_x { get; private set; }
-        public double Blue_y { get; private set; }
+        public double Red_x { get; set; }
+        public double Red_y { get; set; }
+        public double Green_x { get; set; }
+        public double Green_y { get; set; }
+        public double Blue_x { get; set; }
+        public double Blue_y { get; set; }
 
         GamutPrimarySet(GamutPrimaryTypes type, double rx, double ry, double gx, double gy, double bx, double by)
         {

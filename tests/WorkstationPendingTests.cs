@@ -26,6 +26,9 @@ namespace CalTests
             public IMonitorProfileDBStore CurrentProfile { get; set; }
             public IMonitorCMS CMS { get { return null; } }
             public IMonitorDDC MonitorDDC { get; set; }
+            public string UniqueName { get { return Name; } }
+            public System.Drawing.Rectangle MonitorBounds { get { return System.Drawing.Rectangle.Empty; } }
+            public uint BacklightMinutes { get { return 0; } }
         }
 
         [Fact]

@@ -85,6 +85,33 @@ namespace Cal.CalIO
 		public override string DisplayName { get { return Meter.MeterName; } }
 		public XML_MeterInit XMLInit { get { return new XML_MeterInit(Meter.InitedFrom); } }
 
+		/// <summary>
+		/// The meter's calibration certificate: the first certificate pattern of its meter list
+		/// entry with the serial number put in; null when the meter has none.
+		/// </summary>
+		public string NIST_Path
+		{
+			get
+			{
+				NIST_Info info = Meter.InitedFrom.MeterDeviceInfo == null ? null : Meter.InitedFrom.MeterDeviceInfo.NIST_FileInfo;
+				if (info == null || !info.SupportsNIST || info.SerialPatterns == null || info.SerialPatterns.Length == 0)
+					return null;
+				return string.Format(info.SerialPatterns[0].Pattern, Meter.InitedFrom.MeterSerial);
+			}
+		}
+
+		/// <summary>
+		/// Sets the meter's "Mode" by the mode's name; false for another key or an unknown mode.
+		/// </summary>
+		public bool TrySetProperty(string key, string value)
+		{
+			MeterMode mode = key == "Mode" ? Meter.SupportedMeterModes.FirstOrDefault(m => m.Name == value) : null;
+			if (mode == null)
+				return false;
+			Meter.MeterMode = mode;
+			return true;
+		}
+
 		protected override Dictionary<string, string> GetFields()
 		{
 			Dictionary<string, string> fields = base.GetFields();
@@ -224,7 +251,7 @@ namespace Cal.CalIO
 			get { return Display.IsVirtualLutEnabled; }
 			set { Display.IsVirtualLutEnabled = value; }
 		}
-		public DatapointSetDescription DataPoints { get { return Display.DataPoints; } }
+		public DatapointSetDescription DataPoints { get { return Display.DataPoints; } set { Display.DataPoints = value; } }
 		public DisplayControls Controls { get { return Display.Controls; } }
 		public DatapointSetDescription[] DataPointsAvailable { get { return Display.InitedFrom.DataPointsAvailable; } }
 
@@ -235,6 +262,14 @@ namespace Cal.CalIO
 		{
 			get { return Display.MemoryID; }
 			set { Display.MemoryID = value; }
+		}
+
+		/// <summary>
+		/// Sets a display control by its key; false when the display refuses it.
+		/// </summary>
+		public bool TrySetProperty(string key, string value)
+		{
+			return Display.SetControlStringValue(key, value, true);
 		}
 
 		public void UpdateDisplayControls()

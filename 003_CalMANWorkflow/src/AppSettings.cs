@@ -127,15 +127,15 @@ namespace CalMAN_Workflow
                         }
 
                         //Update the display
-                        if(_contextManager.DisplayResponse.Status		==	HardwareConnectionStatus.SUCCESSFUL)
+                        if(_contextManager.DisplayResponse != null && _contextManager.DisplayResponse.Status		==	HardwareConnectionStatus.SUCCESSFUL)
                         {
                             // Display and source are only replaced on a successful connection.
-                            // Otherwise the last good entry stays in the file.
+                            // Otherwise (or with none connected) the last good entry stays in the file.
                             CurrentDisplay	=	_contextManager.DisplayResponse.XMLInit;
                         }
 
                         //Update the source
-                        if(_contextManager.SourceResponse.Status		==	HardwareConnectionStatus.SUCCESSFUL)
+                        if(_contextManager.SourceResponse != null && _contextManager.SourceResponse.Status		==	HardwareConnectionStatus.SUCCESSFUL)
                         {
                             CurrentSource	=	_contextManager.SourceResponse.XMLInit;
                         }

@@ -124,7 +124,7 @@ namespace CalMAN_Workflow
         {
             // This only acts while this layout is on the hot path, so the global pattern
             // suppression follows the layout the user is in.
-            if (e.PropertyName == "SourceResponse" && Parent != null && this.IsHotPath())
+            if (e.PropertyName == "SourceResponse" && Parent != null && this.IsHotPath() && MainAppContext.GlobalHardware.SourceResponse != null)
             {
                 MainAppContext.GlobalHardware.SourceResponse.SupressPatterns = SupressPatterns.EffectiveCheck;
             }
@@ -137,7 +137,7 @@ namespace CalMAN_Workflow
                 // The setting is only pushed when the selected history's context can be cast to a
                 // writable CalContext; otherwise nothing changes.
                 CalContext writableContext = SelectedHistory.calContext as CalContext;
-                if (writableContext != null)
+                if (writableContext != null && writableContext.SourceResponse != null)
                 {
                     writableContext.SourceResponse.SupressPatterns = SupressPatterns.EffectiveCheck;
                 }
@@ -156,8 +156,10 @@ namespace CalMAN_Workflow
         protected override void DoEnterComponent(bool loadComplete, bool inDesignMode)
         {
             // This is set before the base enter logic runs, so anything it triggers already sees
-            // this layout's suppression state.
-            MainAppContext.GlobalHardware.SourceResponse.SupressPatterns = SupressPatterns.EffectiveCheck;
+            // this layout's suppression state. With no source connected (the last one was
+            // disconnected) there is nothing to set.
+            if (MainAppContext.GlobalHardware.SourceResponse != null)
+                MainAppContext.GlobalHardware.SourceResponse.SupressPatterns = SupressPatterns.EffectiveCheck;
             base.DoEnterComponent(loadComplete, inDesignMode);
         }
 

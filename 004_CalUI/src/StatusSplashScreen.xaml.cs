@@ -377,7 +377,8 @@ namespace CalUI
                     if (responses.Length > 0)
                     {
                         // Scanned from the end, so the last connected entry in the returned array
-                        // is chosen. An empty result aborts startup with an exception.
+                        // is chosen. An empty result aborts startup only when no meter, not even
+                        // the virtual one, is connected.
                         for (int i = responses.Length - 1; i >= 0; i--)
                         {
                             if (responses[i].Status == HardwareConnectionStatus.Connected)
@@ -388,7 +389,7 @@ namespace CalUI
                             }
                         }
                     }
-                    else
+                    else if (MainWindowVM.TheContextManager.MeterResponse == null)
                     {
                         Status = "Could not connect to simulated meter";
                         throw new Exception("Could not connect to simulated meter");

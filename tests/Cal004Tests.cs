@@ -1,0 +1,101 @@
+using System.IO;
+using Cal.CalIO;
+using CalMAN_Workflow;
+using Xunit;
+
+namespace CalTests
+{
+    /// <summary>
+    /// The desktop program's settings panels (meter, source, display) and its main menu's workflow
+    /// list, through their view models on the windowless context.
+    /// </summary>
+    public class Cal004SettingsTests
+    {
+        /// <summary>
+        /// A settings panel's context outside any workflow, as the finder dialogs make it.
+        /// </summary>
+        private static ChildWindowBaseVM Panel(WindowlessAppContext app)
+        {
+            return new ChildWindowBaseVM(app, (WorkflowBase)null, null);
+        }
+
+        [Fact]
+        public void MeterSettingsChooseAndRemoveTheMeter()
+        {
+            var app = new WindowlessAppContext();
+            var settings = new MeterSettingsVM(Panel(app));
+            MeterHardwareResponse meter = app.TheContextManager.AddMeter(new MeterInitObject(11, "12345678", app.ConfigManager.SupportedMeters[11]));
+
+            settings.SelectedMeter = meter;
+            Assert.Same(meter, app.TheContextManager.MeterResponse);
+            Assert.Same(meter, app.CurrentIOContext.MeterResponse);
+
+            settings.RemoverCurrentMeter();
+            Assert.DoesNotContain(meter, settings.ConnectedMeters);
+            Assert.Null(settings.SelectedMeter);
+            Assert.False(new DarkCalVM(Panel(app)).Calibrate());
+        }
+
+        [Fact]
+        public void DisplaySettingsDisconnectConnectAndReinitialise()
+        {
+            var app = new WindowlessAppContext();
+            var display = new DisplaySettingsVM(Panel(app));
+
+            display.DisconnectCurrent();
+            Assert.Null(app.TheContextManager.DisplayResponse);
+
+            display.SelectedDeviceInfo = display.SupportedDisplays[0];
+            Assert.Same(display.SupportedDisplays[0].Info, app.CurrentIOContext.DisplayResponse.Display.InitedFrom.DisplayInfo);
+
+            display.ReInitDisplay();
+            Assert.Same(display.SupportedDisplays[0].Info, app.TheContextManager.DisplayResponse.Display.InitedFrom.DisplayInfo);
+        }
+
+        /// <summary>
+        /// The source licence stays in force: a source the engine does not license is not
+        /// connected by choosing it.
+        /// </summary>
+        [Fact]
+        public void SourceSettingsConnectNoUnlicensedSource()
+        {
+            var app = new WindowlessAppContext();
+            var source = new SourceSettingsVM(Panel(app));
+
+            source.DisconnectCurrent();
+            Assert.Null(app.TheContextManager.SourceResponse);
+
+            source.SelectedSource = source.SupportedSources["VirtualSource"];
+            Assert.Null(app.TheContextManager.SourceResponse);
+            Assert.Null(source.SelectedSource);
+        }
+
+        /// <summary>
+        /// A workflow file that is not tied to a licensed workflow is a custom one: the menu lists
+        /// it only while the licences allow custom workflows.
+        /// </summary>
+        [Fact]
+        public void MenuListsACustomWorkflowOnlyWhenLicensed()
+        {
+            var app = new WindowlessAppContext();
+            string folder = Path.Combine(Path.GetTempPath(), "cal004_" + System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                File.WriteAllText(Path.Combine(folder, "panel.cwfx"), "<XML_Workflow Title=\"Panel A\" GUID=\"\" IsDesignModeCustom=\"true\" />");
+                var tracker = new LicensedWorkflowTracker(app, folder, "*.cwfx", false);
+                Assert.Empty(tracker.LicensedList);
+
+                app.LicensedFeatures.CurrentPermissions.Features.AllowCustomWorkflow = true;
+                tracker.Update();
+                WorkflowInfo info = Assert.Single(tracker.LicensedList);
+                Assert.Equal("Panel A", info.Name);
+                Assert.Equal(Path.Combine(folder, "panel.cwfx"), info.Path);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+}

@@ -1,9 +1,15 @@
+using System;
 using System.Collections;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Text;
 using System.Xml.Serialization;
 using Cal.CalIO;
+using CalMAN_Workflow;
+using CalWinCOM;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace CalTests
@@ -83,6 +89,60 @@ namespace CalTests
 
             var readOnly = new BoundDoubleFieldValue(source, typeof(Reading).GetProperty(nameof(Reading.Fixed)));
             Assert.True(readOnly.ReadOnly);
+        }
+
+        class ExportOptions : ICalDataExportOptions
+        {
+            public DataExportFormat Format { get; set; }
+            public PropertyInfo[] Properties { get; } = { typeof(MeasureDataPoint).GetProperty(nameof(MeasureDataPoint.Y)) };
+            public bool ShowDataHeaders => true;
+            public bool IncludeSpectralData => false;
+            public bool IncludeAdditivityData => false;
+            public DataOrientations DataOrientation => default(DataOrientations);
+        }
+
+        [Fact]
+        public void GrayscaleDataExportsToCsvJsonAndXmlAndReadsBack()
+        {
+            Bootstrapper engine = new Bootstrapper(new WinCOM_Bootstrapper(new LoaderInfo("Loader.ccfx"), "tester", DateTime.Now), null);
+            Func<GrayScaleDataSet> newData = () =>
+            {
+                CalContext context = engine.GetNewContextManager(null).GetNewContext(new OptionsMaster("test"));
+                context.Options.SelectedGrayscaleLevels = context.Options.AvailableGrayscaleLevels.First(levels => levels.LevelFamily.Key == "10_Point");
+                return context.Data.GrayScaleData;
+            };
+            GrayScaleDataSet data = newData();
+            data.Measurements.SetXYZfromPatternIndex(126, 20.9, 22, 23.96);
+            data.Measurements.SetXYZfromPatternIndex(235, 95.05, 100, 108.9);
+            Func<DataExportFormat, string> export = format => Encoding.UTF8.GetString(DataFormatterFactory.GetExportFormatter(new ExportOptions { Format = format }).GetSaveData(new CalDataSet[] { data }, null));
+
+            string[] csv = export(DataExportFormat.CSV).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(new[] { "Y", "22", "100" }, new[] { csv[0], csv[6], csv[11] });
+            JToken json = JArray.Parse(export(DataExportFormat.JSON))[0];
+            Assert.Equal(22, (double)json["Rows"][6][0]);
+
+            var serializer = new XmlSerializer(typeof(XML_CalDataSet));
+            var xml = new StringWriter();
+            serializer.Serialize(xml, data.GetSerializedData());
+            GrayScaleDataSet restored = newData();
+            Assert.True(restored.RestoreSerializedData((XML_CalDataSet)serializer.Deserialize(new StringReader(xml.ToString()))));
+            Assert.Equal(new[] { 22.0, 100.0 }, restored.Measurements.Where(point => point.IsSet).Select(point => point.Y));
+        }
+
+        [Fact]
+        public void EcdisExportWritesDayDuskAndNightTablesFromThePalette()
+        {
+            string config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config");
+            File.WriteAllLines(Path.Combine(config, "ECDIS_Colors.csv"), new[] { "Day", "Dusk", "Night" }.SelectMany(table =>
+                Enumerable.Range(0, 25).Select(i => table + ",Grey" + i + " step,0.3127,0.3290," + (i / 24.0).ToString(System.Globalization.CultureInfo.InvariantCulture))));
+            var options = new OptionsMaster("test");
+
+            string[] lines = ECDIS_Export.GetECDIS_File(CalGamut.GetD65(), options.GammaController, 0, 100).Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+
+            int keys = ECDIS_Export.ECDIS_Keys.Count;
+            Assert.Equal(new[] { "Table:DAY", "Table:DUSK", "Table:NIGHT" }, new[] { lines[0], lines[keys + 2], lines[2 * keys + 4] });
+            Assert.Equal("CHRED;grey24;0.31;0.33;1;255;255;255;", lines.First(line => line.StartsWith("CHRED")));
+            Assert.Equal("SNDG2;grey0;0.31;0.33;0;0;0;0;", lines.First(line => line.StartsWith("SNDG2")));
         }
     }
 }

@@ -8,7 +8,7 @@ namespace Cal.CalIO
 {
     /// <summary>
     /// The ECDIS Day, Dusk and Night palettes, read from Config/ECDIS_Colors.csv beside the
-    /// program: one colour a line, "Day|Dusk|Night,name,x,y,Yn", in palette order. The colour
+    /// program (the application base folder): one colour a line, "Day|Dusk|Night,name,x,y,Yn", in palette order. The colour
     /// tables are the chart standard's and are supplied with that file.
     /// </summary>
     public static class ECDIS_Source
@@ -19,7 +19,7 @@ namespace Cal.CalIO
 
         private static ReadOnlyCollection<IColorDefinition> Read(string table)
         {
-            string path = Path.Combine(Path.GetDirectoryName(typeof(ECDIS_Source).Assembly.Location), "Config", "ECDIS_Colors.csv");
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", "ECDIS_Colors.csv");
             return new ReadOnlyCollection<IColorDefinition>(File.ReadAllLines(path)
                 .Select(line => line.Split(','))
                 .Where(fields => fields.Length >= 5 && fields[0].Trim().Equals(table, StringComparison.OrdinalIgnoreCase))

@@ -1,5 +1,7 @@
 using CalMAN_Workflow;
+using System.Linq;
 using Xunit;
+using Cal.CalIO;
 
 namespace CalTests
 {
@@ -21,6 +23,22 @@ namespace CalTests
             double d = -2 * x + 12 * y + 3;
             Assert.Equal(4 * x / d, StaticBlackBody.BlackBodyData_uv[0].X, 4);
             Assert.Equal(9 * y / d, StaticBlackBody.BlackBodyData_uv[0].Y, 4);
+        }
+
+        [Fact]
+        public void GammaChartOfAGamma22DisplayPlotsGamma22()
+        {
+            var app = new WindowlessAppContext();
+            var holder = new ContextHolder(app, app.ContextWithGrayscale());
+
+            var window = new GammaWindow(new ChildWindowBaseVM(app, null, holder), null, null);
+            SeriesBindingInfo series = window.CurrentChartVM.MeasuredBindings.Single();
+            double min, max;
+
+            Assert.Equal("UnitStimulusPercent", series.IndependentPath);
+            Assert.True(series.GetMinMax_(out min, out max, true));
+            Assert.Equal(2.2, min, 2);
+            Assert.Equal(2.2, max, 2);
         }
     }
 }

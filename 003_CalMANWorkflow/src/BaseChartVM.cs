@@ -251,13 +251,13 @@ namespace CalMAN_Workflow
                     else
                         dataPath = "ChildCalContext.Data.GamutData.Measurements";
                     break;
-                case RunType.GamutLuminance:
+                case RunType.GamutLuminanceRamps:
                     if (isSingle)
                         dataPath = "ChildCalContext.Data.GamutLuminanceData.MeasurementsSingle";
                     else
                         dataPath = "ChildCalContext.Data.GamutLuminanceData.Measurements";
                     break;
-                case RunType.GamutSaturation:
+                case RunType.GamutSaturationRamps:
                     if (isSingle)
                         dataPath = "ChildCalContext.Data.GamutSaturationData.MeasurementsSingle";
                     else
@@ -392,7 +392,7 @@ namespace CalMAN_Workflow
                                                                     dependentPath, ssCol)
                                                                     { SeriesDisplayType = currentStyle});
                         break;
-                    case RunType.GamutLuminance:
+                    case RunType.GamutLuminanceRamps:
                         if (isSingle)
                             bindingsList.Add(new SeriesBindingInfo(bindingContext,
                                                                     "SelectedContexts[" + sSlct
@@ -446,7 +446,7 @@ namespace CalMAN_Workflow
                                                                     { SeriesDisplayType = currentStyle });
                         }
                         break;
-                    case RunType.GamutSaturation:
+                    case RunType.GamutSaturationRamps:
                         if (isSingle)
                             bindingsList.Add(new SeriesBindingInfo(bindingContext,
                                                                     "SelectedContexts[" + sSlct
@@ -594,7 +594,7 @@ namespace CalMAN_Workflow
                                                                         { SeriesDisplayType = currentStyle });
                         }
                         break;
-                    case RunType.GamutLuminance:
+                    case RunType.GamutLuminanceRamps:
                         if (isSingle)
                             bindingsList.Add(new SeriesBindingInfo(bindingContext,
                                                                     "SelectedContexts[" + sSlct

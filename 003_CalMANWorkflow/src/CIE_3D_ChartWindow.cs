@@ -23,7 +23,7 @@ namespace CalMAN_Workflow
             : base(newContext, ChildWindowTypes.GAMUT_CIE_3D, parent, restoreData,
             new AxisProperty(true, true, new FixedAxis()),
             new ChartSubType[] { ChartSubType.XY, ChartSubType.UV, ChartSubType.AB, ChartSubType.LUV, ChartSubType.XYZ, ChartSubType.RGB_Stimulus, ChartSubType.RGB_Linear },
-            new RunType[] { RunType.GrayScale, RunType.GamutLuminance, RunType.GamutSaturation, RunType.Gamut, RunType.Saturation, RunType.ColorChecker, RunType.History })
+            new RunType[] { RunType.GrayScale, RunType.GamutLuminanceRamps, RunType.GamutSaturationRamps, RunType.Gamut, RunType.Saturation, RunType.ColorChecker, RunType.History })
         {
             #region Dimensions
             OutlineProp = new Gamut_3D_OutlineProperty();

@@ -44,7 +44,7 @@ namespace CalMAN_Workflow
         public CIE_ChartWindow(ChildWindowBaseVM newContext, DataHistoryReportPageBase parent, ChildWindowSaved restoreData)
             : base(newContext, ChildWindowTypes.GAMUT_CIE, parent, restoreData, new AxisProperty(true, true, new FixedAxis()),
             new ChartSubType[] { ChartSubType.XY, ChartSubType.UV, ChartSubType.AB },
-            new RunType[] { RunType.Uniformity, RunType.Grayscale, RunType.Color, RunType.Saturation, RunType.Luminance, RunType.MeasuredUniformity, RunType.DisplayUniformity, RunType.MeasuredGrayscale })
+            new RunType[] { RunType.Uniformity, RunType.GrayScale, RunType.Color, RunType.Saturation, RunType.Luminance, RunType.MeasuredUniformity, RunType.DisplayUniformity, RunType.MeasuredGrayscale })
         {
             GridLines.RestoreData(restoreData);
             CheckBoxProps.CheckBoxes.Add(GridLines);

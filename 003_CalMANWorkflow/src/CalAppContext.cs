@@ -207,6 +207,22 @@ namespace CalMAN_Workflow
             }
         }
 
+        /// <summary>
+        /// Raised after the printable report is built; the program's report view prints it, saves
+        /// it as PDF or asks the user.
+        /// </summary>
+        public event ReportRequestEventHandler ReportRequest;
+
+        public void MakeReportRequest(ReportRequestType request)
+        {
+            BuildPrintableReport();
+            ReportRequestEventHandler handler = ReportRequest;
+            if (handler != null)
+            {
+                handler(this, new ReportRequestEventArgs(request));
+            }
+        }
+
         public bool LoadWorkFlowFromFile(string fullPath, WorkflowSaveRestoreTypes restoreType = WorkflowSaveRestoreTypes.WorkflowOnly)
         {
             return WFLoadSave.LoadWorkFlowFromFile(fullPath, restoreType);
@@ -303,7 +319,13 @@ namespace CalMAN_Workflow
         public abstract System.Drawing.Bitmap[] ScrapeActiveCharts();
         public abstract void UpdateUILanguage();
         protected abstract void ShowLicenseDisplayClient(CalDisplay display);
-        protected abstract void BuildPrintableReport();
+
+        /// <summary>
+        /// The base has nothing to lay out; a program that builds printable pages overrides it.
+        /// </summary>
+        protected virtual void BuildPrintableReport()
+        {
+        }
 
         #endregion
 

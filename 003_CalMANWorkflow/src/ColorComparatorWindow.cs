@@ -11,7 +11,7 @@ namespace CalMAN_Workflow
     {
         public ColorComparatorWindow(ChildWindowBaseVM childContext, DataHistoryReportPageBase parent, ChildWindowSaved restoreData)
             : base(childContext, ChildWindowTypes.COLOR_COMPARATOR, parent, restoreData, new ChartSubType[] { ChartSubType.NOSUBTYPE },
-            new RunType[] { RunType.GrayScale, RunType.Gamut, RunType.GamutSaturation, RunType.ColorChecker })
+            new RunType[] { RunType.GrayScale, RunType.Gamut, RunType.GamutSaturationRamps, RunType.ColorChecker })
         {
             RunTypeProp.PropertyChanged += RunTypeProp_PropertyChanged;
             ResetBinding();
@@ -45,7 +45,7 @@ namespace CalMAN_Workflow
             {
                 case RunType.Gamut:
                     return "GamutData";
-                case RunType.GamutSaturation:
+                case RunType.GamutSaturationRamps:
                     return "GamutSaturationData";
                 case RunType.ColorChecker:
                     return "ColorCheckerData";

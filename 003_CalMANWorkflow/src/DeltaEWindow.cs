@@ -23,7 +23,7 @@ namespace CalMAN_Workflow
             : base(newContext, ChildWindowTypes.DELTAE, parent, 
             new AxisProperty(false, true, new ZeroRootedAxis(15.0) { StepDownValues = new double[4] { 15.0, 10.0, 5.0, 3.0 }, IncrementsAboveMax = 5.0 }), saveData,
             new ChartSubType[] { ChartSubType.DE2000, ChartSubType.DE1994, ChartSubType.DE1976_LAB, ChartSubType.DE1976, ChartSubType.DEUV, ChartSubType.MAX, ChartSubType.DELTAL, ChartSubType.DELTAC, ChartSubType.DELTAH },
-            new RunType[] { RunType.Uniformity, RunType.Saturation, RunType.Color, RunType.Grayscale, RunType.Luminance, RunType.MeasuredUniformity, RunType.DisplayUniformity, RunType.MeasuredGrayscale })
+            new RunType[] { RunType.Uniformity, RunType.Saturation, RunType.Color, RunType.GrayScale, RunType.Luminance, RunType.MeasuredUniformity, RunType.DisplayUniformity, RunType.MeasuredGrayscale })
         {
             // Target lines are off by default. Any saved setting restored next takes precedence.
             ShowColoredLines.IsRequested = false;

@@ -14,7 +14,7 @@ namespace CalMAN_Workflow
         public GammaWindow(ChildWindowBaseVM newContext, DataHistoryReportPageBase parent, ChildWindowSaved restoreData)
             : base(newContext, ChildWindowTypes.GAMMA, parent, new AxisProperty(false, true, new RangeTargetAxis(2.2, 0.8, 0.2) { AbsoluteMin = 0.0 }), restoreData,
             new ChartSubType[] { ChartSubType.POINT, ChartSubType.ABSOLUTE_POINT, ChartSubType.GammChart_PQ, ChartSubType.PQ_Diff },
-            new RunType[] { RunType.Uniformity, RunType.Grayscale })
+            new RunType[] { RunType.Uniformity, RunType.GrayScale })
         {
             Breakout.RestoreData(restoreData);
             CheckBoxProps.CheckBoxes.Add(Breakout);

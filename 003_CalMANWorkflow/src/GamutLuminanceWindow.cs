@@ -23,7 +23,7 @@ namespace CalMAN_Workflow
                     new AxisProperty(false, true, new TargetZeroAxis(1.0)),
                     restoreData,
                     new ChartSubType[] { ChartSubType.Undefined },
-                    new RunType[] { RunType.Color, RunType.Gamma, RunType.Color_HSV, RunType.DEMO3, RunType.Color_Checker }
+                    new RunType[] { RunType.Color, RunType.Gamma, RunType.Color_HSV, RunType.DEMO3, RunType.ColorChecker }
             )
         {
             AbsoluteRelProp.RestoreData(restoreData);

@@ -20,7 +20,7 @@ namespace CalMAN_Workflow
                     new AxisProperty(false, true, new TargetZeroAxis()),
                     restoreData,
                     new ChartSubType[] { ChartSubType.Undefined },
-                    new RunType[] { RunType.White, RunType.Color, RunType.Gamma, RunType.Color_HSV, RunType.PointGamma, RunType.Color_Checker, RunType.DEMO3, RunType.Resolve }
+                    new RunType[] { RunType.White, RunType.Color, RunType.Gamma, RunType.Color_HSV, RunType.PointGamma, RunType.ColorChecker, RunType.DEMO3, RunType.Resolve }
             )
         {
             // Restored before subscribing, so applying saved data does not trigger an extra axis

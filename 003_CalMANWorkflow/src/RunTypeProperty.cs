@@ -34,7 +34,7 @@ namespace CalMAN_Workflow
 			typeof(RunTypeProperty),
 			new PropertyChangedCallback(RunTypeUpdated),
 			new CoerceValueCallback(CheckNewRunType),
-			RunType.Grayscale);
+			RunType.GrayScale);
 
 		private const string RUNTYPE_KEY = "RunType";
 		private CalAppContext CurrentAppContext;
@@ -92,11 +92,11 @@ namespace CalMAN_Workflow
 			}
 
 
-			GrayscaleEnabled = SupportedRunTypes.Contains(RunType.Grayscale);
+			GrayscaleEnabled = SupportedRunTypes.Contains(RunType.GrayScale);
 			GamutEnabled = SupportedRunTypes.Contains(RunType.Gamut);
 			SpectrumEnabled = SupportedRunTypes.Contains(RunType.Spectrum);
-			GamutLuminanceEnabled = SupportedRunTypes.Contains(RunType.GamutLuminance);
-			GamutSaturationEnabled = SupportedRunTypes.Contains(RunType.GamutSaturation);
+			GamutLuminanceEnabled = SupportedRunTypes.Contains(RunType.GamutLuminanceRamps);
+			GamutSaturationEnabled = SupportedRunTypes.Contains(RunType.GamutSaturationRamps);
 			CubeEnabled = SupportedRunTypes.Contains(RunType.Cube);
 			ColorCheckerEnabled = SupportedRunTypes.Contains(RunType.ColorChecker);
 			UniformityEnabled = SupportedRunTypes.Contains(RunType.Uniformity);
@@ -179,7 +179,7 @@ namespace CalMAN_Workflow
 				// Covers an unset or wrong-typed stored value by reporting Grayscale.
 				if (!(tempVal is RunType))
 				{
-					tempVal = RunType.Grayscale;
+					tempVal = RunType.GrayScale;
 				}
 				return (RunType)tempVal;
 			}

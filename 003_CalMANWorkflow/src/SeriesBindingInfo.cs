@@ -425,7 +425,7 @@ namespace CalMAN_Workflow
 
             // The bound list is tested against each element type in turn. Only a list of the
             // matching type contributes values.
-            IList<MeasureDataPoint> boundPoints = boundObject as IList<MeasureDataPoint>; //can be null
+            IEnumerable<MeasureDataPoint> boundPoints = boundObject as IEnumerable<MeasureDataPoint>; //can be null
             if (boundPoints != null)
             {
                 foreach (MeasureDataPoint point in boundPoints)

@@ -23,15 +23,15 @@ namespace CalMAN_Workflow
             DataHistoryReportPageBase parent,
             ChildWindowSaved saveData)
             : base(childContext, ChildWindowTypes.SLIDER, parent, saveData, new ChartSubType[] { ChartSubType.NOSUBTYPE }, new RunType[] {
-                                                                             RunType.GRAYSCALE,
-                                                                             RunType.GAMUT,
-                                                                             RunType.GAMUT_LUMINANCE,
-                                                                             RunType.GAMUT_SAT,
-                                                                             RunType.CUBE,
-                                                                             RunType.SPECTRUM,
-                                                                             RunType.COLORCHECKER,
-                                                                             RunType.UNIFORMITY,
-                                                                             RunType.HISTORY})
+                                                                             RunType.GrayScale,
+                                                                             RunType.Gamut,
+                                                                             RunType.GamutLuminanceRamps,
+                                                                             RunType.GamutSaturationRamps,
+                                                                             RunType.Cube,
+                                                                             RunType.Spectrum,
+                                                                             RunType.ColorChecker,
+                                                                             RunType.Uniformity,
+                                                                             RunType.History})
         {
             // Subscribe before the first binding so that any later run type change rebinds
             // CurrentDataSet.
@@ -56,40 +56,40 @@ namespace CalMAN_Workflow
 
             switch (RunTypeProp.CurrentRunType)
             {
-                case RunType.SPECTRUM:
+                case RunType.Spectrum:
                     this.SetBinding(CurrentDataSetProperty,
                         new Binding("ChildCalContext.Data.SpectrumData") { Source = this.childWindowContext });
                     break;
-                case RunType.GAMUT_LUMINANCE:
+                case RunType.GamutLuminanceRamps:
                     this.SetBinding(CurrentDataSetProperty,
                        new Binding("ChildCalContext.Data.GamutLuminanceData") { Source = this.childWindowContext });
                     break;
-                case RunType.GAMUT_SAT:
+                case RunType.GamutSaturationRamps:
                     this.SetBinding(CurrentDataSetProperty,
                         new Binding("ChildCalContext.Data.GamutSaturationData") { Source = this.childWindowContext });
                     break;
-                case RunType.GAMUT:
+                case RunType.Gamut:
                     this.SetBinding(CurrentDataSetProperty,
                         new Binding("ChildCalContext.Data.GamutData") { Source = this.childWindowContext });
                     break;
-                case RunType.COLORCHECKER:
+                case RunType.ColorChecker:
                     this.SetBinding(CurrentDataSetProperty,
                         new Binding("ChildCalContext.Data.ColorCheckerData") { Source = this.childWindowContext });
                     break;
-                case RunType.CUBE:
+                case RunType.Cube:
                     this.SetBinding(CurrentDataSetProperty,
                         new Binding("ChildCalContext.Data.CubeData") { Source = this.childWindowContext });
                     break;
-                case RunType.UNIFORMITY:
+                case RunType.Uniformity:
                     this.SetBinding(CurrentDataSetProperty,
                        new Binding("ChildCalContext.Data.UniformityData") { Source = this.childWindowContext });
                     break;
-                case RunType.HISTORY:
+                case RunType.History:
                     this.SetBinding(CurrentDataSetProperty,
                        new Binding("ChildCalContext.Data.HistoryData") { Source = this.childWindowContext });
                     break;
                 // GRAYSCALE and every unlisted run type bind to the grayscale data.
-                case RunType.GRAYSCALE:
+                case RunType.GrayScale:
                 default:
                     this.SetBinding(CurrentDataSetProperty,
                        new Binding("ChildCalContext.Data.GrayScaleData") { Source = this.childWindowContext });

@@ -183,11 +183,11 @@ namespace CalMAN_Workflow
 
             // Saturation runs read GrayScaleData, and any unlisted run type also falls back to
             // GrayScaleData.
-            if (currentRunType == RunType.GamutSaturation)
+            if (currentRunType == RunType.GamutSaturationRamps)
             {
                 runSpecificPart = "GamutSaturationData";
             }
-            else if (currentRunType == RunType.GamutLuminance)
+            else if (currentRunType == RunType.GamutLuminanceRamps)
             {
                 runSpecificPart = "GamutLuminanceData";
             }

@@ -31,7 +31,7 @@ namespace CalMAN_Workflow
                     restoreData,
                     new AxisProperty(true, true, new ZeroRootedAxis(1d){StepDownValues = stepVals}),
                     new ChartSubType[]{ChartSubType.Undefined},
-                    new RunType[]{RunType.ColorSweep, RunType.White, RunType.Color, RunType.Gamma, RunType.Color_HSV, RunType.Color_Checker, RunType.PointGamma, RunType.Resolve}
+                    new RunType[]{RunType.ColorSweep, RunType.White, RunType.Color, RunType.Gamma, RunType.Color_HSV, RunType.ColorChecker, RunType.PointGamma, RunType.Resolve}
             )
         {
             // The X range is set before RestoreData, so saved axis settings can override it.

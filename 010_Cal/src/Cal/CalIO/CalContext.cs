@@ -93,7 +93,6 @@ namespace Cal.CalIO
 			Name = PersistedData.Name;
 			if (RestoreOptions && PersistedData.ContextOptions != null)
 				restored &= Options.RestoreSerializedData(PersistedData.ContextOptions);
-			Data.ClearData();
 			if (PersistedData.DataSets != null)
 				restored &= Data.RestoreSerializedData(PersistedData.DataSets);
 			return restored;

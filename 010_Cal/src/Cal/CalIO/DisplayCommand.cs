@@ -45,7 +45,7 @@ namespace Cal.CalIO
         /// <summary>
         /// Applied to the context's options before the run starts, when set.
         /// </summary>
-        public DisplayCommandOptionsUpdater OptionsUpdater { get; protected set; }
+        public DisplayCommandOptionsUpdater OptionsUpdater { get; set; }
 
         /// <summary>
         /// Set while reads may go on; reset to hold the read loop.

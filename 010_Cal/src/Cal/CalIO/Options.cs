@@ -301,20 +301,7 @@ namespace Cal.CalIO
         CalCSMS,
         CUSTOMWP,
         CALIBRATE,
-        BATCH,
-        Grayscale = GrayScale,
-        GRAYSCALE = GrayScale,
-        GAMUT = Gamut,
-        GamutLuminance = GamutLuminanceRamps,
-        GAMUT_LUMINANCE = GamutLuminanceRamps,
-        GamutSaturation = GamutSaturationRamps,
-        GAMUT_SAT = GamutSaturationRamps,
-        CUBE = Cube,
-        COLORCHECKER = ColorChecker,
-        Color_Checker = ColorChecker,
-        UNIFORMITY = Uniformity,
-        SPECTRUM = Spectrum,
-        HISTORY = History
+        BATCH
     }
 
     /// <summary>

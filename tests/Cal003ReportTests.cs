@@ -3,31 +3,21 @@ using System.IO;
 using System.Linq;
 using Cal.CalIO;
 using CalMAN_Workflow;
-using CalWinCOM;
 using Xunit;
 
 namespace CalTests
 {
-    /// <summary>
-    /// The application context of 003 over the engine's stand-in, without the desktop program's
-    /// windows: its window calls are not reached by these tests.
-    /// </summary>
-    class WindowlessAppContext : CalAppContext
+    static class Cal003TestData
     {
-        public WindowlessAppContext()
-            : base(new Bootstrapper(new WinCOM_Bootstrapper(new LoaderInfo("Loader.ccfx"), "tester", DateTime.Now), null), null)
-        {
-        }
-
         /// <summary>
-        /// A new context whose grayscale is read off a display of gamma 2.2 with a white of
-        /// 100 cd/m².
+        /// A new context whose grayscale is read off a display of gamma 2.2, in 10% steps, with a
+        /// white of 100 cd/m².
         /// </summary>
-        public CalContext ContextWithGrayscale(ContextManager manager = null)
+        public static CalContext ContextWithGrayscale(this CalAppContext app, ContextManager manager = null)
         {
             var options = new OptionsMaster("test");
             options.SelectedGrayscaleLevels = options.AvailableGrayscaleLevels.First(levels => levels.LevelFamily.Key == "10_Point");
-            CalContext context = (manager ?? TheContextManager).GetNewContext(options);
+            CalContext context = (manager ?? app.TheContextManager).GetNewContext(options);
             MeasureCollection points = context.Data.GrayScaleData.Measurements;
             foreach (MeasureDataPoint point in points.ToList())
             {
@@ -36,51 +26,6 @@ namespace CalTests
             }
             return context;
         }
-
-        public override Version UIVersion { get { return new Version(5, 0); } }
-        public override Version IOVersion { get { return new Version(5, 0); } }
-        public override string DLLVersion { get { return "5.0"; } }
-        public override void ShowMeterProfiler() { throw new NotSupportedException(); }
-        public override void ShowGamutTargetEditor() { throw new NotSupportedException(); }
-        public override void ShowDiscIR_Editor() { throw new NotSupportedException(); }
-        public override void ShowLevelsEditor() { throw new NotSupportedException(); }
-        public override void ShowAboutWindow() { throw new NotSupportedException(); }
-        public override void ShowPreferences() { throw new NotSupportedException(); }
-        public override void ShowLogging() { throw new NotSupportedException(); }
-        public override void ShowLicensing() { throw new NotSupportedException(); }
-        public override void ShowFindMeter() { throw new NotSupportedException(); }
-        public override void ShowFindMeter(int serialMask) { throw new NotSupportedException(); }
-        public override void ShowFindMeterUSB() { throw new NotSupportedException(); }
-        public override void ShowFindSource() { throw new NotSupportedException(); }
-        public override void ShowFindSource(int sourceID) { throw new NotSupportedException(); }
-        public override void ShowFindSource(int sourceID, string sourceArg) { throw new NotSupportedException(); }
-        public override void ShowFindSource(int sourceID, ConnectionMethod connectType, string sourceArg) { throw new NotSupportedException(); }
-        public override void ShowFindDisplay() { throw new NotSupportedException(); }
-        public override void ShowFindDisplay(int displayID) { throw new NotSupportedException(); }
-        public override void ShowFindDisplay(int displayID, string displayArg) { throw new NotSupportedException(); }
-        public override void ShowFindDisplay(int displayID, ConnectionMethod connectType, string displayArg) { throw new NotSupportedException(); }
-        public override void ShowFindClient() { throw new NotSupportedException(); }
-        public override void ShowStartCalibration() { throw new NotSupportedException(); }
-        public override void ShowStartCalibration(string workflowPath) { throw new NotSupportedException(); }
-        public override void ShowSaveCalibration() { throw new NotSupportedException(); }
-        public override void ShowFindCalibration() { throw new NotSupportedException(); }
-        public override void ShowPatternWindow() { throw new NotSupportedException(); }
-        public override void ShowPatternWindowSecondaryScreen() { throw new NotSupportedException(); }
-        public override void ImportTargets() { throw new NotSupportedException(); }
-        public override void ExportTargets() { throw new NotSupportedException(); }
-        public override void EditCalibration() { throw new NotSupportedException(); }
-        public override void EditCurrentIdentity() { throw new NotSupportedException(); }
-        public override void EditCurrentCalibrator() { throw new NotSupportedException(); }
-        public override void EditCurrentClient() { throw new NotSupportedException(); }
-        public override void EditCurrentLocation() { throw new NotSupportedException(); }
-        public override void EditCurrentDisplaySystem() { throw new NotSupportedException(); }
-        public override void EditCurrentDisplay() { throw new NotSupportedException(); }
-        public override void NewDisplaySystem(bool isArray) { throw new NotSupportedException(); }
-        public override void ShowDDC_Window() { throw new NotSupportedException(); }
-        public override void ShowLoadReportTemplate() { throw new NotSupportedException(); }
-        public override System.Drawing.Bitmap[] ScrapeActiveCharts() { throw new NotSupportedException(); }
-        public override void UpdateUILanguage() { throw new NotSupportedException(); }
-        protected override void ShowLicenseDisplayClient(CalDisplay display) { throw new NotSupportedException(); }
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Cal.CalIO;
 using LansaVex;
 using XmlDB;
@@ -26,6 +27,9 @@ namespace CalTests
             public IMonitorProfileDBStore CurrentProfile { get; set; }
             public IMonitorCMS CMS { get { return null; } }
             public IMonitorDDC MonitorDDC { get; set; }
+            public string UniqueName { get { return Name; } }
+            public System.Drawing.Rectangle MonitorBounds { get { return System.Drawing.Rectangle.Empty; } }
+            public uint BacklightMinutes { get { return 0; } }
         }
 
         [Fact]
@@ -164,6 +168,29 @@ namespace CalTests
             FactoryCalData data = FactoryRecord();
             data.BacklightLevels.RemoveAt(0);
             Assert.Throws<ArgumentException>(() => new FactoryCalData(data.GetBytes()));
+        }
+
+        [Fact]
+        public void FactoryRecordShorterThanItsSizeIsRefused()
+        {
+            byte[] bytes = FactoryRecord().GetBytes();
+            Assert.Throws<ArgumentOutOfRangeException>(() => new FactoryCalData(bytes.Take(bytes.Length - 1).ToArray()));
+        }
+
+        [Fact]
+        public void IntentSetsTargetsAndGammaOnlyForPlainGammaCurves()
+        {
+            XML_CalibrationSet preset = XML_MonitorDBStore.CreateDefaultPresets(300, 100).Single(p => p.ProfileID == 1);
+            preset.Gamma = 2.4;
+
+            preset.SetTargetByIntent(CalibrationIntent.sRGB_Gamma22);
+            Assert.Equal(GammaFormulas.StudioRGB, preset.EOTF);
+            Assert.Equal(2.4, preset.Gamma);
+
+            preset.SetTargetByIntent(CalibrationIntent.DCP_Gamma26);
+            Assert.Equal(WhitePointTargets.D_Cinema, preset.White.WhitePoint);
+            Assert.Equal(2.6, preset.Gamma);
+            Assert.Equal(CalibrationIntent.DCP_Gamma26, preset.Intent);
         }
     }
 }

@@ -207,22 +207,6 @@ namespace CalMAN_Workflow
             }
         }
 
-        /// <summary>
-        /// Raised after the printable report is built; the program's report view prints it, saves
-        /// it as PDF or asks the user.
-        /// </summary>
-        public event ReportRequestEventHandler ReportRequest;
-
-        public void MakeReportRequest(ReportRequestType request)
-        {
-            BuildPrintableReport();
-            ReportRequestEventHandler handler = ReportRequest;
-            if (handler != null)
-            {
-                handler(this, new ReportRequestEventArgs(request));
-            }
-        }
-
         public bool LoadWorkFlowFromFile(string fullPath, WorkflowSaveRestoreTypes restoreType = WorkflowSaveRestoreTypes.WorkflowOnly)
         {
             return WFLoadSave.LoadWorkFlowFromFile(fullPath, restoreType);
@@ -319,12 +303,18 @@ namespace CalMAN_Workflow
         public abstract System.Drawing.Bitmap[] ScrapeActiveCharts();
         public abstract void UpdateUILanguage();
         protected abstract void ShowLicenseDisplayClient(CalDisplay display);
+        /// <summary>
+        /// The report bar's and menu's requests on the open report (print it, save it as PDF);
+        /// the program carries them out.
+        /// </summary>
+        public abstract void MakeReportRequest(ReportRequestType request);
 
         /// <summary>
-        /// The base has nothing to lay out; a program that builds printable pages overrides it.
+        /// Builds the open report for printing: a print request of it.
         /// </summary>
         protected virtual void BuildPrintableReport()
         {
+            MakeReportRequest(ReportRequestType.Print);
         }
 
         #endregion

@@ -5,7 +5,7 @@ namespace ClientPlatform
     /// <summary>
     /// The targets of one calibration preset.
     /// </summary>
-    public interface ICalibrationTargetSet
+    public interface ICalibrationTargetSet : System.ComponentModel.INotifyPropertyChanged
     {
         string Name { get; set; }
         int ProfileID { get; set; }
@@ -18,5 +18,6 @@ namespace ClientPlatform
         CalibrationIntent Intent { get; set; }
         uint BacklightCalibrationTime { get; set; }
         void CopyTargetsFrom(ICalibrationTargetSet targetSet);
+        void SetOptions(IOptions options);
     }
 }

@@ -70,6 +70,10 @@ namespace Cal.CalIO
 
 	public class MeterHardwareResponse : ContextHardwareResponse
 	{
+		/// <summary>Meter type IDs of the external C6 meter and the built-in sensor.</summary>
+		public const int MeterC6ZmlTypeId = 59;
+		public const int MeterKatanaTypeId = 84;
+
 		internal MeterHardwareResponse(CalMeter meter)
 		{
 			Meter = meter;
@@ -80,6 +84,21 @@ namespace Cal.CalIO
 		public override bool IsSimulated { get { return Meter.IsSimulated; } }
 		public override string DisplayName { get { return Meter.MeterName; } }
 		public XML_MeterInit XMLInit { get { return new XML_MeterInit(Meter.InitedFrom); } }
+
+		/// <summary>
+		/// The meter's calibration certificate: the first certificate pattern of its meter list
+		/// entry with the serial number put in; null when the meter has none.
+		/// </summary>
+		public string NIST_Path
+		{
+			get
+			{
+				NIST_Info info = Meter.InitedFrom.MeterDeviceInfo == null ? null : Meter.InitedFrom.MeterDeviceInfo.NIST_FileInfo;
+				if (info == null || !info.SupportsNIST || info.SerialPatterns == null || info.SerialPatterns.Length == 0)
+					return null;
+				return string.Format(info.SerialPatterns[0].Pattern, Meter.InitedFrom.MeterSerial);
+			}
+		}
 
 		/// <summary>
 		/// Sets the meter's "Mode" by the mode's name; false for another key or an unknown mode.
@@ -232,7 +251,7 @@ namespace Cal.CalIO
 			get { return Display.IsVirtualLutEnabled; }
 			set { Display.IsVirtualLutEnabled = value; }
 		}
-		public DatapointSetDescription DataPoints { get { return Display.DataPoints; } }
+		public DatapointSetDescription DataPoints { get { return Display.DataPoints; } set { Display.DataPoints = value; } }
 		public DisplayControls Controls { get { return Display.Controls; } }
 		public DatapointSetDescription[] DataPointsAvailable { get { return Display.InitedFrom.DataPointsAvailable; } }
 

@@ -844,9 +844,10 @@ namespace CalUI
             switch (request)
             {
                 case ReportRequestType.Print:
+                case ReportRequestType.UserDefinedWithUI:
                     CalPrintEX.PrintReport(CurrentReport.ReportPages, this);
                     break;
-                case ReportRequestType.SaveToPDF:
+                case ReportRequestType.SaveAsPDF:
                     CalPrintEX.SaveReportAsPDF(CurrentReport.ReportPages, this);
                     break;
             }

@@ -8,11 +8,11 @@ using UDP_Discovery;
 namespace CalUI
 {
     /// <summary>
-    /// The context of the source settings shown by the source finder.
+    /// The context of the source settings shown by the source finder, on the open workflow if any.
     /// </summary>
     public class UI_SourceSettingsVM : ChildWindowBaseVM
     {
-        public UI_SourceSettingsVM(CalAppContext mainAppContext) : base(mainAppContext) { }
+        public UI_SourceSettingsVM(CalAppContext mainAppContext) : base(mainAppContext, mainAppContext.CurrentWorkflow, null) { }
     }
 
     /// <summary>
@@ -20,7 +20,7 @@ namespace CalUI
     /// </summary>
     public class UI_DisplaySettingsVM : ChildWindowBaseVM
     {
-        public UI_DisplaySettingsVM(CalAppContext mainAppContext) : base(mainAppContext) { }
+        public UI_DisplaySettingsVM(CalAppContext mainAppContext) : base(mainAppContext, mainAppContext.CurrentWorkflow, null) { }
     }
 
     /// <summary>

@@ -9,7 +9,7 @@ namespace CalUI
     /// </summary>
     public class UI_MeterSettingsVM : MeterSettingsVM
     {
-        public UI_MeterSettingsVM(CalAppContext mainAppContext) : base(new ChildWindowBaseVM(mainAppContext))
+        public UI_MeterSettingsVM(CalAppContext mainAppContext) : base(new ChildWindowBaseVM(mainAppContext, mainAppContext.CurrentWorkflow, null))
         {
             MainAppContext = mainAppContext;
         }

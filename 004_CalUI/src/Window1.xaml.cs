@@ -53,6 +53,7 @@ namespace CalUI
                 PropertiesPanel.Visibility = value == SidePanelType.PROPERTIES ? Visibility.Visible : Visibility.Collapsed;
                 SettingsPanel.Visibility = value == SidePanelType.SETTINGS ? Visibility.Visible : Visibility.Collapsed;
                 HelpPanel.Visibility = value == SidePanelType.HELP ? Visibility.Visible : Visibility.Collapsed;
+                HardwarePanel.Visibility = Visibility.Collapsed;
             }
         }
 
@@ -78,11 +79,34 @@ namespace CalUI
         }
 
         /// <summary>
-        /// The hardware fly-out opens the settings panel.
+        /// The hardware fly-out shows the meter (also for meter calibration), source or display
+        /// settings of the application's hardware in the right panel; the display-control fly-out
+        /// opens the display control window.
         /// </summary>
         public void SetFlyOut(HardwareFlyoutType newFlyOutType)
         {
-            RightPanelType = SidePanelType.SETTINGS;
+            if (newFlyOutType == HardwareFlyoutType.DDC)
+            {
+                MainWindowVM.ShowDDC_Window();
+                return;
+            }
+            (HardwarePanel.Content as System.IDisposable)?.Dispose();
+            switch (newFlyOutType)
+            {
+                case HardwareFlyoutType.Source:
+                    HardwarePanel.Content = new SourceSettings(new UI_SourceSettingsVM(MainWindowVM));
+                    break;
+                case HardwareFlyoutType.Display:
+                    HardwarePanel.Content = new DisplaySettings(new UI_DisplaySettingsVM(MainWindowVM));
+                    break;
+                default:
+                    HardwarePanel.Content = new UI_MeterSettings() { DataContext = new UI_MeterSettingsVM(MainWindowVM) };
+                    break;
+            }
+            PropertiesPanel.Visibility = Visibility.Collapsed;
+            SettingsPanel.Visibility = Visibility.Collapsed;
+            HelpPanel.Visibility = Visibility.Collapsed;
+            HardwarePanel.Visibility = Visibility.Visible;
             RightPanel.Visibility = Visibility.Visible;
         }
 

@@ -66,7 +66,12 @@ namespace CALMANV5Lib
         public int SetBitmask(string mask) { Bitmask = mask; return 1; }
         public int SetChannels(int pointCount) => 1;
         public void SetLogo(short value) { }
-        public int update() => started ? 1 : 0;
+        /// <summary>A display that commits its updates is the one in front of the meter: its grayscale points drive the VirtualPanel.</summary>
+        public int update()
+        {
+            if (started) VirtualPanel.SetGrayscaleLut(grayscale);
+            return started ? 1 : 0;
+        }
         public int WritePersistent() => started ? 1 : 0;
 
         public int CVT_File(string path) => NotSupported();

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Cal.CalIO;
+using CalAppPlatform;
 using CalWinCOM;
 using Xunit;
 
@@ -33,6 +34,28 @@ namespace CalTests
             Assert.True(context.DisplayResponse.Display.GetRed(126) < 50);
             mid = context.Data.GrayScaleData.Measurements[5];
             Assert.Equal(mid.Target_Y, mid.Y, 0);
+        }
+
+        [Fact]
+        public void GamutCalibrationMixesTheOtherChannelsIntoRedUntilItMeetsItsTarget()
+        {
+            CalContext context = Cal010HardwareTests.VirtualContext(engine);
+            CalGamut target = CalGamut.GetD65();
+            target.Red.x = 0.60;
+            context.Options.GamutCoordinates = target;
+            Assert.True(Cal010HardwareTests.Run(new MeterCommand(RunType.Gamut, MeterCommandTypes.ReadAll), context));
+            Assert.Equal(0.64, context.Data.GamutData.GetSingleMeasure(GamutColor.Red).x, 2);
+
+            var calibration = new FullGamutAutoCal(context.Data.GamutData, context.DisplayResponse, context.Options, 1.0, DeltaEFormulas.dE2000);
+            Assert.True(Cal010HardwareTests.Run(calibration, context));
+            Assert.True(Cal010HardwareTests.Run(new MeterCommand(RunType.Gamut, MeterCommandTypes.ReadAll), context));
+
+            double red, green, blue;
+            context.DisplayResponse.Display.GetGamutRGB(GamutColor.Red, out red, out green, out blue);
+            Assert.True(green > 0 && blue > 0);
+            MeasureDataPoint measured = context.Data.GamutData.GetSingleMeasure(GamutColor.Red);
+            Assert.Equal(0.60, measured.x, 2);
+            Assert.Equal(0.33, measured.y, 2);
         }
     }
 }

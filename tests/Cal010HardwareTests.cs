@@ -50,15 +50,18 @@ namespace CalTests
         }
 
         /// <summary>
-        /// A context on the virtual meter and the stand-in pattern source. The stand-in refuses the source's
-        /// licence, so the source is made as the factory makes it once its licence is accepted.
+        /// A context on the virtual meter, the stand-in pattern source and the virtual display, reset. The stand-in
+        /// refuses the source's licence, so the source is made as the factory makes it once its licence is accepted.
         /// </summary>
         internal static CalContext VirtualContext(Bootstrapper engine)
         {
             ContextManager manager = engine.GetNewContextManager(null);
             manager.AddMeter(new MeterInitObject(11, "12345678", engine.ConfigManager.SupportedMeters[11]));
             manager.SourceResponse = new SourceHardwareResponse(new CalPatternSource(new SourceInitObject("VirtualSource", 0, engine.ConfigManager.SupportedSources["VirtualSource"])));
-            return manager.GetNewContext(new OptionsMaster("test"));
+            CalContext context = manager.GetNewContext(new OptionsMaster("test"));
+            context.Display.Reset_1D_LUT();
+            context.Display.ResetCMS();
+            return context;
         }
 
         internal static bool Run(IIOCommandAction action, CalContext context)

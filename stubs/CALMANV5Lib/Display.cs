@@ -1,6 +1,6 @@
 // Stands in for the engine's Display coclass (CALMANV5Lib.Display): a display that keeps what is written to
 // it (controls, grayscale points, 3D LUT points, per-colour CMS values) and reads it back. Its grayscale points
-// drive the VirtualPanel; it loads or writes no LUT or configuration file, and runs no CGT/CVT transform.
+// and its red, green and blue CMS values (as a colour matrix) drive the VirtualPanel; it loads or writes no LUT or configuration file, and runs no CGT/CVT transform.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
@@ -44,6 +44,8 @@ namespace CALMANV5Lib
         {
             started = true;
             VirtualPanel.SetGrayscaleLut(grayscale);
+            string[] primaries = { "Red", "Green", "Blue" };
+            VirtualPanel.SetColorMatrix((color, channel) => values.TryGetValue(primaries[color] + primaries[channel], out double v) ? v : 0);
             return 1;
         }
 

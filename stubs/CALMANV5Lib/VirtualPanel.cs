@@ -1,6 +1,6 @@
 // Stands in for the light a real pattern generator puts on a real display in front of the meter:
 // a plain display model shared by the stand-in Source (which sets the pattern) and Meter (which reads it),
-// with the grayscale LUT the stand-in Display holds.
+// with the grayscale LUT and colour matrix the stand-in Display holds.
 using System;
 using System.Collections.Generic;
 
@@ -58,6 +58,17 @@ namespace CALMANV5Lib
             return highP == lowP ? lowD : lowD + (highD - lowD) * (percent - lowP) / (highP - lowP);
         }
 
+        /// <summary>
+        /// The display's colour matrix (CMS) in percent: row = the colour shown (red, green, blue), column =
+        /// the channel it also drives. The diagonal is unused: a channel always drives itself fully.
+        /// </summary>
+        static Func<int, int, double> colorMatrix = (color, channel) => 0;
+
+        public static void SetColorMatrix(Func<int, int, double> matrix)
+        {
+            lock (sync) { colorMatrix = matrix; }
+        }
+
         public static void ShowRGB(int r, int g, int b, bool tenBit)
         {
             lock (sync) { red = r; green = g; blue = b; isTenBit = tenBit; }
@@ -81,7 +92,11 @@ namespace CALMANV5Lib
                     v = Drive(100 * v, channel) / 100;
                     return Math.Pow(Math.Min(1, Math.Max(0, v)), Gamma);
                 };
-                return new[] { toLinear(red, 0), toLinear(green, 1), toLinear(blue, 2) };
+                double[] shown = { toLinear(red, 0), toLinear(green, 1), toLinear(blue, 2) }, light = new double[3];
+                for (int channel = 0; channel < 3; channel++)
+                    for (int color = 0; color < 3; color++)
+                        light[channel] += shown[color] * (color == channel ? 1 : colorMatrix(color, channel) / 100);
+                return light;
             }
         }
 

@@ -227,8 +227,9 @@ namespace Cal.CalIO
 					g = rampBit;
 					b = blackBit;
 					break;
-				// WhiteBox ignores the bit argument and is always full white.
+				// WhiteBox and the reference white ignore the bit argument and are always full white.
 				case GamutColor.WhiteBox:
+				case GamutColor.ReferenceWhite:
 					r = BitSpace.White(options.Is8Bit, options.IsVideoLevels);
 					g = BitSpace.White(options.Is8Bit, options.IsVideoLevels);
 					b = BitSpace.White(options.Is8Bit, options.IsVideoLevels);

@@ -103,8 +103,14 @@ namespace Cal.CalIO
         /// </summary>
         public MeasureDataPoint GetByPatternIndex(int patternIndex)
         {
-            int index = GetCollectionIndexFromPatternIndex(patternIndex);
-            return (index >= 0 && index < items.Count) ? items[index] : null;
+            if (isPatternIndexed)
+            {
+                lock (syncRoot)
+                {
+                    return items.FirstOrDefault(point => point.PatternIndex == patternIndex);
+                }
+            }
+            return (patternIndex >= 0 && patternIndex < items.Count) ? items[patternIndex] : null;
         }
 
         public void SetXYZfromPatternIndex(int patternIndex, double X, double Y, double Z)

@@ -43,10 +43,16 @@ namespace CALMANV5Lib
         public int Startup(int port)
         {
             started = true;
+            DrivePanel();
+            return 1;
+        }
+
+        /// <summary>The display last started, written or reset is the one in front of the meter.</summary>
+        void DrivePanel()
+        {
             VirtualPanel.SetGrayscaleLut(grayscale);
             string[] primaries = { "Red", "Green", "Blue" };
             VirtualPanel.SetColorMatrix((color, channel) => values.TryGetValue(primaries[color] + primaries[channel], out double v) ? v : 0);
-            return 1;
         }
 
         /// <summary>The stand-in holds no licence: a device licence is always refused.</summary>
@@ -94,10 +100,10 @@ namespace CALMANV5Lib
         public void SetEnableIdentityGrayscale3DL(int enable) { }
 
         public int ResetALL() { values.Clear(); controls.Clear(); strings.Clear(); grayscale.Clear(); cube.Clear(); return 1; }
-        public int Reset1DLUT() { grayscale.Clear(); return 1; }
+        public int Reset1DLUT() { grayscale.Clear(); DrivePanel(); return 1; }
         public int ResetPre1D() => 1;
         public int Reset3DLUT() { cube.Clear(); return 1; }
-        public int ResetCMS() { values.Clear(); return 1; }
+        public int ResetCMS() { values.Clear(); DrivePanel(); return 1; }
         public int ResetDDC() { controls.Clear(); strings.Clear(); return 1; }
         public int ResetICC() => 1;
         public int ResetWall() => 1;
@@ -231,12 +237,14 @@ namespace CALMANV5Lib
         int SetChannel(string name, double value)
         {
             values[name] = value;
+            DrivePanel();
             return 0;
         }
 
         /// <summary>A point not yet written passes the signal through: its drive is the level's own percent.</summary>
         double[] Point(int bitLevel)
         {
+            DrivePanel();
             if (!grayscale.TryGetValue(bitLevel, out double[] point))
             {
                 double percent = VirtualPanel.LevelPercent(bitLevel);

@@ -397,7 +397,21 @@ namespace Cal.CalIO
 
         public ReadOnlyCollection<CubeDescription_XML> AvailableCubeDescriptions { get { return OptionsDataSource?.SupportedCubeDescriptions ?? new ReadOnlyCollection<CubeDescription_XML>(new CubeDescription_XML[0]); } }
         public CubeDescription_XML SelectedCubeDescription { get { return Get(nameof(SelectedCubeDescription), AvailableCubeDescriptions.FirstOrDefault()); } set { Set(nameof(SelectedCubeDescription), value); OnPropertyChanged(nameof(SelectedCubeController)); } }
-        public ICubeDescription SelectedCubeController { get { return Get<ICubeDescription>(nameof(SelectedCubeController), null); } }
+        /// <summary>
+        /// The controller of the selected cube description; one per description, so the points it gathers stay with it.
+        /// </summary>
+        public ICubeDescription SelectedCubeController
+        {
+            get
+            {
+                var description = SelectedCubeDescription;
+                if (description != null && !values.ContainsKey(nameof(SelectedCubeController) + description.Key))
+                {
+                    values[nameof(SelectedCubeController) + description.Key] = new LuminanceRampCubeDescription(description);
+                }
+                return description == null ? null : (ICubeDescription)values[nameof(SelectedCubeController) + description.Key];
+            }
+        }
 
         public void SetFromTargets(FullColorspaceTargets targets)
         {

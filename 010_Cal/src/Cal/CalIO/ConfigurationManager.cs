@@ -74,6 +74,7 @@ namespace Cal.CalIO
 
 			CalLevelsFamily[] levels = Read<CalLevelsFamily[]>(LoaderFileInfo.LevelsXmlPath, "Levels");
 			LevelFamilies.AddRange(levels ?? new CalLevelsFamily[0]);
+			cubeDescriptions.AddRange(Read<CubeDescription_XML[]>(LoaderFileInfo.CubesXmlPath, "CubeDescriptions") ?? new CubeDescription_XML[0]);
 
 			SupportedDisplays = new Dictionary<string, DisplayDeviceInfo>();
 			foreach (string patchSet in CGTPatchSets.Keys)
@@ -132,6 +133,7 @@ namespace Cal.CalIO
 		private List<CalGamut> gamuts = new List<CalGamut>();
 		private List<CustomGammaSpline> gammas = new List<CustomGammaSpline>();
 		private List<CustomColorDefinitionSet> colorSets = new List<CustomColorDefinitionSet>();
+		private List<CubeDescription_XML> cubeDescriptions = new List<CubeDescription_XML>();
 
 		public event EventHandler SupportedLevelsUpdated;
 		public event EventHandler SupportedGamutsUpdated;
@@ -139,7 +141,7 @@ namespace Cal.CalIO
 		public System.Collections.ObjectModel.ReadOnlyCollection<CalGamut> SupportedGamuts { get { return gamuts.AsReadOnly(); } }
 		public System.Collections.ObjectModel.ReadOnlyCollection<CalGamut> SupportedDolbyVisionGamuts { get { return new List<CalGamut>().AsReadOnly(); } }
 		public System.Collections.ObjectModel.ReadOnlyCollection<CalLevelsFamily> SupportedLevelOptions { get { return LevelFamilies.AsReadOnly(); } }
-		public System.Collections.ObjectModel.ReadOnlyCollection<CubeDescription_XML> SupportedCubeDescriptions { get { return new List<CubeDescription_XML>().AsReadOnly(); } }
+		public System.Collections.ObjectModel.ReadOnlyCollection<CubeDescription_XML> SupportedCubeDescriptions { get { return cubeDescriptions.AsReadOnly(); } }
 		public System.Collections.ObjectModel.ReadOnlyCollection<CustomGammaSpline> SupportedGammas { get { return gammas.AsReadOnly(); } }
 		public System.Collections.ObjectModel.ReadOnlyCollection<CustomColorDefinitionSet> CustomColorSets { get { return colorSets.AsReadOnly(); } }
 

@@ -42,6 +42,7 @@ namespace Cal.CalIO
 		public string SourcesXmlPath { get { return GetNode("SOURCES"); } }
 		public string DisplaysXmlPath { get { return GetNode("DISPLAYS"); } }
 		public string LevelsXmlPath { get { return GetNode("LEVELS"); } }
+		public string CubesXmlPath { get { return GetNode("CUBES"); } }
 		public string ChartsXmlPath { get { return GetNode("CHARTS"); } }
 		public string UsersXmlPath { get { return GetNode("USERS"); } }
 		public string DB_ConnString { get { return GetNode("DB"); } }

@@ -230,15 +230,17 @@ namespace Cal.CalIO
         }
 
         /// <summary>
-        /// Reading order that alternates between the low and the high half of the list, each half
-        /// shuffled, so consecutive patterns are far apart. The same seed gives the same order.
+        /// Reading order, as positions in the list, that alternates between the low and the high half
+        /// of the list, each half shuffled, so consecutive patterns are far apart. The same seed gives
+        /// the same order.
         /// </summary>
-        public static List<T> RandomizeHiLow<T>(List<T> items, int seed)
+        public static List<int> RandomizeHiLow<T>(List<T> items, int seed)
         {
             var random = new Random(seed);
-            var low = items.Take(items.Count / 2).OrderBy(i => random.Next()).ToList();
-            var high = items.Skip(items.Count / 2).OrderBy(i => random.Next()).ToList();
-            var result = new List<T>(items.Count);
+            var positions = Enumerable.Range(0, items.Count).ToList();
+            var low = positions.Take(items.Count / 2).OrderBy(i => random.Next()).ToList();
+            var high = positions.Skip(items.Count / 2).OrderBy(i => random.Next()).ToList();
+            var result = new List<int>(items.Count);
             for (int i = 0; i < Math.Max(low.Count, high.Count); i++)
             {
                 if (i < high.Count)
@@ -249,7 +251,7 @@ namespace Cal.CalIO
             return result;
         }
 
-        public static List<T> RandomizeHiLow<T>(List<T> items)
+        public static List<int> RandomizeHiLow<T>(List<T> items)
         {
             return RandomizeHiLow(items, Environment.TickCount);
         }

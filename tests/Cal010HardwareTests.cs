@@ -72,6 +72,19 @@ namespace CalTests
         }
 
         [Fact]
+        public void SourceCommandThroughTheQueueShowsTheRgbPatternTheMeterReads()
+        {
+            CalContext context = VirtualContext(engine);
+            var red = new CalAppPlatform.RGB_SourcePattern { RedLevel = 235, GreenLevel = 16, BlueLevel = 16, Is8Bit = true, IsVideoLevel = true };
+
+            Assert.True(Run(new PatternSourceSpecialtyRGBCommand(red, PatternShowTypes.DisplayNow), context));
+
+            XYZReadResult read = Read(context.Meter);
+            Assert.Equal(21.26, read.Y, 1);
+            Assert.Equal(0.64, read.X / (read.X + read.Y + read.Z), 2);
+        }
+
+        [Fact]
         public void GrayscaleSeriesReadThroughTheQueueFillsTheDataSet()
         {
             CalContext context = VirtualContext(engine);

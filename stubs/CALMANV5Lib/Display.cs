@@ -77,7 +77,7 @@ namespace CALMANV5Lib
         /// <summary>A display that commits its updates is the one in front of the meter: its grayscale points drive the VirtualPanel.</summary>
         public int update()
         {
-            if (started) VirtualPanel.SetGrayscaleLut(grayscale);
+            if (started) DrivePanel();
             return started ? 1 : 0;
         }
         public int WritePersistent() => started ? 1 : 0;

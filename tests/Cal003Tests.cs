@@ -13,7 +13,11 @@ namespace CalTests
     /// </summary>
     public class WindowlessAppContext : CalAppContext
     {
-        public WindowlessAppContext() : base(new Cal.CalIO.Bootstrapper(new CalWinCOM.WinCOM_Bootstrapper(new Cal.CalIO.LoaderInfo("Loader.ccfx"), "tester", DateTime.Now), null), null) { }
+        public WindowlessAppContext() : base(new Cal.CalIO.Bootstrapper(new CalWinCOM.WinCOM_Bootstrapper(new Cal.CalIO.LoaderInfo("Loader.ccfx"), "tester", DateTime.Now), null), null)
+        {
+            UI_Provider.Provider = new WindowlessUI();
+            StartNewWorkFlow();
+        }
         public override Version UIVersion { get { return new Version(5, 0, 0, 0); } }
         public override Version IOVersion { get { return new Version(5, 0, 0, 0); } }
         public override string DLLVersion { get { return "5.0"; } }
@@ -61,6 +65,49 @@ namespace CalTests
         public override void MakeReportRequest(ReportRequestType request) { }
     }
 
+    /// <summary>
+    /// The desktop's windows as 003 asks for them: a splash that runs its work at once, built-in images, no dialogs.
+    /// </summary>
+    public class WindowlessUI : IUI_Provider, IWorkflowStatusSplash
+    {
+        System.ComponentModel.DoWorkEventHandler work; object workArg; WorkflowSaveRestoreTypes workType;
+        public IWorkflowStatusSplash NewWorkflowSplash() { return this; }
+        public string Status { get; set; }
+        public bool? CompletedSuccessfully { get; private set; }
+        public bool ClearedPreviousWorkflow { get; set; }
+        public void SetWork(System.ComponentModel.DoWorkEventHandler workHandler, object arg, WorkflowSaveRestoreTypes restoreType) { work = workHandler; workArg = arg; workType = restoreType; }
+        public System.Windows.Forms.DialogResult ShowDialog()
+        {
+            var e = new System.ComponentModel.DoWorkEventArgs(new WorkflowStatusSplashArg { sender = this, arg = workArg, restoreType = workType });
+            work(this, e);
+            CompletedSuccessfully = (bool)e.Result;
+            return System.Windows.Forms.DialogResult.OK;
+        }
+        public IUserFieldEditor NewUserFieldEditor() { return null; }
+        public IReportSourcesEditor NewReportSourcesEditor(ReportSourcesManager manager) { return null; }
+        public ISourceSelector NewSourceSelector(Workflow parentWorkflow, Cal.CalIO.IContextInfo[] selectedContexts, DataSourceMode selectMode) { return null; }
+        public IReportImportWindow NewReportImportWindow() { return null; }
+        public IPromptTitleConfirm NewPromptTitleConfirm() { return null; }
+        public IWorkflowImageEditor NewWorkflowImageEditor(WorkflowBase workflowParent) { return null; }
+        public IPassFailStatementEditor NewPassFailStetementEditor(ILogicComponent statement, ChildWindowBaseVM statementContext) { return null; }
+        public IDataExportTool NewDataExportTool(DataHistory history, CalAppContext context) { return null; }
+        public IActionCreator NewActionCreator(CalAppContext appContext, string actionString) { return null; }
+        public ILogicActionCreator NewLogicActionCreator() { return null; }
+        public IAutoCalSetupWindow NewAutoCalSetupWindow(MasterAutoCalSetting settings) { return null; }
+        public IProfileModeChangePrompt NewProfileModeChangePrompt() { return null; }
+        public ILutRetargetWindow NewLutRetargetWindow(RetargetLUTSettings settings) { return null; }
+        public void SetApplicationCursor(System.Windows.Forms.Cursor cursor) { }
+        public System.Windows.Forms.Cursor GetApplcationCursor() { return null; }
+        public IMainUI MainWindow { get { return null; } }
+        public IHardwaresStatusUI HardwareUI { get { return null; } }
+        public bool GetDefaultImage(WorkflowImageTypes imageType, out byte[] imageData, out string name) { imageData = Png; name = imageType.ToString(); return true; }
+        static readonly byte[] Png = MakePng();
+        static byte[] MakePng() { using (var bitmap = new System.Drawing.Bitmap(1, 1)) using (var stream = new MemoryStream()) { bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png); return stream.ToArray(); } }
+        public object ConvertToUI_Image(byte[] imageData) { return null; }
+        public object ConvertBitmapToNativeImage(System.Drawing.Bitmap image) { return null; }
+        public byte[] ConvertUI_ImageToBytes(object nativeImage) { return null; }
+        public bool ShutDownUI() { return true; }
+    }
     public class Cal003ActionTests
     {
         [Fact]
@@ -118,15 +165,18 @@ namespace CalTests
         }
 
         [Fact]
-        public void OptionsActionsReachTheEngineThroughTheQueue()
+        public void LayoutActionsReachTheProgramAndTheEngineThroughTheQueue()
         {
-            var engine = new Cal.CalIO.Bootstrapper(new CalWinCOM.WinCOM_Bootstrapper(new Cal.CalIO.LoaderInfo("Loader.ccfx"), "tester", DateTime.Now), null);
-            var context = engine.GetNewContextManager(null).GetNewContext(new Cal.CalIO.OptionsMaster("actions"));
-            context.Options.UseMeasuredWhite = false;
+            var app = new WindowlessAppContext();
+            var context = app.CurrentIOContext;
+            Layout second = app.CurrentWorkflow.SelectedCategory.AddNewLayout();
 
-            RunQueued("OPTIONS.SetUseMeasuredWhite", context);
+            AppActions.PerformAction("APPLICATION_SHELL.SET_APP_MODE(REPORT);NOSUCH.THING;OPTIONS.SetProperty(HistoryPointCount,7);WORKFLOW.NEXT", app, context);
+            RunQueued("METER.NOACTION", context, app);
 
-            Assert.True(context.Options.UseMeasuredWhite);
+            Assert.Equal(WindowDisplayModes.Report, app.CurrentWindowMode);
+            Assert.Equal(7, context.Options.HistoryPointCount);
+            Assert.Same(second, app.CurrentWorkflow.SelectedCategory.SelectedLayout);
         }
     }
 
@@ -174,34 +224,58 @@ namespace CalTests
     }
 
     [Collection("VirtualPanel")]
-    public class Cal003WorkflowDataTests
+    public class Cal003WorkflowModelTests
     {
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public void HistoryContextSavedWithItsWorkflowAndRestored(bool compressed)
+        public void WorkflowWithLayoutAndDataSavedAndRestored(bool compressed)
         {
-            var manager = new WindowlessAppContext().TheContextManager;
-            var context = manager.GetNewContext(new Cal.CalIO.OptionsMaster("History 1"));
-            context.Options.UseMeasuredWhite = true;
+            var app = new WindowlessAppContext();
+            Workflow workflow = app.CurrentWorkflow;
+            workflow.TitleProp.Title = "Panel";
+            Layout layout = workflow.SelectedCategory.SelectedLayout;
+            layout.TitleProp.Title = "Grayscale";
+            var context = (Cal.CalIO.CalContext)layout.SelectedHistory.calContext;
+            context.Options.HistoryPointCount = 7;
             context.Name = "Run 1";
-            var workflow = new XML_Workflow { Title = "Panel", GUID = "", UIVersion = "5.0.0.0", IOVersion = "5.0.0.0" };
-            var layout = new XML_Layout { Title = "Grayscale" };
-            layout.History.Add(new XML_DataHistory { Title = "History 1", saveData = context.GetSerializedData() });
-            workflow.LayoutCategories.Add(new XML_LayoutCategory { Title = "Calibrate", Layouts = { layout } });
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cdfx");
             try
             {
+                XML_Workflow saved = workflow.GetSaveData(WorkflowSaveRestoreTypes.WorkflowAndData);
                 if (compressed)
-                    CalXML_Writer.WriteCompressedXMLString(new FileInfo(path), workflow);
+                    CalXML_Writer.WriteCompressedXMLString(new FileInfo(path), saved);
                 else
-                    CalXML_Writer.WriteXMLString(new FileInfo(path), workflow, false);
+                    CalXML_Writer.WriteXMLString(new FileInfo(path), saved, false);
 
-                var saved = (XML_Workflow)CalXML_Writer.GetSerializedData(typeof(XML_Workflow), path);
-                var restored = manager.GetNewContext(new Cal.CalIO.OptionsMaster("History 1"));
-                Assert.True(restored.RestoreSerializedData(saved.LayoutCategories[0].Layouts[0].History[0].saveData, 0));
-                Assert.Equal("Run 1", restored.Name);
-                Assert.True(restored.Options.UseMeasuredWhite);
+                var loaded = new Workflow(app, new FileInfo(path), app.WFLoadSave.GetWorkflowXMLFromPath(path), WorkflowSaveRestoreTypes.WorkflowAndData, null);
+                Layout loadedLayout = loaded.SelectedCategory.SelectedLayout;
+                loadedLayout.SelectedHistory.DoLocalInit();
+                var loadedContext = (Cal.CalIO.CalContext)loadedLayout.SelectedHistory.calContext;
+                Assert.Equal("Panel", loaded.TitleProp.Title);
+                Assert.Equal("Grayscale", loadedLayout.TitleProp.Title);
+                Assert.Equal("Run 1", loadedContext.Name);
+                Assert.Equal(7, loadedContext.Options.HistoryPointCount);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void WorkflowFileIsRefusedWhileTheLicenceRefusesIt()
+        {
+            var app = new WindowlessAppContext();
+            Workflow current = app.CurrentWorkflow;
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cwfx");
+            try
+            {
+                CalXML_Writer.WriteCompressedXMLString(new FileInfo(path), current.GetSaveData(WorkflowSaveRestoreTypes.WorkflowOnly));
+
+                Assert.False(app.LoadWorkFlowFromFile(path));
+                Assert.False(app.LoadWorkFlowFromFile(path + ".missing"));
+                Assert.Same(current, app.CurrentWorkflow);
             }
             finally
             {

@@ -127,7 +127,7 @@ namespace CalMAN_Workflow
                         }
 
                         //Update the display
-                        if(_contextManager.DisplayResponse.Status		==	HardwareConnectionStatus.SUCCESSFUL)
+                        if(_contextManager.DisplayResponse?.Status		==	HardwareConnectionStatus.SUCCESSFUL)
                         {
                             // Display and source are only replaced on a successful connection.
                             // Otherwise the last good entry stays in the file.
@@ -135,7 +135,7 @@ namespace CalMAN_Workflow
                         }
 
                         //Update the source
-                        if(_contextManager.SourceResponse.Status		==	HardwareConnectionStatus.SUCCESSFUL)
+                        if(_contextManager.SourceResponse?.Status		==	HardwareConnectionStatus.SUCCESSFUL)
                         {
                             CurrentSource	=	_contextManager.SourceResponse.XMLInit;
                         }

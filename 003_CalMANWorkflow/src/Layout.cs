@@ -126,7 +126,7 @@ namespace CalMAN_Workflow
             // suppression follows the layout the user is in.
             if (e.PropertyName == "SourceResponse" && Parent != null && this.IsHotPath())
             {
-                MainAppContext.GlobalHardware.SourceResponse.SupressPatterns = SupressPatterns.EffectiveCheck;
+                if (MainAppContext.GlobalHardware.SourceResponse != null) MainAppContext.GlobalHardware.SourceResponse.SupressPatterns = SupressPatterns.EffectiveCheck;
             }
         }
 
@@ -157,7 +157,7 @@ namespace CalMAN_Workflow
         {
             // This is set before the base enter logic runs, so anything it triggers already sees
             // this layout's suppression state.
-            MainAppContext.GlobalHardware.SourceResponse.SupressPatterns = SupressPatterns.EffectiveCheck;
+            if (MainAppContext.GlobalHardware.SourceResponse != null) MainAppContext.GlobalHardware.SourceResponse.SupressPatterns = SupressPatterns.EffectiveCheck;
             base.DoEnterComponent(loadComplete, inDesignMode);
         }
 

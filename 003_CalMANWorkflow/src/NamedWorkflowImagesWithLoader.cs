@@ -24,8 +24,17 @@ namespace CalMAN_Workflow
             }
         }
 
+        /// <summary>
+        /// A built-in image is saved without its data, so it is taken from the program's images.
+        /// </summary>
         public WorkflowImage CreateWorkflowImage(XML_WorkflowImage restoreData)
         {
+            WorkflowImageTypes builtIn;
+            if (restoreData.ImageIsResource && Enum.TryParse(restoreData.ImageType, out builtIn))
+            {
+                InitializeImages();
+                return GetNamedImage(builtIn);
+            }
             WorkflowImage image = new WorkflowImage(restoreData);
             if (image.ImageType != WorkflowImageTypes.USER_DEFINED)
             {

@@ -85,6 +85,8 @@ namespace Cal.CalIO
 			{
 				foreach (DisplayDeviceInfo display in displays.Device)
 				{
+					display.ActiveDatapoints = display.DatapointsOriginal;
+					display.ActiveCubeDatapoints = display.CubeDatapoints;
 					SupportedDisplays[display.Key] = display;
 				}
 			}
@@ -176,6 +178,41 @@ namespace Cal.CalIO
 				}
 			}
 			return ports;
+		}
+
+		/// <summary>
+		/// Takes a targets file into the options: its gamut (with gamma) when it has coordinates,
+		/// and its white (MaxY) and black (MinY) luminance targets where it gives them.
+		/// </summary>
+		public static void ImportTarget(FullColorspaceTargets_XML targets, OptionsMaster options)
+		{
+			FullColorspaceTargets imported = new FullColorspaceTargets(targets);
+			if (imported.Gamut != null)
+			{
+				options.GamutCoordinates = imported.Gamut;
+			}
+			if (imported.MaxY.HasValue)
+			{
+				options.WhiteLevelTarget = imported.MaxY.Value;
+			}
+			if (imported.MinY.HasValue)
+			{
+				options.BlackLevelTarget = imported.MinY.Value;
+			}
+		}
+
+		/// <summary>
+		/// The options' gamut and white and black luminance targets, as a targets file holds them.
+		/// </summary>
+		public static FullColorspaceTargets_XML ExportTargets(OptionsMaster options)
+		{
+			return new FullColorspaceTargets_XML()
+			{
+				Gamut = options.GamutCoordinates.GetXMLData(),
+				GammaFormula = null,
+				MaxY = options.WhiteLevelTarget,
+				MinY = options.BlackLevelTarget
+			};
 		}
 
 		/// <summary>

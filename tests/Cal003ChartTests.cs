@@ -40,5 +40,18 @@ namespace CalTests
             Assert.Equal(2.2, min, 2);
             Assert.Equal(2.2, max, 2);
         }
+
+        [Fact]
+        public void NewPanelsWithoutSavedDataAreBuilt()
+        {
+            var app = new WindowlessAppContext();
+            var holder = new ContextHolder(app, app.ContextWithGrayscale());
+
+            var ansi = new ANSIWindow(new ChildWindowBaseVM(app, null, holder), null, null);
+            var field = new DataFieldWindow(new ChildWindowBaseVM(app, null, holder), null, null);
+
+            Assert.Equal(CalMAN_Workflow.ChartSubType.NOSUBTYPE, ansi.SubTypeProps.SelectedSubType);
+            Assert.True(field.TabStopProp.IsTabStop);
+        }
     }
 }

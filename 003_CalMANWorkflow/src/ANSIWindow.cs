@@ -10,7 +10,7 @@ namespace CalMAN_Workflow
     public class ANSIWindow : ChildWindow
     {
         public ANSIWindow(ChildWindowBaseVM newContext, DataHistoryReportPageBase parent, ChildWindowSaved restoreData)
-            : base(newContext, ChildWindowTypes.ANSI, parent, restoreData,new ChartSubType[] {}, RunType.Set_Uniform)
+            : base(newContext, ChildWindowTypes.ANSI, parent, restoreData,new ChartSubType[] { ChartSubType.NOSUBTYPE }, RunType.Set_Uniform)
         {
             // All three values are bound to the child context, so the data and the grid size
             // update when that context changes.

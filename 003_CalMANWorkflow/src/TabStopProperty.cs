@@ -10,12 +10,10 @@ namespace CalMAN_Workflow
 
 		private bool _IsTabStop = true;
 		private int _TabIndex = 50;
-		/// <summary>
-		/// Unlike the other editors, this method has no null check on restoreData, so a null value
-		/// throws.
-		/// </summary>
 		public override void RestoreData(ChildWindowSaved restoreData)
 		{
+			if (restoreData == null)
+				return;
 			ChildWindowSavedProperty prop;
 			bool isTabStop;
 			// A missing or unparsable entry leaves that setting at its current value.

@@ -292,8 +292,7 @@ namespace CalMAN_Workflow
     public enum ReportRequestType
     {
         Print,
-        SaveAsPDF,
-        UserDefinedWithUI
+        SaveToPDF
     }
 
     public enum PreferencesPanelModes

@@ -34,6 +34,10 @@ namespace CalBinding
                 value = property.CoerceCallback(this, value);
             }
             object oldValue = GetValue(property);
+            if (!Equals(oldValue, value))
+            {
+                OnPropertyChanging(property.Name);
+            }
             values[property] = value;
             if (!Equals(oldValue, value))
             {

@@ -1,6 +1,6 @@
 // Stands in for the engine's Display coclass (CALMANV5Lib.Display): a display that keeps what is written to
 // it (controls, grayscale points, 3D LUT points, per-colour CMS values) and reads it back. Its grayscale points
-// drive the VirtualPanel; it loads or writes no LUT or configuration file, and runs no CGT/CVT transform.
+// and its red, green and blue CMS values (as a colour matrix) drive the VirtualPanel; it loads or writes no LUT or configuration file, and runs no CGT/CVT transform.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
@@ -43,8 +43,16 @@ namespace CALMANV5Lib
         public int Startup(int port)
         {
             started = true;
-            VirtualPanel.SetGrayscaleLut(grayscale);
+            DrivePanel();
             return 1;
+        }
+
+        /// <summary>The display last started, written or reset is the one in front of the meter.</summary>
+        void DrivePanel()
+        {
+            VirtualPanel.SetGrayscaleLut(grayscale);
+            string[] primaries = { "Red", "Green", "Blue" };
+            VirtualPanel.SetColorMatrix((color, channel) => values.TryGetValue(primaries[color] + primaries[channel], out double v) ? v : 0);
         }
 
         /// <summary>The stand-in holds no licence: a device licence is always refused.</summary>
@@ -66,7 +74,12 @@ namespace CALMANV5Lib
         public int SetBitmask(string mask) { Bitmask = mask; return 1; }
         public int SetChannels(int pointCount) => 1;
         public void SetLogo(short value) { }
-        public int update() => started ? 1 : 0;
+        /// <summary>A display that commits its updates is the one in front of the meter: its grayscale points drive the VirtualPanel.</summary>
+        public int update()
+        {
+            if (started) VirtualPanel.SetGrayscaleLut(grayscale);
+            return started ? 1 : 0;
+        }
         public int WritePersistent() => started ? 1 : 0;
 
         public int CVT_File(string path) => NotSupported();
@@ -92,10 +105,10 @@ namespace CALMANV5Lib
         public void SetEnableIdentityGrayscale3DL(int enable) { }
 
         public int ResetALL() { values.Clear(); controls.Clear(); strings.Clear(); grayscale.Clear(); cube.Clear(); return 1; }
-        public int Reset1DLUT() { grayscale.Clear(); return 1; }
+        public int Reset1DLUT() { grayscale.Clear(); DrivePanel(); return 1; }
         public int ResetPre1D() => 1;
         public int Reset3DLUT() { cube.Clear(); return 1; }
-        public int ResetCMS() { values.Clear(); return 1; }
+        public int ResetCMS() { values.Clear(); DrivePanel(); return 1; }
         public int ResetDDC() { controls.Clear(); strings.Clear(); return 1; }
         public int ResetICC() => 1;
         public int ResetWall() => 1;
@@ -229,12 +242,14 @@ namespace CALMANV5Lib
         int SetChannel(string name, double value)
         {
             values[name] = value;
+            DrivePanel();
             return 0;
         }
 
         /// <summary>A point not yet written passes the signal through: its drive is the level's own percent.</summary>
         double[] Point(int bitLevel)
         {
+            DrivePanel();
             if (!grayscale.TryGetValue(bitLevel, out double[] point))
             {
                 double percent = VirtualPanel.LevelPercent(bitLevel);

@@ -126,7 +126,7 @@ namespace CalMAN_Workflow
             // suppression follows the layout the user is in.
             if (e.PropertyName == "SourceResponse" && Parent != null && this.IsHotPath() && MainAppContext.GlobalHardware.SourceResponse != null)
             {
-                if (MainAppContext.GlobalHardware.SourceResponse != null) MainAppContext.GlobalHardware.SourceResponse.SupressPatterns = SupressPatterns.EffectiveCheck;
+                MainAppContext.GlobalHardware.SourceResponse.SupressPatterns = SupressPatterns.EffectiveCheck;
             }
         }
 

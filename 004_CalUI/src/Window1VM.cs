@@ -847,7 +847,7 @@ namespace CalUI
                 case ReportRequestType.UserDefinedWithUI:
                     CalPrintEX.PrintReport(CurrentReport.ReportPages, this);
                     break;
-                case ReportRequestType.SaveAsPDF:
+                case ReportRequestType.SaveToPDF:
                     CalPrintEX.SaveReportAsPDF(CurrentReport.ReportPages, this);
                     break;
             }

@@ -292,7 +292,7 @@ namespace CalMAN_Workflow
     public enum ReportRequestType
     {
         Print,
-        SaveAsPDF,
+        SaveToPDF,
         UserDefinedWithUI
     }
 

@@ -293,7 +293,8 @@ namespace CalMAN_Workflow
     {
         Print,
         SaveAsPDF,
-        UserDefinedWithUI
+        UserDefinedWithUI,
+        SaveToPDF = SaveAsPDF
     }
 
     public enum PreferencesPanelModes

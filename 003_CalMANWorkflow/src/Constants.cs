@@ -292,9 +292,8 @@ namespace CalMAN_Workflow
     public enum ReportRequestType
     {
         Print,
-        SaveAsPDF,
-        UserDefinedWithUI,
-        SaveToPDF = SaveAsPDF
+        SaveToPDF,
+        UserDefinedWithUI
     }
 
     public enum PreferencesPanelModes

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using CalAppPlatform;
 using CalMAN_Workflow;
@@ -260,6 +261,35 @@ namespace CalTests
             finally
             {
                 File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void LayoutFileAddedToAWorkflowAndReportFileRestored()
+        {
+            var app = new WindowlessAppContext();
+            Workflow workflow = app.CurrentWorkflow;
+            workflow.SelectedCategory.SelectedLayout.TitleProp.Title = "Grayscale";
+            var report = new ReportWorkflow(app);
+            report.TitleProp.Title = "Report";
+            report.IncrementWorkflowVersion();
+            string layoutPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".clfx"), reportPath = Path.ChangeExtension(layoutPath, ".crfx");
+            try
+            {
+                CalXML_Writer.WriteCompressedXMLString(new FileInfo(layoutPath), workflow.GetSingleLayoutSave(workflow.SelectedCategory.SelectedLayout));
+                CalXML_Writer.WriteXMLString(new FileInfo(reportPath), report.GetSaveData(WorkflowSaveRestoreTypes.WorkflowOnly), false);
+
+                workflow.AddSingleLayout(app.WFLoadSave.GetWorkflowXMLFromPath(layoutPath), workflow.SelectedCategory);
+                var loadedReport = new ReportWorkflow(app, new FileInfo(reportPath), app.WFLoadSave.GetReportXMLFromPath(reportPath), WorkflowSaveRestoreTypes.WorkflowOnly, null);
+
+                Assert.Equal(new[] { "Grayscale", "Grayscale" }, workflow.SelectedCategory.Layouts.Select(layout => layout.TitleProp.Title));
+                Assert.Equal("Report", loadedReport.TitleProp.Title);
+                Assert.Equal(report.RevisionVersion, loadedReport.RevisionVersion);
+            }
+            finally
+            {
+                File.Delete(layoutPath);
+                File.Delete(reportPath);
             }
         }
 

@@ -292,7 +292,8 @@ namespace CalMAN_Workflow
     public enum ReportRequestType
     {
         Print,
-        SaveToPDF
+        SaveAsPDF,
+        UserDefinedWithUI
     }
 
     public enum PreferencesPanelModes

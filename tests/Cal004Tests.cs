@@ -71,6 +71,36 @@ namespace CalTests
         }
 
         /// <summary>
+        /// Targets exported from one workflow's options to a targets file and imported into
+        /// another's carry the gamut and the white and black luminance targets.
+        /// </summary>
+        [Fact]
+        public void TargetsFileCarriesGamutAndLuminanceTargets()
+        {
+            var exported = new OptionsMaster("exported");
+            exported.GamutCoordinates = CalGamut.GetProPhoto();
+            exported.WhiteLevelTarget = 120;
+            exported.BlackLevelTarget = 0.05;
+            string path = Path.Combine(Path.GetTempPath(), "cal004_" + System.Guid.NewGuid().ToString("N") + ".ctfx");
+            try
+            {
+                CalAppPlatform.CalXML_Writer.WriteXMLString(path, ConfigurationManager.ExportTargets(exported));
+                var imported = new OptionsMaster("imported");
+                ConfigurationManager.ImportTarget((FullColorspaceTargets_XML)CalAppPlatform.CalXML_Writer.XML_StringToObject(
+                    typeof(FullColorspaceTargets_XML), CalAppPlatform.CalXML_Writer.GetXmlString(path)), imported);
+
+                Assert.Equal(120, imported.WhiteLevelTarget);
+                Assert.Equal(0.05, imported.BlackLevelTarget);
+                Assert.Equal(CalGamut.GetProPhoto().GamutName, imported.GamutCoordinates.GamutName);
+                Assert.Equal(CalGamut.GetProPhoto().Red.x, imported.GamutCoordinates.Red.x, 4);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        /// <summary>
         /// A workflow file that is not tied to a licensed workflow is a custom one: the menu lists
         /// it only while the licences allow custom workflows.
         /// </summary>

@@ -57,7 +57,7 @@ namespace CalUI
             CalAppContext context = this.DataContext as CalAppContext;
             if (context != null)
             {
-                context.MakeReportRequest(ReportRequestType.SaveAsPDF);
+                context.MakeReportRequest(ReportRequestType.SaveToPDF);
             }
         }
 

@@ -844,10 +844,9 @@ namespace CalUI
             switch (request)
             {
                 case ReportRequestType.Print:
-                case ReportRequestType.UserDefinedWithUI:
                     CalPrintEX.PrintReport(CurrentReport.ReportPages, this);
                     break;
-                case ReportRequestType.SaveAsPDF:
+                case ReportRequestType.SaveToPDF:
                     CalPrintEX.SaveReportAsPDF(CurrentReport.ReportPages, this);
                     break;
             }

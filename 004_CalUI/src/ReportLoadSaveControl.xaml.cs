@@ -40,7 +40,7 @@ namespace CalUI
             CalAppContext appContext = this.DataContext as CalAppContext;
             if (appContext != null)
             {
-                appContext.MakeReportRequest(ReportRequestType.Print);
+                appContext.MakeReportRequest(ReportRequestType.UserDefinedWithUI);
             }
         }
 

@@ -844,6 +844,7 @@ namespace CalUI
             switch (request)
             {
                 case ReportRequestType.Print:
+                case ReportRequestType.UserDefinedWithUI:
                     CalPrintEX.PrintReport(CurrentReport.ReportPages, this);
                     break;
                 case ReportRequestType.SaveToPDF:

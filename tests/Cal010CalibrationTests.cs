@@ -57,5 +57,24 @@ namespace CalTests
             Assert.Equal(0.60, measured.x, 2);
             Assert.Equal(0.33, measured.y, 2);
         }
+
+        [Fact]
+        public void PatternLutCorrectsTheLevelsOfThePatternsRead()
+        {
+            CalContext context = Cal010HardwareTests.VirtualContext(engine);
+            context.Display.Pattern3DLUT.SetMatrix(new double[,] { { 0, 1, 0 }, { 1, 0, 0 }, { 0, 0, 1 } });
+            try
+            {
+                Assert.True(Cal010HardwareTests.Run(new MeterCommand(RunType.Gamut, MeterCommandTypes.ReadAll), context));
+            }
+            finally
+            {
+                context.Display.Pattern3DLUT.ResetMatrix();
+            }
+
+            MeasureDataPoint red = context.Data.GamutData.GetSingleMeasure(GamutColor.Red);
+            Assert.Equal(0.30, red.x, 2);
+            Assert.Equal(0.60, red.y, 2);
+        }
     }
 }

@@ -5,8 +5,8 @@ namespace Cal.CalIO
 	public partial class CalDisplay
 	{
 		/// <summary>
-		/// The display's own 3D LUT (null when it has none) and the 3D LUT points of the running
-		/// auto-calibration (null outside one).
+		/// The display's own 3D LUT (null when it has none) and the 3D LUT points an auto-calibration
+		/// sets, on the display's cube grid (null when it has none).
 		/// </summary>
 		public CubeLUT_Control Cube_LUT
 		{

@@ -51,6 +51,7 @@ namespace Cal.CalIO
 			DataPoints = active != null && active.Length > 0 ? active[0] : null;
 			DatapointSetDescription[] cube = InitedFrom.DisplayInfo.CubeDatapoints;
 			NativeCubeDataPoints = cube != null && cube.Length > 0 ? cube[0] : null;
+			AutoCalPoints = NativeCubeDataPoints != null ? new CubeLUT_Control_Virtual(NativeCubeDataPoints.DataPoint_8Bit_BitArray) : null;
 			ActiveGrayscaleLUT = new GrayscaleLUT(this);
 			CMS = new CMS_Controls(this, InitedFrom.DisplayInfo.CMS);
 			OnPropertyChanged("ActiveGrayscaleLUT");

@@ -145,7 +145,15 @@ namespace Cal.CalIO
 				{
 					case SourcePatternType.CommandRGB:
 						RGB_SourcePattern rgb = (RGB_SourcePattern)pattern;
-						shown = source.CommandRGB(rgb.RedLevel, rgb.GreenLevel, rgb.BlueLevel, isTenBit, windowSize);
+						int red = rgb.RedLevel, green = rgb.GreenLevel, blue = rgb.BlueLevel;
+						if (patternLUT != null && !isTenBit && !patternLUT.IsUnity)
+						{
+							// The virtual LUT corrects the levels before they are sent.
+							byte r = (byte)red, g = (byte)green, b = (byte)blue;
+							patternLUT.Interpolate_RGB_8Bit(ref r, ref g, ref b, pattern.IsVideoLevel);
+							red = r; green = g; blue = b;
+						}
+						shown = source.CommandRGB(red, green, blue, isTenBit, windowSize);
 						break;
 					case SourcePatternType.ANSI_Command:
 						ANSI_Pattern ansi = (ANSI_Pattern)pattern;

@@ -49,6 +49,28 @@ namespace Cal.CalIO
             return Colorspace.EncodeRGB_Index(red, green, blue);
         }
 
+        /// <summary>
+        /// Adds a point for each colour space index (8-bit codes) the cube does not hold yet.
+        /// </summary>
+        internal void AddPoints(IEnumerable<ulong> colorspaceIndexes)
+        {
+            lock (syncRoot)
+            {
+                foreach (ulong index in colorspaceIndexes)
+                {
+                    Colorspace.DecodeIndexRGB(index, out ushort red, out ushort green, out ushort blue);
+                    int packed = PackTo32Bit(red, green, blue);
+                    if (items.Any(point => point.PatternIndex == packed))
+                        continue;
+                    var point = new MeasureDataPoint(FullColorspace, packed, red, green, blue, true);
+                    point.PropertyChanged += OnMeasureDataPropertyChanged;
+                    point.MeasurementUpdated += MeasurePointDataUpdated;
+                    items.Add(point);
+                }
+            }
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
+
         protected override void DoUpdateList()
         {
             var levels = Enumerable.Range(0, PatternMask.Count).Where(bit => PatternMask[bit]).Select(bit => (ushort)bit).ToArray();

@@ -17,6 +17,16 @@ namespace Cal.CalIO
             : base(options, new CubeCollection(colorspace, Levels(options.Options), Chroma(options.Options)), RunType.Cube, typeof(MeasureDataPoint))
         {
             UpdateActiveDataPoints();
+            // The points a calibration adds to the cube description are measured in this cube.
+            var controller = options.Options.SelectedCubeController as LuminanceRampCubeDescription;
+            if (controller != null)
+            {
+                controller.PropertyChanged += (sender, e) =>
+                {
+                    ((CubeCollection)Measurements).AddPoints(controller.DynamicPoints);
+                    UpdateActiveDataPoints();
+                };
+            }
         }
 
         /// <summary>

@@ -32,40 +32,107 @@ namespace Cal.CalIO
                 .Select(c => new { c.Vertices, c.Center, Radius2 = Distance2(sites[c.Vertices[0]], c.Center) })
                 .ToList();
 
+            // Neighbours across each face (-1 on the hull), so the cells a point replaces are found
+            // by walking out from the first one instead of testing every cell.
+            long n = sites.Count;
+            var adjacent = cells.Select(c => Enumerable.Repeat(-1, c.Vertices.Length).ToArray()).ToList();
+            var open = new Dictionary<long, Tuple<int, int>>();
+            for (int c = 0; c < cells.Count; c++)
+                for (int k = 0; k < cells[c].Vertices.Length; k++)
+                {
+                    long key = FaceKey(cells[c].Vertices, k, n);
+                    if (open.TryGetValue(key, out var other))
+                    {
+                        adjacent[c][k] = other.Item1;
+                        adjacent[other.Item1][other.Item2] = c;
+                    }
+                    else
+                        open[key] = Tuple.Create(c, k);
+                }
+            var replaced = new int[cells.Count];
+            var tested = new int[cells.Count];
+            int first = 0;
+
             for (int i = 0; i < points.Length; i++)
             {
                 double[] p = points[i].inputVals;
-                var conflict = cells.Where(c => Distance2(p, c.Center) < c.Radius2).ToList();
+                int stamp = i + 1;
+                var conflict = new List<int>();
+                // The last point's first replaced cell is tried first: neighbouring points share cells.
+                for (int t = 0; t < cells.Count && conflict.Count == 0; t++)
+                {
+                    int c = (first + t) % cells.Count;
+                    if (Distance2(p, cells[c].Center) < cells[c].Radius2)
+                    {
+                        first = c;
+                        replaced[c] = tested[c] = stamp;
+                        conflict.Add(c);
+                    }
+                }
+                for (int j = 0; j < conflict.Count; j++)
+                    foreach (int c in adjacent[conflict[j]])
+                        if (c >= 0 && tested[c] != stamp)
+                        {
+                            tested[c] = stamp;
+                            if (Distance2(p, cells[c].Center) < cells[c].Radius2)
+                            {
+                                replaced[c] = stamp;
+                                conflict.Add(c);
+                            }
+                        }
                 if (conflict.Count > 0)
                 {
-                    // Faces of exactly one replaced cell bound the hole; each gives a new cell with p.
-                    var faces = new Dictionary<string, int[]>();
-                    var count = new Dictionary<string, int>();
-                    foreach (var c in conflict)
-                        for (int k = 0; k < c.Vertices.Length; k++)
-                        {
-                            var face = c.Vertices.Where((_, j) => j != k).OrderBy(v => v).ToArray();
-                            string key = string.Join(",", face);
-                            count.TryGetValue(key, out int n);
-                            count[key] = n + 1;
-                            faces[key] = face;
-                        }
-
+                    // Faces whose other side is not replaced bound the hole; each gives a new cell with p.
                     var corners = new Dictionary<int, List<double[]>>();
-                    foreach (var c in conflict)
-                        foreach (int q in c.Vertices)
-                            Corners(corners, q).Add(c.Center);
-                    foreach (var entry in count.Where(e => e.Value == 1))
-                    {
-                        var face = faces[entry.Key];
-                        var center = Simplex.Circumcenter(face.Select(v => sites[v]).Concat(new[] { p }).ToArray());
-                        if (center == null)
-                            continue;
-                        foreach (int q in face)
-                            Corners(corners, q).Add(center);
-                    }
+                    var created = new List<Tuple<int[], double[]>>();
+                    foreach (int c in conflict)
+                        for (int k = 0; k < cells[c].Vertices.Length; k++)
+                        {
+                            Corners(corners, cells[c].Vertices[k]).Add(cells[c].Center);
+                            if (adjacent[c][k] >= 0 && replaced[adjacent[c][k]] == stamp)
+                                continue;
+                            var face = cells[c].Vertices.Where((_, j) => j != k).ToArray();
+                            var center = Simplex.Circumcenter(face.Select(v => sites[v]).Concat(new[] { p }).ToArray());
+                            if (center != null)
+                                created.Add(Tuple.Create(face, center));
+                        }
+                    foreach (var cell in created)
+                        foreach (int q in cell.Item1)
+                            Corners(corners, q).Add(cell.Item2);
 
-                    var stolen = corners.ToDictionary(e => e.Key, e => HullVolume(e.Value));
+                    Dictionary<int, double> stolen;
+                    if (p.Length != 3)
+                        stolen = corners.ToDictionary(e => e.Key, e => HullVolume(e.Value));
+                    else
+                    {
+                        // In 3D the region taken from q is bounded by the p|q bisector (the new cells'
+                        // corners at q) and by the q|r bisectors of the replaced cells' edges q-r (the
+                        // corners of the cells on that edge); its volume is the sum of the pyramids
+                        // from p over those faces.
+                        var edges = new Dictionary<long, List<double[]>>();
+                        foreach (var cell in conflict.Select(c => Tuple.Create(cells[c].Vertices, cells[c].Center)).Concat(created))
+                            foreach (int q in cell.Item1)
+                                foreach (int r in cell.Item1)
+                                    if (q < r)
+                                    {
+                                        if (!edges.TryGetValue(q * n + r, out var list))
+                                            edges[q * n + r] = list = new List<double[]>();
+                                        list.Add(cell.Item2);
+                                    }
+                        var atP = new Dictionary<int, List<double[]>>();
+                        foreach (var cell in created)
+                            foreach (int q in cell.Item1)
+                                Corners(atP, q).Add(cell.Item2);
+                        stolen = corners.Keys.ToDictionary(q => q, q => atP.TryGetValue(q, out var faceAtP) ? Pyramid(p, sites[q], p, faceAtP) : 0);
+                        // The face on the q|r bisector is the same for q and r, seen from opposite sides.
+                        foreach (var edge in edges)
+                        {
+                            int q = (int)(edge.Key / n), r = (int)(edge.Key % n);
+                            double share = Pyramid(p, sites[r], sites[q], edge.Value);
+                            stolen[q] += share;
+                            stolen[r] -= share;
+                        }
+                    }
                     double total = stolen.Values.Sum();
                     if (total > 0)
                     {
@@ -79,6 +146,75 @@ namespace Cal.CalIO
                 if (progress != null && !progress(1))
                     return;
             }
+        }
+
+        private static long FaceKey(int[] vertices, int omit, long n)
+        {
+            long key = 0;
+            foreach (int v in vertices.Where((_, j) => j != omit).OrderBy(v => v))
+                key = key * n + v;
+            return key;
+        }
+
+        /// <summary>
+        /// Signed volume of the pyramid from apex over the convex polygon of the corners, which lie on
+        /// a plane whose outward normal points from "from" to "to".
+        /// </summary>
+        private static double Pyramid(double[] apex, double[] to, double[] from, List<double[]> points)
+        {
+            int count = points.Count;
+            if (count < 3)
+                return 0;
+            double[] n = Unit(Subtract(to, from));
+            var middle = new double[3];
+            foreach (var x in points)
+                for (int k = 0; k < 3; k++)
+                    middle[k] += x[k] / count;
+            double[] far = points[0];
+            double farDistance = -1;
+            foreach (var x in points)
+                if (Distance2(x, middle) > farDistance)
+                {
+                    far = x;
+                    farDistance = Distance2(x, middle);
+                }
+            double[] u = Unit(Subtract(far, middle));
+            if (u == null)
+                return 0;
+            double[] w = Cross(n, u);
+            var angles = new double[count];
+            var around = new double[count][];
+            for (int i = 0; i < count; i++)
+            {
+                around[i] = Subtract(points[i], middle);
+                angles[i] = Math.Atan2(Dot(around[i], w), Dot(around[i], u));
+            }
+            Array.Sort(angles, around);
+            double area = 0;
+            for (int i = 0; i < count; i++)
+                area += Dot(Cross(around[i], around[(i + 1) % count]), n);
+            return Math.Abs(area) / 2 * Dot(Subtract(points[0], apex), n) / 3;
+        }
+
+        private static double[] Subtract(double[] a, double[] b)
+        {
+            return new[] { a[0] - b[0], a[1] - b[1], a[2] - b[2] };
+        }
+
+        private static double Dot(double[] a, double[] b)
+        {
+            return a[0] * b[0] + a[1] * b[1] + a[2] * b[2];
+        }
+
+        private static double[] Cross(double[] a, double[] b)
+        {
+            return new[] { a[1] * b[2] - a[2] * b[1], a[2] * b[0] - a[0] * b[2], a[0] * b[1] - a[1] * b[0] };
+        }
+
+        private static double[] Unit(double[] a)
+        {
+            double length = Math.Sqrt(Dot(a, a));
+            return length == 0 ? null : new[] { a[0] / length, a[1] / length, a[2] / length };
         }
 
         private static List<double[]> Corners(Dictionary<int, List<double[]>> corners, int site)

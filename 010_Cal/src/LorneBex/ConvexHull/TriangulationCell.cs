@@ -48,13 +48,18 @@ namespace LorneBex.ConvexHull
         {
             int d = points[0].Length;
             var a = new double[d, d + 1];
-            double p0 = points[0].Sum(x => x * x);
+            double p0 = 0;
+            for (int j = 0; j < d; j++)
+                p0 += points[0][j] * points[0][j];
             for (int i = 0; i < d; i++)
             {
                 double[] p = points[i + 1];
                 for (int j = 0; j < d; j++)
+                {
                     a[i, j] = 2 * (p[j] - points[0][j]);
-                a[i, d] = p.Sum(x => x * x) - p0;
+                    a[i, d] += p[j] * p[j];
+                }
+                a[i, d] -= p0;
             }
             return Solve(a, d);
         }

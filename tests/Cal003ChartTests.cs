@@ -29,9 +29,11 @@ namespace CalTests
         public void GammaChartOfAGamma22DisplayPlotsGamma22()
         {
             var app = new WindowlessAppContext();
-            var holder = new ContextHolder(app, app.ContextWithGrayscale());
+            app.StartNewWorkFlow();
+            var history = app.CurrentWorkflow.SelectedCategory.SelectedLayout.SelectedHistory;
+            ((CalContext)history.calContext).WithGrayscale();
 
-            var window = new GammaWindow(new ChildWindowBaseVM(app, null, holder), null, null);
+            var window = (GammaWindow)ChildWindowFactory.ItemTypesEnumToChildWindow(ChildWindowTypes.GAMMA, history, app);
             SeriesBindingInfo series = window.CurrentChartVM.MeasuredBindings.Single();
             double min, max;
 
@@ -45,10 +47,11 @@ namespace CalTests
         public void NewPanelsWithoutSavedDataAreBuilt()
         {
             var app = new WindowlessAppContext();
-            var holder = new ContextHolder(app, app.ContextWithGrayscale());
+            app.StartNewWorkFlow();
+            var history = app.CurrentWorkflow.SelectedCategory.SelectedLayout.SelectedHistory;
 
-            var ansi = new ANSIWindow(new ChildWindowBaseVM(app, null, holder), null, null);
-            var field = new DataFieldWindow(new ChildWindowBaseVM(app, null, holder), null, null);
+            var ansi = ChildWindowFactory.ItemTypesEnumToChildWindow(ChildWindowTypes.ANSI, history, app);
+            var field = (DataFieldWindow)ChildWindowFactory.ItemTypesEnumToChildWindow(ChildWindowTypes.DATAFIELD, history, app);
 
             Assert.Equal(CalMAN_Workflow.ChartSubType.NOSUBTYPE, ansi.SubTypeProps.SelectedSubType);
             Assert.True(field.TabStopProp.IsTabStop);

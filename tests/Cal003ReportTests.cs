@@ -10,14 +10,20 @@ namespace CalTests
     static class Cal003TestData
     {
         /// <summary>
-        /// A new context whose grayscale is read off a display of gamma 2.2, in 10% steps, with a
-        /// white of 100 cd/m².
+        /// A new context whose grayscale is read off a display of gamma 2.2 with a white of 100 cd/m².
         /// </summary>
-        public static CalContext ContextWithGrayscale(this CalAppContext app, ContextManager manager = null)
+        public static CalContext ContextWithGrayscale(this CalAppContext app)
         {
-            var options = new OptionsMaster("test");
-            options.SelectedGrayscaleLevels = options.AvailableGrayscaleLevels.First(levels => levels.LevelFamily.Key == "10_Point");
-            CalContext context = (manager ?? app.TheContextManager).GetNewContext(options);
+            return app.TheContextManager.GetNewContext(new OptionsMaster("test")).WithGrayscale();
+        }
+
+        /// <summary>
+        /// The context's grayscale in 10% steps, read off a display of gamma 2.2 with a white of
+        /// 100 cd/m².
+        /// </summary>
+        public static CalContext WithGrayscale(this CalContext context)
+        {
+            context.Options.SelectedGrayscaleLevels = context.Options.AvailableGrayscaleLevels.First(levels => levels.LevelFamily.Key == "10_Point");
             MeasureCollection points = context.Data.GrayScaleData.Measurements;
             foreach (MeasureDataPoint point in points.ToList())
             {
@@ -28,43 +34,24 @@ namespace CalTests
         }
     }
 
-    /// <summary>
-    /// A workflow element holding one context, for panels shown outside a workflow.
-    /// </summary>
-    class ContextHolder : WorkflowComponent
-    {
-        readonly CalContext context;
-
-        public ContextHolder(CalAppContext app, CalContext context) : base(app, null)
-        {
-            this.context = context;
-        }
-
-        public override CalContext GetSelectedContext() { return context; }
-        public override bool Active { get { return true; } }
-        protected override void UpdateChildRunType() { }
-        public override void SetChildLocks(bool newState) { }
-        public override void ChildSelectRequested(object sender, WorkflowChildSelectRequestEventArgs e) { }
-        public override void DoPostRestoreWork(IWorkflowStatusSplash splash) { }
-        public override void ClearData() { }
-    }
-
     public class Cal003ReportTests
     {
         [Fact]
-        public void ReportContextOfASavedContextGivesItsNameDataAndMeterFields()
+        public void ReportSourceImportsTheNameDataAndDisplayFieldsOfItsContext()
         {
             var app = new WindowlessAppContext();
-            ContextManager manager = app.Loader.GetNewContextManager(null);
-            manager.AddMeter(new MeterInitObject(11, "12345678", app.ConfigManager.SupportedMeters[11]));
-            CalContext context = app.ContextWithGrayscale(manager);
-            context.Name = "Panel A";
+            app.StartNewWorkFlow();
+            var context = ((CalContext)app.CurrentWorkflow.SelectedCategory.SelectedLayout.SelectedHistory.calContext).WithGrayscale();
+            context.Name = "Run 1";
+            ReportSource source = app.CurrentWorkflow.ReportsManager.AvailableReportSources[0];
 
-            ReportContext report = manager.GetNewReportContext(new OptionsMaster("report"), context.GetSerializedData());
+            source.DataSourceProp.PathString = new WorkflowContextIndex(0, 0, 0).ToString();
+            app.CurrentWorkflow.ReportsManager.ImportData();
 
-            Assert.Equal("Panel A", report.Name);
-            Assert.Equal("12345678", report.MeterData.GetPropertyValue("Serial Number").ValueAsString);
-            Assert.Equal(context.MeterData.PropertyNames, report.MeterData.PropertyNames);
+            ReportContext report = source.ReportData;
+            Assert.Equal("Run 1", report.Name);
+            Assert.Equal(context.DisplayData.PropertyNames.Select(name => context.DisplayData.GetPropertyValue(name).ValueAsString),
+                report.DisplayData.PropertyNames.Select(name => report.DisplayData.GetPropertyValue(name).ValueAsString));
             Assert.Equal(context.Data.GrayScaleData.Measurements.Select(point => point.Y),
                 report.Data.GrayScaleData.Measurements.Select(point => point.Y));
         }

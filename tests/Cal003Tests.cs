@@ -172,12 +172,32 @@ namespace CalTests
             var context = app.CurrentIOContext;
             Layout second = app.CurrentWorkflow.SelectedCategory.AddNewLayout();
 
-            AppActions.PerformAction("APPLICATION_SHELL.SET_APP_MODE(REPORT);NOSUCH.THING;OPTIONS.SetProperty(HistoryPointCount,7);WORKFLOW.NEXT", app, context);
+            AppActions.PerformAction("APPLICATION_SHELL.SET_APP_MODE(REPORT);NOSUCH.THING;OPTIONS.SetProperty(HistoryPointCount,7);DISPLAYACTION.SetProperty(Picture,Movie);WORKFLOW.NEXT", app, context);
             RunQueued("METER.NOACTION", context, app);
 
             Assert.Equal(WindowDisplayModes.Report, app.CurrentWindowMode);
             Assert.Equal(7, context.Options.HistoryPointCount);
+            Assert.Equal("Movie", context.Display.GetControlTextValue("Picture"));
             Assert.Same(second, app.CurrentWorkflow.SelectedCategory.SelectedLayout);
+        }
+
+        [Fact]
+        public void ClearingAContextDropsItsQueuedActionsAndAllAfterThemButReleasesTheirWaiters()
+        {
+            var manager = new Cal.CalIO.Bootstrapper(new CalWinCOM.WinCOM_Bootstrapper(new Cal.CalIO.LoaderInfo("Loader.ccfx"), "tester", DateTime.Now), null).GetNewContextManager(null);
+            var first = manager.GetNewContext(new Cal.CalIO.OptionsMaster("first"));
+            var second = manager.GetNewContext(new Cal.CalIO.OptionsMaster("second"));
+            first.Options.UseMeasuredWhite = second.Options.UseMeasuredWhite = false;
+            using (var released = new CountdownEvent(2))
+            {
+                AppActionQueue.Instance.EnqueueSyncCommand(new DecodedAppAction("METER.WAIT(300)", null, first, null));
+                AppActionQueue.Instance.EnqueueSyncCommand(new DecodedAppAction("OPTIONS.SetUseMeasuredWhite", null, first, x => released.Signal()));
+                AppActionQueue.Instance.EnqueueSyncCommand(new DecodedAppAction("OPTIONS.SetUseMeasuredWhite", null, second, x => released.Signal()));
+                AppActionQueue.Instance.ClearIO_Context(first);
+                Assert.True(released.Wait(0));
+            }
+            RunQueued("METER.NOACTION", second);
+            Assert.False(first.Options.UseMeasuredWhite || second.Options.UseMeasuredWhite);
         }
     }
 

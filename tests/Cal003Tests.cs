@@ -314,7 +314,7 @@ namespace CalTests
         }
 
         [Fact]
-        public void WorkflowFileIsRefusedWhileTheLicenceRefusesIt()
+        public void UnlicensedMissingOrUnreadableWorkflowFileLeavesTheCurrentWorkflow()
         {
             var app = new WindowlessAppContext();
             Workflow current = app.CurrentWorkflow;
@@ -325,6 +325,8 @@ namespace CalTests
 
                 Assert.False(app.LoadWorkFlowFromFile(path));
                 Assert.False(app.LoadWorkFlowFromFile(path + ".missing"));
+                File.WriteAllText(path, "not a workflow");
+                Assert.False(app.LoadWorkFlowFromFile(path));
                 Assert.Same(current, app.CurrentWorkflow);
             }
             finally

@@ -364,6 +364,28 @@ namespace CalTests
         }
 
         [Fact]
+        public void MeterConnectedWithNoPatternSourceSavesTheSettings()
+        {
+            var engine = new Cal.CalIO.Bootstrapper(new CalWinCOM.WinCOM_Bootstrapper(new Cal.CalIO.LoaderInfo("Loader.ccfx"), "tester", DateTime.Now), null);
+            var manager = engine.GetNewContextManager(null);
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            try
+            {
+                AppSettings.GetSettings(path, engine.ConfigManager, manager);
+                File.Delete(path);
+
+                manager.AddMeter(new Cal.CalIO.MeterInitObject(11, "12345678", engine.ConfigManager.SupportedMeters[11]));
+
+                Assert.Null(manager.SourceResponse);
+                Assert.True(File.Exists(path));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void UnreadableSettingsFileGivesDefaults()
         {
             var engine = new Cal.CalIO.Bootstrapper(new CalWinCOM.WinCOM_Bootstrapper(new Cal.CalIO.LoaderInfo("Loader.ccfx"), "tester", DateTime.Now), null);

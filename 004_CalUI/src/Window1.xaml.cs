@@ -25,11 +25,15 @@ namespace CalUI
         }
 
         /// <summary>
-        /// The report bar shows in report mode.
+        /// In report mode the report bar shows and the canvas holds the selected report page;
+        /// otherwise the canvas holds the selected page of the workflow.
         /// </summary>
         private void ShowWindowMode()
         {
-            ReportBar.Visibility = MainWindowVM.CurrentWindowMode == WindowDisplayModes.Report ? Visibility.Visible : Visibility.Collapsed;
+            bool reportMode = MainWindowVM.CurrentWindowMode == WindowDisplayModes.Report;
+            ReportBar.Visibility = reportMode ? Visibility.Visible : Visibility.Collapsed;
+            TheWorkflowCanvas.SetBinding(System.Windows.Controls.ItemsControl.ItemsSourceProperty, new System.Windows.Data.Binding(reportMode ?
+                "CurrentReport.ReportPages.SelectedHistory.ChildWindows" : "CurrentWorkflow.SelectedCategory.SelectedLayout.SelectedHistory.ChildWindows"));
         }
 
         public Window1VM MainWindowVM { get; private set; }

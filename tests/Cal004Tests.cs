@@ -71,6 +71,23 @@ namespace CalTests
         }
 
         /// <summary>
+        /// The colour management editor's node writes a changed hue to the display at once and
+        /// marks only that control as changed.
+        /// </summary>
+        [Fact]
+        public void CmsNodeWritesHueToTheDisplay()
+        {
+            var app = new WindowlessAppContext();
+            CalDisplay display = app.TheContextManager.DisplayResponse.Display;
+            var red = new CMS_ControlNode(display, CalAppPlatform.GamutColor.Red, null);
+
+            red.Hue = 3;
+            Assert.Equal(3, display.RedHue);
+            Assert.True(red.IsHueDirty);
+            Assert.False(red.IsSaturationDirty);
+        }
+
+        /// <summary>
         /// Targets exported from one workflow's options to a targets file and imported into
         /// another's carry the gamut and the white and black luminance targets.
         /// </summary>

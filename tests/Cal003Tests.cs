@@ -181,6 +181,35 @@ namespace CalTests
             Assert.Same(second, app.CurrentWorkflow.SelectedCategory.SelectedLayout);
         }
 
+        /// <summary>
+        /// Behind the refused source licence: the virtual meter and the virtual source, made as the factory makes
+        /// it once its licence is accepted, on the program's context manager. PATTERN_SYNC holds the queue until
+        /// the pattern is shown (PATTERN does not wait).
+        /// </summary>
+        [Fact]
+        public void SourcePatternShownAndMeterReadsItThroughTheQueue()
+        {
+            var app = new WindowlessAppContext();
+            var manager = app.TheContextManager;
+            manager.MeterResponse = manager.AddMeter(new Cal.CalIO.MeterInitObject(11, "12345678", app.ConfigManager.SupportedMeters[11]));
+            manager.SourceResponse = new Cal.CalIO.SourceHardwareResponse(new Cal.CalIO.CalPatternSource(new Cal.CalIO.SourceInitObject("VirtualSource", 0, app.ConfigManager.SupportedSources["VirtualSource"])));
+            var context = app.CurrentIOContext;
+            context.Display.Reset_1D_LUT();
+            context.Display.ResetCMS();
+            context.Options.SelectedGrayscaleLevels = context.Options.AvailableGrayscaleLevels.First(levels => levels.LevelFamily.Key == "10_Point");
+
+            RunQueued("SOURCE.PATTERN_SYNC(50)", context, app);
+            Assert.Equal(Math.Pow(0.5, 2.2), CALMANV5Lib.VirtualPanel.LinearRGB()[1], 2);
+            RunQueued("METER.READSINGLE", context, app);
+            var grey = (Cal.CalIO.XYZReadResult)context.Meter.LastRead;
+            RunQueued("SOURCE.PATTERN_SYNC(100);METER.READSINGLE", context, app);
+            var white = (Cal.CalIO.XYZReadResult)context.Meter.LastRead;
+
+            Assert.Equal(new[] { 1.0, 1.0, 1.0 }, CALMANV5Lib.VirtualPanel.LinearRGB());
+            Assert.Equal(100, white.Y, 1);
+            Assert.Equal(100 * Math.Pow(0.5, 2.2), grey.Y, 0);
+        }
+
         [Fact]
         public void ClearingAContextDropsItsQueuedActionsAndAllAfterThemButReleasesTheirWaiters()
         {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Cal.CalIO;
+using Valmenex.LorneBex;
 using LorneBex.ConvexHull;
 using Xunit;
 
@@ -63,6 +64,54 @@ namespace CalTests
             Assert.Equal(0.05, Formulas.JND_To_Y(1), 4);
             Assert.InRange(Formulas.JND_To_Y(1023), 3990, 3997);
             Assert.Equal(100, Formulas.JND_To_Y(Formulas.Y_To_JND(100)), 1);
+        }
+
+        [Fact]
+        public void Each_EOTF_maps_stimulus_to_luminance_and_back()
+        {
+            // (formula, stimulus, black, peak, published relative luminance)
+            var cases = new (GammaFormulas, double, double, double, double)[]
+            {
+                (GammaFormulas.StudioRGB, 0.5, 0, 100, 0.21404),         // IEC 61966-2-1
+                (GammaFormulas.StudioRGB, 0.04045, 0, 100, 0.0031308),   // the knee of the linear segment
+                (GammaFormulas.ITU_BT1886, 0.5, 0, 100, 0.18946),        // BT.1886 with zero black: 0.5^2.4
+                (GammaFormulas.ITU_BT1886, 0, 0.1, 100, 0.001),          // black stimulus gives Lb
+                (GammaFormulas.ST_2084_HDR, 0.50808, 0, 10000, 0.01),    // SMPTE ST 2084: 100 cd/m²
+                (GammaFormulas.ST_2084_HDR, 0.75183, 0, 10000, 0.1),     // 1000 cd/m²
+                (GammaFormulas.HLG, 0.75, 0, 1000, 0.2030),              // BT.2100 / BT.2408: 75% is 203 cd/m² on 1000
+                (GammaFormulas.L_STAR, 0.5, 0, 100, 0.18419),            // L* 50 is Y 18.42
+                (GammaFormulas.PowerFunction, 0.5, 0, 100, 0.21764),     // 0.5^2.2
+                (GammaFormulas.CustomGamma, 0.6, 0, 100, 0.29357),       // a custom curve of 2.4 throughout: 0.6^2.4
+            };
+            var points = new[] { 0.1, 0.3, 0.5, 0.7, 0.9 };
+            var custom = new CustomGammaSpline("2.4", points, points.Select(p => System.Math.Pow(p, 2.4)).ToList());
+
+            foreach (var (formula, stimulus, minY, maxY, luminance) in cases)
+            {
+                var gamma = GammaFormulaGenerator.GetGammaController(formula, custom);
+                var linear = gamma.EOTF(stimulus, minY, maxY);
+                Assert.True(System.Math.Abs(luminance - linear) < 2e-4, $"{formula} EOTF({stimulus}) = {linear}, expected {luminance}");
+                var back = gamma.OETF(linear, minY, maxY);
+                Assert.True(System.Math.Abs(stimulus - back) < 1e-4, $"{formula} OETF({linear}) = {back}, expected {stimulus}");
+            }
+        }
+
+        [Fact]
+        public void Flat_spectrum_through_CIE_1931_gives_the_white_point()
+        {
+            // CIE 15: equal energy E is x = y = 1/3; D65 is x 0.3127, y 0.3290.
+            foreach (var (illuminant, xWhite, yWhite) in new[] { (Illuminants.E, 1 / 3.0, 1 / 3.0), (Illuminants.D65, 0.3127, 0.3290) })
+            {
+                var read = new SpectrumReadResult(illuminant, System.DateTime.Now);
+                for (int nm = 380; nm <= 780; nm += 5)
+                    read.SpectrumData.Add(new WaveLengthData(nm, 1));
+                double X = 0, Y = 0, Z = 0;
+                Formulas.ConvertSpectrumToXYZ(ColorMatchingFunction.StandardObserver_2_Degree, new SpectrumReadData(read), ref X, ref Y, ref Z);
+
+                Formulas.xyz(X, Y, Z, out double x, out double y, out _);
+                Assert.Equal(xWhite, x, 3);
+                Assert.Equal(yWhite, y, 3);
+            }
         }
 
         [Fact]

@@ -47,7 +47,7 @@ namespace Cal.CalIO
 			double b = Get_b(minY, maxY, gamma);
 
 			// http://www.itu.int/dms_pubrec/itu-r/rec/bt/R-REC-BT.2100-1-201706-S!!PDF-E.pdf pg 11
-			double result = a * Math.Pow(adjustedStimPercent, power) + b;
+			double result = a * Math.Pow(HLG_InverseOETF((1 - b) * adjustedStimPercent + b) / 12.0, power);
 
 			// ReSharper disable once InvertIf (Readability) - Yes I do want to return a different variable here.
 			if (handlingNegative)
@@ -125,7 +125,11 @@ namespace Cal.CalIO
 
 		public double OETF(double linearLight, double minY, double maxY)
 		{
-			return HLG_OETF(linearLight);
+			// Inverse of EOTF: undo the system gamma to scene light, encode it, then take off the black lift.
+			double gamma = GetGamma(maxY);
+			double b = Get_b(minY, maxY, gamma);
+			double sceneLight = Math.Pow(Math.Abs(linearLight) * maxY / Get_a_0to1(minY, maxY), 1.0 / gamma);
+			return Math.Sign(linearLight) * (HLG_OETF(sceneLight) - b) / (1 - b);
 		}
 
 	    // ReSharper disable once InconsistentNaming

@@ -79,6 +79,7 @@ namespace CalTests
                 (GammaFormulas.ST_2084_HDR, 0.50808, 0, 10000, 0.01),    // SMPTE ST 2084: 100 cd/m²
                 (GammaFormulas.ST_2084_HDR, 0.75183, 0, 10000, 0.1),     // 1000 cd/m²
                 (GammaFormulas.HLG, 0.75, 0, 1000, 0.2030),              // BT.2100 / BT.2408: 75% is 203 cd/m² on 1000
+                (GammaFormulas.HLG, 0, 0.5, 1000, 0.0005),               // BT.2100: the black lift puts stimulus 0 at Lb
                 (GammaFormulas.L_STAR, 0.5, 0, 100, 0.18419),            // L* 50 is Y 18.42
                 (GammaFormulas.PowerFunction, 0.5, 0, 100, 0.21764),     // 0.5^2.2
                 (GammaFormulas.CustomGamma, 0.6, 0, 100, 0.29357),       // a custom curve of 2.4 throughout: 0.6^2.4

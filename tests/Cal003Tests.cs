@@ -172,12 +172,61 @@ namespace CalTests
             var context = app.CurrentIOContext;
             Layout second = app.CurrentWorkflow.SelectedCategory.AddNewLayout();
 
-            AppActions.PerformAction("APPLICATION_SHELL.SET_APP_MODE(REPORT);NOSUCH.THING;OPTIONS.SetProperty(HistoryPointCount,7);WORKFLOW.NEXT", app, context);
+            AppActions.PerformAction("APPLICATION_SHELL.SET_APP_MODE(REPORT);NOSUCH.THING;OPTIONS.SetProperty(HistoryPointCount,7);DISPLAYACTION.SetProperty(Picture,Movie);WORKFLOW.NEXT", app, context);
             RunQueued("METER.NOACTION", context, app);
 
             Assert.Equal(WindowDisplayModes.Report, app.CurrentWindowMode);
             Assert.Equal(7, context.Options.HistoryPointCount);
+            Assert.Equal("Movie", context.Display.GetControlTextValue("Picture"));
             Assert.Same(second, app.CurrentWorkflow.SelectedCategory.SelectedLayout);
+        }
+
+        /// <summary>
+        /// Behind the refused source licence: the virtual meter and the virtual source, made as the factory makes
+        /// it once its licence is accepted, on the program's context manager. PATTERN_SYNC holds the queue until
+        /// the pattern is shown (PATTERN does not wait).
+        /// </summary>
+        [Fact]
+        public void SourcePatternShownAndMeterReadsItThroughTheQueue()
+        {
+            var app = new WindowlessAppContext();
+            var manager = app.TheContextManager;
+            manager.MeterResponse = manager.AddMeter(new Cal.CalIO.MeterInitObject(11, "12345678", app.ConfigManager.SupportedMeters[11]));
+            manager.SourceResponse = new Cal.CalIO.SourceHardwareResponse(new Cal.CalIO.CalPatternSource(new Cal.CalIO.SourceInitObject("VirtualSource", 0, app.ConfigManager.SupportedSources["VirtualSource"])));
+            var context = app.CurrentIOContext;
+            context.Display.Reset_1D_LUT();
+            context.Display.ResetCMS();
+            context.Options.SelectedGrayscaleLevels = context.Options.AvailableGrayscaleLevels.First(levels => levels.LevelFamily.Key == "10_Point");
+
+            RunQueued("SOURCE.PATTERN_SYNC(50)", context, app);
+            Assert.Equal(Math.Pow(0.5, 2.2), CALMANV5Lib.VirtualPanel.LinearRGB()[1], 2);
+            RunQueued("METER.READSINGLE", context, app);
+            var grey = (Cal.CalIO.XYZReadResult)context.Meter.LastRead;
+            RunQueued("SOURCE.PATTERN_SYNC(100);METER.READSINGLE", context, app);
+            var white = (Cal.CalIO.XYZReadResult)context.Meter.LastRead;
+
+            Assert.Equal(new[] { 1.0, 1.0, 1.0 }, CALMANV5Lib.VirtualPanel.LinearRGB());
+            Assert.Equal(100, white.Y, 1);
+            Assert.Equal(100 * Math.Pow(0.5, 2.2), grey.Y, 0);
+        }
+
+        [Fact]
+        public void ClearingAContextDropsItsQueuedActionsAndAllAfterThemButReleasesTheirWaiters()
+        {
+            var manager = new Cal.CalIO.Bootstrapper(new CalWinCOM.WinCOM_Bootstrapper(new Cal.CalIO.LoaderInfo("Loader.ccfx"), "tester", DateTime.Now), null).GetNewContextManager(null);
+            var first = manager.GetNewContext(new Cal.CalIO.OptionsMaster("first"));
+            var second = manager.GetNewContext(new Cal.CalIO.OptionsMaster("second"));
+            first.Options.UseMeasuredWhite = second.Options.UseMeasuredWhite = false;
+            using (var released = new CountdownEvent(2))
+            {
+                AppActionQueue.Instance.EnqueueSyncCommand(new DecodedAppAction("METER.WAIT(300)", null, first, null));
+                AppActionQueue.Instance.EnqueueSyncCommand(new DecodedAppAction("OPTIONS.SetUseMeasuredWhite", null, first, x => released.Signal()));
+                AppActionQueue.Instance.EnqueueSyncCommand(new DecodedAppAction("OPTIONS.SetUseMeasuredWhite", null, second, x => released.Signal()));
+                AppActionQueue.Instance.ClearIO_Context(first);
+                Assert.True(released.Wait(0));
+            }
+            RunQueued("METER.NOACTION", second);
+            Assert.False(first.Options.UseMeasuredWhite || second.Options.UseMeasuredWhite);
         }
     }
 
@@ -294,7 +343,7 @@ namespace CalTests
         }
 
         [Fact]
-        public void WorkflowFileIsRefusedWhileTheLicenceRefusesIt()
+        public void UnlicensedMissingOrUnreadableWorkflowFileLeavesTheCurrentWorkflow()
         {
             var app = new WindowlessAppContext();
             Workflow current = app.CurrentWorkflow;
@@ -305,6 +354,8 @@ namespace CalTests
 
                 Assert.False(app.LoadWorkFlowFromFile(path));
                 Assert.False(app.LoadWorkFlowFromFile(path + ".missing"));
+                File.WriteAllText(path, "not a workflow");
+                Assert.False(app.LoadWorkFlowFromFile(path));
                 Assert.Same(current, app.CurrentWorkflow);
             }
             finally
@@ -334,6 +385,28 @@ namespace CalTests
                 Assert.Equal("panel.cwfx", loaded.UI_Preferences.LastWorkflowPath);
                 Assert.True(loaded.UI_Preferences.UI_OptionsSource.UseSoftwareCMF);
                 Assert.Same(loaded.UI_Preferences.UI_OptionsSource, Cal.CalIO.BaseOptions.UI_OptionsSource);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void MeterConnectedWithNoPatternSourceSavesTheSettings()
+        {
+            var engine = new Cal.CalIO.Bootstrapper(new CalWinCOM.WinCOM_Bootstrapper(new Cal.CalIO.LoaderInfo("Loader.ccfx"), "tester", DateTime.Now), null);
+            var manager = engine.GetNewContextManager(null);
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            try
+            {
+                AppSettings.GetSettings(path, engine.ConfigManager, manager);
+                File.Delete(path);
+
+                manager.AddMeter(new Cal.CalIO.MeterInitObject(11, "12345678", engine.ConfigManager.SupportedMeters[11]));
+
+                Assert.Null(manager.SourceResponse);
+                Assert.True(File.Exists(path));
             }
             finally
             {

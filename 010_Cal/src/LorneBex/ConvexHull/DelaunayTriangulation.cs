@@ -123,15 +123,22 @@ namespace LorneBex.ConvexHull
                         keep.Add(c);
                 }
 
-                // The hole's faces are the faces of exactly one removed cell.
-                var faceCount = new Dictionary<string, int[]>();
-                var seen = new Dictionary<string, int>();
+                // The hole's faces are the faces of exactly one removed cell; a face is keyed by its
+                // sorted vertex indexes as digits of base all.Count.
+                var faceCount = new Dictionary<long, int[]>();
+                var seen = new Dictionary<long, int>();
                 foreach (var c in bad)
                 {
                     for (int i = 0; i <= d; i++)
                     {
-                        var face = c.Vertices.Where((_, j) => j != i).OrderBy(v => v).ToArray();
-                        string key = string.Join(",", face);
+                        var face = new int[d];
+                        for (int j = 0, f = 0; j <= d; j++)
+                            if (j != i)
+                                face[f++] = c.Vertices[j];
+                        Array.Sort(face);
+                        long key = 0;
+                        foreach (int v in face)
+                            key = key * all.Count + v;
                         seen.TryGetValue(key, out int count);
                         seen[key] = count + 1;
                         faceCount[key] = face;

@@ -132,6 +132,9 @@ namespace Cal.CalIO
                             stolen[q] += share;
                             stolen[r] -= share;
                         }
+                        // A point on or outside the hull has an open region, whose faces above do not
+                        // close it: no neighbour gives a negative share, so the blend stays within them.
+                        stolen = stolen.ToDictionary(e => e.Key, e => Math.Max(0, e.Value));
                     }
                     double total = stolen.Values.Sum();
                     if (total > 0)

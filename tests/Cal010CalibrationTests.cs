@@ -59,6 +59,35 @@ namespace CalTests
         }
 
         [Fact]
+        public void CubeCalibrationWritesA3DLutThatShowsTheTargetGamut()
+        {
+            CalContext context = Cal010HardwareTests.VirtualContext(engine);
+            CalGamut target = CalGamut.GetD65();
+            target.Red.x = 0.60;
+            target.Green.y = 0.60;
+            context.Options.GamutCoordinates = target;
+            var parameters = new CubeCalibrationParameters(context.DisplayResponse, context.Data.CubeData, context.Options, false);
+
+            var calibration = new MatrixBasedLUT(parameters);
+            try
+            {
+                Assert.True(Cal010HardwareTests.Run(calibration, context));
+                Assert.True(Cal010HardwareTests.Run(new MeterCommand(RunType.Gamut, MeterCommandTypes.ReadAll), context));
+                Assert.True(context.Display.Get_3D_LutVal_Green(235, 16, 16) > 0);
+            }
+            finally
+            {
+                context.Display.Reset_3D_Lut(true);
+            }
+
+            Assert.True(calibration.CompletedSuccessfully);
+            MeasureDataPoint red = context.Data.GamutData.GetSingleMeasure(GamutColor.Red);
+            Assert.Equal(0.60, red.x, 2);
+            Assert.Equal(0.60, context.Data.GamutData.GetSingleMeasure(GamutColor.Green).y, 2);
+            Assert.Equal(100, context.Data.GamutData.GetSingleMeasure(GamutColor.White).Y, 0);
+        }
+
+        [Fact]
         public void PatternLutCorrectsTheLevelsOfThePatternsRead()
         {
             CalContext context = Cal010HardwareTests.VirtualContext(engine);

@@ -1,6 +1,6 @@
 // Stands in for the engine's Display coclass (CALMANV5Lib.Display): a display that keeps what is written to
 // it (controls, grayscale points, 3D LUT points, per-colour CMS values) and reads it back. Its grayscale points
-// and its red, green and blue CMS values (as a colour matrix) drive the VirtualPanel; it loads or writes no LUT or configuration file, and runs no CGT/CVT transform.
+// and its red, green and blue CMS values (as a colour matrix) drive the VirtualPanel, as do its 3D LUT nodes; it loads or writes no LUT or configuration file, and runs no CGT/CVT transform.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
@@ -51,6 +51,7 @@ namespace CALMANV5Lib
         void DrivePanel()
         {
             VirtualPanel.SetGrayscaleLut(grayscale);
+            VirtualPanel.SetCubeLut(cube);
             string[] primaries = { "Red", "Green", "Blue" };
             VirtualPanel.SetColorMatrix((color, channel) => values.TryGetValue(primaries[color] + primaries[channel], out double v) ? v : 0);
         }
@@ -114,10 +115,10 @@ namespace CALMANV5Lib
         public int ResetWall() => 1;
 
         // Grayscale points per bit level: red, green, blue gains and the gamma.
-        public double get_red(int bitLevel) => Point(bitLevel)[0];
-        public double get_green(int bitLevel) => Point(bitLevel)[1];
-        public double get_blue(int bitLevel) => Point(bitLevel)[2];
-        public double get_Gamma(int bitLevel) => Point(bitLevel)[3];
+        public double get_red(int bitLevel) => grayscale.TryGetValue(bitLevel, out double[] point) ? point[0] : VirtualPanel.LevelPercent(bitLevel);
+        public double get_green(int bitLevel) => grayscale.TryGetValue(bitLevel, out double[] point) ? point[1] : VirtualPanel.LevelPercent(bitLevel);
+        public double get_blue(int bitLevel) => grayscale.TryGetValue(bitLevel, out double[] point) ? point[2] : VirtualPanel.LevelPercent(bitLevel);
+        public double get_Gamma(int bitLevel) => grayscale.TryGetValue(bitLevel, out double[] point) ? point[3] : VirtualPanel.LevelPercent(bitLevel);
         public int SetRedUpdate(int bitLevel, double value, short doNow) { Point(bitLevel)[0] = value; return 1; }
         public int SetGreenUpdate(int bitLevel, double value, short doNow) { Point(bitLevel)[1] = value; return 1; }
         public int SetBlueUpdate(int bitLevel, double value, short doNow) { Point(bitLevel)[2] = value; return 1; }
@@ -133,10 +134,10 @@ namespace CALMANV5Lib
         public int SetLUTThreeD(int cubeIndex) => 1;
         public int SetThreeDPoints(string datapointMask) => 1;
         public int SetThreeDBitDepth(int bitDepth) => 1;
-        public int WriteThreeDLut() => started ? 1 : 0;
-        public double get_ThreeDLutPointRed(ushort r, ushort g, ushort b) => Node(r, g, b)[0];
-        public double get_ThreeDLutPointGreen(ushort r, ushort g, ushort b) => Node(r, g, b)[1];
-        public double get_ThreeDLutPointBlue(ushort r, ushort g, ushort b) => Node(r, g, b)[2];
+        public int WriteThreeDLut() => update();
+        public double get_ThreeDLutPointRed(ushort r, ushort g, ushort b) => Stored(r, g, b)[0];
+        public double get_ThreeDLutPointGreen(ushort r, ushort g, ushort b) => Stored(r, g, b)[1];
+        public double get_ThreeDLutPointBlue(ushort r, ushort g, ushort b) => Stored(r, g, b)[2];
         public int SetThreeDLutPoint(ushort r, ushort g, ushort b, double red, double green, double blue)
         {
             double[] node = Node(r, g, b);
@@ -258,9 +259,12 @@ namespace CALMANV5Lib
             return point;
         }
 
+        /// <summary>A node not yet written reads 0, and stays out of the LUT that drives the panel.</summary>
+        double[] Stored(ushort r, ushort g, ushort b) => cube.TryGetValue(VirtualPanel.CubeKey(r, g, b), out double[] node) ? node : new double[3];
+
         double[] Node(ushort r, ushort g, ushort b)
         {
-            int key = (r << 20) | (g << 10) | b;
+            int key = VirtualPanel.CubeKey(r, g, b);
             if (!cube.TryGetValue(key, out double[] node))
                 cube[key] = node = new double[3];
             return node;

@@ -1,8 +1,9 @@
 // Stands in for the light a real pattern generator puts on a real display in front of the meter:
 // a plain display model shared by the stand-in Source (which sets the pattern) and Meter (which reads it),
-// with the grayscale LUT and colour matrix the stand-in Display holds.
+// with the grayscale LUT, 3D LUT and colour matrix the stand-in Display holds.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace CALMANV5Lib
 {
@@ -59,6 +60,55 @@ namespace CALMANV5Lib
         }
 
         /// <summary>
+        /// The display's 3D LUT: per node (its red, green and blue 8-bit levels, one grid on every axis) the output
+        /// (percent) of each channel, on a scale from the range's black code (0, or 16 of 255 in video) to the
+        /// panel's peak (100). A pattern between nodes is blended from the eight around it; without nodes, or with
+        /// one of them missing, the signal passes through.
+        /// </summary>
+        static IDictionary<int, double[]> cubeLut = new Dictionary<int, double[]>();
+
+        public static void SetCubeLut(IDictionary<int, double[]> lut)
+        {
+            lock (sync) { cubeLut = lut; }
+        }
+
+        public static int CubeKey(int r, int g, int b) => (r << 20) | (g << 10) | b;
+
+        static double[] CubeDrive(double[] level8Bit, double[] percent)
+        {
+            int[] grid = cubeLut.Keys.Select(key => key & 1023).Distinct().OrderBy(level => level).ToArray();
+            if (grid.Length < 2)
+                return percent;
+            int[] low = new int[3];
+            double[] share = new double[3];
+            for (int c = 0; c < 3; c++)
+            {
+                double level = Math.Min(grid[grid.Length - 1], Math.Max(grid[0], level8Bit[c]));
+                int i = Math.Max(0, Math.Min(grid.Length - 2, Array.FindLastIndex(grid, node => node <= level)));
+                low[c] = i;
+                share[c] = (level - grid[i]) / (grid[i + 1] - grid[i]);
+            }
+            double[] drive = new double[3];
+            for (int corner = 0; corner < 8; corner++)
+            {
+                int[] at = new int[3];
+                double weight = 1;
+                for (int c = 0; c < 3; c++)
+                {
+                    int up = (corner >> c) & 1;
+                    at[c] = grid[low[c] + up];
+                    weight *= up == 1 ? share[c] : 1 - share[c];
+                }
+                if (!cubeLut.TryGetValue(CubeKey(at[0], at[1], at[2]), out double[] node))
+                    return percent;
+                for (int c = 0; c < 3; c++)
+                    drive[c] += weight * node[c];
+            }
+            double black = isVideo ? 1600.0 / 255 : 0;
+            return drive.Select(output => 100 * (output - black) / (100 - black)).ToArray();
+        }
+
+        /// <summary>
         /// The display's colour matrix (CMS) in percent: row = the colour shown (red, green, blue), column =
         /// the channel it also drives. The diagonal is unused: a channel always drives itself fully.
         /// </summary>
@@ -86,13 +136,12 @@ namespace CALMANV5Lib
             {
                 int k = isTenBit ? 4 : 1;
                 double max = isTenBit ? 1023 : 255;
-                Func<int, int, double> toLinear = (level, channel) =>
-                {
-                    double v = isVideo ? (level - 16.0 * k) / (219.0 * k) : level / max;
-                    v = Drive(100 * v, channel) / 100;
-                    return Math.Pow(Math.Min(1, Math.Max(0, v)), Gamma);
-                };
-                double[] shown = { toLinear(red, 0), toLinear(green, 1), toLinear(blue, 2) }, light = new double[3];
+                int[] levels = { red, green, blue };
+                double[] signal = CubeDrive(levels.Select(level => (double)level / k).ToArray(),
+                    levels.Select(level => 100 * (isVideo ? (level - 16.0 * k) / (219.0 * k) : level / max)).ToArray());
+                double[] shown = new double[3], light = new double[3];
+                for (int channel = 0; channel < 3; channel++)
+                    shown[channel] = Math.Pow(Math.Min(1, Math.Max(0, Drive(signal[channel], channel) / 100)), Gamma);
                 for (int channel = 0; channel < 3; channel++)
                     for (int color = 0; color < 3; color++)
                         light[channel] += shown[color] * (color == channel ? 1 : colorMatrix(color, channel) / 100);

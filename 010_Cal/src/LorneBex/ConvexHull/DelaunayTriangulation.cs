@@ -60,13 +60,6 @@ namespace LorneBex.ConvexHull
             return string.Join(",", simplex.Where((_, j) => j != omit).OrderBy(v => v));
         }
 
-        private class Cell
-        {
-            public int[] Vertices;
-            public double[] Center;
-            public double Radius2;
-        }
-
         /// <summary>
         /// Vertex index sets of the Delaunay simplices of the points.
         /// </summary>
@@ -106,71 +99,334 @@ namespace LorneBex.ConvexHull
                 all.Add(p);
             }
 
-            var cells = new List<Cell>();
-            var first = MakeCell(all, Enumerable.Range(n, d + 1).ToArray());
-            cells.Add(first);
-
+            var mesh = new Mesh(all, n, d);
+            mesh.Add(Enumerable.Range(n, d + 1).ToArray());
             for (int pi = 0; pi < n; pi++)
-            {
-                double[] p = all[pi];
-                var bad = new List<Cell>();
-                var keep = new List<Cell>(cells.Count);
-                foreach (var c in cells)
-                {
-                    if (Distance2(p, c.Center) < c.Radius2)
-                        bad.Add(c);
-                    else
-                        keep.Add(c);
-                }
+                mesh.Insert(pi);
 
-                // The hole's faces are the faces of exactly one removed cell; a face is keyed by its
-                // sorted vertex indexes as digits of base all.Count.
-                var faceCount = new Dictionary<long, int[]>();
-                var seen = new Dictionary<long, int>();
-                foreach (var c in bad)
-                {
-                    for (int i = 0; i <= d; i++)
-                    {
-                        var face = new int[d];
-                        for (int j = 0, f = 0; j <= d; j++)
-                            if (j != i)
-                                face[f++] = c.Vertices[j];
-                        Array.Sort(face);
-                        long key = 0;
-                        foreach (int v in face)
-                            key = key * all.Count + v;
-                        seen.TryGetValue(key, out int count);
-                        seen[key] = count + 1;
-                        faceCount[key] = face;
-                    }
-                }
-                foreach (var entry in seen)
-                {
-                    if (entry.Value != 1)
-                        continue;
-                    var vertices = faceCount[entry.Key].Concat(new[] { pi }).ToArray();
-                    var cell = MakeCell(all, vertices);
-                    if (cell != null)
-                        keep.Add(cell);
-                }
-                cells = keep;
-            }
-
-            foreach (var c in cells)
+            for (int c = 0; c < mesh.Count; c++)
             {
-                if (c.Vertices.All(v => v < n))
-                    result.Add(c.Vertices);
+                if (!mesh.Alive[c])
+                    continue;
+                var vertices = new int[d + 1];
+                Array.Copy(mesh.Vertices, c * (d + 1), vertices, 0, d + 1);
+                if (vertices.All(v => v < n))
+                    result.Add(vertices);
             }
             return result;
         }
 
-        private static Cell MakeCell(List<double[]> all, int[] vertices)
+        /// <summary>
+        /// The cells of a Bowyer-Watson insertion with their circumspheres and their neighbours
+        /// across each face (opposite each vertex; -1 where no cell is). A point removes the cells
+        /// whose circumsphere holds it, found by walking to one of them and spreading over their
+        /// neighbours, and fills the hole with a cell to each of its faces.
+        /// </summary>
+        private class Mesh
         {
-            var positions = vertices.Select(v => all[v]).ToArray();
-            var center = Simplex.Circumcenter(positions);
-            if (center == null)
-                return null;
-            return new Cell() { Vertices = vertices, Center = center, Radius2 = Distance2(positions[0], center) };
+            private readonly List<double[]> all;
+            private readonly int points;
+            private readonly int d;
+            private readonly int size;
+            public int[] Vertices = new int[0];
+            public bool[] Alive = new bool[0];
+            public int Count;
+            private int[] adjacent = new int[0];
+            private double[] centers = new double[0];
+            private double[] radii2 = new double[0];
+            private int[] tested = new int[0];
+            private int[] replaced = new int[0];
+            private int stamp;
+            private int last;
+            private readonly Stack<int> free = new Stack<int>();
+            private readonly List<int> conflict = new List<int>();
+            private readonly List<int[]> holeFaces = new List<int[]>();
+            private readonly List<long> holeOutside = new List<long>();
+            private readonly Dictionary<long, long> ridges = new Dictionary<long, long>();
+            private readonly Random random = new Random(0);
+            private readonly double[,] matrix;
+
+            public Mesh(List<double[]> all, int points, int d)
+            {
+                this.all = all;
+                this.points = points;
+                this.d = d;
+                size = d + 1;
+                matrix = new double[d, d];
+            }
+
+            /// <summary>
+            /// Adds the cell of the vertices unless they have no circumsphere; its index or -1.
+            /// </summary>
+            public int Add(int[] vertices)
+            {
+                var positions = vertices.Select(v => all[v]).ToArray();
+                var center = Simplex.Circumcenter(positions);
+                if (center == null)
+                    return -1;
+                int c;
+                if (free.Count > 0)
+                    c = free.Pop();
+                else
+                {
+                    c = Count++;
+                    if (Count > Alive.Length)
+                    {
+                        int capacity = Math.Max(64, Alive.Length * 2);
+                        Array.Resize(ref Vertices, capacity * size);
+                        Array.Resize(ref adjacent, capacity * size);
+                        Array.Resize(ref centers, capacity * d);
+                        Array.Resize(ref radii2, capacity);
+                        Array.Resize(ref Alive, capacity);
+                        Array.Resize(ref tested, capacity);
+                        Array.Resize(ref replaced, capacity);
+                    }
+                }
+                Array.Copy(vertices, 0, Vertices, c * size, size);
+                Array.Copy(center, 0, centers, c * d, d);
+                for (int i = 0; i < size; i++)
+                    adjacent[c * size + i] = -1;
+                radii2[c] = Distance2(positions[0], center);
+                Alive[c] = true;
+                tested[c] = replaced[c] = 0;
+                last = c;
+                return c;
+            }
+
+            private bool Holds(int c, double[] p)
+            {
+                double sum = 0;
+                for (int i = 0; i < d; i++)
+                {
+                    double t = p[i] - centers[c * d + i];
+                    sum += t * t;
+                }
+                return sum < radii2[c];
+            }
+
+            public void Insert(int pi)
+            {
+                double[] p = all[pi];
+                int first = Locate(p);
+                if (first < 0)
+                    return;
+                stamp++;
+                conflict.Clear();
+                conflict.Add(first);
+                tested[first] = replaced[first] = stamp;
+                bool gap = false;
+                for (int j = 0; j < conflict.Count; j++)
+                {
+                    int c = conflict[j];
+                    for (int i = 0; i < size; i++)
+                    {
+                        int other = adjacent[c * size + i];
+                        if (other < 0)
+                        {
+                            gap |= Inner(c, i);
+                            continue;
+                        }
+                        if (tested[other] == stamp)
+                            continue;
+                        tested[other] = stamp;
+                        if (Holds(other, p))
+                        {
+                            replaced[other] = stamp;
+                            conflict.Add(other);
+                        }
+                    }
+                }
+                // Past a gap (where a flat cell was left out) the walk cannot see: every cell is
+                // tested.
+                if (gap)
+                {
+                    stamp++;
+                    conflict.Clear();
+                    for (int c = 0; c < Count; c++)
+                        if (Alive[c] && Holds(c, p))
+                        {
+                            replaced[c] = stamp;
+                            conflict.Add(c);
+                        }
+                }
+
+                // The hole's faces are the faces of the removed cells whose other side stays; each
+                // keeps its sorted vertices and the cell (with its face slot) outside it.
+                holeFaces.Clear();
+                holeOutside.Clear();
+                foreach (int c in conflict)
+                {
+                    for (int i = 0; i < size; i++)
+                    {
+                        int other = adjacent[c * size + i];
+                        if (other >= 0 && replaced[other] == stamp)
+                            continue;
+                        var vertices = new int[size];
+                        for (int j = 0, f = 0; j < size; j++)
+                            if (j != i)
+                                vertices[f++] = Vertices[c * size + j];
+                        Array.Sort(vertices, 0, d);
+                        vertices[d] = pi;
+                        holeFaces.Add(vertices);
+                        long slot = -1;
+                        if (other >= 0)
+                            for (int k = 0; k < size; k++)
+                                if (adjacent[other * size + k] == c)
+                                    slot = (long)other * size + k;
+                        holeOutside.Add(slot);
+                    }
+                }
+                foreach (int c in conflict)
+                {
+                    Alive[c] = false;
+                    free.Push(c);
+                }
+
+                // New cells are linked to the cell outside their face and to each other across
+                // the ridges they share (their faces through the new point).
+                ridges.Clear();
+                long n = all.Count;
+                for (int h = 0; h < holeFaces.Count; h++)
+                {
+                    int[] vertices = holeFaces[h];
+                    int c = Add(vertices);
+                    long slot = holeOutside[h];
+                    if (slot >= 0)
+                        adjacent[slot] = c;
+                    if (c < 0)
+                        continue;
+                    if (slot >= 0)
+                        adjacent[c * size + d] = (int)(slot / size);
+                    for (int omit = 0; omit < d; omit++)
+                    {
+                        long key = 0;
+                        for (int j = 0; j < d; j++)
+                            if (j != omit)
+                                key = key * n + vertices[j];
+                        if (ridges.TryGetValue(key, out long match))
+                        {
+                            adjacent[match] = c;
+                            adjacent[c * size + omit] = (int)(match / size);
+                            ridges.Remove(key);
+                        }
+                        else
+                        {
+                            ridges[key] = (long)c * size + omit;
+                        }
+                    }
+                }
+            }
+
+            /// <summary>
+            /// Whether the cell's face opposite vertex i has a point on it, so is not a face of the
+            /// outer simplex.
+            /// </summary>
+            private bool Inner(int c, int i)
+            {
+                for (int j = 0; j < size; j++)
+                    if (j != i && Vertices[c * size + j] < points)
+                        return true;
+                return false;
+            }
+
+            /// <summary>
+            /// A cell whose circumsphere holds p: walks from the last new cell over the faces p
+            /// lies beyond; where the walk stops short, every cell is tested. -1 when none holds p.
+            /// </summary>
+            private int Locate(double[] p)
+            {
+                int c = last;
+                if (c >= 0 && c < Count && Alive[c])
+                {
+                    for (int steps = 0; steps < Count; steps++)
+                    {
+                        if (Holds(c, p))
+                            return c;
+                        int next = -1;
+                        int start = random.Next(size);
+                        for (int t = 0; t < size && next < 0; t++)
+                        {
+                            int i = (start + t) % size;
+                            if (Beyond(c, i, p))
+                                next = adjacent[c * size + i];
+                        }
+                        if (next < 0)
+                            break;
+                        c = next;
+                    }
+                }
+                for (c = 0; c < Count; c++)
+                    if (Alive[c] && Holds(c, p))
+                        return c;
+                return -1;
+            }
+
+            /// <summary>
+            /// Whether p lies strictly on the other side of the cell's face opposite vertex i.
+            /// </summary>
+            private bool Beyond(int c, int i, double[] p)
+            {
+                int o = Vertices[c * size + (i == 0 ? 1 : 0)];
+                double[] origin = all[o];
+                double sideP = Side(c, i, o, origin, p);
+                double sideV = Side(c, i, o, origin, all[Vertices[c * size + i]]);
+                return sideP * sideV < 0;
+            }
+
+            private double Side(int c, int i, int o, double[] origin, double[] x)
+            {
+                int row = 0;
+                for (int j = 0; j < size; j++)
+                {
+                    int v = Vertices[c * size + j];
+                    if (j == i || v == o)
+                        continue;
+                    for (int k = 0; k < d; k++)
+                        matrix[row, k] = all[v][k] - origin[k];
+                    row++;
+                }
+                for (int k = 0; k < d; k++)
+                    matrix[row, k] = x[k] - origin[k];
+                if (d == 3)
+                    return matrix[0, 0] * (matrix[1, 1] * matrix[2, 2] - matrix[1, 2] * matrix[2, 1])
+                         - matrix[0, 1] * (matrix[1, 0] * matrix[2, 2] - matrix[1, 2] * matrix[2, 0])
+                         + matrix[0, 2] * (matrix[1, 0] * matrix[2, 1] - matrix[1, 1] * matrix[2, 0]);
+                if (d == 2)
+                    return matrix[0, 0] * matrix[1, 1] - matrix[0, 1] * matrix[1, 0];
+                return Determinant(matrix, d);
+            }
+        }
+
+        private static double Determinant(double[,] m, int n)
+        {
+            double det = 1;
+            for (int col = 0; col < n; col++)
+            {
+                int pivot = col;
+                for (int row = col + 1; row < n; row++)
+                    if (Math.Abs(m[row, col]) > Math.Abs(m[pivot, col]))
+                        pivot = row;
+                if (m[pivot, col] == 0)
+                    return 0;
+                if (pivot != col)
+                {
+                    for (int j = 0; j < n; j++)
+                    {
+                        double t = m[col, j];
+                        m[col, j] = m[pivot, j];
+                        m[pivot, j] = t;
+                    }
+                    det = -det;
+                }
+                det *= m[col, col];
+                for (int row = col + 1; row < n; row++)
+                {
+                    double f = m[row, col] / m[col, col];
+                    for (int j = col; j < n; j++)
+                        m[row, j] -= f * m[col, j];
+                }
+            }
+            return det;
         }
 
         private static double Distance2(double[] a, double[] b)

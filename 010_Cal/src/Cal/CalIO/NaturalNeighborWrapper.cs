@@ -97,10 +97,11 @@ namespace Cal.CalIO
                 for (int i = 0; i < Adjacent.Length; i++)
                     Adjacent[i] = -1;
                 var open = new Dictionary<long, int>();
+                var face = new int[Dimension];
                 for (int c = 0; c < Count; c++)
                     for (int k = 0; k < size; k++)
                     {
-                        long key = FaceKey(cells[c].Vertices, k, n);
+                        long key = FaceKey(cells[c].Vertices, k, n, face);
                         if (open.TryGetValue(key, out int other))
                         {
                             Adjacent[c * size + k] = other / size;
@@ -131,10 +132,12 @@ namespace Cal.CalIO
             private int stamp;
             public int Last;
             private readonly List<int> conflict = new List<int>();
-            // Corners of the taken region: the replaced cells' centres, then the new cells' centres;
-            // each with the fixed points it touches (the new cells' face, -1 for p).
-            private readonly List<double[]> corners = new List<double[]>();
-            private int[] cornerSites = new int[64];
+            // Corners of the taken region: the replaced cells' centres, then the new cells' centres
+            // (d coordinates each); each with the fixed points it touches (the new cells' face, -1
+            // for p).
+            private int corners;
+            private double[] cornerPositions = new double[256];
+            private int[] cornerSites = new int[256];
             private readonly int[] siteStamp;
             private readonly int[] siteSlot;
             private readonly List<int> neighbours = new List<int>();
@@ -151,7 +154,7 @@ namespace Cal.CalIO
             private int[] entryCorner = new int[256];
             private int[] edgeStamp = new int[0];
             private int[] edgeOf = new int[0];
-            private double[][] polygon = new double[16][];
+            private int[] polygon = new int[16];
             private double[] angles = new double[16];
             private int[] order = new int[16];
             private double[] around = new double[48];
@@ -199,7 +202,7 @@ namespace Cal.CalIO
                     }
 
                 // Faces whose other side is not replaced bound the hole; each gives a new cell with p.
-                corners.Clear();
+                corners = 0;
                 neighbours.Clear();
                 foreach (int c in conflict)
                 {
@@ -216,7 +219,7 @@ namespace Cal.CalIO
                         }
                     }
                 }
-                int replacedCount = corners.Count;
+                int replacedCount = corners;
                 foreach (int c in conflict)
                     for (int k = 0; k < size; k++)
                     {
@@ -263,10 +266,13 @@ namespace Cal.CalIO
 
             private int AddCorner(double[] center)
             {
-                corners.Add(center);
-                if (cornerSites.Length < corners.Count * size)
+                if (cornerSites.Length < (corners + 1) * size)
+                {
                     Array.Resize(ref cornerSites, cornerSites.Length * 2);
-                return corners.Count - 1;
+                    Array.Resize(ref cornerPositions, cornerPositions.Length * 2);
+                }
+                Array.Copy(center, 0, cornerPositions, corners * d, d);
+                return corners++;
             }
 
             /// <summary>
@@ -275,12 +281,16 @@ namespace Cal.CalIO
             private void Volumes()
             {
                 var lists = neighbours.Select(q => new List<double[]>()).ToList();
-                for (int corner = 0; corner < corners.Count; corner++)
+                for (int corner = 0; corner < corners; corner++)
                     for (int k = 0; k < size; k++)
                     {
                         int q = cornerSites[corner * size + k];
                         if (q >= 0)
-                            lists[siteSlot[q]].Add(corners[corner]);
+                        {
+                            var position = new double[d];
+                            Array.Copy(cornerPositions, corner * d, position, 0, d);
+                            lists[siteSlot[q]].Add(position);
+                        }
                     }
                 for (int s = 0; s < neighbours.Count; s++)
                     stolen[s] = HullVolume(lists[s]);
@@ -305,18 +315,19 @@ namespace Cal.CalIO
                 entries = 0;
                 for (int s = 0; s < m; s++)
                     head[s] = -1;
-                for (int corner = replacedCount; corner < corners.Count; corner++)
+                for (int corner = replacedCount; corner < corners; corner++)
                     for (int a = 0; a < d; a++)
                         Chain(siteSlot[cornerSites[corner * size + a]], corner);
-                for (int corner = 0; corner < corners.Count; corner++)
+                int[] sites = cornerSites;
+                for (int corner = 0; corner < corners; corner++)
                     for (int a = 0; a < size; a++)
                     {
-                        int q = cornerSites[corner * size + a];
+                        int q = sites[corner * size + a];
                         if (q < 0)
                             continue;
                         for (int b = 0; b < size; b++)
                         {
-                            int r = cornerSites[corner * size + b];
+                            int r = sites[corner * size + b];
                             if (q >= r)
                                 continue;
                             int pair = siteSlot[q] * m + siteSlot[r];
@@ -383,10 +394,11 @@ namespace Cal.CalIO
                 {
                     if (count == polygon.Length)
                         Array.Resize(ref polygon, count * 2);
-                    polygon[count++] = corners[entryCorner[e]];
+                    polygon[count++] = entryCorner[e] * 3;
                 }
                 if (count < 3)
                     return 0;
+                double[] x = cornerPositions;
                 double n0 = to[0] - from[0], n1 = to[1] - from[1], n2 = to[2] - from[2];
                 double length = Math.Sqrt(n0 * n0 + n1 * n1 + n2 * n2);
                 n0 /= length;
@@ -395,10 +407,10 @@ namespace Cal.CalIO
                 double m0 = 0, m1 = 0, m2 = 0;
                 for (int i = 0; i < count; i++)
                 {
-                    double[] x = polygon[i];
-                    m0 += x[0] / count;
-                    m1 += x[1] / count;
-                    m2 += x[2] / count;
+                    int c = polygon[i];
+                    m0 += x[c] / count;
+                    m1 += x[c + 1] / count;
+                    m2 += x[c + 2] / count;
                 }
                 if (angles.Length < count)
                 {
@@ -406,15 +418,17 @@ namespace Cal.CalIO
                     order = new int[count * 2];
                     around = new double[count * 6];
                 }
+                double[] v = around;
                 int far = 0;
                 double farDistance = -1;
                 for (int i = 0; i < count; i++)
                 {
-                    double[] x = polygon[i];
-                    around[i * 3] = x[0] - m0;
-                    around[i * 3 + 1] = x[1] - m1;
-                    around[i * 3 + 2] = x[2] - m2;
-                    double distance = around[i * 3] * around[i * 3] + around[i * 3 + 1] * around[i * 3 + 1] + around[i * 3 + 2] * around[i * 3 + 2];
+                    int c = polygon[i];
+                    double a0 = x[c] - m0, a1 = x[c + 1] - m1, a2 = x[c + 2] - m2;
+                    v[i * 3] = a0;
+                    v[i * 3 + 1] = a1;
+                    v[i * 3 + 2] = a2;
+                    double distance = a0 * a0 + a1 * a1 + a2 * a2;
                     if (distance > farDistance)
                     {
                         far = i;
@@ -424,32 +438,34 @@ namespace Cal.CalIO
                 double uLength = Math.Sqrt(farDistance);
                 if (uLength == 0)
                     return 0;
-                double u0 = around[far * 3] / uLength, u1 = around[far * 3 + 1] / uLength, u2 = around[far * 3 + 2] / uLength;
+                double u0 = v[far * 3] / uLength, u1 = v[far * 3 + 1] / uLength, u2 = v[far * 3 + 2] / uLength;
                 double w0 = n1 * u2 - n2 * u1, w1 = n2 * u0 - n0 * u2, w2 = n0 * u1 - n1 * u0;
+                double[] sorted = angles;
+                int[] turn = order;
                 for (int i = 0; i < count; i++)
                 {
-                    double a0 = around[i * 3], a1 = around[i * 3 + 1], a2 = around[i * 3 + 2];
+                    double a0 = v[i * 3], a1 = v[i * 3 + 1], a2 = v[i * 3 + 2];
                     double angle = Math.Atan2(a0 * w0 + a1 * w1 + a2 * w2, a0 * u0 + a1 * u1 + a2 * u2);
                     int j = i;
-                    for (; j > 0 && angles[j - 1] > angle; j--)
+                    for (; j > 0 && sorted[j - 1] > angle; j--)
                     {
-                        angles[j] = angles[j - 1];
-                        order[j] = order[j - 1];
+                        sorted[j] = sorted[j - 1];
+                        turn[j] = turn[j - 1];
                     }
-                    angles[j] = angle;
-                    order[j] = i;
+                    sorted[j] = angle;
+                    turn[j] = i * 3;
                 }
                 double area = 0;
                 for (int i = 0; i < count; i++)
                 {
-                    int a = order[i] * 3, b = order[(i + 1) % count] * 3;
-                    double c0 = around[a + 1] * around[b + 2] - around[a + 2] * around[b + 1];
-                    double c1 = around[a + 2] * around[b] - around[a] * around[b + 2];
-                    double c2 = around[a] * around[b + 1] - around[a + 1] * around[b];
+                    int a = turn[i], b = turn[i + 1 < count ? i + 1 : 0];
+                    double c0 = v[a + 1] * v[b + 2] - v[a + 2] * v[b + 1];
+                    double c1 = v[a + 2] * v[b] - v[a] * v[b + 2];
+                    double c2 = v[a] * v[b + 1] - v[a + 1] * v[b];
                     area += c0 * n0 + c1 * n1 + c2 * n2;
                 }
-                double[] x0 = polygon[0];
-                return Math.Abs(area) / 2 * ((x0[0] - apex[0]) * n0 + (x0[1] - apex[1]) * n1 + (x0[2] - apex[2]) * n2) / 3;
+                int first = polygon[0];
+                return Math.Abs(area) / 2 * ((x[first] - apex[0]) * n0 + (x[first + 1] - apex[1]) * n1 + (x[first + 2] - apex[2]) * n2) / 3;
             }
 
             /// <summary>
@@ -517,10 +533,14 @@ namespace Cal.CalIO
             }
         }
 
-        private static long FaceKey(int[] vertices, int omit, long n)
+        private static long FaceKey(int[] vertices, int omit, long n, int[] face)
         {
+            for (int j = 0, f = 0; j < vertices.Length; j++)
+                if (j != omit)
+                    face[f++] = vertices[j];
+            Array.Sort(face);
             long key = 0;
-            foreach (int v in vertices.Where((_, j) => j != omit).OrderBy(v => v))
+            foreach (int v in face)
                 key = key * n + v;
             return key;
         }

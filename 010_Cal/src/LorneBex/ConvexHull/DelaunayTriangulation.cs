@@ -100,7 +100,7 @@ namespace LorneBex.ConvexHull
             }
 
             var mesh = new Mesh(all, n, d);
-            mesh.Add(Enumerable.Range(n, d + 1).ToArray());
+            mesh.Add(Enumerable.Range(n, d + 1).ToArray(), 0);
             for (int pi = 0; pi < n; pi++)
                 mesh.Insert(pi);
 
@@ -140,11 +140,12 @@ namespace LorneBex.ConvexHull
             private int last;
             private readonly Stack<int> free = new Stack<int>();
             private readonly List<int> conflict = new List<int>();
-            private readonly List<int[]> holeFaces = new List<int[]>();
+            private int[] holeFaces = new int[64];
             private readonly List<long> holeOutside = new List<long>();
             private readonly Dictionary<long, long> ridges = new Dictionary<long, long>();
             private readonly Random random = new Random(0);
             private readonly double[,] matrix;
+            private readonly double[][] positions;
 
             public Mesh(List<double[]> all, int points, int d)
             {
@@ -153,14 +154,16 @@ namespace LorneBex.ConvexHull
                 this.d = d;
                 size = d + 1;
                 matrix = new double[d, d];
+                positions = new double[size][];
             }
 
             /// <summary>
             /// Adds the cell of the vertices unless they have no circumsphere; its index or -1.
             /// </summary>
-            public int Add(int[] vertices)
+            public int Add(int[] vertices, int offset)
             {
-                var positions = vertices.Select(v => all[v]).ToArray();
+                for (int i = 0; i < size; i++)
+                    positions[i] = all[vertices[offset + i]];
                 var center = Simplex.Circumcenter(positions);
                 if (center == null)
                     return -1;
@@ -182,7 +185,7 @@ namespace LorneBex.ConvexHull
                         Array.Resize(ref replaced, capacity);
                     }
                 }
-                Array.Copy(vertices, 0, Vertices, c * size, size);
+                Array.Copy(vertices, offset, Vertices, c * size, size);
                 Array.Copy(center, 0, centers, c * d, d);
                 for (int i = 0; i < size; i++)
                     adjacent[c * size + i] = -1;
@@ -252,7 +255,7 @@ namespace LorneBex.ConvexHull
 
                 // The hole's faces are the faces of the removed cells whose other side stays; each
                 // keeps its sorted vertices and the cell (with its face slot) outside it.
-                holeFaces.Clear();
+                int faces = 0;
                 holeOutside.Clear();
                 foreach (int c in conflict)
                 {
@@ -261,13 +264,14 @@ namespace LorneBex.ConvexHull
                         int other = adjacent[c * size + i];
                         if (other >= 0 && replaced[other] == stamp)
                             continue;
-                        var vertices = new int[size];
-                        for (int j = 0, f = 0; j < size; j++)
+                        if (holeFaces.Length < (faces + 1) * size)
+                            Array.Resize(ref holeFaces, holeFaces.Length * 2);
+                        int start = faces++ * size;
+                        for (int j = 0, f = start; j < size; j++)
                             if (j != i)
-                                vertices[f++] = Vertices[c * size + j];
-                        Array.Sort(vertices, 0, d);
-                        vertices[d] = pi;
-                        holeFaces.Add(vertices);
+                                holeFaces[f++] = Vertices[c * size + j];
+                        Array.Sort(holeFaces, start, d);
+                        holeFaces[start + d] = pi;
                         long slot = -1;
                         if (other >= 0)
                             for (int k = 0; k < size; k++)
@@ -286,10 +290,9 @@ namespace LorneBex.ConvexHull
                 // the ridges they share (their faces through the new point).
                 ridges.Clear();
                 long n = all.Count;
-                for (int h = 0; h < holeFaces.Count; h++)
+                for (int h = 0; h < faces; h++)
                 {
-                    int[] vertices = holeFaces[h];
-                    int c = Add(vertices);
+                    int c = Add(holeFaces, h * size);
                     long slot = holeOutside[h];
                     if (slot >= 0)
                         adjacent[slot] = c;
@@ -302,7 +305,7 @@ namespace LorneBex.ConvexHull
                         long key = 0;
                         for (int j = 0; j < d; j++)
                             if (j != omit)
-                                key = key * n + vertices[j];
+                                key = key * n + holeFaces[h * size + j];
                         if (ridges.TryGetValue(key, out long match))
                         {
                             adjacent[match] = c;

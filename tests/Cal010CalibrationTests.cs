@@ -59,13 +59,41 @@ namespace CalTests
         }
 
         [Fact]
-        public void CubeCalibrationWritesA3DLutThatShowsTheTargetGamut()
+        public void CubeAutoCalibrationMovesThe3DLutUntilRedMeetsItsTarget()
+        {
+            CalContext context = Cal010HardwareTests.VirtualContext(engine);
+            CalGamut target = CalGamut.GetD65();
+            target.Red.x = 0.60;
+            context.Options.GamutCoordinates = target;
+            var parameters = new CubeCalibrationParameters(context.DisplayResponse, context.Data.CubeData, context.Options, false) { CubeDE_Threshold = 1, GsDE_Threshold = 1, DLC_MaxPoints = 200 };
+
+            var calibration = new HardwareLUT_CubeAutoCal(parameters);
+            try
+            {
+                Assert.True(Cal010HardwareTests.Run(calibration, context));
+                Assert.True(Cal010HardwareTests.Run(new MeterCommand(RunType.Gamut, MeterCommandTypes.ReadAll), context));
+            }
+            finally
+            {
+                context.Display.Reset_3D_Lut(true);
+            }
+
+            Assert.True(calibration.CompletedSuccessfully);
+            MeasureDataPoint red = context.Data.GamutData.GetSingleMeasure(GamutColor.Red);
+            Assert.Equal(0.60, red.x, 2);
+            Assert.Equal(0.33, red.y, 2);
+            Assert.Equal(100, context.Data.GamutData.GetSingleMeasure(GamutColor.White).Y, 0);
+        }
+
+        [Fact]
+        public void MatrixCubeCalibrationWritesA3DLutThatShowsTheTargetGamut()
         {
             CalContext context = Cal010HardwareTests.VirtualContext(engine);
             CalGamut target = CalGamut.GetD65();
             target.Red.x = 0.60;
             target.Green.y = 0.60;
             context.Options.GamutCoordinates = target;
+            context.Options.IsVideoLevels = false;
             var parameters = new CubeCalibrationParameters(context.DisplayResponse, context.Data.CubeData, context.Options, false);
 
             var calibration = new MatrixBasedLUT(parameters);

@@ -259,14 +259,14 @@ namespace CALMANV5Lib
             return point;
         }
 
-        /// <summary>A node not yet written reads 0, and stays out of the LUT that drives the panel.</summary>
-        double[] Stored(ushort r, ushort g, ushort b) => cube.TryGetValue(VirtualPanel.CubeKey(r, g, b), out double[] node) ? node : new double[3];
+        /// <summary>A node not yet written passes its own code through.</summary>
+        double[] Stored(ushort r, ushort g, ushort b) => cube.TryGetValue(VirtualPanel.CubeKey(r, g, b), out double[] node) ? node : VirtualPanel.IdentityNode(r, g, b);
 
         double[] Node(ushort r, ushort g, ushort b)
         {
             int key = VirtualPanel.CubeKey(r, g, b);
             if (!cube.TryGetValue(key, out double[] node))
-                cube[key] = node = new double[3];
+                cube[key] = node = VirtualPanel.IdentityNode(r, g, b);
             return node;
         }
 

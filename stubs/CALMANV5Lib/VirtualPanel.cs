@@ -60,10 +60,9 @@ namespace CALMANV5Lib
         }
 
         /// <summary>
-        /// The display's 3D LUT: per node (its red, green and blue 8-bit levels, one grid on every axis) the output
-        /// (percent) of each channel, on a scale from the range's black code (0, or 16 of 255 in video) to the
-        /// panel's peak (100). A pattern between nodes is blended from the eight around it; without nodes, or with
-        /// one of them missing, the signal passes through.
+        /// The display's 3D LUT: per node (its red, green and blue 8-bit codes, one grid on every axis) the code each
+        /// channel shows instead, in percent of the full code range (255 is 100). A code between nodes is blended from
+        /// the eight around it; a node not written passes its own code through.
         /// </summary>
         static IDictionary<int, double[]> cubeLut = new Dictionary<int, double[]>();
 
@@ -74,21 +73,23 @@ namespace CALMANV5Lib
 
         public static int CubeKey(int r, int g, int b) => (r << 20) | (g << 10) | b;
 
-        static double[] CubeDrive(double[] level8Bit, double[] percent)
+        public static double[] IdentityNode(int r, int g, int b) => new[] { r * 100.0 / 255, g * 100.0 / 255, b * 100.0 / 255 };
+
+        static double[] CubeCodes(double[] code8Bit)
         {
             int[] grid = cubeLut.Keys.Select(key => key & 1023).Distinct().OrderBy(level => level).ToArray();
             if (grid.Length < 2)
-                return percent;
+                return code8Bit;
             int[] low = new int[3];
             double[] share = new double[3];
             for (int c = 0; c < 3; c++)
             {
-                double level = Math.Min(grid[grid.Length - 1], Math.Max(grid[0], level8Bit[c]));
+                double level = Math.Min(grid[grid.Length - 1], Math.Max(grid[0], code8Bit[c]));
                 int i = Math.Max(0, Math.Min(grid.Length - 2, Array.FindLastIndex(grid, node => node <= level)));
                 low[c] = i;
                 share[c] = (level - grid[i]) / (grid[i + 1] - grid[i]);
             }
-            double[] drive = new double[3];
+            double[] codes = new double[3];
             for (int corner = 0; corner < 8; corner++)
             {
                 int[] at = new int[3];
@@ -100,12 +101,11 @@ namespace CALMANV5Lib
                     weight *= up == 1 ? share[c] : 1 - share[c];
                 }
                 if (!cubeLut.TryGetValue(CubeKey(at[0], at[1], at[2]), out double[] node))
-                    return percent;
+                    node = IdentityNode(at[0], at[1], at[2]);
                 for (int c = 0; c < 3; c++)
-                    drive[c] += weight * node[c];
+                    codes[c] += weight * node[c] * 255 / 100;
             }
-            double black = isVideo ? 1600.0 / 255 : 0;
-            return drive.Select(output => 100 * (output - black) / (100 - black)).ToArray();
+            return codes;
         }
 
         /// <summary>
@@ -137,8 +137,8 @@ namespace CALMANV5Lib
                 int k = isTenBit ? 4 : 1;
                 double max = isTenBit ? 1023 : 255;
                 int[] levels = { red, green, blue };
-                double[] signal = CubeDrive(levels.Select(level => (double)level / k).ToArray(),
-                    levels.Select(level => 100 * (isVideo ? (level - 16.0 * k) / (219.0 * k) : level / max)).ToArray());
+                double[] signal = CubeCodes(levels.Select(level => isVideo ? (double)level / k : level * 255 / max).ToArray())
+                    .Select(code => 100 * (isVideo ? (code - 16) / 219 : code / 255)).ToArray();
                 double[] shown = new double[3], light = new double[3];
                 for (int channel = 0; channel < 3; channel++)
                     shown[channel] = Math.Pow(Math.Min(1, Math.Max(0, Drive(signal[channel], channel) / 100)), Gamma);

@@ -709,7 +709,7 @@ namespace Cal.CalIO
             }
         }
 
-        public bool CompletedSuccessfully { get; private set; }
+        public bool CompletedSuccessfully { get; private set; } = true;
         int currentCommandLoop;
         public ICubeNodeCommand[] currentCommands = new ICubeNodeCommand[0];
 
@@ -736,6 +736,8 @@ namespace Cal.CalIO
 
             if (repeat)
             {
+                // Every finished set must have succeeded for the sweeps to report success.
+                CompletedSuccessfully = currentCommands.All(command => command.CompletedSuccessfully) && CompletedSuccessfully;
                 PopCurrentQueueItem();
                 SwitchingPoints = true;
             }

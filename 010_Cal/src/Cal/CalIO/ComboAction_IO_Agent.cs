@@ -37,7 +37,7 @@ namespace Cal.CalIO
                 }
                 else
                 {
-                    throw new ArgumentException("theContexts[0].Meter.IsSimulated", "Cannot optimize pattern delay with simulated meter.");
+                    throw new ArgumentException("Cannot optimize pattern delay with simulated meter.", "theContexts[0].Meter.IsSimulated");
                 }
             }
         }

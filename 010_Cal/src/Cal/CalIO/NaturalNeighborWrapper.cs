@@ -535,10 +535,17 @@ namespace Cal.CalIO
 
         private static long FaceKey(int[] vertices, int omit, long n, int[] face)
         {
-            for (int j = 0, f = 0; j < vertices.Length; j++)
-                if (j != omit)
-                    face[f++] = vertices[j];
-            Array.Sort(face);
+            int f = 0;
+            for (int j = 0; j < vertices.Length; j++)
+            {
+                if (j == omit)
+                    continue;
+                // Kept sorted as it is filled.
+                int at = f++;
+                for (; at > 0 && face[at - 1] > vertices[j]; at--)
+                    face[at] = face[at - 1];
+                face[at] = vertices[j];
+            }
             long key = 0;
             foreach (int v in face)
                 key = key * n + v;

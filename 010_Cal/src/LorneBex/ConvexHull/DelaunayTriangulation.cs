@@ -267,10 +267,18 @@ namespace LorneBex.ConvexHull
                         if (holeFaces.Length < (faces + 1) * size)
                             Array.Resize(ref holeFaces, holeFaces.Length * 2);
                         int start = faces++ * size;
-                        for (int j = 0, f = start; j < size; j++)
-                            if (j != i)
-                                holeFaces[f++] = Vertices[c * size + j];
-                        Array.Sort(holeFaces, start, d);
+                        int f = start;
+                        for (int j = 0; j < size; j++)
+                        {
+                            if (j == i)
+                                continue;
+                            // Kept sorted as it is filled.
+                            int v = Vertices[c * size + j];
+                            int at = f++;
+                            for (; at > start && holeFaces[at - 1] > v; at--)
+                                holeFaces[at] = holeFaces[at - 1];
+                            holeFaces[at] = v;
+                        }
                         holeFaces[start + d] = pi;
                         long slot = -1;
                         if (other >= 0)

@@ -86,6 +86,33 @@ namespace CalTests
         }
 
         [Fact]
+        public void ProfiledCubeCalibrationBuildsItsLutFromTheReadGrid()
+        {
+            CalContext context = Cal010HardwareTests.VirtualContext(engine);
+            CalGamut target = CalGamut.GetD65();
+            target.Red.x = 0.60;
+            context.Options.GamutCoordinates = target;
+            Assert.True(Cal010HardwareTests.Run(new MeterCommand(RunType.Gamut, MeterCommandTypes.ReadAll), context));
+            var parameters = new CubeCalibrationParameters(context.DisplayResponse, context.Data.CubeData, context.Options, true);
+
+            var calibration = new RampsBasedLUT(parameters, System.IO.Path.GetTempFileName(), context.Data.GamutData);
+            try
+            {
+                Assert.True(Cal010HardwareTests.Run(calibration, context));
+                Assert.True(Cal010HardwareTests.Run(new MeterCommand(RunType.Gamut, MeterCommandTypes.ReadAll), context));
+            }
+            finally
+            {
+                context.Display.Reset_3D_Lut(true);
+            }
+
+            Assert.True(calibration.CompletedSuccessfully);
+            MeasureDataPoint red = context.Data.GamutData.GetSingleMeasure(GamutColor.Red);
+            Assert.Equal(0.60, red.x, 2);
+            Assert.Equal(0.33, red.y, 2);
+        }
+
+        [Fact]
         public void MatrixCubeCalibrationWritesA3DLutThatShowsTheTargetGamut()
         {
             CalContext context = Cal010HardwareTests.VirtualContext(engine);

@@ -187,7 +187,7 @@ namespace Cal.CalIO
                 //skip unintended reads
                 if (data.IsSet && _CurrentReadPositions.Contains(data.PatternIndex))
                 {
-                    var rawData = new XML_DataSet_XYZData { Index = Colorspace.EncodeRGB_Index(data.RedIndex, data.GreenIndex, data.BlueIndex), X = data.X, Y = data.Y, Z = data.Z };
+                    var rawData = new XML_DataSet_XYZData { Index = Colorspace.EncodeRGB_Index(data.RedIndex, data.GreenIndex, data.BlueIndex), IsColorspaceIndex = true, X = data.X, Y = data.Y, Z = data.Z, ReadTime = data.ReadTimeStamp };
                     // Each read is corrected against the drift matrix sets taken so far.
                     var driftCorrected = tracker.CorrectRead(rawData);
                     validProfileData.Add(driftCorrected);

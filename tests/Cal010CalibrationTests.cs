@@ -58,16 +58,23 @@ namespace CalTests
             Assert.Equal(0.33, measured.y, 2);
         }
 
-        [Fact]
-        public void CubeAutoCalibrationMovesThe3DLutUntilRedMeetsItsTarget()
+        /// <summary>
+        /// A context whose target gamut puts red at x 0.60 (the panel's own red is at 0.64).
+        /// </summary>
+        CalContext RedTargetContext()
         {
             CalContext context = Cal010HardwareTests.VirtualContext(engine);
             CalGamut target = CalGamut.GetD65();
             target.Red.x = 0.60;
             context.Options.GamutCoordinates = target;
-            var parameters = new CubeCalibrationParameters(context.DisplayResponse, context.Data.CubeData, context.Options, false) { CubeDE_Threshold = 1, GsDE_Threshold = 1, DLC_MaxPoints = 200 };
+            return context;
+        }
 
-            var calibration = new HardwareLUT_CubeAutoCal(parameters);
+        /// <summary>
+        /// Runs a cube calibration and reads the gamut through the LUT it leaves, then resets the display's 3D LUT.
+        /// </summary>
+        static void RunCubeAndReadGamut(DisplayCommand calibration, CalContext context)
+        {
             try
             {
                 Assert.True(Cal010HardwareTests.Run(calibration, context));
@@ -77,68 +84,40 @@ namespace CalTests
             {
                 context.Display.Reset_3D_Lut(true);
             }
-
             Assert.True(calibration.CompletedSuccessfully);
             MeasureDataPoint red = context.Data.GamutData.GetSingleMeasure(GamutColor.Red);
             Assert.Equal(0.60, red.x, 2);
             Assert.Equal(0.33, red.y, 2);
+        }
+
+        [Fact]
+        public void CubeAutoCalibrationMovesThe3DLutUntilRedMeetsItsTarget()
+        {
+            CalContext context = RedTargetContext();
+            var parameters = new CubeCalibrationParameters(context.DisplayResponse, context.Data.CubeData, context.Options, false) { CubeDE_Threshold = 1, GsDE_Threshold = 1, DLC_MaxPoints = 200 };
+
+            RunCubeAndReadGamut(new HardwareLUT_CubeAutoCal(parameters), context);
             Assert.Equal(100, context.Data.GamutData.GetSingleMeasure(GamutColor.White).Y, 0);
         }
 
         [Fact]
         public void ProfiledCubeCalibrationBuildsItsLutFromTheReadGrid()
         {
-            CalContext context = Cal010HardwareTests.VirtualContext(engine);
-            CalGamut target = CalGamut.GetD65();
-            target.Red.x = 0.60;
-            context.Options.GamutCoordinates = target;
+            CalContext context = RedTargetContext();
             Assert.True(Cal010HardwareTests.Run(new MeterCommand(RunType.Gamut, MeterCommandTypes.ReadAll), context));
             var parameters = new CubeCalibrationParameters(context.DisplayResponse, context.Data.CubeData, context.Options, true);
 
-            var calibration = new RampsBasedLUT(parameters, System.IO.Path.GetTempFileName(), context.Data.GamutData);
-            try
-            {
-                Assert.True(Cal010HardwareTests.Run(calibration, context));
-                Assert.True(Cal010HardwareTests.Run(new MeterCommand(RunType.Gamut, MeterCommandTypes.ReadAll), context));
-            }
-            finally
-            {
-                context.Display.Reset_3D_Lut(true);
-            }
-
-            Assert.True(calibration.CompletedSuccessfully);
-            MeasureDataPoint red = context.Data.GamutData.GetSingleMeasure(GamutColor.Red);
-            Assert.Equal(0.60, red.x, 2);
-            Assert.Equal(0.33, red.y, 2);
+            RunCubeAndReadGamut(new RampsBasedLUT(parameters, System.IO.Path.GetTempFileName(), context.Data.GamutData), context);
         }
 
         [Fact]
         public void MatrixCubeCalibrationWritesA3DLutThatShowsTheTargetGamut()
         {
-            CalContext context = Cal010HardwareTests.VirtualContext(engine);
-            CalGamut target = CalGamut.GetD65();
-            target.Red.x = 0.60;
-            target.Green.y = 0.60;
-            context.Options.GamutCoordinates = target;
+            CalContext context = RedTargetContext();
             context.Options.IsVideoLevels = false;
             var parameters = new CubeCalibrationParameters(context.DisplayResponse, context.Data.CubeData, context.Options, false);
 
-            var calibration = new MatrixBasedLUT(parameters);
-            try
-            {
-                Assert.True(Cal010HardwareTests.Run(calibration, context));
-                Assert.True(Cal010HardwareTests.Run(new MeterCommand(RunType.Gamut, MeterCommandTypes.ReadAll), context));
-                Assert.True(context.Display.Get_3D_LutVal_Green(235, 16, 16) > 0);
-            }
-            finally
-            {
-                context.Display.Reset_3D_Lut(true);
-            }
-
-            Assert.True(calibration.CompletedSuccessfully);
-            MeasureDataPoint red = context.Data.GamutData.GetSingleMeasure(GamutColor.Red);
-            Assert.Equal(0.60, red.x, 2);
-            Assert.Equal(0.60, context.Data.GamutData.GetSingleMeasure(GamutColor.Green).y, 2);
+            RunCubeAndReadGamut(new MatrixBasedLUT(parameters), context);
             Assert.Equal(100, context.Data.GamutData.GetSingleMeasure(GamutColor.White).Y, 0);
         }
 

@@ -90,7 +90,7 @@ namespace Cal.CalIO
                 {
                     Array.Copy(cells[c].Vertices, 0, Vertices, c * size, size);
                     Centers[c] = cells[c].Center;
-                    Radii2[c] = Distance2(sites[cells[c].Vertices[0]], cells[c].Center);
+                    Radii2[c] = Simplex.Distance2(sites[cells[c].Vertices[0]], cells[c].Center);
                 }
 
                 long n = sites.Count;
@@ -114,7 +114,7 @@ namespace Cal.CalIO
 
             public bool Holds(int c, double[] p)
             {
-                return Distance2(p, Centers[c]) < Radii2[c];
+                return Simplex.Distance2(p, Centers[c]) < Radii2[c];
             }
         }
 
@@ -525,11 +525,7 @@ namespace Cal.CalIO
                 }
                 for (int k = 0; k < d; k++)
                     matrix[row, k] = x[k] - origin[k];
-                if (d == 3)
-                    return matrix[0, 0] * (matrix[1, 1] * matrix[2, 2] - matrix[1, 2] * matrix[2, 1])
-                         - matrix[0, 1] * (matrix[1, 0] * matrix[2, 2] - matrix[1, 2] * matrix[2, 0])
-                         + matrix[0, 2] * (matrix[1, 0] * matrix[2, 1] - matrix[1, 1] * matrix[2, 0]);
-                return Determinant(matrix, d);
+                return Simplex.Determinant(matrix, d);
             }
         }
 
@@ -560,7 +556,7 @@ namespace Cal.CalIO
             int d = points[0].Length;
             var distinct = new List<double[]>();
             foreach (var p in points)
-                if (!distinct.Any(x => Distance2(x, p) < 1e-18))
+                if (!distinct.Any(x => Simplex.Distance2(x, p) < 1e-18))
                     distinct.Add(p);
             if (distinct.Count <= d)
                 return 0;
@@ -574,49 +570,9 @@ namespace Cal.CalIO
                 for (int r = 1; r <= d; r++)
                     for (int c = 0; c < d; c++)
                         m[r - 1, c] = distinct[s[r]][c] - distinct[s[0]][c];
-                volume += Math.Abs(Determinant(m, d)) / factorial;
+                volume += Math.Abs(Simplex.Determinant(m, d)) / factorial;
             }
             return volume;
-        }
-
-        private static double Determinant(double[,] m, int n)
-        {
-            double det = 1;
-            for (int col = 0; col < n; col++)
-            {
-                int pivot = col;
-                for (int row = col + 1; row < n; row++)
-                    if (Math.Abs(m[row, col]) > Math.Abs(m[pivot, col]))
-                        pivot = row;
-                if (m[pivot, col] == 0)
-                    return 0;
-                if (pivot != col)
-                {
-                    for (int j = 0; j < n; j++)
-                    {
-                        double t = m[col, j];
-                        m[col, j] = m[pivot, j];
-                        m[pivot, j] = t;
-                    }
-                    det = -det;
-                }
-                det *= m[col, col];
-                for (int row = col + 1; row < n; row++)
-                {
-                    double f = m[row, col] / m[col, col];
-                    for (int j = col; j < n; j++)
-                        m[row, j] -= f * m[col, j];
-                }
-            }
-            return det;
-        }
-
-        private static double Distance2(double[] a, double[] b)
-        {
-            double sum = 0;
-            for (int k = 0; k < a.Length; k++)
-                sum += (a[k] - b[k]) * (a[k] - b[k]);
-            return sum;
         }
 
         public void Dispose()

@@ -189,7 +189,7 @@ namespace LorneBex.ConvexHull
                 Array.Copy(center, 0, centers, c * d, d);
                 for (int i = 0; i < size; i++)
                     adjacent[c * size + i] = -1;
-                radii2[c] = Distance2(positions[0], center);
+                radii2[c] = Simplex.Distance2(positions[0], center);
                 Alive[c] = true;
                 tested[c] = replaced[c] = 0;
                 last = c;
@@ -398,54 +398,9 @@ namespace LorneBex.ConvexHull
                 }
                 for (int k = 0; k < d; k++)
                     matrix[row, k] = x[k] - origin[k];
-                if (d == 3)
-                    return matrix[0, 0] * (matrix[1, 1] * matrix[2, 2] - matrix[1, 2] * matrix[2, 1])
-                         - matrix[0, 1] * (matrix[1, 0] * matrix[2, 2] - matrix[1, 2] * matrix[2, 0])
-                         + matrix[0, 2] * (matrix[1, 0] * matrix[2, 1] - matrix[1, 1] * matrix[2, 0]);
-                if (d == 2)
-                    return matrix[0, 0] * matrix[1, 1] - matrix[0, 1] * matrix[1, 0];
-                return Determinant(matrix, d);
+                return Simplex.Determinant(matrix, d);
             }
         }
 
-        private static double Determinant(double[,] m, int n)
-        {
-            double det = 1;
-            for (int col = 0; col < n; col++)
-            {
-                int pivot = col;
-                for (int row = col + 1; row < n; row++)
-                    if (Math.Abs(m[row, col]) > Math.Abs(m[pivot, col]))
-                        pivot = row;
-                if (m[pivot, col] == 0)
-                    return 0;
-                if (pivot != col)
-                {
-                    for (int j = 0; j < n; j++)
-                    {
-                        double t = m[col, j];
-                        m[col, j] = m[pivot, j];
-                        m[pivot, j] = t;
-                    }
-                    det = -det;
-                }
-                det *= m[col, col];
-                for (int row = col + 1; row < n; row++)
-                {
-                    double f = m[row, col] / m[col, col];
-                    for (int j = col; j < n; j++)
-                        m[row, j] -= f * m[col, j];
-                }
-            }
-            return det;
-        }
-
-        private static double Distance2(double[] a, double[] b)
-        {
-            double sum = 0;
-            for (int i = 0; i < a.Length; i++)
-                sum += (a[i] - b[i]) * (a[i] - b[i]);
-            return sum;
-        }
     }
 }

@@ -64,6 +64,56 @@ namespace LorneBex.ConvexHull
             return Solve(a, d);
         }
 
+        /// <summary>
+        /// Determinant of the n by n matrix (spelled out for 2 and 3; otherwise by elimination,
+        /// which overwrites the matrix).
+        /// </summary>
+        public static double Determinant(double[,] m, int n)
+        {
+            if (n == 3)
+                return m[0, 0] * (m[1, 1] * m[2, 2] - m[1, 2] * m[2, 1])
+                     - m[0, 1] * (m[1, 0] * m[2, 2] - m[1, 2] * m[2, 0])
+                     + m[0, 2] * (m[1, 0] * m[2, 1] - m[1, 1] * m[2, 0]);
+            if (n == 2)
+                return m[0, 0] * m[1, 1] - m[0, 1] * m[1, 0];
+            double det = 1;
+            for (int col = 0; col < n; col++)
+            {
+                int pivot = col;
+                for (int row = col + 1; row < n; row++)
+                    if (Math.Abs(m[row, col]) > Math.Abs(m[pivot, col]))
+                        pivot = row;
+                if (m[pivot, col] == 0)
+                    return 0;
+                if (pivot != col)
+                {
+                    for (int j = 0; j < n; j++)
+                    {
+                        double t = m[col, j];
+                        m[col, j] = m[pivot, j];
+                        m[pivot, j] = t;
+                    }
+                    det = -det;
+                }
+                det *= m[col, col];
+                for (int row = col + 1; row < n; row++)
+                {
+                    double f = m[row, col] / m[col, col];
+                    for (int j = col; j < n; j++)
+                        m[row, j] -= f * m[col, j];
+                }
+            }
+            return det;
+        }
+
+        public static double Distance2(double[] a, double[] b)
+        {
+            double sum = 0;
+            for (int k = 0; k < a.Length; k++)
+                sum += (a[k] - b[k]) * (a[k] - b[k]);
+            return sum;
+        }
+
         private static double[] Solve(double[,] a, int n)
         {
             double scale = 0;

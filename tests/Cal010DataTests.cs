@@ -3,7 +3,6 @@ using System.Collections;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Xml.Serialization;
 using Cal.CalIO;
@@ -91,16 +90,6 @@ namespace CalTests
             Assert.True(readOnly.ReadOnly);
         }
 
-        class ExportOptions : ICalDataExportOptions
-        {
-            public DataExportFormat Format { get; set; }
-            public PropertyInfo[] Properties { get; } = { typeof(MeasureDataPoint).GetProperty(nameof(MeasureDataPoint.Y)) };
-            public bool ShowDataHeaders => true;
-            public bool IncludeSpectralData => false;
-            public bool IncludeAdditivityData => false;
-            public DataOrientations DataOrientation => default(DataOrientations);
-        }
-
         [Fact]
         public void GrayscaleDataExportsToCsvJsonAndXmlAndReadsBack()
         {
@@ -114,12 +103,17 @@ namespace CalTests
             GrayScaleDataSet data = newData();
             data.Measurements.SetXYZfromPatternIndex(126, 20.9, 22, 23.96);
             data.Measurements.SetXYZfromPatternIndex(235, 95.05, 100, 108.9);
-            Func<DataExportFormat, string> export = format => Encoding.UTF8.GetString(DataFormatterFactory.GetExportFormatter(new ExportOptions { Format = format }).GetSaveData(new CalDataSet[] { data }, null));
+            Func<DataExportFormat, string> export = format =>
+            {
+                var options = new BaseCalDataExportOptions(format) { Properties = new[] { "X", "Y" }.Select(typeof(MeasureDataPoint).GetProperty).ToArray(), ShowDataHeaders = true };
+                ICalDataExportOptions chosen = format == DataExportFormat.CSV ? new CSV_ExportOptions(options) { FeildSeperator = "\t", ShowRunTypeHeaders = true } : (ICalDataExportOptions)options;
+                return Encoding.UTF8.GetString(DataFormatterFactory.GetExportFormatter(chosen).GetSaveData(new CalDataSet[] { data }, null));
+            };
 
             string[] csv = export(DataExportFormat.CSV).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-            Assert.Equal(new[] { "Y", "22", "100" }, new[] { csv[0], csv[6], csv[11] });
+            Assert.Equal(new[] { "GrayScale", "X\tY", "20.9\t22", "95.05\t100" }, new[] { csv[0], csv[1], csv[7], csv[12] });
             JToken json = JArray.Parse(export(DataExportFormat.JSON))[0];
-            Assert.Equal(22, (double)json["Rows"][6][0]);
+            Assert.Equal(22, (double)json["Rows"][6][1]);
 
             var serializer = new XmlSerializer(typeof(XML_CalDataSet));
             var xml = new StringWriter();

@@ -24,6 +24,11 @@ namespace CalUI
         }//end of SimpleDataContext
         #endregion SimpleDataContext
 
+        public Prefrences()
+        {
+            InitializeComponent();
+        }//end of Constructor
+
         /// <summary>
         /// Null when DataContext does not implement IPreferencesDataContext.
         /// </summary>

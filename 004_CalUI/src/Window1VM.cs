@@ -112,6 +112,11 @@ namespace CalUI
             // it and move it.
             AppPatternWindow = new FloatingPatternWindow(this);
 
+            // The program starts with a new workflow and a new report, as the menu's New Workflow
+            // and New Report make them; the error report and the tool windows read both.
+            StartNewWorkFlow();
+            CurrentReport = new ReportWorkflow(this);
+
             watch.Stop();
 
         }

@@ -1,6 +1,9 @@
+using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Threading;
 using CalAppPlatform;
 using CalBinding;
 using hpdca.ux.Common;
@@ -38,22 +41,34 @@ namespace CalTests
         class LidWatcher : StateChangeWatcher<LaptopLidState>
         {
             public List<LaptopLidState> Reported = new List<LaptopLidState>();
-            public System.Threading.ManualResetEvent Done = new System.Threading.ManualResetEvent(false);
             public override double PollIntervalInSeconds { get { return 0.01; } }
-            protected override void OnStateChangeDetected(LaptopLidState newState) { Reported.Add(newState); Done.Set(); }
+            protected override void OnStateChangeDetected(LaptopLidState newState) { Reported.Add(newState); }
+        }
+
+        class QueuedContext : SynchronizationContext
+        {
+            public BlockingCollection<Action> Posted = new BlockingCollection<Action>();
+            public override void Post(SendOrPostCallback d, object state) { Posted.Add(() => d(state)); }
         }
 
         [Fact]
-        public void WatcherReportsOnlyTheWatchedState()
+        public void WatcherReportsOnlyTheWatchedStateOnItsStartingContext()
         {
             var states = new Queue<LaptopLidState>(new[] { LaptopLidState.Open, LaptopLidState.Null, LaptopLidState.Closed });
             var watcher = new LidWatcher { WatchedState = LaptopLidState.Closed };
+            var context = new QueuedContext();
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(context);
             watcher.StartMonitoring(() => states.Count > 1 ? states.Dequeue() : states.Peek());
-            Assert.True(watcher.Done.WaitOne(5000));
+            SynchronizationContext.SetSynchronizationContext(previous);
+
+            Action report;
+            Assert.True(context.Posted.TryTake(out report, 5000));
+            Assert.Empty(watcher.Reported);
+            report();
             watcher.StopMonitoring();
             Assert.False(watcher.IsRunning);
-            Assert.Equal(LaptopLidState.Closed, watcher.Reported[0]);
-            Assert.DoesNotContain(LaptopLidState.Open, watcher.Reported);
+            Assert.Equal(new List<LaptopLidState> { LaptopLidState.Closed }, watcher.Reported);
         }
 
         class Source : INotifyPropertyChanged

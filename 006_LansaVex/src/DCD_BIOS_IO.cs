@@ -90,8 +90,9 @@ namespace LansaVex
     public static class BiosConfig
     {
         /// <summary>
-        /// Switching the graphics mode needs the machine maker's BIOS configuration interface,
-        /// which this build has none of: the request is logged and false returned.
+        /// A stand-in for the firmware's settings interface (the machine maker's BIOS
+        /// configuration), which is not in this repository: it changes nothing, logs the request
+        /// and returns false.
         /// </summary>
         public static bool SetDiscreteGraphics()
         {

@@ -6,13 +6,16 @@ namespace hpdca.ux.Common
 
     /// <summary>
     /// Polls a state every PollIntervalInSeconds while monitoring and calls OnStateChangeDetected
-    /// when the polled state is the WatchedState; a poll never overlaps the previous one.
+    /// when the polled state is the WatchedState; a poll never overlaps the previous one. The call
+    /// is posted to the synchronization context StartMonitoring ran on (the UI thread's), or made
+    /// on the timer's thread when there was none.
     /// </summary>
     public abstract class StateChangeWatcher<T> : IDisposable
     {
         private readonly object pollLock = new object();
         private Timer timer;
         private Func<T> readState;
+        private SynchronizationContext startContext;
 
         public T WatchedState { get; set; }
 
@@ -24,6 +27,7 @@ namespace hpdca.ux.Common
         {
             StopMonitoring();
             this.readState = readState;
+            startContext = SynchronizationContext.Current;
             OnStarting();
             IsRunning = true;
             TimeSpan interval = TimeSpan.FromSeconds(PollIntervalInSeconds);
@@ -61,7 +65,14 @@ namespace hpdca.ux.Common
                 T state = readState();
                 if (EqualityComparer<T>.Default.Equals(state, WatchedState))
                 {
-                    OnStateChangeDetected(state);
+                    if (startContext != null)
+                    {
+                        startContext.Post(unusedState => OnStateChangeDetected(state), null);
+                    }
+                    else
+                    {
+                        OnStateChangeDetected(state);
+                    }
                 }
             }
             finally

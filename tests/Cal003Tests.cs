@@ -134,20 +134,25 @@ namespace CalTests
         [Fact]
         public void QueuedActionsRunInOrderAndFailedDisplayActionCancelsTheRest()
         {
+            var app = new WindowlessAppContext();
+            // A second program context shares the engine's display and lets it go (shut down), so the first one's
+            // commit fails on the engine.
+            var other = new WindowlessAppContext();
+            other.TheContextManager.RemoveDisplay(other.TheContextManager.DisplayResponse);
             var container = new AppActionContainer();
             var order = new System.Collections.Generic.List<string>();
             using (var done = new ManualResetEvent(false))
             {
-                // METER.WAIT runs on the queue's worker; DISPLAYACTION.FullReset without a display
-                // fails and cancels what follows in its container.
-                foreach (string text in new[] { "METER.WAIT(20)", "DISPLAYACTION.FullReset", "METER.WAIT(5000)" })
+                // METER.WAIT runs on the queue's worker; the failed DISPLAYACTION.COMMITDISPLAYCONTROLS cancels what
+                // follows in its container.
+                foreach (string text in new[] { "METER.WAIT(20)", "DISPLAYACTION.COMMITDISPLAYCONTROLS", "METER.WAIT(5000)" })
                 {
                     string name = text;
-                    AppActionQueue.Instance.EnqueueSyncCommand(new DecodedAppAction(text, container, null, null, x => { lock (order) order.Add(name); if (name == "METER.WAIT(5000)") done.Set(); }));
+                    AppActionQueue.Instance.EnqueueSyncCommand(new DecodedAppAction(text, container, app, app.CurrentIOContext, x => { lock (order) order.Add(name); if (name == "METER.WAIT(5000)") done.Set(); }));
                 }
                 Assert.True(done.WaitOne(3000));
             }
-            Assert.Equal(new[] { "METER.WAIT(20)", "DISPLAYACTION.FullReset", "METER.WAIT(5000)" }, order);
+            Assert.Equal(new[] { "METER.WAIT(20)", "DISPLAYACTION.COMMITDISPLAYCONTROLS", "METER.WAIT(5000)" }, order);
             Assert.True(container.IsCancled);
         }
     }
@@ -169,16 +174,17 @@ namespace CalTests
         public void LayoutActionsReachTheProgramAndTheEngineThroughTheQueue()
         {
             var app = new WindowlessAppContext();
-            var context = app.CurrentIOContext;
+            var context = app.CurrentIOContext.WithGrayscale();
             Layout second = app.CurrentWorkflow.SelectedCategory.AddNewLayout();
 
-            AppActions.PerformAction("APPLICATION_SHELL.SET_APP_MODE(REPORT);NOSUCH.THING;OPTIONS.SetProperty(HistoryPointCount,7);DISPLAYACTION.SetProperty(Picture,Movie);WORKFLOW.NEXT", app, context);
+            AppActions.PerformAction("APPLICATION_SHELL.SET_APP_MODE(REPORT);NOSUCH.THING;OPTIONS.SetProperty(HistoryPointCount,7);DISPLAYACTION.SetProperty(Picture,Movie);WORKFLOW.NEXT;DATASET.Clear", app, context);
             RunQueued("METER.NOACTION", context, app);
 
             Assert.Equal(WindowDisplayModes.Report, app.CurrentWindowMode);
             Assert.Equal(7, context.Options.HistoryPointCount);
             Assert.Equal("Movie", context.Display.GetControlTextValue("Picture"));
             Assert.Same(second, app.CurrentWorkflow.SelectedCategory.SelectedLayout);
+            Assert.DoesNotContain(context.Data.GrayScaleData.Measurements, point => point.IsSet);
         }
 
         /// <summary>

@@ -89,7 +89,7 @@ namespace CalTests
 
         /// <summary>
         /// Targets exported from one workflow's options to a targets file and imported into
-        /// another's carry the gamut and the white and black luminance targets.
+        /// another's carry the gamut, the gamma formula and the white and black luminance targets.
         /// </summary>
         [Fact]
         public void TargetsFileCarriesGamutAndLuminanceTargets()
@@ -98,6 +98,8 @@ namespace CalTests
             exported.GamutCoordinates = CalGamut.GetProPhoto();
             exported.WhiteLevelTarget = 120;
             exported.BlackLevelTarget = 0.05;
+            exported.GammaFormula = GammaFormulas.ITU_BT1886;
+            exported.Gamma = 2.4;
             string path = Path.Combine(Path.GetTempPath(), "cal004_" + System.Guid.NewGuid().ToString("N") + ".ctfx");
             try
             {
@@ -110,6 +112,8 @@ namespace CalTests
                 Assert.Equal(0.05, imported.BlackLevelTarget);
                 Assert.Equal(CalGamut.GetProPhoto().GamutName, imported.GamutCoordinates.GamutName);
                 Assert.Equal(CalGamut.GetProPhoto().Red.x, imported.GamutCoordinates.Red.x, 4);
+                Assert.Equal("ITU_BT1886", imported.GamutCoordinates.GammaFormula.GammaFormulaName);
+                Assert.Equal("2.4", imported.GamutCoordinates.GammaFormula.GammaFormulaData[0].DataValue);
             }
             finally
             {

@@ -5,7 +5,7 @@ using CalAppPlatform;
 namespace CalMAN_Workflow
 {
     /// <summary>
-    /// Handles the APPLICATION_SHELL agent: panels, editors, finders and help of the main window.
+    /// Handles the APPLICATION_SHELL agent: panels, editors, finders, help and exit of the main window.
     /// All of it touches the UI, so it runs on the UI thread while the queue worker waits.
     /// </summary>
     public class ApplicationShellAgent : ActionBase
@@ -195,6 +195,9 @@ namespace CalMAN_Workflow
                     break;
                 case ApplicationShellActions.FindClient:
                     appContext.ShowFindClient();
+                    break;
+                case ApplicationShellActions.ExitApplication:
+                    UI_Provider.ShutDownUI();
                     break;
             }
         }

@@ -6,8 +6,8 @@ using CalAppPlatform;
 namespace CalMAN_Workflow
 {
     /// <summary>
-    /// Handles the DATASET agent: the export commands. Dialogs run on the UI thread, and the queue
-    /// worker waits for them.
+    /// Handles the DATASET agent: the export commands and Clear. Dialogs and the clear run on the UI
+    /// thread, and the queue worker waits for them.
     /// </summary>
     public class DatasetActionAgent : ActionBase
     {
@@ -52,6 +52,13 @@ namespace CalMAN_Workflow
                         double maxY = grayscale != null ? grayscale.ColorSpace.MaxY : 100.0;
                         System.IO.File.WriteAllText(path, ECDIS_Export.GetECDIS_File(IO_Context.Options.GamutCoordinates, IO_Context.Options.GammaController, minY, maxY));
                     }
+                    break;
+                case DataSetActions.Clear:
+                    // As the history's ClearData: every data set of the action's context.
+                    CalUISync.Instance.DoSendSync_((object blank) =>
+                    {
+                        IO_Context.Data.ClearData();
+                    });
                     break;
             }
         }

@@ -6,8 +6,8 @@ namespace CalMAN_Workflow
 {
     /// <summary>
     /// Handles the DISPLAYACTION agent: resets, commits and data pushes on the action's display.
-    /// It returns false when the command could not be sent, which cancels the rest of the
-    /// action's container.
+    /// It returns false when the command could not be sent or failed, which cancels the rest of
+    /// the action's container.
     /// </summary>
     public class DisplayActionAgent : ActionBase
     {
@@ -30,9 +30,9 @@ namespace CalMAN_Workflow
                 case DisplayActions.FullReset:
                     return display != null && RunHardwareAction(new Reset_Full(display));
                 case DisplayActions.RESET_1D:
-                    return display != null && RunHardwareAction(new Reset_Pre_1D_LUTs(display));
+                    return display != null && RunHardwareAction(new Reset_1D_LUTs(display));
                 case DisplayActions.RESET_3D:
-                    return display != null && RunHardwareAction(new Reset_CMS(display));
+                    return display != null && RunHardwareAction(new Reset_3D_LUT_Direct(display));
                 case DisplayActions.RESET_ICC:
                     return display != null && RunHardwareAction(new Reset_ICC(display));
                 case DisplayActions.COMMITDISPLAYCONTROLS:
@@ -66,14 +66,14 @@ namespace CalMAN_Workflow
 
         /// <summary>
         /// Runs the hardware action on the engine and waits for it, so the next queued action sees
-        /// the display in its new state.
+        /// the display in its new state; false when the action failed.
         /// </summary>
         static bool RunHardwareAction(IIOHardwareAction hardwareAction)
         {
             DirectHardwareCommand command = new DirectHardwareCommand(hardwareAction);
             IOManager.Instance.ExecuteAsyncCommand(command);
             command.WaitHandle.WaitOne();
-            return true;
+            return !command.WasCancled;
         }
 
         static bool SendDataSet(CalContext IO_Context, RunType runType)

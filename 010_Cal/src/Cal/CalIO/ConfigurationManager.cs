@@ -204,14 +204,17 @@ namespace Cal.CalIO
 		}
 
 		/// <summary>
-		/// The options' gamut and white and black luminance targets, as a targets file holds them.
+		/// The options' gamut, gamma formula (name and exponent, which ImportTarget puts on a gamut
+		/// that has none) and white and black luminance targets, as a targets file holds them.
 		/// </summary>
 		public static FullColorspaceTargets_XML ExportTargets(OptionsMaster options)
 		{
+			XML_GammaFormula gammaFormula = new XML_GammaFormula() { GammaFormulaName = options.GammaFormula.ToString() };
+			gammaFormula.GammaFormulaData.Add(new XML_GammaFormula_Data(XML_GammaFormula_Data.ExponentKey, options.Gamma.ToString(System.Globalization.CultureInfo.InvariantCulture)));
 			return new FullColorspaceTargets_XML()
 			{
 				Gamut = options.GamutCoordinates.GetXMLData(),
-				GammaFormula = null,
+				GammaFormula = gammaFormula,
 				MaxY = options.WhiteLevelTarget,
 				MinY = options.BlackLevelTarget
 			};

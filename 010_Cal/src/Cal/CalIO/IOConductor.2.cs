@@ -31,7 +31,7 @@ namespace Cal.CalIO
                     if (currentCommand.CalCommandType == CalCommandTypes.IOContextCommand)
                         IOConductor.DoProcessCommand((ContextIOCommand)currentCommand);
                     else
-                        IOConductor.DoProcessHardwareCommand(currentCommand as DirectHardwareCommand);
+                        (currentCommand as DirectHardwareCommand).WasCancled = !IOConductor.DoProcessHardwareCommand(currentCommand as DirectHardwareCommand);
                 }
                 finally
                 {
@@ -60,7 +60,7 @@ namespace Cal.CalIO
                 if (iCalCommand.CalCommandType == CalCommandTypes.IOContextCommand)
                     IOConductor.DoProcessCommand((ContextIOCommand)iCalCommand);
                 else
-                    IOConductor.DoProcessHardwareCommand(iCalCommand as DirectHardwareCommand);
+                    (iCalCommand as DirectHardwareCommand).WasCancled = !IOConductor.DoProcessHardwareCommand(iCalCommand as DirectHardwareCommand);
             }
             finally
             {

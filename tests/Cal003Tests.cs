@@ -183,11 +183,9 @@ namespace CalTests
 
         /// <summary>
         /// Behind the refused source licence: the virtual meter and the virtual source, made as the factory makes
-        /// it once its licence is accepted, on the program's context manager. PATTERN_SYNC holds the queue until
-        /// the pattern is shown (PATTERN does not wait).
+        /// it once its licence is accepted, on the program's context manager; the panel reset, the 10 point ramp.
         /// </summary>
-        [Fact]
-        public void SourcePatternShownAndMeterReadsItThroughTheQueue()
+        static WindowlessAppContext VirtualPanelApp()
         {
             var app = new WindowlessAppContext();
             var manager = app.TheContextManager;
@@ -197,6 +195,17 @@ namespace CalTests
             context.Display.Reset_1D_LUT();
             context.Display.ResetCMS();
             context.Options.SelectedGrayscaleLevels = context.Options.AvailableGrayscaleLevels.First(levels => levels.LevelFamily.Key == "10_Point");
+            return app;
+        }
+
+        /// <summary>
+        /// PATTERN_SYNC holds the queue until the pattern is shown (PATTERN does not wait).
+        /// </summary>
+        [Fact]
+        public void SourcePatternShownAndMeterReadsItThroughTheQueue()
+        {
+            var app = VirtualPanelApp();
+            var context = app.CurrentIOContext;
 
             RunQueued("SOURCE.PATTERN_SYNC(50)", context, app);
             Assert.Equal(Math.Pow(0.5, 2.2), CALMANV5Lib.VirtualPanel.LinearRGB()[1], 2);
@@ -208,6 +217,23 @@ namespace CalTests
             Assert.Equal(new[] { 1.0, 1.0, 1.0 }, CALMANV5Lib.VirtualPanel.LinearRGB());
             Assert.Equal(100, white.Y, 1);
             Assert.Equal(100 * Math.Pow(0.5, 2.2), grey.Y, 0);
+        }
+
+        /// <summary>
+        /// The grayscale auto calibration moves the panel's grayscale LUT until the ramp read after it meets the
+        /// target gamma.
+        /// </summary>
+        [Fact]
+        public void SetAllGrayscaleActionCalibratesTheRampToTheTargetGamma()
+        {
+            var app = VirtualPanelApp();
+            var context = app.CurrentIOContext;
+            context.Options.Gamma = 2.4;
+
+            RunQueued("METER.READGRAYSCALE;DISPLAYACTION.SETALLGRAYSCALE;METER.READGRAYSCALE", context, app);
+
+            var mid = context.Data.GrayScaleData.Measurements[5];
+            Assert.Equal(mid.Target_Y, mid.Y, 0);
         }
 
         [Fact]

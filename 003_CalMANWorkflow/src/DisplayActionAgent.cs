@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Windows.Forms;
 using Cal.CalIO;
 using CalAppPlatform;
 
@@ -59,6 +61,36 @@ namespace CalMAN_Workflow
                         appContext.TheContextManager.RemoveDisplay(appContext.TheContextManager.DisplayResponse);
                     }
                     return true;
+                case DisplayActions.SETALLGRAYSCALE:
+                    return display != null && RunAutoCal(new AutoCalSetting(AutoCalTypes.Grayscale, display), appContext, IO_Context);
+                case DisplayActions.SET_CUTS_AND_GAINS:
+                    return display != null && RunAutoCal(new AutoCalSetting(AutoCalTypes.CutsAndGains, display), appContext, IO_Context);
+                case DisplayActions.SETALLGAMUT:
+                    return display != null && RunAutoCal(new AutoCalSetting(AutoCalTypes.Gamut, display), appContext, IO_Context);
+                case DisplayActions.SETALLGAMUT_SAT:
+                    return display != null && RunAutoCal(new AutoCalSetting(AutoCalTypes.GamutSaturation, display), appContext, IO_Context);
+                case DisplayActions.SETALLCUBE:
+                    return display != null && RunAutoCal(new AutoCalSetting(AutoCalTypes.Cube, display), appContext, IO_Context);
+                case DisplayActions.SETALLCUBE_LIGHTING:
+                    return display != null && RunAutoCal(new AutoCalSetting(AutoCalTypes.Cube, display) { CubeType = CubeCalibrationTypes.Lighting_LUT }, appContext, IO_Context);
+                case DisplayActions.SET_LUMINANCE:
+                    return display != null && display.SupportsLuminance && RunCommand(new ContextIOCommand(new LuminanceCal(display, IO_Context.Data.GrayScaleData, IO_Context.Options.WhiteLevelTarget, IO_Context.Options, 1.0, DeltaEFormulas.de_ITP), IO_Context));
+                case DisplayActions.AUTO_CAL_CURRENT:
+                    return display != null && RunCurrentAutoCal(appContext, IO_Context);
+                case DisplayActions.AUTO_CAL_SET:
+                    return display != null && RunAutoCalSetup(appContext, IO_Context);
+                case DisplayActions.CREATE_ICC:
+                    return display != null && RunCommand(new ContextIOCommand(new CreateICC_Command(4), IO_Context));
+                case DisplayActions.SetDatapointsByKey:
+                    {
+                        DatapointSetDescription points = display != null && action.Parameters.Length != 0 ? display.DataPointsAvailable.FirstOrDefault(set => set.Key == action.Parameters[0]) : null;
+                        if (points == null)
+                        {
+                            return false;
+                        }
+                        display.DataPoints = points;
+                    }
+                    return true;
             }
 
             return true;
@@ -91,6 +123,71 @@ namespace CalMAN_Workflow
             IOManager.Instance.EnqueueSyncCommand(command);
             command.WaitHandle.WaitOne();
             return true;
+        }
+
+        /// <summary>
+        /// Runs the setting's calibration on the IO queue and waits for it; false when the display
+        /// lacks what it adjusts or the calibration did not complete.
+        /// </summary>
+        static bool RunAutoCal(IAutoCalSetting setting, CalAppContext appContext, CalContext IO_Context)
+        {
+            return setting.IsValidHardware && RunCommand(setting.GetCommand(appContext, IO_Context));
+        }
+
+        static bool RunCommand(ICalCommand command)
+        {
+            ContextIOCommand ioCommand = (ContextIOCommand)command;
+            IOManager.Instance.EnqueueSyncCommand(ioCommand);
+            ioCommand.WaitHandle.WaitOne();
+            return ((DisplayCommand)ioCommand.CommandAction).Completed;
+        }
+
+        /// <summary>
+        /// The auto calibration of the data the current layout shows; false for data that has none.
+        /// </summary>
+        static bool RunCurrentAutoCal(CalAppContext appContext, CalContext IO_Context)
+        {
+            AutoCalTypes calType;
+            switch (appContext.CurrentWorkflow.SelectedCategory.SelectedLayout.RunTypeProp.CurrentRunType)
+            {
+                case RunType.GrayScale:
+                    calType = AutoCalTypes.Grayscale;
+                    break;
+                case RunType.Gamut:
+                    calType = AutoCalTypes.Gamut;
+                    break;
+                case RunType.GamutSaturationRamps:
+                    calType = AutoCalTypes.GamutSaturation;
+                    break;
+                case RunType.Cube:
+                    calType = AutoCalTypes.Cube;
+                    break;
+                default:
+                    return false;
+            }
+            return RunAutoCal(new AutoCalSetting(calType, IO_Context.DisplayResponse), appContext, IO_Context);
+        }
+
+        /// <summary>
+        /// Shows the auto calibration setup window on the UI thread over one setting per
+        /// calibration type, then runs in order each setting left on that the display supports.
+        /// </summary>
+        static bool RunAutoCalSetup(CalAppContext appContext, CalContext IO_Context)
+        {
+            MasterAutoCalSetting settings = new MasterAutoCalSetting();
+            foreach (AutoCalTypes calType in Enum.GetValues(typeof(AutoCalTypes)))
+            {
+                settings.Settings.Add(new AutoCalSetting(calType, IO_Context.DisplayResponse));
+            }
+            IAutoCalSetupWindow window = null;
+            DialogResult result = DialogResult.Cancel;
+            CalUISync.Instance.DoSendSync_((object blank) =>
+            {
+                window = UI_Provider.NewAutoCalSetupWindow(settings);
+                result = window.ShowDialog();
+            });
+            return result == DialogResult.OK
+                && window.AutoCalSettings.Settings.Where(setting => !setting.IsCancled && setting.IsValidHardware).All(setting => RunAutoCal(setting, appContext, IO_Context));
         }
     }
 }

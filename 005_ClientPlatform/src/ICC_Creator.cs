@@ -26,11 +26,13 @@ namespace ClientPlatform
 
         /// <summary>
         /// Reads the packed form: 15 little-endian floats (white, black, red, green, blue XYZ),
-        /// then the red, green and blue curves as equal runs of little-endian UInt16.
+        /// then the red, green and blue curves as equal runs of little-endian UInt16, then the 72
+        /// bytes of the target, gamma, peak and gamma formula it was measured against, which a
+        /// matrix/TRC profile does not hold.
         /// </summary>
         public ICC_Matrix_Data(byte[] packed) : this()
         {
-            if (packed == null || packed.Length < 60 + 6 || (packed.Length - 60) % 6 != 0)
+            if (packed == null || packed.Length < 60 + 6 + 72 || (packed.Length - 60 - 72) % 6 != 0)
                 throw new ArgumentException("Packed colour data has the wrong length", "packed");
             var f = new float[15];
             for (int i = 0; i < 15; i++)
@@ -43,7 +45,7 @@ namespace ClientPlatform
                 Green_X = f[9], Green_Y = f[10], Green_Z = f[11],
                 Blue_X = f[12], Blue_Y = f[13], Blue_Z = f[14],
             };
-            int n = (packed.Length - 60) / 6;
+            int n = (packed.Length - 60 - 72) / 6;
             ICC_Ramps = new ICC_TRC { RedRamp = new ushort[n], GreenRamp = new ushort[n], BlueRamp = new ushort[n] };
             for (int i = 0; i < n; i++)
             {

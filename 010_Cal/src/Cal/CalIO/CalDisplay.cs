@@ -435,18 +435,15 @@ namespace Cal.CalIO
 		public bool ResetICC() { return display.ResetICC(); }
 
 		/// <summary>
-		/// Sends the display the profile of what was measured: the 15 colorant floats (white,
-		/// black, red, green, blue XYZ), then the red, green and blue tone curves, little-endian.
-		/// The target, gamma and peak luminance it was measured against are not part of it.
+		/// Sends the display its profile, little-endian: the 15 measured colorant floats (white,
+		/// black, red, green, blue XYZ), the red, green and blue tone curves, then what it was
+		/// measured against: the target's 15 colorant floats, the gamma, the peak luminance (floats)
+		/// and the gamma formula (an int).
 		/// </summary>
 		public void SetICC(ICC_Colorant_Data measured, ICC_Colorant_Data target, ICC_TRC curves, double gamma, GammaFormulas gammaFormula, double yMax, int iccVersion)
 		{
 			var packed = new List<byte>();
-			foreach (float value in new[] { measured.White_X, measured.White_Y, measured.White_Z, measured.Black_X, measured.Black_Y, measured.Black_Z,
-				measured.Red_X, measured.Red_Y, measured.Red_Z, measured.Green_X, measured.Green_Y, measured.Green_Z, measured.Blue_X, measured.Blue_Y, measured.Blue_Z })
-			{
-				packed.AddRange(BitConverter.GetBytes(value));
-			}
+			AddColorants(packed, measured);
 			foreach (ushort[] ramp in new[] { curves.RedRamp, curves.GreenRamp, curves.BlueRamp })
 			{
 				foreach (ushort value in ramp)
@@ -454,7 +451,20 @@ namespace Cal.CalIO
 					packed.AddRange(BitConverter.GetBytes(value));
 				}
 			}
+			AddColorants(packed, target);
+			packed.AddRange(BitConverter.GetBytes((float)gamma));
+			packed.AddRange(BitConverter.GetBytes((float)yMax));
+			packed.AddRange(BitConverter.GetBytes((int)gammaFormula));
 			display.SetICCBuffer(packed.ToArray(), iccVersion);
+		}
+
+		static void AddColorants(List<byte> packed, ICC_Colorant_Data colorants)
+		{
+			foreach (float value in new[] { colorants.White_X, colorants.White_Y, colorants.White_Z, colorants.Black_X, colorants.Black_Y, colorants.Black_Z,
+				colorants.Red_X, colorants.Red_Y, colorants.Red_Z, colorants.Green_X, colorants.Green_Y, colorants.Green_Z, colorants.Blue_X, colorants.Blue_Y, colorants.Blue_Z })
+			{
+				packed.AddRange(BitConverter.GetBytes(value));
+			}
 		}
 
 		public const string BrightnessKey = "Brightness";

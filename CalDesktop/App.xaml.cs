@@ -14,6 +14,7 @@ namespace CalDesktop
 
         private void App_Startup(object sender, StartupEventArgs e)
         {
+            Cal.CalIO.UI_IUserInteraction.Prompt = new CalIOPrompt();
             splash = new StatusSplashScreen();
             splash.ShowDialog();
             if (!splash.Success)

@@ -148,5 +148,20 @@ namespace CalTests
                 Directory.Delete(folder, true);
             }
         }
+
+        /// <summary>
+        /// The language set the desktop start loads gives every key the code sets as a file
+        /// dialog's filter a filter that a WinForms dialog accepts (a key alone throws).
+        /// </summary>
+        [Fact]
+        public void LanguageSetGivesEachFileDialogAFilter()
+        {
+            LanguageManager.LoadLanguageSets(new LoaderInfo("Loader.ccfx"));
+            var localizer = LanguageSetLocalizer.GetLocalizer();
+            var dialog = new System.Windows.Forms.OpenFileDialog();
+            foreach (string key in new[] { "FIND_WORKFLOW_FILTER", "FIND_WORKFLOW_DATA_FILTER", "FIND_REPORT_FILTER", "FIND_LAYOUT_FILTER",
+                "FIND_REPORTPAGE_FILTER", "FIND_DOCUMENT_FILTER", "FIND_IMAGE_FILTER", "BackupFileFilter" })
+                dialog.Filter = localizer.LOC(key);
+        }
     }
 }

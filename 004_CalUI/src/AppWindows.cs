@@ -51,12 +51,27 @@ namespace CalUI
     }
 
     /// <summary>
-    /// The levels editor of the loader's pattern levels.
+    /// The levels editor of the loader's pattern levels: each level family of its configuration,
+    /// and under it each of its levels (bit depth, video range, code values).
     /// </summary>
-    public class LevelsEditorAppWindow : EditorAppWindow<ContentControl>
+    public class LevelsEditorAppWindow : EditorAppWindow<TreeView>
     {
-        public LevelsEditorAppWindow(Bootstrapper loader) : base("Levels", new ContentControl() { Content = loader })
+        public LevelsEditorAppWindow(Bootstrapper loader) : base("Levels", new TreeView())
         {
+            MultiBinding levelText = new MultiBinding() { StringFormat = "{0} bit, video {1}: {2}" };
+            foreach (string path in new[] { "BitDepth", "IsVideo", "PatternMaskString" })
+                levelText.Bindings.Add(new Binding(path));
+            FrameworkElementFactory level = new FrameworkElementFactory(typeof(TextBlock));
+            level.SetBinding(TextBlock.TextProperty, levelText);
+            FrameworkElementFactory family = new FrameworkElementFactory(typeof(TextBlock));
+            family.SetBinding(TextBlock.TextProperty, new Binding("Name"));
+            targetEditor.ItemTemplate = new HierarchicalDataTemplate()
+            {
+                ItemsSource = new Binding("currentLevels"),
+                VisualTree = family,
+                ItemTemplate = new DataTemplate() { VisualTree = level }
+            };
+            targetEditor.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("ConfigManager.SupportedLevelOptions"));
             DataContext = loader;
         }
     }

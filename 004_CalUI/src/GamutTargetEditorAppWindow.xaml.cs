@@ -23,7 +23,8 @@ namespace CalUI
 
         private void OnClosing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            // Clearing the editor's data context on close drops its bindings to the edited target.
+            // Clearing the editor's data context on close drops its bindings to the edited target
+            // and releases the view model the editor built (and its quick gamut context).
             TargetEditor.DataContext = null;
         }
     }

@@ -53,8 +53,24 @@ namespace CalTests
         }
 
         /// <summary>
+        /// A finder's automatic connect: the display of the ID is chosen and connected with the
+        /// argument, a network display's address.
+        /// </summary>
+        [Fact]
+        public void DisplaySettingsConnectTheDisplayOfAnIdWithItsArgument()
+        {
+            var app = new WindowlessAppContext();
+            var display = new DisplaySettingsVM(Panel(app));
+            display.DisconnectCurrent();
+
+            display.Connect(1, "display-host");
+            Assert.Same(display.SupportedDisplays[0], display.SelectedDeviceInfo);
+            Assert.Equal("display-host", app.CurrentIOContext.DisplayResponse.Display.InitedFrom.IP);
+        }
+
+        /// <summary>
         /// The source licence stays in force: a source the engine does not license is not
-        /// connected by choosing it.
+        /// connected by choosing it, nor by a finder's connect.
         /// </summary>
         [Fact]
         public void SourceSettingsConnectNoUnlicensedSource()
@@ -68,6 +84,8 @@ namespace CalTests
             source.SelectedSource = source.SupportedSources["VirtualSource"];
             Assert.Null(app.TheContextManager.SourceResponse);
             Assert.Null(source.SelectedSource);
+            Assert.False(source.Connect(61, "source-host"));
+            Assert.Null(app.TheContextManager.SourceResponse);
         }
 
         /// <summary>

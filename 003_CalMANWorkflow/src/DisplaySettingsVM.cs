@@ -38,10 +38,42 @@ namespace CalMAN_Workflow
                 {
                     _SelectedDeviceInfo = value;
                     if (value != null)
-                        SetCurrent(childWindowContext.TheContextManager.AddDisplay(new DisplayInitObject(value.Info.Key, 0, value.Info)));
+                        Connect(value.Info, null);
                     OnPropertyChange("SelectedDeviceInfo");
                 }
             }
+        }
+
+        /// <summary>
+        /// Chooses the listed display of that ID and connects it; false when none is listed or it
+        /// does not connect.
+        /// </summary>
+        public bool Connect(int displayID, string displayArg)
+        {
+            DisplayDeviceChoice choice = SupportedDisplays.FirstOrDefault(display => display.Info.Value == displayID);
+            if (choice == null)
+                return false;
+            _SelectedDeviceInfo = choice;
+            OnPropertyChange("SelectedDeviceInfo");
+            return Connect(choice.Info, displayArg);
+        }
+
+        /// <summary>
+        /// A serial display takes the argument as its port, another as its address.
+        /// </summary>
+        private bool Connect(DisplayDeviceInfo info, string displayArg)
+        {
+            DisplayInitObject init = new DisplayInitObject(info.Key, 0, info);
+            if (!string.IsNullOrEmpty(displayArg))
+            {
+                if (init.COMM)
+                    init.CommPort = int.Parse(displayArg);
+                else
+                    init.IP = displayArg;
+            }
+            DisplayHardwareResponse response = childWindowContext.TheContextManager.AddDisplay(init);
+            SetCurrent(response);
+            return response != null && response.Status == HardwareConnectionStatus.ConnectedOK;
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using Cal.CalIO;
 
 namespace CalMAN_Workflow
@@ -46,16 +47,43 @@ namespace CalMAN_Workflow
             {
                 if (value == null || value == SelectedSource)
                     return;
-                SourceHardwareResponse response = childWindowContext.TheContextManager.AddSource(new SourceInitObject(value.Key, 0, value));
-                if (response != null)
-                {
-                    if (contextscope == ContextScopes.Global)
-                        childWindowContext.TheContextManager.SourceResponse = response;
-                    else
-                        HardwareTarget.SourceResponse = response;
-                }
-                OnPropertyChange("SelectedSource");
+                Connect(value, null);
             }
+        }
+
+        /// <summary>
+        /// Connects the listed source of that ID as choosing it does; false when none is listed or
+        /// it does not connect.
+        /// </summary>
+        public bool Connect(int sourceID, string sourceArg)
+        {
+            SourceDeviceInfo info = SupportedSources.Values.FirstOrDefault(source => source.Value == sourceID);
+            return info != null && Connect(info, sourceArg);
+        }
+
+        /// <summary>
+        /// A serial source takes the argument as its port, another as its address.
+        /// </summary>
+        private bool Connect(SourceDeviceInfo info, string sourceArg)
+        {
+            SourceInitObject init = new SourceInitObject(info.Key, 0, info);
+            if (!string.IsNullOrEmpty(sourceArg))
+            {
+                if (init.COMM)
+                    init.CommPort = int.Parse(sourceArg);
+                else
+                    init.IP = sourceArg;
+            }
+            SourceHardwareResponse response = childWindowContext.TheContextManager.AddSource(init);
+            if (response != null)
+            {
+                if (contextscope == ContextScopes.Global)
+                    childWindowContext.TheContextManager.SourceResponse = response;
+                else
+                    HardwareTarget.SourceResponse = response;
+            }
+            OnPropertyChange("SelectedSource");
+            return response != null;
         }
 
         public void DisconnectCurrent()

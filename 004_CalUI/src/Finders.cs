@@ -25,9 +25,10 @@ namespace CalUI
 
     /// <summary>
     /// A finder dialog: the settings control of one kind of hardware, and the device the caller
-    /// asked for (shown pre-selected; the user connects it).
+    /// asked for, chosen in the settings view model's list (connected with its argument once the
+    /// dialog opens, for an automatic connect).
     /// </summary>
-    public class HardwareFinderWindow : Window, IDisposable
+    public abstract class HardwareFinderWindow : Window, IDisposable
     {
         private readonly ChildWindowBaseVM settingsContext;
 
@@ -47,19 +48,26 @@ namespace CalUI
         public string RequestedDeviceArg { get; private set; }
 
         /// <summary>
-        /// Records the device; the dialog still has to run to connect it, so okToRun is false.
+        /// Chooses the device in the settings view model's list, which connects it; okToRun is
+        /// false when it did not connect, so the dialog has to run.
         /// </summary>
         public void PreSelectDevice(int deviceID, out bool okToRun)
         {
             RequestedDeviceID = deviceID;
-            okToRun = false;
+            okToRun = Connect(deviceID, null);
         }
 
         protected void SetRequest(int deviceID, string deviceArg)
         {
             RequestedDeviceID = deviceID;
             RequestedDeviceArg = deviceArg;
+            Loaded += (sender, e) => Connect(RequestedDeviceID, RequestedDeviceArg);
         }
+
+        /// <summary>
+        /// Connects the device through the settings control's view model (its DataContext).
+        /// </summary>
+        protected abstract bool Connect(int deviceID, string deviceArg);
 
         public virtual void Dispose()
         {
@@ -72,6 +80,11 @@ namespace CalUI
     public class SourceFinder : HardwareFinderWindow
     {
         public SourceFinder(UI_SourceSettingsVM settingsVM) : base("Find Source", settingsVM, new SourceSettings(settingsVM)) { }
+
+        protected override bool Connect(int deviceID, string deviceArg)
+        {
+            return ((SourceSettingsVM)((FrameworkElement)Content).DataContext).Connect(deviceID, deviceArg);
+        }
 
         public void SetAutoConntect(int sourceID, string sourceArg)
         {
@@ -87,6 +100,11 @@ namespace CalUI
         }
 
         public bool ShowAllDisplays { get; private set; }
+
+        protected override bool Connect(int deviceID, string deviceArg)
+        {
+            return ((DisplaySettingsVM)((FrameworkElement)Content).DataContext).Connect(deviceID, deviceArg);
+        }
 
         public ConnectionMethod RequestedConnection { get; private set; }
 

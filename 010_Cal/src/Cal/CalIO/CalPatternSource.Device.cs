@@ -123,6 +123,8 @@ namespace Cal.CalIO
 					return;
 				}
 				LastPattern = pattern;
+				// Raised on the thread that shows the pattern (the IO worker for queued commands).
+				PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs("LastPattern"));
 				ForcePattern = false;
 				if (SupressPatterns)
 				{

@@ -21,17 +21,12 @@ namespace CalUI
     }
 
     public class ActionButtonVisuals : ChildWindowVisual { }
-    public class SuperSlider : ChildWindowVisual { }
     public class ImageWindowVisuals : ChildWindowVisual { }
     public class DataFieldVisuals : ChildWindowVisual { }
     public class LabelWindowVisuals : ChildWindowVisual { }
     public class PatternWindowControl : ChildWindowVisual { }
-    public class DatagridControl : ChildWindowVisual { }
     public class PassFailWindowVisuals : ChildWindowVisual { }
     public class TextWindowControl : ChildWindowVisual { }
-    public class ColorComparatorControl : ChildWindowVisual { }
-    public class UniformityChartControl : ChildWindowVisual { }
-    public class ANSIChartControl : ChildWindowVisual { }
 
     /// <summary>
     /// The hardware settings window: the meter, source or display settings or the dark calibration

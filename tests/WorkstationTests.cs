@@ -1,10 +1,12 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using ClientPlatform;
 using CalAppPlatform;
 using IxnoVel;
 using WorkstationUI_Model;
+using XmlDB;
 using Xunit;
 
 namespace CalTests
@@ -111,6 +113,46 @@ namespace CalTests
                 Assert.True(WorkstationFeatures.RequiresFactory);
                 Assert.False(WorkstationFeatures.RequiresDedicatedGPU);
                 Assert.Equal(Path.Combine(Path.GetDirectoryName(path), "logo.png"), WorkstationFeatures.GetBrandImage("logo"));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        private class PanelCMS : IMonitorCMS
+        {
+            public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+            public bool UserCMSEnabled { get; set; }
+            public RAMP DefaultGammaRamp { get { return RAMP.GetDefaultRamp(); } }
+            public RAMP UserGammaRamp { get; private set; }
+            public bool SupportsMatrix { get { return true; } }
+            public MatrixCMS UserMatrix { get; private set; }
+            public bool SetUserGammaRamp(RAMP userRamp, bool SaveToDB) { UserGammaRamp = userRamp; return true; }
+            public bool SetUserMatrix(MatrixCMS userMatrix, bool SaveToDB) { UserMatrix = userMatrix; return true; }
+        }
+
+        [Fact]
+        public void ChoosingAPresetLoadsItsRampAndMatrixIntoThePanel()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            try
+            {
+                var cms = new PanelCMS();
+                var monitor = new ClientPlatform.Windows.Monitor(@"\\.\DISPLAY1", null, true, "", new XML_ClientDBProvier(path)) { CMS = cms };
+                IMonitorProfileDBStore preset = monitor.Profiles.Single(p => p.ProfileID == 1);
+                Assert.NotSame(preset, monitor.CurrentProfile);
+                RAMP calibrated = RAMP.GetDefaultRamp();
+                calibrated.Red[255] = 60000;
+                cms.SetUserGammaRamp(calibrated, false);
+                preset.SaveRamp();
+                cms.SetUserGammaRamp(RAMP.GetDefaultRamp(), false);
+
+                monitor.CurrentProfile = preset;
+
+                Assert.Same(preset, monitor.CurrentProfile);
+                Assert.Equal(60000, cms.UserGammaRamp.Red[255]);
+                Assert.NotNull(cms.UserMatrix);
             }
             finally
             {

@@ -40,7 +40,15 @@ namespace ClientPlatform.Windows
         public IMonitorProfileDBStore CurrentProfile
         {
             get { return dbStore.CurrentProfile; }
-            set { dbStore.SetActiveProfile(value.ProfileID); }
+            set
+            {
+                // A changed preset is applied to the panel, as the restore paths do (Select does not set CurrentProfile).
+                if (value.ProfileID != dbStore.CurrentProfile.ProfileID)
+                {
+                    dbStore.SetActiveProfile(value.ProfileID);
+                    dbStore.CurrentProfile.Select(true, 0);
+                }
+            }
         }
         public IMonitorDBStore DBStore { get { return dbStore; } }
         public IMonitorCMS CMS { get; set; }

@@ -242,6 +242,27 @@ namespace CalTests
             Assert.Equal(mid.Target_Y, mid.Y, 0);
         }
 
+        /// <summary>
+        /// The quick gamut is read in a context of its own, and the measured white and primaries become the
+        /// context's targets.
+        /// </summary>
+        [Fact]
+        public void AutoCreateCustomTargetsReadsThePanelsPrimariesIntoTheTargets()
+        {
+            var app = VirtualPanelApp();
+            var context = app.CurrentIOContext;
+
+            RunQueued("OPTIONS.AutoCreateCustomTargets(true)", context, app);
+
+            var gamut = context.Options.GamutCoordinates;
+            Assert.Equal(0.64, gamut.Red.x, 2);
+            Assert.Equal(0.33, gamut.Red.y, 2);
+            Assert.Equal(0.30, gamut.Green.x, 2);
+            Assert.Equal(0.60, gamut.Green.y, 2);
+            Assert.Equal(0.15, gamut.Blue.x, 2);
+            Assert.Equal(0.3127, gamut.White.x, 3);
+        }
+
         [Fact]
         public void ClearingAContextDropsItsQueuedActionsAndAllAfterThemButReleasesTheirWaiters()
         {

@@ -111,6 +111,28 @@ namespace CalTests
             Assert.True(command.WaitHandle.WaitOne(10000));
         }
 
+        /// <summary>
+        /// The workstation calibration removes its context in the final command's completion and then checks it for
+        /// a cancel: the removal alone is no cancel.
+        /// </summary>
+        [Fact]
+        public void ContextRemovedInItsOwnCommandsCompletionIsNotCancelled()
+        {
+            CalContext context = VirtualContext(engine);
+            ContextIOCommand command = new ContextIOCommand(new PatternSourceSpecialtyRGBCommand(new CalAppPlatform.RGB_SourcePattern { RedLevel = 255, GreenLevel = 255, BlueLevel = 255, Is8Bit = true }, PatternShowTypes.DisplayNow), context);
+            bool cancelled = true;
+            command.CommandComplete += (sender, e) =>
+            {
+                context.Manager.RemoveContext(context);
+                cancelled = context.IOCancled;
+            };
+
+            IOManager.Instance.EnqueueSyncCommand(command);
+
+            Assert.True(command.WaitHandle.WaitOne(60000));
+            Assert.False(cancelled);
+        }
+
         [Fact]
         public void SourceWhoseLicenceIsRefusedIsNotConnected()
         {

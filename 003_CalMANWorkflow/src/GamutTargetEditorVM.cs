@@ -65,6 +65,7 @@ namespace CalMAN_Workflow
         {
             ManualResetEvent done = new ManualResetEvent(false);
             ContextIOCommand read = new ContextIOCommand(new MeterCommand(RunType.Gamut, MeterCommandTypes.ReadAll), GamutContext);
+            IOManager.Instance.EnqueueSyncCommand(read);
             ThreadPool.QueueUserWorkItem(state =>
             {
                 try

@@ -19,8 +19,10 @@ namespace CalMAN_Workflow
         public MeterProfilerVM(CalAppContext appContext)
         {
             TheAppContext = appContext;
-            ReferenceContext = appContext.TheContextManager.GetNewContext(new OptionsMaster("ProfileReference"));
-            TargetContext = appContext.TheContextManager.GetNewContext(new OptionsMaster("ProfileTarget"));
+            // One options set for both: a read on the two contexts together needs equal options.
+            OptionsMaster options = new OptionsMaster("MeterProfile");
+            ReferenceContext = appContext.TheContextManager.GetNewContext(options);
+            TargetContext = appContext.TheContextManager.GetNewContext(options);
         }
 
         public CalAppContext TheAppContext { get; private set; }
@@ -87,7 +89,7 @@ namespace CalMAN_Workflow
         /// </summary>
         public void Calibrate(CalContext meterContext)
         {
-            new ContextIOCommand(new MeterCommand(RunType.GrayScale, MeterCommandTypes.Initialize), meterContext);
+            IOManager.Instance.EnqueueSyncCommand(new ContextIOCommand(new MeterCommand(RunType.GrayScale, MeterCommandTypes.Initialize), meterContext));
         }
 
         /// <summary>
@@ -97,6 +99,7 @@ namespace CalMAN_Workflow
         {
             ContextIOCommand read = new ContextIOCommand(new MeterCommand(RunType.Gamut, MeterCommandTypes.ReadWhiteAndPrimaries),
                 new CalContext[] { ReferenceContext, TargetContext });
+            IOManager.Instance.EnqueueSyncCommand(read);
             CreateAfter(read);
         }
 
@@ -105,8 +108,9 @@ namespace CalMAN_Workflow
         /// </summary>
         public void DualPassCreation()
         {
-            new ContextIOCommand(new MeterCommand(RunType.Gamut, MeterCommandTypes.ReadWhiteAndPrimaries), ReferenceContext);
+            IOManager.Instance.EnqueueSyncCommand(new ContextIOCommand(new MeterCommand(RunType.Gamut, MeterCommandTypes.ReadWhiteAndPrimaries), ReferenceContext));
             ContextIOCommand targetRead = new ContextIOCommand(new MeterCommand(RunType.Gamut, MeterCommandTypes.ReadWhiteAndPrimaries), TargetContext);
+            IOManager.Instance.EnqueueSyncCommand(targetRead);
             CreateAfter(targetRead);
         }
 

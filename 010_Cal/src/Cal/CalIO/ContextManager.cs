@@ -25,8 +25,9 @@ namespace Cal.CalIO
 		public event PropertyChangedEventHandler PropertyChanged;
 
 		/// <summary>
-		/// Starts on the first display and the first source of the supported lists, so a context
-		/// always has a display and a source until others are added.
+		/// Starts on the first display and the first source of the supported lists and on the
+		/// virtual meter, so a context always has a meter, a display and a source until others are
+		/// added.
 		/// </summary>
 		internal ContextManager(Bootstrapper loader, IUserInteraction userPrompt)
 		{
@@ -41,6 +42,11 @@ namespace Cal.CalIO
 			if (source != null)
 			{
 				AddSource(new SourceInitObject(source.Key, 0, source));
+			}
+			MeterDeviceInfo meter;
+			if (loader.ConfigManager.SupportedMeters.TryGetValue(CalMeter.VirtualMeterTypeID, out meter))
+			{
+				AddMeter(new MeterInitObject(meter.MeterTypeID, "12345678", meter));
 			}
 		}
 
@@ -73,9 +79,11 @@ namespace Cal.CalIO
 			return context;
 		}
 
+		/// <summary>
+		/// Does not cancel the context's IO: a caller that means to cancel does so first.
+		/// </summary>
 		public void RemoveContext(CalContext context)
 		{
-			IOManager.Instance.Cancel(context);
 			lock (contexts)
 			{
 				contexts.Remove(context);

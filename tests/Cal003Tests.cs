@@ -226,6 +226,21 @@ namespace CalTests
         }
 
         /// <summary>
+        /// A pattern window of the page follows the pattern the source shows.
+        /// </summary>
+        [Fact]
+        public void PatternWindowFollowsThePatternShownThroughTheQueue()
+        {
+            var app = VirtualPanelApp();
+            var window = new PatternWindow(new ChildWindowBaseVM(app), app.CurrentWorkflow.SelectedCategory.SelectedLayout.SelectedHistory, null);
+
+            RunQueued("SOURCE.PATTERN_SYNC(100)", app.CurrentIOContext, app);
+
+            var pattern = (CalAppPlatform.RGB_SourcePattern)window.CurrentPattern;
+            Assert.Equal(new[] { 235, 235, 235 }, new[] { pattern.RedLevel, pattern.GreenLevel, pattern.BlueLevel });
+        }
+
+        /// <summary>
         /// The grayscale auto calibration moves the panel's grayscale LUT until the ramp read after it meets the
         /// target gamma.
         /// </summary>
@@ -338,6 +353,7 @@ namespace CalTests
                 Assert.Equal("Grayscale", loadedLayout.TitleProp.Title);
                 Assert.Equal("Run 1", loadedContext.Name);
                 Assert.Equal(7, loadedContext.Options.HistoryPointCount);
+                Assert.Equal(new[] { (double)WorkflowBase.DefaultCanvasWidth, WorkflowBase.DefaultCanvasHeight }, new[] { loaded.OriginalWindowWidth, loaded.OriginalWindowHeight });
             }
             finally
             {

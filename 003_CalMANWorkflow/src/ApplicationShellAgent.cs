@@ -113,7 +113,9 @@ namespace CalMAN_Workflow
                         {
                             UI_Provider.MainWindow.ConfigPanel.PanelMode = mode;
                         }
-                        appContext.ShowPreferences();
+                        // The right panel opens, then shows its settings view.
+                        UI_Provider.MainWindow.ShowPropertiesPanel(pin);
+                        UI_Provider.MainWindow.RightPanelType = SidePanelType.SETTINGS;
                     }
                     break;
                 case ApplicationShellActions.SET_APP_MODE:

@@ -97,9 +97,10 @@ namespace CalMAN_Workflow
 
         private void UpdateSeletedItem(DependencyPropertyChangedEventArgs e)
         {
-            // Assumes the new value is non-null. A null pattern throws on the MetaCommand read
-            // below.
+            // No pattern (none shown yet) leaves the view as it is.
             var pattern = e.NewValue as ISourcePattern;
+            if (pattern == null)
+                return;
 
             // Exact meta-commands are matched first. Substring tests on the default branch only
             // apply when no exact name matched.

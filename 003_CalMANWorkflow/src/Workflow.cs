@@ -45,11 +45,14 @@ namespace CalMAN_Workflow
         public DateTime OpenDateTime { get; private set; }
 
         /// <summary>
-        /// Creates a new workflow with one category holding one empty layout.
+        /// Creates a new workflow with one category holding one empty layout, on the default canvas
+        /// size.
         /// </summary>
         public Workflow(CalAppContext mainAppContext)
             : base(mainAppContext, null, null)
         {
+            OriginalWindowWidth = DefaultCanvasWidth;
+            OriginalWindowHeight = DefaultCanvasHeight;
             InitWorkflow(null, WorkflowSaveRestoreTypes.WorkflowOnly);
             LayoutCategory category = new LayoutCategory(mainAppContext, this);
             AddCategory(category);

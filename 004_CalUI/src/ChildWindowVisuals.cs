@@ -20,18 +20,11 @@ namespace CalUI
         }
     }
 
-    public class ActionButtonVisuals : ChildWindowVisual { }
     public class SuperSlider : ChildWindowVisual { }
-    public class ImageWindowVisuals : ChildWindowVisual { }
-    public class DataFieldVisuals : ChildWindowVisual { }
-    public class LabelWindowVisuals : ChildWindowVisual { }
     public class CIE_3D_Chart : ChildWindowVisual { }
-    public class PatternWindowControl : ChildWindowVisual { }
     public class DatagridControl : ChildWindowVisual { }
-    public class PassFailWindowVisuals : ChildWindowVisual { }
     public class DisplayMatchingEditor : ChildWindowVisual { }
     public class ICC_Creator : ChildWindowVisual { }
-    public class TextWindowControl : ChildWindowVisual { }
     public class ColorComparatorControl : ChildWindowVisual { }
     public class UniformityChartControl : ChildWindowVisual { }
     public class ANSIChartControl : ChildWindowVisual { }

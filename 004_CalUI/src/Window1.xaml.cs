@@ -26,12 +26,13 @@ namespace CalUI
 
         /// <summary>
         /// In report mode the report bar shows and the canvas holds the selected report page;
-        /// otherwise the canvas holds the selected page of the workflow.
+        /// otherwise the canvas holds the selected page of the workflow, with the page's buttons.
         /// </summary>
         private void ShowWindowMode()
         {
             bool reportMode = MainWindowVM.CurrentWindowMode == WindowDisplayModes.Report;
             ReportBar.Visibility = reportMode ? Visibility.Visible : Visibility.Collapsed;
+            PageButtons.Visibility = reportMode ? Visibility.Collapsed : Visibility.Visible;
             TheWorkflowCanvas.SetBinding(System.Windows.Controls.ItemsControl.ItemsSourceProperty, new System.Windows.Data.Binding(reportMode ?
                 "CurrentReport.ReportPages.SelectedHistory.ChildWindows" : "CurrentWorkflow.SelectedCategory.SelectedLayout.SelectedHistory.ChildWindows"));
         }

@@ -123,6 +123,7 @@ namespace Cal.CalIO
 					return;
 				}
 				LastPattern = pattern;
+				PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs("LastPattern"));
 				ForcePattern = false;
 				if (SupressPatterns)
 				{

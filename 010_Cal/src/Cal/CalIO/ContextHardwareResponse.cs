@@ -12,6 +12,11 @@ namespace Cal.CalIO
 	{
 		public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
+		protected void OnPropertyChanged(string propertyName)
+		{
+			PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+		}
+
 		public HardwareConnectionStatus Status { get; protected set; }
 		public abstract bool IsSimulated { get; }
 		public abstract string DisplayName { get; }
@@ -127,9 +132,20 @@ namespace Cal.CalIO
 		{
 			Source = source;
 			Status = GetStatus(source);
+			source.PropertyChanged += (sender, e) =>
+			{
+				if (e.PropertyName == "LastPattern")
+					OnPropertyChanged("LastPattern");
+			};
 		}
 
 		public CalPatternSource Source { get; private set; }
+
+		/// <summary>
+		/// The pattern last sent to the source (null before the first); a change is told as the
+		/// source shows one.
+		/// </summary>
+		public ISourcePattern LastPattern { get { return Source.LastPattern; } }
 		public override bool IsSimulated { get { return Source.IsSimulated; } }
 		public override string DisplayName { get { return Source.Name; } }
 		public double Delay { get { return Source.Delay; } set { Source.Delay = value; } }

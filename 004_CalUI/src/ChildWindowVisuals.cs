@@ -20,14 +20,6 @@ namespace CalUI
         }
     }
 
-    public class ActionButtonVisuals : ChildWindowVisual { }
-    public class ImageWindowVisuals : ChildWindowVisual { }
-    public class DataFieldVisuals : ChildWindowVisual { }
-    public class LabelWindowVisuals : ChildWindowVisual { }
-    public class PatternWindowControl : ChildWindowVisual { }
-    public class PassFailWindowVisuals : ChildWindowVisual { }
-    public class TextWindowControl : ChildWindowVisual { }
-
     /// <summary>
     /// The hardware settings window: the meter, source or display settings or the dark calibration
     /// panel, as the window's sub type chooses; the panel follows a change of the sub type.

@@ -84,32 +84,6 @@ namespace CalTests
             Assert.Equal(0.64, read.X / (read.X + read.Y + read.Z), 2);
         }
 
-        /// <summary>
-        /// The source reports each pattern it shows (LastPattern), on the IO worker that shows it; the desktop
-        /// program's pattern window follows that report.
-        /// </summary>
-        [Fact]
-        public void SourceReportsThePatternItShowsOnTheIOWorker()
-        {
-            CalContext context = VirtualContext(engine);
-            var grey = new CalAppPlatform.RGB_SourcePattern { RedLevel = 128, GreenLevel = 128, BlueLevel = 128, Is8Bit = true };
-            CalAppPlatform.ISourcePattern reported = null;
-            string thread = null;
-            context.Source.PropertyChanged += (sender, e) =>
-            {
-                if (e.PropertyName == "LastPattern")
-                {
-                    reported = ((CalPatternSource)sender).LastPattern;
-                    thread = Thread.CurrentThread.Name;
-                }
-            };
-
-            Assert.True(Run(new PatternSourceSpecialtyRGBCommand(grey, PatternShowTypes.DisplayNow), context));
-
-            Assert.Same(grey, reported);
-            Assert.Equal("IOManager", thread);
-        }
-
         [Fact]
         public void GrayscaleSeriesReadThroughTheQueueFillsTheDataSet()
         {

@@ -116,20 +116,25 @@ namespace CalUI
         {
             for (int i = MainChart.Series.Count - 1; i >= 0; i--)
             {
-                LineSeries old = MainChart.Series[i] as LineSeries;
+                DataPointSeries old = MainChart.Series[i] as DataPointSeries;
                 if (old != null && (string)old.Tag == group)
                     MainChart.Series.RemoveAt(i);
             }
             foreach (SeriesBindingInfo bind in bindings)
             {
-                LineSeries series = new LineSeries() { Tag = group };
+                DataPointSeries series = NewSeries();
+                series.Tag = group;
                 series.SetBinding(DataPointSeries.ItemsSourceProperty, Util.GetBinding(bind));
                 series.DependentValuePath = bind.DependentPath;
                 series.IndependentValuePath = bind.IndependentPath;
-                series.DependentRangeAxis = AxisY;
                 series.IndependentAxis = AxisX;
                 MainChart.Series.Add(series);
             }
+        }
+
+        protected virtual DataPointSeries NewSeries()
+        {
+            return new LineSeries() { DependentRangeAxis = AxisY };
         }
     }
 

@@ -66,18 +66,9 @@ namespace CalUI
                 if (source != null)
                     source.PropertyChanged += PatternChanged;
             }
-            ISourcePattern pattern = source == null ? null : source.LastPattern;
-            if (pattern is RGB_SourcePattern rgb)
-                Background = PatternBrush(pattern, rgb.RedLevel, rgb.GreenLevel, rgb.BlueLevel);
-            else if (pattern is ISourcePatternCommandV4 levels)
-                Background = PatternBrush(pattern, levels.RedLevel, levels.GreenLevel, levels.BlueLevel);
-        }
-
-        private static Brush PatternBrush(ISourcePattern pattern, int red, int green, int blue)
-        {
-            Func<int, byte> screen = level => (byte)AppUtility.GetBitFromPercent(
-                AppUtility.GetPercentActualFromBit(level, pattern.Is8Bit ? 8 : 10, pattern.IsVideoLevel), 8, false);
-            return new SolidColorBrush(Color.FromRgb(screen(red), screen(green), screen(blue)));
+            Brush brush = (Brush)new PatternBrushConverter().Convert(source == null ? null : source.LastPattern, typeof(Brush), null, null);
+            if (brush != null)
+                Background = brush;
         }
 
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)

@@ -231,9 +231,9 @@ namespace Cal.CalIO
         public CalLevels SelectedGamutRampLevels { get { return Get(nameof(SelectedGamutRampLevels), AvailableGamutRampLevels.FirstOrDefault()); } set { Set(nameof(SelectedGamutRampLevels), value); } }
 
         /// <summary>
-        /// The built-in 100% table until a source's own saturation tables are given.
+        /// The built-in 100% table, then the saturation tables of the sources file.
         /// </summary>
-        public ReadOnlyCollection<SourceSaturationDescription> AvailableSaturationLevels { get { return Get(nameof(AvailableSaturationLevels), fullSaturationOnly); } }
+        public ReadOnlyCollection<SourceSaturationDescription> AvailableSaturationLevels { get { return Get(nameof(AvailableSaturationLevels), fullSaturationOnly.Concat((OptionsDataSource as ConfigurationManager)?.SourceSaturations ?? new List<SourceSaturationDescription>()).ToList().AsReadOnly()); } }
         static readonly ReadOnlyCollection<SourceSaturationDescription> fullSaturationOnly = new ReadOnlyCollection<SourceSaturationDescription>(SourceSaturationDescription.Get100PercentOnly());
         public SourceSaturationDescription SaturationLevels { get { return Get(nameof(SaturationLevels), AvailableSaturationLevels.FirstOrDefault()); } set { Set(nameof(SaturationLevels), value); } }
         public IBaseSaturationSource SaturationSource { get { return SaturationLevels == null ? null : SaturationSourceFactory.GetSaturationSource(SaturationLevels); } }

@@ -67,7 +67,26 @@ namespace Cal.CalIO
 		public bool CacheSplineWrites { get { return InitedFrom.DisplayInfo.Setup.CacheSplineWrites; } }
 
 		public DisplayControls Controls { get; private set; }
-		public DatapointSetDescription DataPoints { get; internal set; }
+		private DatapointSetDescription dataPoints;
+		/// <summary>
+		/// The grayscale data points in use: a set given here sends its 8-bit mask to the device and
+		/// rebuilds the LUT points and the controls' grayscale flags from it.
+		/// </summary>
+		public DatapointSetDescription DataPoints
+		{
+			get { return dataPoints; }
+			internal set
+			{
+				dataPoints = value;
+				if (value == null)
+				{
+					return;
+				}
+				display.GrayscaleBitmask = Utility.BitArrayToString(value.DataPoint_8Bit_BitArray);
+				Controls.UpdateGrayscale(value.DataPoint_8Bit_BitArray);
+				ActiveGrayscaleLUT?.SetNewLutPoints(value);
+			}
+		}
 		public GrayscaleLUT ActiveGrayscaleLUT { get; private set; }
 		public CMS_Controls CMS { get; private set; }
 		/// <summary>

@@ -70,6 +70,7 @@ namespace Cal.CalIO
 				{
 					SupportedSources[source.Key] = source;
 				}
+				SourceSaturations.AddRange(sources.Saturations);
 			}
 
 			CalLevelsFamily[] levels = Read<CalLevelsFamily[]>(LoaderFileInfo.LevelsXmlPath, "Levels");
@@ -105,6 +106,10 @@ namespace Cal.CalIO
 		/// </summary>
 		public Dictionary<string, SourceDeviceInfo> SupportedSources { get; private set; }
 		public Dictionary<string, DisplayDeviceInfo> SupportedDisplays { get; private set; }
+		/// <summary>
+		/// The named saturation tables the sources file lists.
+		/// </summary>
+		public List<SourceSaturationDescription> SourceSaturations { get; } = new List<SourceSaturationDescription>();
 
 		/// <summary>
 		/// The CGT patch sets: the .csv files beside the displays file, by their name.

@@ -67,6 +67,7 @@ namespace CalTests
         public void CalibrationRunTakesThePanelToItsTargets()
         {
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            ContextManager manager = null;
             try
             {
                 var workstation = new ClientPlatform.Windows.WindowsWorkstationBootstrapper(null, new XML_ClientDBProvier(path), null, null, true);
@@ -87,10 +88,11 @@ namespace CalTests
                 var context = (WorkstationMainContext)FormatterServices.GetUninitializedObject(typeof(WorkstationMainContext));
                 Type type = typeof(WorkstationMainContext);
                 type.GetProperty("CalIO_BootStrapper", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(context, engine);
-                type.GetProperty("CalContextManager").SetValue(context, engine.GetNewContextManager(null));
+                manager = engine.GetNewContextManager(null);
+                type.GetProperty("CalContextManager").SetValue(context, manager);
                 type.GetProperty("WSC_BootStrapper").SetValue(context, workstation);
                 type.GetMethod("SetDirectHardware", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(context, null);
-                context.CalContextManager.SourceResponse.Delay = 0;
+                manager.SourceResponse.Delay = 0;
 
                 ICalibrationTargetSet targets = monitor.CurrentProfile.CurrentProfileTargets;
                 targets.Gamma = 2.4;
@@ -101,7 +103,7 @@ namespace CalTests
                 Assert.True(done.WaitOne(60000));
                 Assert.Null(outcome);
                 Assert.NotEqual(RAMP.GetDefaultRamp().Red[128], cms.UserGammaRamp.Red[128]);
-                CalContext check = context.CalContextManager.GetNewContext(new OptionsMaster("check") { IsVideoLevels = false });
+                CalContext check = manager.GetNewContext(new OptionsMaster("check") { IsVideoLevels = false });
                 targets.SetOptions(check.Options);
                 check.Options.SelectedGrayscaleLevels = check.Options.AvailableGrayscaleLevels.First(levels => levels.LevelFamily.Key == "10_Point");
                 Assert.True(Cal010HardwareTests.Run(new MeterCommand(RunType.GrayScale, MeterCommandTypes.ReadAll), check));
@@ -110,6 +112,11 @@ namespace CalTests
             }
             finally
             {
+                // The workstation's hardware (and the virtual display and source its factory made) leaves the engine.
+                foreach (SourceHardwareResponse source in manager?.ConnectedSourceResponses ?? new SourceHardwareResponse[0])
+                    manager.RemoveSource(source);
+                foreach (DisplayHardwareResponse display in manager?.ConnectedDisplayResponses ?? new DisplayHardwareResponse[0])
+                    manager.RemoveDisplay(display);
                 VirtualPanel.SetGrayscaleLut(new System.Collections.Generic.Dictionary<int, double[]>());
                 File.Delete(path);
             }

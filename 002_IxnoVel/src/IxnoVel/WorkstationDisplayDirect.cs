@@ -27,6 +27,8 @@ namespace IxnoVel
 
         private MatrixCMS _CMSData = new MatrixCMS();
 
+        private bool _MatrixPending;
+
         private DisplayControl_XML[] Controls;
 
         public ushort[] ActiveGrayscaleIndexes;
@@ -381,9 +383,13 @@ namespace IxnoVel
             UpdateLUT();
 
             // UpdateLUT must run before UpdateDevice so the ramp being committed includes every
-            // point set with doNow false. Matrix edits made with updateNow false are not sent
-            // here; only SetRedRGB, SetGreenRGB or SetBlueRGB with updateNow true, or ResetCMS,
-            // send them.
+            // point set with doNow false. Matrix edits made with updateNow false and not yet
+            // sent are sent here as well.
+            if (_MatrixPending)
+            {
+                UpdateMatrix();
+            }
+
             ClientCommandAdapter command = new ClientCommandAdapter(Commands.UpdateDevice);
 
             ClientBootstrapper.CommandQueue.EnqueueSyncCommand(command);
@@ -573,6 +579,7 @@ namespace IxnoVel
             ClientCommandAdapter command = new ClientCommandAdapter(Commands.SetMatrixValues);
 
             command.PatternData[PatternDataType.MatrixCMS] = _CMSData;
+            _MatrixPending = false;
 
             ClientBootstrapper.CommandQueue.EnqueueSyncCommand(command);
 
@@ -826,6 +833,7 @@ namespace IxnoVel
             _CMSData.Matrix[0, 0] = red / 100.0;
             _CMSData.Matrix[0, 1] = green / 100.0;
             _CMSData.Matrix[0, 2] = blue / 100.0;
+            _MatrixPending = true;
 
             if (updateNow)
             {
@@ -839,6 +847,7 @@ namespace IxnoVel
             _CMSData.Matrix[1, 0] = red / 100.0;
             _CMSData.Matrix[1, 1] = green / 100.0;
             _CMSData.Matrix[1, 2] = blue / 100.0;
+            _MatrixPending = true;
 
             if (updateNow)
             {
@@ -853,6 +862,7 @@ namespace IxnoVel
             _CMSData.Matrix[2, 0] = red / 100.0;
             _CMSData.Matrix[2, 1] = green / 100.0;
             _CMSData.Matrix[2, 2] = blue / 100.0;
+            _MatrixPending = true;
 
             if (updateNow)
             {

@@ -200,7 +200,17 @@ namespace CalMAN_Workflow
             }
             catch (Exception e)
             {
-                if (syncCommandQueue != null) { syncCommandQueue.Clear(); }
+                lock (locker)
+                {
+                    while (syncCommandQueue.Count > 0)
+                    {
+                        IAppAction dropped = syncCommandQueue.Dequeue();
+                        if (dropped != null && dropped.CompletedCallback != null)
+                        {
+                            dropped.CompletedCallback(null);
+                        }
+                    }
+                }
                 if (nextCommand != null && nextCommand.Container != null)
                 {
                     nextCommand.Container.IsCancled = true;

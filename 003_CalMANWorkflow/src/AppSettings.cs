@@ -296,6 +296,19 @@ namespace CalMAN_Workflow
         /// This property will contain the last found version of the app
         /// </summary>
         [XmlElement("LastVersionFound")]
+        public String	LastVersionFoundText
+        {
+            get{	return _LastVersionFound	==	null	?	null	:	_LastVersionFound.ToString();	}
+            set
+            {
+                System.Version	parsed;
+                LastVersionFound	=	System.Version.TryParse(value, out parsed)	?	parsed	:	null;
+            }
+        }
+        /// <summary>
+        /// This property will contain the last found version of the app
+        /// </summary>
+        [XmlIgnore]
         public System.Version	LastVersionFound
         {
             get{	return _LastVersionFound;	}

@@ -350,10 +350,10 @@ namespace CalMAN_Workflow
             lock (AxisDrawLock)
             {
                 IsChangingScale = true;
-                double xMin = WindowData.AxisProp.X.Min.Value;
-                double xMax = WindowData.AxisProp.X.Max.Value;
-                double yMin = WindowData.AxisProp.Y.Min.Value;
-                double yMax = WindowData.AxisProp.Y.Max.Value;
+                double? xMin = WindowData.AxisProp.X.Min;
+                double? xMax = WindowData.AxisProp.X.Max;
+                double? yMin = WindowData.AxisProp.Y.Min;
+                double? yMax = WindowData.AxisProp.Y.Max;
                 // The view becomes a square of half-width zoom around (x, y); for example x=0.3,
                 // y=0.3, zoom=0.1 gives 0.2 to 0.4 on both axes.
                 WindowData.AxisProp.X.MinMaxPair = new RangeAxisMinMaxPair(x - zoom, x + zoom);

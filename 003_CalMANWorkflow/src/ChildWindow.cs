@@ -245,7 +245,7 @@ namespace CalMAN_Workflow
 			get
 			{
 				WorkflowComponent parent = WorkflowParent;
-				while (parent.Parent != null)
+				while (parent != null && parent.Parent != null)
 				{
 					parent = parent.Parent;
 				}

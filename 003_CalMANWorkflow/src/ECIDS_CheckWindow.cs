@@ -92,10 +92,10 @@ namespace CalMAN_Workflow
                         }
                     }
 
-                    // Compares this patch against earlier patches only. Row 0 and the diagonal are
+                    // Compares this patch against earlier patches only. The diagonal is
                     // never visited. Only the first pair that is too close is reported for each
                     // patch, because of the break.
-                    for (int row = 1; row < i; row++)
+                    for (int row = 0; row < i; row++)
                     {
                         if (ComparisionArray[row, i].Point2.IsSet)
                         {

@@ -22,8 +22,8 @@ namespace CalMAN_Workflow
                 case HelpContentType.String:
                     if (!string.IsNullOrEmpty(xmlData.StringContent))
                     {
-                        // Plain strings are stored as UTF-16 bytes, not as RTF markup.
-                        this.RTF_File = Encoding.Unicode.GetBytes(xmlData.StringContent);
+                        // Plain strings are converted to RTF markup before being stored.
+                        this.RTF_File = PlainTextToRTF(xmlData.StringContent);
                     }
                     break;
                 case HelpContentType.RTF:
@@ -35,6 +35,20 @@ namespace CalMAN_Workflow
             }
 
             ContentType = HelpContentType.RTF;
+        }
+
+        private static byte[] PlainTextToRTF(string text)
+        {
+            StringBuilder sb = new StringBuilder(@"{\rtf1\ansi ");
+            foreach (char c in text.Replace("\r\n", "\n"))
+            {
+                if (c == '\\' || c == '{' || c == '}') sb.Append('\\').Append(c);
+                else if (c == '\n') sb.Append(@"\par ");
+                else if (c > 127) sb.Append(@"\u").Append((int)(short)c).Append('?');
+                else sb.Append(c);
+            }
+            sb.Append('}');
+            return Encoding.ASCII.GetBytes(sb.ToString());
         }
 
         /// <summary>

@@ -70,9 +70,8 @@ namespace CalMAN_Workflow
                     LayoutColorspaceOptions.RestoreSerializedData(savedData.LayoutColorspaceOptions);
                 }
                 // If no layout-level options were saved, the context options of the first saved
-                // history are used instead; this reads History[0] before History is checked for
-                // null.
-                if (savedData.LayoutColorspaceOptions == null && savedData.History[0].saveData != null && savedData.History[0].saveData.ContextOptions != null)
+                // history are used instead, when a first saved history exists.
+                if (savedData.LayoutColorspaceOptions == null && savedData.History != null && savedData.History.Count > 0 && savedData.History[0].saveData != null && savedData.History[0].saveData.ContextOptions != null)
                 {
                     LayoutColorspaceOptions.RestoreSerializedData(savedData.History[0].saveData.ContextOptions);
                 }

@@ -226,9 +226,10 @@ namespace CalMAN_Workflow
                 if (disposing)
                 {
                     DataSourceProp.Dispose();
-                    // Assumes the first context still exists. ImportData with no selected contexts
-                    // would leave ReportData null, and this line would then throw.
-                    ReportData.Options.PropertyChanged -= OptionsVM_PropertyChanged;
+                    // The first context may be gone. ImportData with no selected contexts
+                    // leaves ReportData null, so it is checked first.
+                    if (ReportData != null)
+                        ReportData.Options.PropertyChanged -= OptionsVM_PropertyChanged;
                     foreach (var item in ReadWriteSelectedReportData)
                     {
                         (item as ReportContext).Dispose();

@@ -80,7 +80,7 @@ namespace CalMAN_Workflow
                 {
                     // Evaluated before the Add, so the count is the index of the source being
                     // added.
-                    isRemoveable = (_AvailableReportSources.Count > defaultReportSourceCount);
+                    isRemoveable = (_AvailableReportSources.Count >= defaultReportSourceCount);
                     _AvailableReportSources.Add(new ReportSource(Owner, MainAppContext, singleReportData, restoreType, isRemoveable));
                 }
                 if (restoreData.userfields != null)

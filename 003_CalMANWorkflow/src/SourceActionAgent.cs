@@ -127,8 +127,8 @@ namespace CalMAN_Workflow
 
         /// <summary>
         /// Resolution order is: a specialty pattern key, then a name containing "CCRA_", then a
-        /// normal position or label. If the source has no specialty list, this returns null even
-        /// for a normal position.
+        /// normal position or label. If the source has no specialty list, only a normal position
+        /// or label is resolved.
         /// </summary>
         static PatternSourceCommand SetupPattern(CalAppContext appContext, CalContext IO_Context, PatternSourceCommand patternCommand, RunType currentRunType, string firstArg)
         {
@@ -158,6 +158,10 @@ namespace CalMAN_Workflow
                     {
                         patternCommand = SetPattern(appContext, IO_Context, patternCommand, currentRunType, firstArg);
                     }
+                }
+                else
+                {
+                    patternCommand = SetPattern(appContext, IO_Context, patternCommand, currentRunType, firstArg);
                 }
             }
             return patternCommand;

@@ -320,14 +320,18 @@ namespace CalMAN_Workflow
                         returnField = new NumericUserField(savedData.Key) { Value = savedData.Value };
                         break;
                     case DataFieldTypes.MultipleValue:
-                        // Value is set before the options are added. Each added option triggers
-                        // the options check, which keeps Value only if it is among the options.
-                        // For example, Value "B" with options "A","B" becomes "A" after the first
-                        // add and then stays "A".
-                        returnField = new MultiValueUserField(savedData.Key) { Value = savedData.Value };
+                        // The options are added first and the saved value is applied afterwards,
+                        // so a saved selection that is among the options is kept. A saved value
+                        // missing from a non-empty option list leaves the first option selected.
+                        returnField = new MultiValueUserField(savedData.Key);
                         if (savedData.ValueOptions != null)
                         {
                             savedData.ValueOptions.ForEach(tempString => (returnField as MultiValueUserField).ValueOptions.Add(tempString));
+                        }
+                        var multiField = returnField as MultiValueUserField;
+                        if (multiField.ValueOptions.Count == 0 || multiField.ValueOptions.Contains(savedData.Value))
+                        {
+                            multiField.Value = savedData.Value;
                         }
                         break;
                     default:

@@ -224,6 +224,7 @@ namespace CalMAN_Workflow
         {
             // The lock order is restoreStateLocker, then SyncRoot. A worker holding SyncRoot never
             // takes restoreStateLocker, so this order avoids a deadlock.
+            bool waitForWorker = false;
             lock (restoreStateLocker)
             {
                 lock (SyncRoot)
@@ -247,16 +248,21 @@ namespace CalMAN_Workflow
                             syncQueueWaitHandle.Set();
                             startHandle.Set();
                             cancelHandle.Set();
-                            disposeHandle.WaitOne();
-
-                            cancelHandle.Dispose();
-                            startHandle.Dispose();
-                            syncQueueWaitHandle.Dispose();
-                            disposeHandle.Dispose();
+                            waitForWorker = true;
                         }
                     }
 
                 }
+            }
+
+            if (waitForWorker)
+            {
+                disposeHandle.WaitOne();
+
+                cancelHandle.Dispose();
+                startHandle.Dispose();
+                syncQueueWaitHandle.Dispose();
+                disposeHandle.Dispose();
             }
         }
 

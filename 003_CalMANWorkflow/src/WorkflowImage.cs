@@ -94,7 +94,7 @@ namespace CalMAN_Workflow
             {
                 CurrentImageData = Convert.FromBase64String(restoreData.HexEncodedBinary);
             }
-            else
+            else if (restoreData.HexEncodedBinary != null)
             {
                 //this is only called on reading old data.
                 CurrentImageData = StringToByteArray(restoreData.HexEncodedBinary);

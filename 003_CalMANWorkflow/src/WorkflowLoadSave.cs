@@ -351,7 +351,10 @@ namespace CalMAN_Workflow
 
                 // The report file is named after the report title in the user's reports folder.
                 // For example, the title "Summary" becomes ReportPath\Summary.crfx.
-                FileInfo fileInf = new FileInfo(Path.Combine(MainAppContext.WFLoadSave.ReportPath, xml_WorkflowReport.Title + ".crfx"));
+                string reportFileName = xml_WorkflowReport.Title ?? "";
+                foreach (char invalidChar in Path.GetInvalidFileNameChars())
+                    reportFileName = reportFileName.Replace(invalidChar.ToString(), "");
+                FileInfo fileInf = new FileInfo(Path.Combine(MainAppContext.WFLoadSave.ReportPath, reportFileName + ".crfx"));
                 MainAppContext.CurrentReport = new ReportWorkflow(MainAppContext, fileInf, xml_WorkflowReport, WorkflowSaveRestoreTypes.WorkflowOnly, null);
 
                 // An existing file with the same name is never overwritten. The report is still
@@ -601,7 +604,7 @@ namespace CalMAN_Workflow
                     fileDialog.FileName = DateTime.Now.ToString("yyyy_MM_dd") + "-" + MainAppContext.CurrentWorkflow.TitleProp.Title;
                 }
 
-                string tempFilePath = Path.ChangeExtension(fileDialog.FileName, ".cdfx");
+                string tempFilePath = fileDialog.FileName;
                 string testFilePath = Path.Combine(fileDialog.InitialDirectory, tempFilePath + "." + fileDialog.DefaultExt);
 
                 if (!MainAppContext.CurrentWorkflow.OverwriteCDFX)

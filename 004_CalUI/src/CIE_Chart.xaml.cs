@@ -432,7 +432,7 @@ namespace CalUI
         {
             CIE_Chart source = propertyOwner as CIE_Chart;
             RangeAxisMinMaxPair newVal = (RangeAxisMinMaxPair)e.NewValue;
-            if (source != null)
+            if (source != null && newVal != null)
             {
                 UpdateAxis(source.AxisY, newVal.Min, newVal.Max);
             }
@@ -442,7 +442,7 @@ namespace CalUI
         {
             CIE_Chart source = propertyOwner as CIE_Chart;
             RangeAxisMinMaxPair newVal = (RangeAxisMinMaxPair)e.NewValue;
-            if (source != null)
+            if (source != null && newVal != null)
             {
                 UpdateAxis(source.AxisX, newVal.Min, newVal.Max);
             }

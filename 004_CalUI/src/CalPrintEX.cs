@@ -111,8 +111,10 @@ namespace CalUI
                         //supply name for print-queue
                         printDialog.PrintDocument(mainAppContext.FixedDoc.DocumentPaginator, title);
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        AppLogger.WriteExceptionMessage(ex);
+                        UI_IUserInteraction.ShowUserMessage(Localizer.LOC("PRINT_ERROR").Replace("{0}", ex.Message), "", System.Windows.Forms.MessageBoxIcon.Error);
                     }
                     finally
                     {
@@ -318,9 +320,9 @@ namespace CalUI
                     Canvas marginCanvas = (Canvas)p.Child.Children[0];
                     Canvas printCanvasArea = (Canvas)marginCanvas.Children[0];
 
-                    // One factor is used for both axes to keep the aspect ratio. The larger factor
-                    // wins, so 0.94 and 0.96 give 0.96.
-                    double scale = Math.Max(xScale, yScale);
+                    // One factor is used for both axes to keep the aspect ratio. The smaller factor
+                    // wins, so 0.94 and 0.96 give 0.94.
+                    double scale = Math.Min(xScale, yScale);
                     TransformGroup scaleTransform = new TransformGroup();
                     ScaleTransform scaler = new ScaleTransform(scale, scale);
                     scaleTransform.Children.Add(scaler);

@@ -78,17 +78,21 @@ namespace CalUI
             }
 
             // USB-only search ignores the serial flags entirely.
-            if (USB_Only)
+            try
             {
-                FinderVM.FindMeters();
+                if (USB_Only)
+                {
+                    FinderVM.FindMeters();
+                }
+                else
+                {
+                    FinderVM.FindMeters(flags);
+                }//end of if (USB_Only)
             }
-            else
+            finally
             {
-                FinderVM.FindMeters(flags);
-            }//end of if (USB_Only)
-
-
-            FinderVM.Searching = false;
+                FinderVM.Searching = false;
+            }
         }//end of findMetersWorker_DoWork
 
         private void Cancel_Click(object sender, RoutedEventArgs e)
@@ -98,7 +102,8 @@ namespace CalUI
 
         private void OK_Click(object sender, RoutedEventArgs e)
         {
-            findMetersWorker.RunWorkerAsync();
+            if (!findMetersWorker.IsBusy)
+                findMetersWorker.RunWorkerAsync();
         }//end of OK_Click
 
         private void ComportSelector_DropDownOpened(object sender, EventArgs e)

@@ -11,6 +11,8 @@ namespace CalUI
     {
         public static readonly DependencyProperty DocumentXamlProperty = DependencyProperty.RegisterAttached("DocumentXaml", 
             typeof(string), typeof(RichTextBoxHelper), new FrameworkPropertyMetadata {BindsTwoWayByDefault = true, PropertyChangedCallback = docChanged });  
+        private static readonly DependencyProperty IsUpdatingProperty = DependencyProperty.RegisterAttached("IsUpdating",
+            typeof(bool), typeof(RichTextBoxHelper), new PropertyMetadata(false));
         public static string GetDocumentXaml(DependencyObject obj) {
             return (string)obj.GetValue(DocumentXamlProperty);
         }
@@ -24,6 +26,9 @@ namespace CalUI
         /// </summary>
         protected static void docChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e) {
             RichTextBox richTextBox = (RichTextBox)obj;
+            if ((bool)richTextBox.GetValue(IsUpdatingProperty)) {
+                return;
+            }
             string xaml = GetDocumentXaml(richTextBox);
 
             var doc = new FlowDocument();
@@ -37,7 +42,12 @@ namespace CalUI
                 if (richTextBox.Document == doc) {
                     using (MemoryStream stream = new MemoryStream()) {
                         range.Save(stream, DataFormats.Xaml);
-                        SetDocumentXaml(richTextBox, Encoding.UTF8.GetString(stream.ToArray()));
+                        richTextBox.SetValue(IsUpdatingProperty, true);
+                        try {
+                            SetDocumentXaml(richTextBox, Encoding.UTF8.GetString(stream.ToArray()));
+                        } finally {
+                            richTextBox.SetValue(IsUpdatingProperty, false);
+                        }
                     }
                 }
             };

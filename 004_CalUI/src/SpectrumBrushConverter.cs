@@ -75,7 +75,7 @@ namespace CalUI
       double upperMargin = 830;
 
      
-      if (values != null && values.Length == 2)
+      if (values != null && values.Length >= 2)
       {
         try
         {
@@ -225,7 +225,7 @@ namespace CalUI
       double lowerMargin = 360;
       double upperMargin = 830;
 
-      if (values != null && values.Length == 2)
+      if (values != null && values.Length >= 2)
       {
         try
         {

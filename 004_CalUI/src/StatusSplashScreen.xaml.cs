@@ -306,6 +306,12 @@ namespace CalUI
         {
             
             
+                if (e.Error != null)
+                {
+                    this.Close();
+                    return;
+                }
+
                 //Should only be null if a general failure happenes before MainWindowVM creation
                 if (MainWindowVM == null)
                 {

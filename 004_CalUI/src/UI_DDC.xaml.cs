@@ -43,8 +43,8 @@ namespace CalUI
             {
                 int index = Array.IndexOf(ddcVM.DDC_Modes, ddcVM.DDC_Mode);
                 // Wraps from the first mode to the last. If the current mode is not in the list,
-                // IndexOf returns -1 and the array access throws.
-                if (index == 0) index = ddcVM.DDC_Modes.Length;
+                // IndexOf returns -1 and the last mode is chosen.
+                if (index <= 0) index = ddcVM.DDC_Modes.Length;
                 index--;                
                 ddcVM.DDC_Mode = ddcVM.DDC_Modes[index];
             }

@@ -40,7 +40,8 @@ namespace CalUI
         private void Calibrate_Click(object sender, RoutedEventArgs e)
         {
             MeterHardwareResponse response = MeterListCB.SelectedItem as MeterHardwareResponse;
-            response.Meter.Initialize(true, true);
+            if (response != null)
+                response.Meter.Initialize(true, true);
         }
 
         protected void OnPropertyChange(string propertyName)

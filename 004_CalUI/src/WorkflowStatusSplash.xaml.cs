@@ -62,7 +62,7 @@ namespace CalUI
         {
             // The work handler must set e.Result to a bool or null. Any other type makes this cast
             // throw.
-            completedSuccessfully = (Nullable<bool>)e.Result;
+            completedSuccessfully = e.Error == null ? (Nullable<bool>)e.Result : false;
             NotifyPropertyChanged("CompletedSuccessfully");
             myBackgroundWork.Dispose();
             this.Close();

@@ -508,10 +508,10 @@ namespace Cal.CalIO
 
 			var index = CubeCollection.PackTo32Bit(peakMeasuredBit, peakMeasuredBit, peakMeasuredBit);
 			var value = GetSingleMeasure(index);
-			// Steps down from WhiteLevel-1 and stops above BlackLevel. The first grey whose
-			// measurement is set becomes the measured peak. If none is found, peakMeasuredBit
-			// stays at WhiteLevel and value stays on the WhiteLevel patch.
-			for (ushort i = (ushort)(peakMeasuredBit - 1); i > theOptionsProvider.Options.BlackLevel; i--) {
+			// When the WhiteLevel patch is not set, steps down from WhiteLevel-1 and stops above
+			// BlackLevel. The first grey whose measurement is set becomes the measured peak. If
+			// none is found, peakMeasuredBit stays at WhiteLevel and value stays on the WhiteLevel patch.
+			for (ushort i = (ushort)(peakMeasuredBit - 1); !value.IsSet && i > theOptionsProvider.Options.BlackLevel; i--) {
 				index = CubeCollection.PackTo32Bit(i, i, i);
 				MeasureDataPoint next;
 				if (TryGetSingleMeasure(index, out next) && next.IsSet)

@@ -282,10 +282,10 @@ namespace Cal.CalIO
             tmp.DriftTracking = DriftTracking;
             // The order of these calls is free. Each one adds nodes to the Properties list of its
             // own target.
-            SaveDataSource (SourceResponse, tmp.SourceDataSource);
-            SaveDataSource (MeterResponse, tmp.MeterDataSource);
-            SaveDataSource (DisplayResponse, tmp.DisplayDataSource);
-            tmp.MeterProfile = MeterResponse.Meter.SettingsAndProfiles.GetXMLData ();
+            SaveDataSource (SourceData, tmp.SourceDataSource);
+            SaveDataSource (MeterData, tmp.MeterDataSource);
+            SaveDataSource (DisplayData, tmp.DisplayDataSource);
+            tmp.MeterProfile = MeterResponse != null ? MeterResponse.Meter.SettingsAndProfiles.GetXMLData () : MeterProfile;
             return tmp;
         }
 

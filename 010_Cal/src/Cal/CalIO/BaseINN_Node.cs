@@ -214,10 +214,9 @@ namespace Cal.CalIO
                         double pedistal = 0;
                         if (isVideo)
                         {
-                            // Video range: code 256 maps to 0 and code 4095 maps to 1. FromXYZ
-                            // uses 3504 for the inverse, so the two directions do not round-trip
-                            // exactly for video.
-                            dividor = 3839d;
+                            // Video range: code 256 maps to 0 and code 3760 maps to 1, the same
+                            // scale that FromXYZ uses for the inverse.
+                            dividor = 3504d;
                             pedistal = 256;
                         }
                         r = (r - pedistal) / dividor;

@@ -23,11 +23,14 @@ namespace Cal.CalIO
 		internal static CalMeter GetMeter(MeterInitObject meterInit)
 		{
 			RemoveWait.WaitOne();
-			if (meterDictionary == null)
-				meterDictionary = new Dictionary<MeterInitObject, CalMeter>();
+			lock (syncRoot)
+			{
+				if (meterDictionary == null)
+					meterDictionary = new Dictionary<MeterInitObject, CalMeter>();
 
-			if (meterDictionary.ContainsKey(meterInit) && meterDictionary[meterInit] != null)
-				return meterDictionary[meterInit];
+				if (meterDictionary.ContainsKey(meterInit) && meterDictionary[meterInit] != null)
+					return meterDictionary[meterInit];
+			}
 			bool isCurrentlyCreating = false;
 			ManualResetEvent doCreateMeter = null;
 			lock (syncRoot)
@@ -48,18 +51,38 @@ namespace Cal.CalIO
 			if (isCurrentlyCreating)
 			{
 				doCreateMeter.WaitOne();
-				return meterDictionary[meterInit];
+				lock (syncRoot)
+				{
+					return meterDictionary[meterInit];
+				}
 			}
-			CalMeter newMeter = new CalMeter(meterInit);
-			lock (syncRoot)
+			CalMeter newMeter;
+			try
 			{
-				// The in-flight entry is removed, the meter is cached and the event is set under
-				// one lock. Waiters woken by Set therefore find the meter in the dictionary.
-				ManualResetEvent mre = meterCreationInFlight[meterInit];
-				meterCreationInFlight.Remove(meterInit);
-				ContextHardwareResponse.GetConnectionStatus(newMeter);
-				meterDictionary[meterInit] = newMeter;
-				mre.Set();
+				newMeter = new CalMeter(meterInit);
+				lock (syncRoot)
+				{
+					// The in-flight entry is removed, the meter is cached and the event is set under
+					// one lock. Waiters woken by Set therefore find the meter in the dictionary.
+					ContextHardwareResponse.GetConnectionStatus(newMeter);
+					ManualResetEvent mre = meterCreationInFlight[meterInit];
+					meterCreationInFlight.Remove(meterInit);
+					meterDictionary[meterInit] = newMeter;
+					mre.Set();
+				}
+			}
+			catch
+			{
+				lock (syncRoot)
+				{
+					ManualResetEvent mre;
+					if (meterCreationInFlight.TryGetValue(meterInit, out mre))
+					{
+						meterCreationInFlight.Remove(meterInit);
+						mre.Set();
+					}
+				}
+				throw;
 			}
 
 			return newMeter;
@@ -68,16 +91,19 @@ namespace Cal.CalIO
 		internal static CalMeter GetMeter(Bootstrapper myLoader, int manufacture, string ipAddress)
 		{
 			RemoveWait.WaitOne();
-			if (meterDictionary == null)
-				meterDictionary = new Dictionary<MeterInitObject, CalMeter>();
-
-			foreach (KeyValuePair<MeterInitObject, CalMeter> pair in meterDictionary)
+			lock (syncRoot)
 			{
-				// This overload matches an existing meter by comparing the device info's Dll field
-				// with ipAddress, and returns the first match.
-				if (pair.Key.MeterDeviceInfo.Dll == ipAddress)
+				if (meterDictionary == null)
+					meterDictionary = new Dictionary<MeterInitObject, CalMeter>();
+
+				foreach (KeyValuePair<MeterInitObject, CalMeter> pair in meterDictionary)
 				{
-					return pair.Value;
+					// This overload matches an existing meter by comparing the device info's Dll field
+					// with ipAddress, and returns the first match.
+					if (pair.Key.MeterDeviceInfo.Dll == ipAddress)
+					{
+						return pair.Value;
+					}
 				}
 			}
 
@@ -108,12 +134,15 @@ namespace Cal.CalIO
 			// Polls every 100 ms until no meter creation is in progress.
 			while (meterCreationInFlight.Count > 0)
 				Thread.Sleep(100);
-			foreach (MeterInitObject init in meterDictionary.Keys)
+			lock (syncRoot)
 			{
-				if (meterDictionary[init] == meterToRemove)
+				foreach (MeterInitObject init in meterDictionary.Keys)
 				{
-					meterDictionary.Remove(init);
-					break;
+					if (meterDictionary[init] == meterToRemove)
+					{
+						meterDictionary.Remove(init);
+						break;
+					}
 				}
 			}
 			meterToRemove.Dispose();

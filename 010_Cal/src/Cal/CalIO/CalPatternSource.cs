@@ -89,6 +89,7 @@ namespace Cal.CalIO
                         }
                         else
                         {
+                            retVal.Dispose();
                             retVal = null;
                         }
                     }

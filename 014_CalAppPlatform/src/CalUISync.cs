@@ -53,10 +53,10 @@ namespace CalAppPlatform
 		{
 			if (d != null)
 			{
-				if (OnUIThreadOrSyncNull())
+				if (this.mySync == null)
 				{
-					// With no context, or when called from a foreground thread, the callback is
-					// started on a thread-pool thread instead of being posted.
+					// With no context, the callback is started on a thread-pool thread instead of
+					// being posted.
 					d.BeginInvoke(stateObject, null, null);
 				}
 				else
@@ -87,15 +87,15 @@ namespace CalAppPlatform
 		}
 
 		/// <summary>
-		/// Any foreground thread counts as the UI thread, since only the IsBackground flag is
-		/// checked.
+		/// The current thread counts as the UI thread only when its SynchronizationContext is
+		/// UISync.
 		/// </summary>
 		private bool OnUIThreadOrSyncNull()
 		{
 			bool onUIThreadNull = true;
 			if (mySync != null)
 			{
-				if (Thread.CurrentThread.IsBackground)
+				if (SynchronizationContext.Current != mySync)
 				{
 					// The counters are plain increments with no locking and are not read in this
 					// code.

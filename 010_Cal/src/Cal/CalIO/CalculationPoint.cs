@@ -670,7 +670,7 @@ private readonly object SyncRoot = new object();
 
         var peakPoint = this.GetCalculationPoint(peakKey);
 
-        if (peakPoint.IsSet)
+        if (peakPoint != null && peakPoint.IsSet)
 		{
             this.SetReadPeakMax(peakPoint.X, peakPoint.Y, peakPoint.Z);
         }
@@ -923,31 +923,28 @@ private readonly object SyncRoot = new object();
     }
 
     /// <summary>
-    /// Lazily creates points using double-checked locking: the check outside the lock keeps lookups
-    /// cheap, and the check inside prevents duplicates. Gray points are also registered with the
+    /// Lazily creates points under SyncRoot, so lookups never overlap an addition and no duplicates
+    /// are made. Gray points are also registered with the
     /// native gamma manager. Returns null unless the options are 8-bit.
     /// </summary>
     public  CalculationPoint GetCalculationPoint(UInt64 index)
     {
         if (CS_Options.Is8Bit)
         {
-            if (!EightBitPoints.ContainsKey(index))
+            lock (SyncRoot)
             {
-					lock (SyncRoot)
+                if (!EightBitPoints.ContainsKey(index))
                 {
-                    if (!EightBitPoints.ContainsKey(index))
-                    {
-                        var newPoint = new CalculationPoint(this, index);
-                        EightBitPoints[index] = newPoint;
+                    var newPoint = new CalculationPoint(this, index);
+                    EightBitPoints[index] = newPoint;
 
-                        if (newPoint.IsGray)
-                        {
-                            this.NativeGamma.AddGrayscalePoints(newPoint);
-                        }
+                    if (newPoint.IsGray)
+                    {
+                        this.NativeGamma.AddGrayscalePoints(newPoint);
                     }
                 }
+                return EightBitPoints[index];
             }
-            return EightBitPoints[index];
         }
         return null;
     }

@@ -133,6 +133,10 @@ namespace Cal.CalIO {
         }
 
         public void SetDataTable() {
+            if (Measurements == null || MeasurementTypeProps == null) {
+                return;
+            }
+
             PivotTable = PivotATable(Measurements, MeasurementTypeProps, formatString, PivotColumnName);
         }
 
@@ -168,13 +172,17 @@ namespace Cal.CalIO {
             for (int atPropOrderedID = 0; atPropOrderedID < returnTable.Rows.Count; atPropOrderedID++) {
                 PropertyInfo currentProp = dataTypeProps.FirstOrDefault(prop => prop.Name == returnTable.Rows[atPropOrderedID][0].ToString());
                 if (currentProp != null) {
-                    // Columns 0 and 1 hold the key and the label, so measurement i is in column i
-                    // + 2. This assumes one column per measurement. Repeated pivot values share a
-                    // single column, which shifts later measurements out of line.
-                    for (int atMeasureID = 2; atMeasureID < returnTable.Columns.Count; atMeasureID++)//note starting column
+                    // Columns 0 and 1 hold the key and the label; each measurement's column is
+                    // found by its pivot value. Repeated pivot values share a single column.
+                    for (int measureID = 0; measureID < sourceCollection.Count; measureID++)
                     {
-                        var measureID = atMeasureID - 2;
                         var measurement = sourceCollection[measureID];
+                        var pivotValue = dataTypeProps[propID].GetValue(measurement, null);
+                        var atMeasureID = returnTable.Columns.IndexOf(pivotValue != null ? pivotValue.ToString() : "");
+                        if (atMeasureID < 2) {
+                            continue;
+                        }
+
                         var currentValue = currentProp.GetValue(measurement, null);
                         UpdateTable(returnTable.Rows[atPropOrderedID], atMeasureID, currentValue, formatString);
                     }
@@ -203,9 +211,8 @@ namespace Cal.CalIO {
             string current = (string)returnTable[columnName];
             string newValue;
             if (value.GetType().IsNumericType()) {
-                // An unboxing cast to double. It only succeeds when the boxed value really is a
-                // double.
-                newValue = ((double)value).ToString(formatString);
+                // A conversion to double, which accepts any boxed numeric type.
+                newValue = Convert.ToDouble(value).ToString(formatString);
             }
             else {
                 newValue = value.ToString();

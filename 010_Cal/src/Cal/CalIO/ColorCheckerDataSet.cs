@@ -139,7 +139,7 @@ namespace Cal.CalIO
                 }
             }
 
-            return CheckData(PatternCursor);
+            return CheckData(Measurements.IndexOf(Measurements.FirstOrDefault((point) => point.PatternIndex == PatternCursor)));
 
         }
 
@@ -317,11 +317,11 @@ namespace Cal.CalIO
                 var redPoint = Measurements.Where((point) => point.GreenIndex == bl && point.BlueIndex == bl).OrderBy((point) => point.RedIndex).Last();
                 var greenPoint = Measurements.Where((point) => point.RedIndex == bl && point.BlueIndex == bl).OrderBy((point) => point.GreenIndex).Last();
                 var bluePoint = Measurements.Where((point) => point.RedIndex == bl && point.GreenIndex == bl).OrderBy((point) => point.BlueIndex).Last();
-                // This filter accepts any patch whose green equals blue with red at BlackLevel. It
-                // does not require green to be at WhiteLevel, and ws is unused.
-                var yelloPoint = Measurements.Where((point) => point.RedIndex == bl && point.GreenIndex == point.BlueIndex).OrderBy((point) => point.GreenIndex).Last();
-                var cyanPoint = Measurements.Where((point) => point.GreenIndex == bl && point.BlueIndex == point.RedIndex).OrderBy((point) => point.BlueIndex).Last();
-                var magePoint = Measurements.Where((point) => point.RedIndex == point.GreenIndex && point.BlueIndex == bl).OrderBy((point) => point.RedIndex).Last();
+                // This filter accepts any patch whose red equals green with blue at BlackLevel. It
+                // does not require red to be at WhiteLevel, and ws is unused.
+                var yelloPoint = Measurements.Where((point) => point.RedIndex == point.GreenIndex && point.BlueIndex == bl).OrderBy((point) => point.RedIndex).Last();
+                var cyanPoint = Measurements.Where((point) => point.RedIndex == bl && point.GreenIndex == point.BlueIndex).OrderBy((point) => point.GreenIndex).Last();
+                var magePoint = Measurements.Where((point) => point.GreenIndex == bl && point.BlueIndex == point.RedIndex).OrderBy((point) => point.BlueIndex).Last();
 
                 tempPoints = new List<MeasureDataPoint>() { whitePoint, redPoint, greenPoint, bluePoint, yelloPoint, cyanPoint, magePoint };
 

@@ -23,11 +23,11 @@ namespace Cal.CalIO
         public ColorDefinition_RGB(int red, int green, int blue, string name)
         {
             this.Name = name;
-            if (red < 0 && red > 100)
+            if (red < 0 || red > 100)
                 throw new System.ArgumentOutOfRangeException("red", "ColorDefinitions must be between 0 and 100, value " + red.ToString());
-            if (green < 0 && green > 100)
+            if (green < 0 || green > 100)
                 throw new System.ArgumentOutOfRangeException("green", "ColorDefinitions must be between 0 and 100, value " + green.ToString());
-            if (blue < 0 && blue > 100)
+            if (blue < 0 || blue > 100)
                 throw new System.ArgumentOutOfRangeException("blue", "ColorDefinitions must be between 0 and 100, value " + blue.ToString());
 
             this.RGB = new StimulusRGB(red, green, blue);
@@ -44,11 +44,11 @@ namespace Cal.CalIO
             double tooMuch = 108.15682739972962;
 
             this.Name = name;
-            if (!(red >= 0) && !(red <= tooMuch))
+            if (!(red >= 0) || !(red <= tooMuch))
                 throw new System.ArgumentOutOfRangeException("red", "ColorDefinitions must be between 0 and 100, value " + red.ToString());
-            if (!(green >= 0) && !(green <= tooMuch))
+            if (!(green >= 0) || !(green <= tooMuch))
                 throw new System.ArgumentOutOfRangeException("green", "ColorDefinitions must be between 0 and 100, value " + green.ToString());
-            if (!(blue >= 0) && !(blue <= tooMuch))
+            if (!(blue >= 0) || !(blue <= tooMuch))
                 throw new System.ArgumentOutOfRangeException("blue", "ColorDefinitions must be between 0 and 100, value " + blue.ToString());
 
             this.RGB = new StimulusRGB(red, green, blue);

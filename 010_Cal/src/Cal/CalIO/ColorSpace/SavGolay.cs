@@ -233,7 +233,7 @@ namespace Cal.CalIO.ColorSpace
 			// ndata must not exceed NMAX, and nEnvelope must index within range. With 100 points,
 			// samples 1..30 become a ramp that starts at 0.
 			int nEnvelope = (int)Math.Round(ndata * 0.3);
-			double slope = (range[nEnvelope]) / (domain[nEnvelope]);
+			double slope = (range[nEnvelope]) / nEnvelope;
 			for (int ix = 1; ix <= nEnvelope; ix++)
 			{
 				signal[ix] = (float)(slope * (ix - 1));

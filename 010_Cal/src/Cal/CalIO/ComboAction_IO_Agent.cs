@@ -25,14 +25,20 @@ namespace Cal.CalIO
                 {
                     IOManager.Instance.StartBlockingIO(theContexts[0],
                     new BlockingIOEventArg(theContexts[0].Source.Name));
+                    try
+                    {
                     ((OptimziePatternDelayCommand) theCommand).OptimizePatternDelay(theContexts[0]);
                     // Tells the caller to set the display back to black once the optimisation
                     // finishes.
                     setToBlack = true;
+                    }
+                    finally
+                    {
                     // The end event uses an empty device name, not the source name used when the
                     // session started.
                     IOManager.Instance.EndBlockingIO(theContexts[0],
                     new BlockingIOEventArg(""));
+                    }
                     break;
                 }
                 else

@@ -9,6 +9,7 @@ namespace Cal.CalIO
     public class CubeLUT_Point_DDC : CubeLUT_Point
     {
         private CalDisplay display;
+        private double? pendingRed, pendingGreen, pendingBlue;
 
         internal CubeLUT_Point_DDC(CalDisplay display, CubeLUT_Control parentLUT, ushort redIndex, ushort greenIndex, ushort blueIndex, bool is10Bit)
             : base(parentLUT, redIndex, greenIndex, blueIndex, is10Bit)
@@ -28,6 +29,10 @@ namespace Cal.CalIO
             IsRedDirty = display.IsControlsDirty;
             IsBlueDirty = display.IsControlsDirty;
             IsGreenDirty = display.IsControlsDirty;
+            if (!display.IsControlsDirty)
+            {
+                pendingRed = pendingGreen = pendingBlue = null;
+            }
         }
 
         public override double Red
@@ -44,10 +49,11 @@ namespace Cal.CalIO
                 {
                     IsRedDirty = true;
                     ParentLUT.RequiredInterpolation = true;
-                    // The command carries the other two channels as read now, so a write still
-                    // queued for another channel may not be reflected in this one.
+                    // The command carries the other two channels as last sent, so a write still
+                    // queued for another channel is reflected in this one.
+                    pendingRed = value;
                     DirectHardwareCommand fastCmd = new DirectHardwareCommand(
-                        new Set_3D_LUTPoint(display, LutspaceIndex, value, Green, Blue, display.IsFastUpdate));
+                        new Set_3D_LUTPoint(display, LutspaceIndex, value, pendingGreen ?? Green, pendingBlue ?? Blue, display.IsFastUpdate));
                     IOManager.Instance.ExecuteAsyncCommand(fastCmd);
                 }
             }
@@ -65,8 +71,9 @@ namespace Cal.CalIO
                 {
                     IsGreenDirty = true;
                     ParentLUT.RequiredInterpolation = true;
+                    pendingGreen = value;
                     DirectHardwareCommand fastCmd = new DirectHardwareCommand(
-                        new Set_3D_LUTPoint(display, LutspaceIndex, Red, value, Blue, display.IsFastUpdate));
+                        new Set_3D_LUTPoint(display, LutspaceIndex, pendingRed ?? Red, value, pendingBlue ?? Blue, display.IsFastUpdate));
                     IOManager.Instance.ExecuteAsyncCommand(fastCmd);
                 }
             }
@@ -84,8 +91,9 @@ namespace Cal.CalIO
                 {
                     IsBlueDirty = true;
                     ParentLUT.RequiredInterpolation = true;
+                    pendingBlue = value;
                     DirectHardwareCommand fastCmd = new DirectHardwareCommand(
-                        new Set_3D_LUTPoint(display, LutspaceIndex, Red, Green, value, display.IsFastUpdate));
+                        new Set_3D_LUTPoint(display, LutspaceIndex, pendingRed ?? Red, pendingGreen ?? Green, value, display.IsFastUpdate));
                     IOManager.Instance.ExecuteAsyncCommand(fastCmd);
                 }
             }
@@ -97,6 +105,9 @@ namespace Cal.CalIO
         /// </summary>
         protected override void DoSetRGB_Triplet(double red, double green, double blue)
         {
+            pendingRed = red;
+            pendingGreen = green;
+            pendingBlue = blue;
             display.Set_3D_LutVal(base.LutspaceIndex, red, green, blue, display.IsFastUpdate);
         }
     }

@@ -568,9 +568,9 @@ namespace Cal.CalIO
                 }
 
                 // A shared child takes one more than the highest generation among its parents, and
-                // that parent becomes DLC_Parent. newPoint is reused from the last successful
-                // build, so an index with no dataset measurement lands on that earlier command.
-                if (newPoint.DLC_Generation <= additionalPoint.Item2.DLC_Generation)
+                // that parent becomes DLC_Parent. An index with no dataset measurement has no
+                // command and is skipped.
+                if (newPoint != null && newPoint.DLC_Generation <= additionalPoint.Item2.DLC_Generation)
                 {
                     newPoint.DLC_Generation = additionalPoint.Item2.DLC_Generation + 1;
                     newPoint.DLC_Parent = additionalPoint.Item2;

@@ -320,6 +320,9 @@ namespace Cal.CalIO
         {
             // The spline holds gamma exponents, not Yn, so the new point takes Yn = stim raised to
             // the interpolated gamma.
+            if (GammaSpline == null)
+                return false;
+
             var stimGamma = GammaSpline.Interpolate(stim);
 
             if (AddNewGammaPoint(stim, Math.Pow(stim, stimGamma)))

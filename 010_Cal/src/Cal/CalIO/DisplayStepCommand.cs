@@ -88,11 +88,11 @@ namespace Cal.CalIO
 				// one only when asked to go up; otherwise the distance stays 0.
 				case (ChannelChangeMethod.MaxedOut):
 					if (increment < 0.0)
-						finalDistance = GetFromBitClose(increment, originalLutVal, currentChannel);
+						finalDistance = GetFromStepMode(increment, originalLutVal, currentChannel);
 					break;
 				case (ChannelChangeMethod.BottomedOut):
 					if (increment > 0.0)
-						finalDistance = GetFromBitClose(increment, originalLutVal, currentChannel);
+						finalDistance = GetFromStepMode(increment, originalLutVal, currentChannel);
 					break;
 			}
 

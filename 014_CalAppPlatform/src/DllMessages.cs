@@ -14,19 +14,22 @@ namespace CalAppPlatform
 
 		public static bool ReportError(object originator, int errorVal)
 		{
-			// Serialises reports so the warning level does not change mid-report; the synchronous
-			// paths stay inside the lock while they wait on the UI thread.
+			// Reads the warning level under the lock; the synchronous paths run outside the lock
+			// while they wait on the UI thread.
+			bool isWarning;
 			lock (syncRoot) // Noticed deadlock issue when too sync calls are made to clientinterface. Deadlock is due to the DLL Error being thrown across multiple threads.
 			{
-				if (errorVal >= currentWarningLevel)
-				{
-					OnWarningSync(originator, new DllErrorEventArgs(errorVal));
-					return false;
-				}
-
-				OnError(originator, new DllErrorEventArgs(errorVal));
-				return true;
+				isWarning = errorVal >= currentWarningLevel;
 			}
+
+			if (isWarning)
+			{
+				OnWarningSync(originator, new DllErrorEventArgs(errorVal));
+				return false;
+			}
+
+			OnError(originator, new DllErrorEventArgs(errorVal));
+			return true;
 		}
 
 		public static bool ReportErrorAsync(object originator, int errorVal)

@@ -110,7 +110,7 @@ namespace Cal.CalIO
             byte[] startPattern = Encoding.ASCII.GetBytes(headerEnd + "\r\n");
 
             long pos;
-            using (FileStream stream = new FileStream(filePath, FileMode.Open))
+            using (FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
             {//look for the pattern once, then advance past the pattern
                 // This finds the header terminator "END_OF_MD" followed by CRLF and returns the
                 // offset just past it. If the terminator is missing, FindPosition returns -1 and
@@ -119,7 +119,7 @@ namespace Cal.CalIO
             }
 
             byte[] lutStart;
-            using (BinaryReader reader = new BinaryReader(new FileStream(filePath, FileMode.Open)))
+            using (BinaryReader reader = new BinaryReader(new FileStream(filePath, FileMode.Open, FileAccess.Read)))
             {
                 long length = reader.BaseStream.Length - pos;
                 reader.BaseStream.Seek(pos, SeekOrigin.Begin);

@@ -80,9 +80,9 @@ namespace Cal.CalIO
             // the first word of the definition name, in lower case. x and y always get two
             // decimals, while Yn gets at most two. For example, x 0.3127 gives "0.31", and Yn 5.0
             // gives "5". The three casts assume that every colour is a ColorDefinition_xyYn. Any
-            // other type gives null here and throws. The number formats follow the current
-            // culture, so the decimal separator can change from machine to machine.
-            string keyLine = $"{key.ToUpper()};{colorDefinition.Name.Split(' ')[0].ToLower()};{(colorDefinition as ColorDefinition_xyYn).x.ToString("0.00")};{(colorDefinition as ColorDefinition_xyYn).y.ToString("0.00")};{(colorDefinition as ColorDefinition_xyYn).Yn.ToString("0.##")};{red};{green};{blue};";
+            // other type gives null here and throws. The number formats use the invariant
+            // culture, so the decimal separator is always a dot on every machine.
+            string keyLine = $"{key.ToUpper()};{colorDefinition.Name.Split(' ')[0].ToLower()};{(colorDefinition as ColorDefinition_xyYn).x.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)};{(colorDefinition as ColorDefinition_xyYn).y.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)};{(colorDefinition as ColorDefinition_xyYn).Yn.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture)};{red};{green};{blue};";
             return keyLine;
         }
         /// <summary>

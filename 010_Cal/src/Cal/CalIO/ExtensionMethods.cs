@@ -143,7 +143,7 @@ namespace Cal.CalIO
             before = value;
           }
 
-          if (value > findBit)
+          if (value > findBit && after == null)
           {
             after = value;
           }

@@ -331,8 +331,13 @@ namespace Cal.CalIO
         {
             bool result = true;
             // Only pairs where X, Y and Z all rise are checked further. Any other pair returns
-            // true.
-            if (lastPoint.X < currentPoint.X && lastPoint.Y < currentPoint.Y && lastPoint.Z < currentPoint.Z)  //  capture lowend errors, some measurements coming in below black.
+            // true unless Y does not rise.
+            if (!(lastPoint.Y < currentPoint.Y))
+            {
+                AppLogger.LogMessage(LoggingCategory.App, $"***{colorName.ToString()} {level.ToString()} not ascending, Y {lastPoint.Y.ToString("0.####")} -> {currentPoint.Y.ToString("0.####")}");
+                result = false;
+            }
+            else if (lastPoint.X < currentPoint.X && lastPoint.Y < currentPoint.Y && lastPoint.Z < currentPoint.Z)  //  capture lowend errors, some measurements coming in below black.
             {
                 // Chromaticity must lie between the previous point and the full-level point, with
                 // 0.005 passed as the allowance on each axis.

@@ -747,9 +747,9 @@ namespace Cal.CalIO
         /// <returns></returns>
         protected static bool VerifyMonotonicPoints(GamutColor colorName, int level, XYZ_xy maxPoint, XYZ_xy lastPoint, XYZ_xy currentPoint)
         {
-            bool isMonotonic = true;
+            bool isMonotonic = false;
 
-            // A point fails only inside this branch. X, Y and Z must all rise, then chromaticity
+            // A point passes only inside this branch. X, Y and Z must all rise, then chromaticity
             // must lie between the previous and the full-drive point with a 0.005 allowance.
             if (lastPoint.X < currentPoint.X && lastPoint.Y < currentPoint.Y && lastPoint.Z < currentPoint.Z)
             {

@@ -22,8 +22,13 @@ public static void AddSleeve(Dictionary<ulong, Interpolation_LUT_Point> interpol
     // Both gray points must already be in the table, or the indexer throws KeyNotFoundException.
     Interpolation_LUT_Point lowPoint = interpolatedLUT[lowLutIndex];
     Interpolation_LUT_Point highPoint = interpolatedLUT[highLutIndex];
-    // Only the red-shifted point is added, one per neighbouring gray pair.
+    // The six colour-shifted points are added, one set per neighbouring gray pair.
     CheckUpdatePoint(GamutColor.Red, interpolatedLUT, lowPoint, highPoint);
+    CheckUpdatePoint(GamutColor.Green, interpolatedLUT, lowPoint, highPoint);
+    CheckUpdatePoint(GamutColor.Blue, interpolatedLUT, lowPoint, highPoint);
+    CheckUpdatePoint(GamutColor.Cyan, interpolatedLUT, lowPoint, highPoint);
+    CheckUpdatePoint(GamutColor.Magenta, interpolatedLUT, lowPoint, highPoint);
+    CheckUpdatePoint(GamutColor.Yellow, interpolatedLUT, lowPoint, highPoint);
   }
 }
 

@@ -600,7 +600,7 @@ namespace Cal.CalIO
                     foreach (var blueIndex in blackAndAbove)
                     {
                         ulong key = Colorspace.EncodeRGB_Index(redIndex, greenIndex, blueIndex);
-                        if (!interpolatedLUT.ContainsKey(key))
+                        if (!FixedAndRamps.ContainsKey(key))
                         {
                             Interpolate3D_Point(interpolatedLUT, FixedAndRamps, redIndex, greenIndex, blueIndex, lutDescription);
                         }
@@ -636,8 +636,9 @@ namespace Cal.CalIO
                 }
             }
 
-            // All reads here are of at-or-above-black keys, which this loop never writes, so
-            // concurrent lookups only see finished entries.
+            var aboveBlack = new Dictionary<ulong, Interpolation_LUT_Point>(interpolatedLUT);
+            // All reads here are of at-or-above-black keys and go to the copy taken above, so
+            // they never touch the dictionary the workers insert into.
             Parallel.ForEach(luminancePoints, new ParallelOptions() { MaxDegreeOfParallelism = Environment.ProcessorCount }, (redIndex) =>
             {
                 foreach (var greenIndex in luminancePoints)
@@ -654,32 +655,32 @@ namespace Cal.CalIO
                         else if (redIsBelowBlack & greenIsBelowBlack)
                         {
                             ulong cyan_index = Colorspace.EncodeRGB_Index(bit_0_Perc, bit_0_Perc, blueIndex);
-                            CheckAddPoint(interpolatedLUT, redIndex, greenIndex, blueIndex, bbVals[redIndex], bbVals[greenIndex], interpolatedLUT[cyan_index].BlueValue, lutDescription);
+                            CheckAddPoint(interpolatedLUT, redIndex, greenIndex, blueIndex, bbVals[redIndex], bbVals[greenIndex], aboveBlack[cyan_index].BlueValue, lutDescription);
                         }
                         else if (redIsBelowBlack & blueIsBelowBlack)
                         {
                             ulong magenta_index = Colorspace.EncodeRGB_Index(bit_0_Perc, greenIndex, bit_0_Perc);
-                            CheckAddPoint(interpolatedLUT, redIndex, greenIndex, blueIndex, bbVals[redIndex], interpolatedLUT[magenta_index].GreenValue, bbVals[blueIndex], lutDescription);
+                            CheckAddPoint(interpolatedLUT, redIndex, greenIndex, blueIndex, bbVals[redIndex], aboveBlack[magenta_index].GreenValue, bbVals[blueIndex], lutDescription);
                         }
                         else if (blueIsBelowBlack & greenIsBelowBlack)
                         {
                             ulong yellow_index = Colorspace.EncodeRGB_Index(redIndex, bit_0_Perc, bit_0_Perc);
-                            CheckAddPoint(interpolatedLUT, redIndex, greenIndex, blueIndex, interpolatedLUT[yellow_index].RedValue, bbVals[greenIndex], bbVals[blueIndex], lutDescription);
+                            CheckAddPoint(interpolatedLUT, redIndex, greenIndex, blueIndex, aboveBlack[yellow_index].RedValue, bbVals[greenIndex], bbVals[blueIndex], lutDescription);
                         }
                         else if (redIsBelowBlack)
                         {
                             ulong red_index = Colorspace.EncodeRGB_Index(bit_0_Perc, greenIndex, blueIndex); //this could also be previously disqualified…
-                            CheckAddPoint(interpolatedLUT, redIndex, greenIndex, blueIndex, bbVals[redIndex], interpolatedLUT[red_index].GreenValue, interpolatedLUT[red_index].BlueValue, lutDescription);
+                            CheckAddPoint(interpolatedLUT, redIndex, greenIndex, blueIndex, bbVals[redIndex], aboveBlack[red_index].GreenValue, aboveBlack[red_index].BlueValue, lutDescription);
                         }
                         else if (greenIsBelowBlack)
                         {
                             ulong green_index = Colorspace.EncodeRGB_Index(redIndex, bit_0_Perc, blueIndex);
-                            CheckAddPoint(interpolatedLUT, redIndex, greenIndex, blueIndex, interpolatedLUT[green_index].RedValue, bbVals[greenIndex], interpolatedLUT[green_index].BlueValue, lutDescription);
+                            CheckAddPoint(interpolatedLUT, redIndex, greenIndex, blueIndex, aboveBlack[green_index].RedValue, bbVals[greenIndex], aboveBlack[green_index].BlueValue, lutDescription);
                         }
                         else if (blueIsBelowBlack)
                         {
                             ulong blue_index = Colorspace.EncodeRGB_Index(redIndex, greenIndex, bit_0_Perc);
-                            CheckAddPoint(interpolatedLUT, redIndex, greenIndex, blueIndex, interpolatedLUT[blue_index].RedValue, interpolatedLUT[blue_index].GreenValue, bbVals[blueIndex], lutDescription);
+                            CheckAddPoint(interpolatedLUT, redIndex, greenIndex, blueIndex, aboveBlack[blue_index].RedValue, aboveBlack[blue_index].GreenValue, bbVals[blueIndex], lutDescription);
                         }
                     }
                 }

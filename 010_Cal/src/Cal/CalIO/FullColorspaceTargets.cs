@@ -55,7 +55,7 @@ namespace Cal.CalIO
             {
                 targets.Gamut.GammaFormula = targets.GammaFormula;
             }
-            // Without coordinates Gamut stays null, and GetSaveData then calls GetXMLData on it.
+            // Without coordinates Gamut stays null, and GetSaveData then saves no gamut.
             if(targets.Gamut.Coord != null)
             {
                 Gamut = new CalGamut(targets.Gamut);
@@ -69,7 +69,7 @@ namespace Cal.CalIO
             return (
                 new FullColorspaceTargets_XML()
                 {
-                    Gamut = Gamut.GetXMLData(),
+                    Gamut = Gamut != null ? Gamut.GetXMLData() : null,
                     GammaFormula = null,
                     MinY = MinY,
                     MaxY = MaxY

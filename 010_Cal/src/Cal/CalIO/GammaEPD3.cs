@@ -149,8 +149,7 @@ namespace Cal.CalIO
 
         /// <summary>
         /// Bisection on the polynomial over [minStim, maxStim], stopping at a 1e-7 tolerance. The
-        /// target is clamped to the curve's values at epd3MinStim and at 1, so a search bound above
-        /// 1 is never needed.
+        /// target is clamped to the curve's values at epd3MinStim and at the upper search bound.
         /// </summary>
         static double FindEncoded_EPD3_GammaRecursive(double linearTarget, double minStim, double minStimValue, double maxStim, double maxStimValue, int stackCount)
         {
@@ -159,9 +158,9 @@ namespace Cal.CalIO
             {
                 linearTarget = BasicEPD_Calc(epd3MinStim);
             }
-            if (linearTarget > BasicEPD_Calc(1))
+            if (linearTarget > maxStimValue)
             {
-                linearTarget = BasicEPD_Calc(1);
+                linearTarget = maxStimValue;
             }
 
             double lowHighDiff = (maxStim - minStim) / 2;

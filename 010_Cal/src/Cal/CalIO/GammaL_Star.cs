@@ -110,7 +110,7 @@ namespace Cal.CalIO
 
         protected override double DoLinearizePointGamma(double stimulusPercent, double pointGamma, double minY, double maxY)
         {
-            double powerAdjusted = Math.Log10((stimulusPercent * 100+16)/116/100) * pointGamma;
+            double powerAdjusted = Math.Log10((stimulusPercent * 100+16)/116) * pointGamma;
             return Math.Pow(10, powerAdjusted);
         }
         #endregion

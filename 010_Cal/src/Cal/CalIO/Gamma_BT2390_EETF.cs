@@ -249,7 +249,7 @@ namespace Cal.CalIO
             }
             double gammaToCheck = ((highbound - lowBound) / 2) + lowBound;
 
-            double stimYCheck = EOTF(stim, minY, gammaToCheck);
+            double stimYCheck = EOTF(stim, minY, gammaToCheck) * gammaToCheck;
 
             if (Math.Abs(stimY - stimYCheck) < 0.0000001)
             {
@@ -258,10 +258,10 @@ namespace Cal.CalIO
 
             if (stimY < stimYCheck)
             {
-                return FindEncodedGammaRecursive(stim, stimY, lowBound, gammaToCheck, minY, stackCount + 1);
+                return FindMaxY(stim, stimY, lowBound, gammaToCheck, minY, stackCount + 1);
             }
 
-            return FindEncodedGammaRecursive(stim, stimY, gammaToCheck, highbound, minY, stackCount + 1);
+            return FindMaxY(stim, stimY, gammaToCheck, highbound, minY, stackCount + 1);
         }
 
 

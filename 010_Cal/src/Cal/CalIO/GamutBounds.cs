@@ -627,11 +627,14 @@ namespace Cal.CalIO
                 // The a*b* table is rebuilt only when the gamut name differs from the last build.
                 // This branch dereferences gamutVolume, so that parameter must not be null for the
                 // ab type.
-                if (gamutVolume.GamutName != _lastGamutVolumeAbArcTable)
+                lock (arcTableLock)
                 {
-                    GamutBounds.PopulateAbTable(gamutVolume);
+                    if (gamutVolume.GamutName != _lastGamutVolumeAbArcTable)
+                    {
+                        GamutBounds.PopulateAbTable(gamutVolume);
+                    }
+                    arcTable = Cie_ab_ArcTable;
                 }
-                arcTable = Cie_ab_ArcTable;
             }
             if (currentCIEInfo.CurrentCIEtype != CIEtypes_3D.abRSS)
             {

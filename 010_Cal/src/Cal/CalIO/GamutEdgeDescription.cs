@@ -100,11 +100,16 @@ namespace Cal.CalIO
 			GreenList = greenList;
 			BlueList = blueList;
 
+			redList = DistinctYn(redList);
+			greenList = DistinctYn(greenList);
+			blueList = DistinctYn(blueList);
+			whiteList = DistinctYn(whiteList);
+
 			// 3. Interpolate and set interpolation functions
 			Red_x = LinearSpline.Interpolate(redList.Select(point => point.Item2.Yn).ToArray(), redList.Select(point => point.Item2.x).ToArray());
 			// Each spline is keyed on Yn, not on drive level, so x and y are looked up by
-			// luminance. Each ramp needs at least two points, and equal Yn values on one ramp give
-			// a zero-width segment.
+			// luminance. Each ramp needs at least two points, and of equal Yn values on one ramp
+			// only the first in drive order is used.
 			Red_y = LinearSpline.Interpolate(redList.Select(point => point.Item2.Yn).ToArray(), redList.Select(point => point.Item2.y).ToArray());
 
 			Green_x = LinearSpline.Interpolate(greenList.Select(point => point.Item2.Yn).ToArray(), greenList.Select(point => point.Item2.x).ToArray());
@@ -138,6 +143,11 @@ namespace Cal.CalIO
 			}
 
 			return violatingBits.Count == 0;
+		}
+
+		private static List<Tuple<short, XnYnZn_xy>> DistinctYn(List<Tuple<short, XnYnZn_xy>> list)
+		{
+			return list.GroupBy(point => point.Item2.Yn).Select(group => group.First()).ToList();
 		}
 	}
 }

@@ -325,6 +325,14 @@ namespace Cal.CalIO
 				aPoints.Add(closestVal);
 				zeroStartIndex = zeroCrossings.IndexOf(closestVal);
 			}
+			else if (zeroStartIndex >= 0 && zeroStartIndex < zeroCrossings.Count)
+			{
+				aPoints.Add(zeroCrossings[zeroStartIndex]);
+			}
+			else
+			{
+				return false;
+			}
 
 			// Walks down from the middle slot taking earlier crossings; once they run out, slots
 			// are filled from the current lowest point toward startBit.
@@ -337,8 +345,8 @@ namespace Cal.CalIO
 				}
 				else
 				{
-					// Min and Max throw on an empty list, which can happen only when there was no
-					// anchor and the centred start index lies outside the crossings.
+					// aPoints always holds the middle point here, so Min and Max never see an
+					// empty list.
 					int currentMin = aPoints.Min();
 					if (MissingPeaksToEnd)
 					{

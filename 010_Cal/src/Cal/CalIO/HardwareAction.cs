@@ -96,11 +96,11 @@ namespace Cal.CalIO
         }
 
         /// <summary>
-        /// This overload leaves ControlObject null and ignores the display argument, so DoExecute
-        /// would throw a NullReferenceException.
+        /// This overload uses the display as the control object.
         /// </summary>
         internal SetTextDisplayControl(CalDisplay display, string key, string value, bool immediateUpdate)
         {
+            this.ControlObject = display as IDynamicControlObject;
             _Key = key;
             this.value = value;
             this.immediateUpdate = immediateUpdate;

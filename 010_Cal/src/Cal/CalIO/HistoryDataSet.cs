@@ -190,6 +190,7 @@ namespace Cal.CalIO
                 MeasureDataPoint TestPoint = new MeasureDataPoint(xc, SaveSpec.PatternIndex, SaveSpec.Index, false);
                 TestPoint.Label = SaveSpec.Label;
                 (Measurements as HistoryCollection).AddRestoredPoint(TestPoint);
+                readCount = Math.Max(readCount, SaveSpec.PatternIndex + 1);
             }
 
             return true;

@@ -54,7 +54,8 @@ namespace Cal.CalIO
             }
             else
                 str = "Direct Hardware Command";
-            Thread.CurrentThread.Name = str;
+            if (Thread.CurrentThread.Name == null)
+                Thread.CurrentThread.Name = str;
             try
             {
                 if (iCalCommand.CalCommandType == CalCommandTypes.IOContextCommand)

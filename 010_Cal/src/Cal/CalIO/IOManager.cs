@@ -120,8 +120,7 @@ namespace Cal.CalIO
                 while (syncCommandQueue.Count > 0)
                 {
                     command = syncCommandQueue.Dequeue();
-                    // Queued commands that are not context commands are dropped here without their
-                    // handles being set.
+                    // Queued commands that are not context commands are kept in their order.
                     if (command != null && command.CalCommandType == CalCommandTypes.IOContextCommand)//The underlying command is a ContextCommand
                     {
                         containsContext = false;
@@ -136,6 +135,10 @@ namespace Cal.CalIO
                         }
                         if (!containsContext) //If the command did not include the cancled context, keep it in the queue
                             cleanQueue.Enqueue(command);
+                    }
+                    else if (command != null)
+                    {
+                        cleanQueue.Enqueue(command);
                     }
                 }
                 syncCommandQueue = cleanQueue;
@@ -154,6 +157,10 @@ namespace Cal.CalIO
                 ICalCommand command = null;
                 lock (locker)//Block incase Dispose is called
                 {
+                    if (syncCommandQueue == null)
+                    {
+                        break;
+                    }
                     if (syncCommandQueue.Count > 0)
                     {
                         command = syncCommandQueue.Dequeue();
@@ -175,8 +182,16 @@ namespace Cal.CalIO
                     {
                         // After a failure the rest of the queue is dropped and the exception is
                         // rethrown on the UI thread via a post.
-                        if (syncCommandQueue != null)
-                            syncCommandQueue.Clear();
+                        lock (locker)
+                        {
+                            if (syncCommandQueue != null)
+                            {
+                                while (syncCommandQueue.Count > 0)
+                                {
+                                    syncCommandQueue.Dequeue().WaitHandle.Set();
+                                }
+                            }
+                        }
                         CalAppPlatform.CalUISync.Instance.DoPostAsync_(a => { throw new Exception("Excepetion in IO queue", ex); });
                     }
 
@@ -233,6 +248,7 @@ namespace Cal.CalIO
         /// </summary>
         private void Dispose(bool disposing)
         {
+            bool waitForWorker = false;
             lock (SyncRoot)
             {
                 cancelHandle.Reset();
@@ -247,13 +263,17 @@ namespace Cal.CalIO
                     {
                         syncQueueWaitHandle.Set();
                         cancelHandle.Set();
-                        disposeHandle.WaitOne();
-                        cancelHandle.Dispose();
-                        syncQueueWaitHandle.Dispose();
-                        disposeHandle.Dispose();
+                        waitForWorker = true;
                         disposedValue = true;
                     }
                 }
+            }
+            if (waitForWorker)
+            {
+                disposeHandle.WaitOne();
+                cancelHandle.Dispose();
+                syncQueueWaitHandle.Dispose();
+                disposeHandle.Dispose();
             }
         }
 

@@ -53,6 +53,7 @@ namespace Cal.CalIO
             IsVideo = isVideo;
 
             MaxIndex = maxIndex;
+            RawHardwarePoints = InitAvailableIndexes(minIndex, maxIndex);
             MaxActivePointIndex = maxActivePointIndex;
             // GetValFromBit depends on Is8Bit, so Is8Bit must be set before these values are
             // computed.

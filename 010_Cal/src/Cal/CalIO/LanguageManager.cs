@@ -88,6 +88,9 @@ namespace Cal.CalIO
                 if (MasterLanguageSet == null || f.FullName != MasterLanguageSet.LanguageFile.FullName)
                 {
                     LanguageXML baseSet = LoadLanguage(f);
+
+                    if (baseSet == null)
+                        continue;
                     LanguageXML appSet = null;
 
                     if (baseSet != null)

@@ -163,8 +163,8 @@ namespace Cal.CalIO
             }
 
             Dictionary<ulong, INN_Node> outputData = new Dictionary<ulong, INN_Node>();
-            // This snapshot is taken before BuildEdges. The ramp points that BuildEdges adds to
-            // inputData therefore guide the interpolation but are left out of the returned set.
+            // This snapshot is taken again after BuildEdges. The ramp points that BuildEdges adds to
+            // inputData therefore guide the interpolation and are part of the returned set.
             List<INN_Node> existingData = new List<INN_Node>(inputData.Values);
 
             short firstSideBit = sideIndexes.First();
@@ -173,6 +173,7 @@ namespace Cal.CalIO
             // Ramp points are added to inputData, not to outputData. As a result they are treated
             // as known points and are skipped by both cube loops below.
             BuildEdges(inputData, whiteRamp, targetInfo, true);
+            existingData = new List<INN_Node>(inputData.Values);
 
             //Define the outer layer of the cube from the side indexes.
             foreach (short index_0 in sideIndexes)
@@ -346,9 +347,8 @@ namespace Cal.CalIO
                             // the LUT.
                             if (interpolatedLUT.ContainsKey(sourceIndex))
                             {
-                                // Only points with one or three channels at the floor are added.
-                                // Points with exactly two channels at the floor are not created.
-                                if (numberOfShifts == 1 || numberOfShifts == 3)
+                                // Points with one, two or three channels at the floor are added.
+                                if (numberOfShifts >= 1)
                                 {
                                     Tuple<double, double, double> values = interpolatedLUT[sourceIndex].GetValues(ColorspaceLUT_LookUpSpace.SignalRGB_LutPerc, ColorspaceLUT_IndexDirection.ViaSignal);
                                     double val_a = values.Item1;

@@ -77,7 +77,7 @@ namespace Cal.CalIO
 			// Peak mode is used only when some selected step lies above the white level and the
 			// white level itself is not selected; the highest selected step then becomes the
 			// reference instead of the fixed maximum code.
-			if (PatternMask.GetActiveBitIndexes().Max() > whitePoint && !PatternMask[whitePoint])
+			if (PatternMask.GetActiveBitIndexes().Any() && PatternMask.GetActiveBitIndexes().Max() > whitePoint && !PatternMask[whitePoint])
 			{
 				usesPeak = true;
 				peakPoint = PatternMask.GetActiveBitIndexes().Max();

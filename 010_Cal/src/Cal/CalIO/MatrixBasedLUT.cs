@@ -256,14 +256,13 @@ namespace Cal.CalIO
 					// gamut, so the display reproduces target colours with its own primaries.
 					StimulusRGB mappedVal = Formulas.XYZtoRGB_(Formulas.RGBtoXYZ_(inGamut, OptionInfo.GamutCoordinates, OptionInfo.GammaController, CubeData.Y_Min, CubeData.Y_Max), c, OptionInfo.GammaController, CubeData.Y_Min, CubeData.Y_Max);
 
-					yTarget = Math.Max(mappedVal.StimulusRed, Math.Max(mappedVal.StimulusGreen, mappedVal.StimulusBlue));
+					yTarget = Math.Max(yTarget, Math.Max(mappedVal.StimulusRed, Math.Max(mappedVal.StimulusGreen, mappedVal.StimulusBlue)));
 
 					readingSet.Add(v.LutspaceIndex, new Tuple<double, double, double>(mappedVal.StimulusRed, mappedVal.StimulusGreen, mappedVal.StimulusBlue));
 				}
 			}
 
-			// yTarget holds the largest channel of the last entry added to readingSet, not the
-			// largest over all points, so the scale depends on enumeration order. If no point
+			// yTarget holds the largest channel over all entries added to readingSet. If no point
 			// passes the black test, yTarget stays 0 and the division gives infinity or NaN.
 			totalYRange *= yrangemult / yTarget;
 					

@@ -119,6 +119,12 @@ namespace Cal.CalIO {
             double new_Z_Factor = new_eq1_ZFactor - eq2_z_Factor;
             Z = newSum / new_Z_Factor;
 
+            // With no Z term in the first equation, Y comes straight from it.
+            if (eq1_z_Factor == 0) {
+                Y = eq1_Sum / eq1_Y_Factor;
+                return;
+            }
+
             scaleFactor = eq1_z_Factor / eq2_z_Factor;
             new_eq1_Sum = eq1_Sum / scaleFactor;
             new_eq1_YFactor = eq1_Y_Factor / scaleFactor;

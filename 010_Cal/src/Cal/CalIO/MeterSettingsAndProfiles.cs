@@ -136,9 +136,9 @@ namespace Cal.CalIO
                 profiles.Add(p);
             }
 
-            // When every profile is an active, non-editable one, a passive "None" profile is put
+            // When no profile is passive, a passive "None" profile is put
             // first. The Mode setter and ResetProfile look for a passive profile.
-            if (profiles.TrueForAll(MeterProfile => MeterProfile.IsPassive == false && MeterProfile.Editable == false))
+            if (profiles.TrueForAll(MeterProfile => MeterProfile.IsPassive == false))
             {
                 MeterProfile p = new MeterProfile("None", false, mode);
                 p.PropertyChanged += ProfilePropertyChanged;
@@ -548,7 +548,7 @@ namespace Cal.CalIO
             Matrix.Z.Z = xyz.Z.Z;
 
             Matrix.PausePropertyNotify = false;
-            ModeUsed = modeUsed;
+            if (modeUsed != null && _ModeUsed != modeUsed) { _ModeUsed = modeUsed; OnPropertyChanged("ModeUsed"); }
 
             // Both notices are raised because a new matrix usually changes whether the profile is
             // passive.

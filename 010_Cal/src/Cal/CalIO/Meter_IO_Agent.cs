@@ -454,9 +454,8 @@ namespace Cal.CalIO
                 try
                 {
                     // The white position read earlier is skipped. With sensing on, lastPattern
-                    // stays at -1, yet the loop still only reads when bPatternSense is false, so
-                    // sensing relies on the trigger setup.
-                    if (!bPatternSense && data[0].PatternCursor != lastPattern)
+                    // stays at -1, so every pattern is read.
+                    if (data[0].PatternCursor != lastPattern)
                     {
                         ReadOneControlPattern(theContexts, data[0].GetCursorPosition(), meters, data, source, trigger, options, userPrompt, false, true, false);
                     }

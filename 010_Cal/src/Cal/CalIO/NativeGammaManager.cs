@@ -30,6 +30,8 @@ namespace Cal.CalIO
         public NativeGammaManager(IColorspace parentColorSpace, List<double> stimVals, List<double> measureVals)
         {
             this.ParentColorSpace = parentColorSpace;
+            this.stimVals = new List<double>(stimVals);
+            this.measuredVals = new List<double>(measureVals);
 
             // Akima needs at least 5 points and the natural spline at least 3. With fewer points
             // there is no curve, and the EOTF is used.
@@ -292,10 +294,13 @@ namespace Cal.CalIO
         /// <returns></returns>
         private double FindEncodedGammaRecursive(double linearTarget, double minStim, double minStimValue, double maxStim, double maxStimValue, int stackCount)
         {
-            // Bisection on [0,1]; this assumes LinearizeGamma rises with stimulus. There is no
-            // depth limit, so a target the curve never reaches within 1e-7 keeps recursing.
+            // Bisection on [0,1]; this assumes LinearizeGamma rises with stimulus. The search
+            // stops once the interval can no longer be split, so a target the curve never reaches
+            // within 1e-7 returns the closest stimulus found.
             // stackCount and the stored values are only passed along.
             double checkStim = ((maxStim - minStim) / 2.0) + minStim;
+            if (checkStim <= minStim || checkStim >= maxStim)
+                return checkStim;
             double checkStimValue = LinearizeGamma(checkStim);
 
             // Below 1e-7 counts as a hit; otherwise the search keeps the half that brackets the
@@ -315,8 +320,10 @@ namespace Cal.CalIO
         {
             NativeGammaManager newManager = new NativeGammaManager(parentColorSpace);
             // The spline object is shared rather than refitted. The stimulus and measured lists
-            // are not copied, so the clone serializes as empty.
+            // are copied, so the clone serializes the same curve.
             newManager.nativeGammaSpline = nativeGammaSpline;
+            newManager.stimVals = new List<double>(stimVals);
+            newManager.measuredVals = new List<double>(measuredVals);
             return newManager;
         }
 

@@ -76,6 +76,10 @@ namespace Cal.CalIO
                     // a later replacement does.
                     if (oldOptions != null)
                     {
+                        foreach (var prop in PropertyMapping.Where(pair => pair.Value == oldOptions).Select(pair => pair.Key).ToList())
+                        {
+                            PropertyMapping[prop] = value;
+                        }
                         NotifyChildOfMasterChanged(oldOptions, MasterOptions);
                     }
                 }

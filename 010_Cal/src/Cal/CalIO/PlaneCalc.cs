@@ -155,7 +155,7 @@ namespace Cal.CalIO
             return new Point3D(xIntersection, testPoint.Y, zIntersection);
         }
         /// <summary>
-        /// The signed distance times the unit normal is added to testPoint. This relies on
+        /// The signed distance times the unit normal is subtracted from testPoint. This relies on
         /// Plane.Normal pointing the same way as the sign of DistanceToPlane.
         /// </summary>
         public static Point3D ClosestPointOnPlane(Point3D testPoint, Point3D vertex1, Point3D vertex2, Point3D vertex3)
@@ -173,7 +173,7 @@ namespace Cal.CalIO
             double deltaY = plane.Normal.Y * distance;
             double deltaZ = plane.Normal.Z * distance;
 
-            return new Point3D(testPoint.X + deltaX, testPoint.Y + deltaY, testPoint.Z + deltaZ);
+            return new Point3D(testPoint.X - deltaX, testPoint.Y - deltaY, testPoint.Z - deltaZ);
         }
         public static double DistanceToPlane(Plane p, Vector3 v)
         {

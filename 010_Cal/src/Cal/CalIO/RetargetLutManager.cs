@@ -57,11 +57,13 @@ namespace Cal.CalIO
             {
                 init_BlackPerc = Utility.Shift_8Bit_To_10Bit(init_BlackPerc);
                 init_WhitePerc = Utility.Shift_8Bit_To_10Bit(init_WhitePerc);
+                final_WhitePerc = Utility.Shift_8Bit_To_10Bit(final_WhitePerc);
             }
             else if (!is8Bit_Target && is8Bit_Virtual)
             {
                 init_BlackPerc >>= 2;
                 init_WhitePerc >>= 2;
+                final_WhitePerc >>= 2;
             }
 
             List<ushort> AvailableIndexes = new List<ushort>();

@@ -47,8 +47,9 @@ namespace Cal.CalIO
 
             this.HSL_Controls = hslControls;
             GamutRunType = gamutRunType;
-            // The channels are built before adjustmentColor is assigned further down, so they
-            // receive the field's default value, not controlNode.Color.
+            // The channels are built after adjustmentColor is assigned, so they receive
+            // controlNode.Color.
+            this.adjustmentColor = controlNode.Color;
             hueChannel = new HSL_ChannelControl(HSL_Channels.Hue, this.adjustmentColor, hslControls.Hue);
             saturationChannel = new HSL_ChannelControl(HSL_Channels.Saturation, this.adjustmentColor, hslControls.Sat);
             luminanceChannel = new HSL_ChannelControl(HSL_Channels.Luminance, this.adjustmentColor, hslControls.Lum);

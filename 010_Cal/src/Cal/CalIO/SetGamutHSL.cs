@@ -41,9 +41,9 @@ namespace Cal.CalIO
             HSL_Controls = hslControls;
             GamutRunType = gamutRunType;
 
-            // The channel controls are built before adjustmentColor is assigned below, so they
-            // receive the field's default value rather than the node's color; moving the
-            // assignment at line 60 above this line changes what they are given.
+            // The channel controls are built after adjustmentColor is assigned, so they receive
+            // the node's color.
+            this.adjustmentColor = controlNode.Color;
             this.hueChannel = new HSL_ChannelControl(HSL_Channels.Hue, adjustmentColor, hslControls.Hue);
             this.saturationChannel = new HSL_ChannelControl(HSL_Channels.Saturation, adjustmentColor, hslControls.Sat);
             this.luminanceChannel = new HSL_ChannelControl(HSL_Channels.Luminance, adjustmentColor, hslControls.Lum);

@@ -75,8 +75,8 @@ namespace Cal.CalIO
                 redInt = lumratio * Parent.PreviousLUT_Point.Red;
                 greenInt = lumratio * Parent.PreviousLUT_Point.Green;
                 blueInt = lumratio * Parent.PreviousLUT_Point.Blue;
-                // The scaled RGB is not written here, because the White case writes only gammaInt.
-                luminanceChannel = LuminanceTypes.White;
+                // The scaled RGB is written through the All case.
+                luminanceChannel = LuminanceTypes.All;
             }
 
 

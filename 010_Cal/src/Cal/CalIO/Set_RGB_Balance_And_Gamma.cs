@@ -56,12 +56,12 @@ namespace Cal.CalIO
         }
 
         /// <summary>
-        /// Only Mono reaches the branch below, and its switch has no Mono case, so every channel in
-        /// use is handled by the base class.
+        /// Only White reaches the branch below, where it steps the luminance control; every other
+        /// channel is handled by the base class.
         /// </summary>
         protected override void SetLastData(LuminanceTypes channel, double displayVal)
         {
-            if (channel != LuminanceTypes.Mono)
+            if (channel != LuminanceTypes.White)
             {
                 base.SetLastData(channel, displayVal);
             }
@@ -70,7 +70,7 @@ namespace Cal.CalIO
                 double targetRatio = GetTargetRatio(DataPoint);
                 // A NaN point gamma means there is no gamma target, so the stored target luminance
                 // is used.
-                double x = DataPoint.StimulusPercent / 100.0;
+                double x = DataPoint.StimulusPercent;
                 double referenceY;
                 if (double.IsNaN(target_PointGamma))
                     referenceY = DataPoint.Target_Yn;
@@ -144,9 +144,8 @@ namespace Cal.CalIO
 
         protected double GetLummaChange(double currentLutVal)
         {
-            // Multiplying by 100 and dividing by 100 leaves StimulusPercent as it is, for example
-            // 50 stays 50.
-            double x = DataPoint.StimulusPercent * 100.0 / 100.0;
+            // StimulusPercent is already the 0..1 fraction LinearizePointGamma takes.
+            double x = DataPoint.StimulusPercent;
             double referenceY;
             if (double.IsNaN(target_PointGamma) || gammaFormula == null)
                 referenceY = DataPoint.Target_Yn;

@@ -465,8 +465,11 @@ namespace Cal.CalIO
 
         public static bool operator ==(RGBMatrixRow lhObject, RGBMatrixRow rhObject)
         {
-            // Either side being null throws NullReferenceException, because there is no null check
-            // here.
+            // Two nulls compare equal, and one null against an instance compares unequal.
+            if (((object)lhObject == null) || ((object)rhObject == null))
+            {
+                return ((object)lhObject == (object)rhObject);
+            }
             if (lhObject.Color == rhObject.Color && lhObject.X == rhObject.X && lhObject.Y == rhObject.Y &&
                 lhObject.Z == rhObject.Z)
             {
@@ -756,6 +759,7 @@ namespace Cal.CalIO
 
         public void SetAll(double x, double y)
         {
+            this.WhitePointType = WhitePointTargets.Custom;
             _x = x;
             _y = y;
             UpdateGamut();
@@ -763,6 +767,7 @@ namespace Cal.CalIO
         public void SetAll(double X, double Y, double Z)
         {
             double w;
+            this.WhitePointType = WhitePointTargets.Custom;
             Formulas.xyz(X, Y, Z, out _x, out _y, out w);
             UpdateGamut();
         }
@@ -784,8 +789,12 @@ namespace Cal.CalIO
         }
         public static bool operator ==(WhitePointTarget lhObject, WhitePointTarget rhObject)
         {
-            // The Yn term is always 1.0 on both sides, so equality reduces to x and y. Null
-            // operands throw.
+            // The Yn term is always 1.0 on both sides, so equality reduces to x and y. Two nulls
+            // compare equal, and one null against an instance compares unequal.
+            if (((object)lhObject == null) || ((object)rhObject == null))
+            {
+                return ((object)lhObject == (object)rhObject);
+            }
             if (lhObject.Color == rhObject.Color && lhObject.x == rhObject.x && lhObject.y == rhObject.y && 
                 lhObject.Yn == rhObject.Yn)
             {

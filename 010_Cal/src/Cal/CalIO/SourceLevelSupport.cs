@@ -124,6 +124,7 @@ namespace Cal.CalIO
     public SourceLevelSupport Copy()
     {
       SourceLevelSupport ret = new SourceLevelSupport();
+      ret.BitDepth = this.BitDepth;
       // Going through the string form gives the copy its own BitArray.
       ret.MaskAsString = this.MaskAsString;
 
@@ -159,7 +160,16 @@ namespace Cal.CalIO
     {
       if (currentMask != null)
       {
-        return currentMask.GetHashCode();
+        int hash = 17;
+        for (int i = 0; i < currentMask.Length; i++)
+        {
+          if (currentMask[i])
+          {
+            hash = unchecked(hash * 31 + i);
+          }
+        }
+
+        return hash;
       }
       else
       {

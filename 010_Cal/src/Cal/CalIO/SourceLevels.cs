@@ -168,6 +168,9 @@ namespace Cal.CalIO
       copy.ColorWindowLevels = this.ColorWindowLevels.Copy();
       copy.ColorFieldLevels = this.ColorFieldLevels.Copy();
       copy.RangeSupport = this.RangeSupport;
+      copy.BitDepth = this.BitDepth;
+      copy.Bits = this.Bits;
+      copy.IsCommandRGB = this.IsCommandRGB;
       if (this.Saturations != null)
       {
         // ToArray makes a new array, but the copy shares the description objects.
@@ -275,8 +278,8 @@ namespace Cal.CalIO
 
     public override int GetHashCode()
     { 
-      // Get hash code for the mask.
-      return WhiteWindowLevels.PatternMask.GetHashCode() ^ WhiteFieldLevels.PatternMask.GetHashCode() ^ ColorWindowLevels.PatternMask.GetHashCode() ^ ColorFieldLevels.PatternMask.GetHashCode();
+      // Get hash code for the range, which equal objects always share.
+      return RangeSupport.GetHashCode();
     }
     #endregion
   }

@@ -26,7 +26,7 @@ namespace Cal.CalIO
                 // Values are copied as returned. A reference-typed value such as SpectralData is
                 // shared with the source rather than duplicated.
                 var val = p.GetValue(originalPoint);
-                p.SetValue(this, val);
+                typeof(StaticCalculationPoint).GetProperty(p.Name).SetValue(this, val);
             }
         }
 

@@ -123,7 +123,7 @@ namespace Cal.CalIO
                 if (!context.IOCancled) {
                     // Treated as no usable result. The delay falls back to the source's configured
                     // value and the user is warned.
-                    if (newMaxDelay == testDelay) {
+                    if (highDelay == testDelay) {
                         // reset back to whats in the source
                         context.SourceResponse.Delay = System.Convert.ToDouble(patternSource.DeviceInfo.Setup.Delay, CultureInfo.InvariantCulture);
                         UI_IUserInteraction.ShowUserMessage(Localizer.LOC("PATTERN_OPTIMIZATION_FAILED"), "", MessageBoxIcon.Warning);

@@ -64,6 +64,7 @@ namespace Cal.CalIO
 
         protected DataTable sourceTable;
         protected DataTable targetTable;
+        protected int deletingTargetIndex = -1;
 
         protected void AttachEvents(DataTable eventTable)
         {
@@ -74,6 +75,8 @@ namespace Cal.CalIO
                 eventTable.ColumnChanged += ColumnChangedEvent;
                 eventTable.RowChanged += DataTable_RowChanged;
                 eventTable.TableCleared += DataTable_TableCleared;
+                eventTable.RowDeleting += DataTable_RowDeleting;
+                eventTable.RowDeleted += DataTable_RowChanged;
             }
         }
 
@@ -102,6 +105,8 @@ namespace Cal.CalIO
                 eventTable.ColumnChanged -= ColumnChangedEvent;
                 eventTable.RowChanged -= DataTable_RowChanged;
                 eventTable.TableCleared -= DataTable_TableCleared;
+                eventTable.RowDeleting -= DataTable_RowDeleting;
+                eventTable.RowDeleted -= DataTable_RowChanged;
             }
         }
 
@@ -135,9 +140,9 @@ namespace Cal.CalIO
         {
             if (DataRowAction.Delete == e.Action)
             {
-                // The index is looked up in the source table, so the same position is removed in
-                // the target.
-                targetTable.Rows.RemoveAt(e.Row.Table.Rows.IndexOf(e.Row));
+                // The index is looked up in the source table before the delete, so the same
+                // position is removed in the target.
+                targetTable.Rows.RemoveAt(deletingTargetIndex);
             }
             if (DataRowAction.Add == e.Action)
             {
@@ -150,6 +155,13 @@ namespace Cal.CalIO
                     targetTable.Rows.Add(newRow);
                 }
             }
+        }
+
+        protected virtual void DataTable_RowDeleting(object sender, DataRowChangeEventArgs e)
+        {
+            // Rows pending deletion in the source are already gone from the target, so they are
+            // not counted.
+            deletingTargetIndex = e.Row.Table.Rows.Cast<DataRow>().TakeWhile(r => r != e.Row).Count(r => r.RowState != DataRowState.Deleted);
         }
 
         protected virtual void TransferRowData(DataRow sourceRow, DataRow targetRow)
@@ -244,7 +256,7 @@ namespace Cal.CalIO
             {
                 // Column 0 is the matching key. If two rows share a label, the first match is
                 // updated.
-                int targetIndex = FindCurrentTargetIndex(e.Row[0].ToString());
+                int targetIndex = FindCurrentTargetIndex((columnIndex == 0 ? e.Row[0, DataRowVersion.Current] : e.Row[0]).ToString());
 
                 if (targetIndex != -1 && targetIndex < targetTable.Rows.Count)
                 {
@@ -266,6 +278,11 @@ namespace Cal.CalIO
             return -1;
         }
 
+        protected override void DataTable_RowDeleting(object sender, DataRowChangeEventArgs e)
+        {
+            deletingTargetIndex = targetTable != null ? FindCurrentTargetIndex(e.Row[0].ToString()) : -1;
+        }
+
         protected override void DataTable_RowChanged(object sender, DataRowChangeEventArgs e)
         {
             if (DataRowAction.Delete == e.Action)
@@ -276,7 +293,10 @@ namespace Cal.CalIO
                 // remove the existing row filter
                 targetTable.DefaultView.RowFilter = "";
 
-                targetTable.Rows.RemoveAt(e.Row.Table.Rows.IndexOf(e.Row));
+                if (deletingTargetIndex != -1)
+                {
+                    targetTable.Rows.RemoveAt(deletingTargetIndex);
+                }
 
                 // reset the old row filter
                 targetTable.DefaultView.RowFilter = viewFilter;

@@ -77,6 +77,11 @@ namespace Cal.CalIO
 			var p2Dist = CalculateDistance(targetPoint.Location, p2.Location);
 
 			var distSum = p1Dist + p2Dist;
+			if (distSum == 0)
+			{
+				targetPoint.ResetValues(p1.Values.Red, p1.Values.Green, p1.Values.Blue);
+				return;
+			}
 
 			var val1 = ((p1.Values.Red * (p2Dist / distSum)) + (p2.Values.Red * (p1Dist / distSum)));
 			var val2 = ((p1.Values.Green * (p2Dist / distSum)) + (p2.Values.Green * (p1Dist / distSum)));

@@ -42,7 +42,7 @@ namespace Cal.CalIO {
         [XmlAttribute("StepSize")]
         public string StepSize_String {
             get {
-                return this.StepSize.ToString();
+                return this.StepSize.ToString("R", System.Globalization.CultureInfo.InvariantCulture);
             }
 
             set {

@@ -336,9 +336,8 @@ namespace Cal.CalIO
 				collection.Dispose();
 			}
 
-			// Measurements always jumps back to zone (0,0) after a rebuild, even if the clamped
-			// cursor row or column is elsewhere.
-			Measurements = newUniCollection.First(collection => (collection.Row == 0) && (collection.Col == 0));
+			// Measurements follows the clamped cursor row and column after a rebuild.
+			Measurements = newUniCollection.First(collection => (collection.Row == _CurrentRow) && (collection.Col == _CurrentCol));
 
 			UpdateActiveDataPoints();
 			Utility.ForEach(UniformityCollections, data => data.SetCursorPosition(PatternCursor));

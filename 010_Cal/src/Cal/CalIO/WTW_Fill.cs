@@ -259,10 +259,9 @@ namespace Cal.CalIO
             // The same two-point line projection as AddWTWSide, but along one free channel.
             ushort maxSetPoint = finalLUTPoints.Max();
             var colorsAboveAnchor = finalLUTPoints.Where(val => val >= lutDescription.Perc0_Bit && val <= lutDescription.bit_100_Perc).ToList();
-            // Here the projected list starts just above black, not just above white. So the line
-            // is also re-evaluated below the pivot, and those points are written with the forced
-            // flag as well.
-            var colorsBelowAnchor = finalLUTPoints.Where(val => val > lutDescription.Perc0_Bit).ToList();
+            // Here the projected list starts just above white, so only points above the pivot
+            // are written.
+            var colorsBelowAnchor = finalLUTPoints.Where(val => val > lutDescription.bit_100_Perc).ToList();
 
             // Max is always 100 percent.
             var orderedAnchorVals = colorsAboveAnchor.OrderBy(val => val);

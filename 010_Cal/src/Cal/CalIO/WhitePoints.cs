@@ -52,7 +52,7 @@ namespace Cal.CalIO
         public double Zn { get; private set; }
 
         /// <summary>
-        /// This constructor sets only x and y, so Xn and Zn stay 0 for D93, D_Cinema and
+        /// This constructor sets x and y and derives Xn and Zn from them, for D93, D_Cinema and
         /// OledJuddVosD65.
         /// </summary>
         private WhitePoints(double x, double y, WhitePointTargets whitePoint)
@@ -60,6 +60,11 @@ namespace Cal.CalIO
             this.x = x;
             this.y = y;
             WhitePointType = whitePoint;
+            double _Xn;
+            double _Zn;
+            Formulas.XZ(x, y, 1, out _Xn, out _Zn);
+            Xn = _Xn;
+            Zn = _Zn;
         }
         public WhitePoints(Illuminant illuminateData, WhitePointTargets whitePoint)
         {

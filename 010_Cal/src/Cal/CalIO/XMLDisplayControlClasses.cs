@@ -960,6 +960,7 @@ namespace Cal.CalIO
             if (this._TextValue != value)
             {
                 this._TextValue = value;
+                System.Threading.ThreadPool.QueueUserWorkItem(GetActualText);
                 OnPropertyChanged("TextValue");
                 // Raising "Value" as well lets controls that depend on this one re-evaluate, since
                 // they listen for "Value" only.

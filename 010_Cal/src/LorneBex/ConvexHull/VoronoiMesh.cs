@@ -157,7 +157,10 @@ namespace LorneBex.ConvexHull
 					{
 						// found an edge
 						TEdge edge;
-						edges.Add(edge = new TEdge() { Source = c, Target = adjacent });
+						if (!edges.Add(edge = new TEdge() { Source = c, Target = adjacent }))
+						{
+							continue;
+						}
 
 						// get the shared verticies
 						var sharedVerticies = new List<IVertex>();

@@ -43,9 +43,9 @@ namespace Valmenex.LorneBex
                 return _Min;
             }
             set {
-                // Min seeds DefaultLow only until DefaultLow is assigned once; the order of the
-                // two XML attributes therefore decides the final low.
-                if (!lowSet) { DefaultLow = value; }
+                // Min seeds DefaultLow only until DefaultLow is assigned once; an explicit
+                // DefaultLow attribute therefore decides the final low in either order.
+                if (!lowSet) { _DefaultLow = value; }
                 _Min = value;
 
             }

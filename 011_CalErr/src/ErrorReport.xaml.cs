@@ -336,8 +336,8 @@ namespace CalErr
         }
 
         /// <summary>
-        /// Accepts a server certificate only if its chain verifies and either its subject or its
-        /// issuer contains the expected CN. Anything else throws SecurityTokenValidationException,
+        /// Accepts a server certificate only if its chain verifies and either its DNS name equals the
+        /// expected host or its issuer contains the expected CN. Anything else throws SecurityTokenValidationException,
         /// which aborts the call.
         /// </summary>
         public class ErrorReportX509CertificateValidator : X509CertificateValidator
@@ -359,9 +359,9 @@ namespace CalErr
                 {
                     throw new SecurityTokenValidationException("Certificate was not valid");
                 }
-                // These are substring matches, so any subject or issuer that contains the text
-                // passes.
-                if (certificate.Subject.Contains("CN=errors.vendor.example"))
+                // The host name must match exactly; the issuer is a substring match, so any
+                // issuer that contains the text passes.
+                if (string.Equals(certificate.GetNameInfo(X509NameType.DnsName, false), "errors.vendor.example", StringComparison.OrdinalIgnoreCase))
                 {
                     return;
                 }

@@ -34,15 +34,24 @@ namespace CalWinCOM
 
         private void CreateUIRT(object objWaitHandle)
         {
-            this.myUIRT = new UIRTClass();
-            if (this.myUIRT.Create() == 1)
+            try
             {
-                // Connected stays false when Create returns anything but 1; the object is still
-                // kept so Dispose can destroy it.
-                this.connected = true;
+                this.myUIRT = new UIRTClass();
+                if (this.myUIRT.Create() == 1)
+                {
+                    // Connected stays false when Create returns anything but 1; the object is still
+                    // kept so Dispose can destroy it.
+                    this.connected = true;
+                }
             }
-
-            ((AutoResetEvent)objWaitHandle).Set();
+            catch (COMException)
+            {
+                // Connected stays false when the device object cannot be created.
+            }
+            finally
+            {
+                ((AutoResetEvent)objWaitHandle).Set();
+            }
         }
 
         public bool Connected

@@ -255,7 +255,7 @@ namespace CalMAN_Console
                      }
                      // Row layout is "time",red,green,blue,X,Y,Z. The levels are the unscaled
                      // script values.
-                     writer.WriteLine("\"{0}\",{1},{2},{3},{4},{5},{6}", DateTime.Now.ToString(timeFormat), redIndex, greenIndex, blueIndex, X.ToString(), Y.ToString(), Z.ToString());
+                     writer.WriteLine("\"{0}\",{1},{2},{3},{4},{5},{6}", DateTime.Now.ToString(timeFormat), redIndex, greenIndex, blueIndex, X.ToString(System.Globalization.CultureInfo.InvariantCulture), Y.ToString(System.Globalization.CultureInfo.InvariantCulture), Z.ToString(System.Globalization.CultureInfo.InvariantCulture));
                   }
                }
                return;
@@ -271,8 +271,8 @@ namespace CalMAN_Console
                         autoReset.WaitOne();
                      }
                      var IO_ReadResult = (SpectrumReadResult)ioContext.Meter.LastRead;
-                     var wavelengths = string.Join(",", IO_ReadResult.SpectrumData.Select(data => data.NM));
-                     var intensities = string.Join(",", IO_ReadResult.SpectrumData.Select(data => data.Intensity));
+                     var wavelengths = string.Join(",", IO_ReadResult.SpectrumData.Select(data => data.NM.ToString(System.Globalization.CultureInfo.InvariantCulture)));
+                     var intensities = string.Join(",", IO_ReadResult.SpectrumData.Select(data => data.Intensity.ToString(System.Globalization.CultureInfo.InvariantCulture)));
                      // The wavelength header row goes out once per process, because the flag is
                      // static. It begins with four empty columns so the wavelengths line up above
                      // the intensities after the time and the three levels.

@@ -48,7 +48,7 @@ namespace ClientPlatform.Windows
             }
             else
             {
-                // sourceGamut stays unset on this path, and the matrix conversion reads it.
+                // sourceGamut stays unset on this path, so matrix writes are skipped.
                 this.SupportsMatrix = false;
             }
         }
@@ -252,12 +252,12 @@ namespace ClientPlatform.Windows
             var hdc = CMS_Win.CreateDC("DISPLAY", _Monitor.OsName, null, IntPtr.Zero);
             RAMP ramp = RAMP.GetDefaultRamp();
             ret_value = CMS_Win.GetDeviceGammaRamp(hdc, ref ramp);
-            // The OS ramp is written only when it differs. The result then reflects the read-back,
-            // not the write.
+            // The OS ramp is written only when it differs. The result then reflects both the write
+            // and the read-back.
             if (ret_value && ramp != cur_ramp)
             {
                 ret_value = CMS_Win.SetDeviceGammaRamp(hdc, ref cur_ramp);
-                ret_value = CMS_Win.GetDeviceGammaRamp(hdc, ref ramp);
+                ret_value = CMS_Win.GetDeviceGammaRamp(hdc, ref ramp) && ret_value;
             }
             CMS_Win.DeleteDC(hdc);
 
@@ -266,6 +266,11 @@ namespace ClientPlatform.Windows
 
         private bool SetAMDMatrix(MatrixCMS matrix)
         {
+            if (!this.SupportsMatrix)
+            {
+                return false;
+            }
+
             var refGamut = new ADLGamutReference();
             refGamut.GamutRef = ADL_Gamut_Type.ADL_GAMUT_REFERENCE_GLOBAL;
 

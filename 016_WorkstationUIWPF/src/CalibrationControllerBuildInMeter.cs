@@ -134,6 +134,7 @@ namespace WorkstationUI_WPF
             else
             {
                 TuneLibrary.Stop();
+                CalMeter.MeterRead -= CalMeter_OnMeterRead;
                 this.closeLidWatcher?.StopMonitoring();
                 this.Dispose();
                 EventAggregator.Instance.Unsubscribe(this);
@@ -143,6 +144,7 @@ namespace WorkstationUI_WPF
         protected override void OnCancelCalibration()
         {
             UpdateCalibrationProperties(IsCalibrationInProgress: false, IsCloseLidPromptShown: false);
+            CalMeter.MeterRead -= CalMeter_OnMeterRead;
             this.closeLidWatcher?.StopMonitoring();
 
             this.Dispose();

@@ -169,6 +169,7 @@ namespace WorkstationUI_WPF
 
             if (IsSensorCalibration)
             {
+                CalMeter.MeterRead -= CalMeter_OnMeterRead;
                 closeLidWatcher?.StopMonitoring();
                 closeLidWatcher?.Dispose();
                 EventAggregator.Instance.Unsubscribe(this);                
@@ -208,6 +209,7 @@ namespace WorkstationUI_WPF
             }
             else
             {
+                CalMeter.MeterRead -= CalMeter_OnMeterRead;
                 closeLidWatcher?.StopMonitoring();
                 closeLidWatcher?.Dispose();
                 EventAggregator.Instance.Unsubscribe(this);

@@ -510,6 +510,8 @@ namespace WorkstationUI_WPF
                                             break;
                                         }
                                     }
+                                    if (found)
+                                        break;
                                 }
                                 catch (Exception e)
                                 {

@@ -17,8 +17,8 @@ namespace WorkstationUI_WPF
         /// <summary>
         /// Two DataContextChanged handlers end up attached: UserControl_DataContextChanged from the
         /// XAML attribute and ExpertConfigStep_DataContextChanged here.
-        /// UserControl_DataContextChanged reads currentVM, so it depends on currentVM already
-        /// holding the new view model.
+        /// UserControl_DataContextChanged reads the view models from the event arguments, so it
+        /// does not depend on the order in which the two handlers run.
         /// </summary>
         public ExpertConfigStep()
         {
@@ -193,7 +193,12 @@ namespace WorkstationUI_WPF
         /// </summary>
         private void UserControl_DataContextChanged(object sender, System.Windows.DependencyPropertyChangedEventArgs e)
         {
-            CalibrateWizardWindowVM Vm = currentVM;
+            CalibrateWizardWindowVM OldVm = e.OldValue as CalibrateWizardWindowVM;
+            if (OldVm != null)
+            {
+                OldVm.PropertyChanged -= Vm_PropertyChanged;
+            }
+            CalibrateWizardWindowVM Vm = e.NewValue as CalibrateWizardWindowVM;
             if (Vm != null)
             {
                 // This handler is subscribed again every time the data context changes.

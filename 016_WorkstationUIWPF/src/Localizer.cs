@@ -72,7 +72,7 @@ namespace WorkstationUI_WPF
             if (value is double)
             {
                 // The cast truncates toward zero, so 149.9 becomes 149.
-                int nits = (int)(double)value;
+                int nits = (int)Math.Min((double)value, int.MaxValue);
 
                 // Values at or above the factory maximum use the 300-nit text. With a maximum of
                 // 250, an input of 260 is described as 300.

@@ -107,6 +107,9 @@ namespace WorkstationUI_WPF
     private void UpdateSelectedPresetName()
     {
       // Built from Name rather than GivenName, so repeated calls do not stack the marker.
+      if (CurrentPreset == null)
+        return;
+
       CurrentPreset.GivenName = string.Format("{0} {1}", CurrentPreset.Name, Localizer.LOC("SelectedDD"));
     }
 

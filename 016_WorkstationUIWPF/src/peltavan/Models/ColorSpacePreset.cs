@@ -44,7 +44,9 @@ namespace WorkstationUI_WPF.peltavan.Models
                 Gamut = this.Gamut?.Clone(),
                 Gamma = this.Gamma?.Clone(),
                 WhitePoint = this.WhitePoint?.Clone(),
-                UseIntention = this.UseIntention 
+                UseIntention = this.UseIntention,
+                OriginalName = this.OriginalName,
+                GivenName = this.GivenName
             };
             // Brightness goes through SetBrightness, so the copy is re-clamped to the copied
             // range.

@@ -339,6 +339,13 @@ namespace CalTests
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void SavedChoiceOfAMultiValueUserFieldIsRestored()
+        {
+            var saved = new XML_UserFields { Key = "Room", Value = "B", FieldType = "MultipleValue", ValueOptions = new[] { "A", "B" } };
+            Assert.Equal("B", UserFieldSaveRestore.RestoreUserField(saved).Value);
+        }
     }
 
     [Collection("VirtualPanel")]

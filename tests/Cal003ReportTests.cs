@@ -57,6 +57,18 @@ namespace CalTests
         }
 
         [Fact]
+        public void AddedReportSourceStaysRemovableAfterRestore()
+        {
+            var app = new WindowlessAppContext();
+            app.StartNewWorkFlow();
+            ReportSourcesManager manager = app.CurrentWorkflow.ReportsManager;
+            manager.AddReportSource();
+
+            var restored = new ReportSourcesManager(app.CurrentWorkflow, app, manager.GetSaveData(WorkflowSaveRestoreTypes.WorkflowOnly), WorkflowSaveRestoreTypes.WorkflowOnly);
+            Assert.Equal(new[] { false, false, true }, restored.AvailableReportSources.Select(source => source.Removable));
+        }
+
+        [Fact]
         public void CsvExportWritesOneRowPerPointUnderItsRunType()
         {
             CalContext context = new WindowlessAppContext().ContextWithGrayscale();

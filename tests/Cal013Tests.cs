@@ -101,6 +101,24 @@ namespace CalTests
         }
 
         [Fact]
+        public void ReadXyzRowKeepsSevenFieldsUnderADecimalCommaCulture()
+        {
+            string script = Path.GetTempFileName();
+            string output = Path.GetTempFileName();
+            File.WriteAllLines(script, new[] { "Misc.READXYZ(255,255,255,8)" });
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { Run("DoFileIO", new object[] { script, output, VirtualHardware() }); }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+
+            string[] fields = File.ReadAllLines(output)[0].Split(',');
+            File.Delete(script);
+            File.Delete(output);
+            Assert.Equal(7, fields.Length);
+            Assert.Equal(100, double.Parse(fields[5], System.Globalization.CultureInfo.InvariantCulture), 1);
+        }
+
+        [Fact]
         public void MissingScriptBehindTheLicencePrintsWhereItLooked()
         {
             string script = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");

@@ -98,6 +98,18 @@ namespace CalTests
         }
 
         [Fact]
+        public void Video_level_12bit_white_round_trips_through_XYZ()
+        {
+            // Video range: code 256 is black and 3760 (235 x 16) is white.
+            var gamut = CalGamut.GetD65();
+            var gamma = GammaFormulaGenerator.GetGammaController(GammaFormulas.PowerFunction, null);
+            var xyz = BaseINN_Node.ToXYZ(3760, 3760, 3760, ColorspaceLUT_LookUpSpace.SignalRGB_Lut12Bit, 0, 100, gamut, gamma, true);
+            Assert.Equal(1, xyz.Yn, 3);
+            var back = BaseINN_Node.FromXYZ(xyz, ColorspaceLUT_LookUpSpace.SignalRGB_Lut12Bit, 0, 100, gamut, gamma, true);
+            Assert.Equal(3760, back.Item2);
+        }
+
+        [Fact]
         public void Flat_spectrum_through_CIE_1931_gives_the_white_point()
         {
             // CIE 15: equal energy E is x = y = 1/3; D65 is x 0.3127, y 0.3290.

@@ -124,6 +124,16 @@ namespace CalTests
         }
 
         [Fact]
+        public void RestoredAutoCalLogSavesAgainWithItsHardwareData()
+        {
+            new Bootstrapper(new WinCOM_Bootstrapper(new LoaderInfo("Loader.ccfx"), "tester", DateTime.Now), null);
+            var saved = new AutoCalLog_XML();
+            saved.MeterDataSource.Properties.Add(new Valmenex.LorneBex.XmlKeyValueNode("Model", "i1"));
+            AutoCalLog_XML again = new AutoCalLog(saved).GetSaveData();
+            Assert.Equal("i1", again.MeterDataSource.Properties.Single(node => node.Key == "Model").Value);
+        }
+
+        [Fact]
         public void EcdisExportWritesDayDuskAndNightTablesFromThePalette()
         {
             string config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config");

@@ -110,6 +110,13 @@ namespace CalTests
         }
 
         [Fact]
+        public void EPD3_full_stimulus_reaches_peak_on_a_bright_display()
+        {
+            // 400 cd/m² is above the polynomial's value at stimulus 1, so the search bound is widened.
+            Assert.Equal(1, new GammaEPD3().EOTF(1, 0, 400), 6);
+        }
+
+        [Fact]
         public void Flat_spectrum_through_CIE_1931_gives_the_white_point()
         {
             // CIE 15: equal energy E is x = y = 1/3; D65 is x 0.3127, y 0.3290.

@@ -117,6 +117,13 @@ namespace CalTests
         }
 
         [Fact]
+        public void BT2390_reference_peak_is_found_from_a_sample()
+        {
+            var eetf = new Gamma_BT2390_EETF();
+            Assert.Equal(600, eetf.GetReferenceY_FromPeakY(0.74, eetf.EOTF(0.74, 0, 600) * 600, 0), 3);
+        }
+
+        [Fact]
         public void Flat_spectrum_through_CIE_1931_gives_the_white_point()
         {
             // CIE 15: equal energy E is x = y = 1/3; D65 is x 0.3127, y 0.3290.

@@ -124,6 +124,13 @@ namespace CalTests
         }
 
         [Fact]
+        public void LStar_point_gamma_3_gives_the_curve()
+        {
+            // L* 50 is Y 18.42, the same as the L* EOTF above.
+            Assert.Equal(0.18419, GammaFormulaGenerator.GetGammaController(GammaFormulas.L_STAR, null).LinearizePointGamma(0.5, 3, 0, 100), 5);
+        }
+
+        [Fact]
         public void Flat_spectrum_through_CIE_1931_gives_the_white_point()
         {
             // CIE 15: equal energy E is x = y = 1/3; D65 is x 0.3127, y 0.3290.

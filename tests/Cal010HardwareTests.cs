@@ -134,6 +134,22 @@ namespace CalTests
         }
 
         [Fact]
+        public void ModeChangeWithOnlyAUserCalibratedProfileFallsBackToAPassiveOne()
+        {
+            ContextManager manager = engine.GetNewContextManager(null);
+            manager.AddMeter(new MeterInitObject(11, "12345678", engine.ConfigManager.SupportedMeters[11]));
+            MeterSettingsAndProfiles settings = manager.GetNewContext(new OptionsMaster("test")).Meter.SettingsAndProfiles;
+            settings.AddProfile("Mine").Matrix.X.X = 2;
+            MeterProfile_XML_Root xml = settings.GetXMLData();
+            xml.Profiles = xml.Profiles.Where(profile => profile.Name == "Mine").ToArray();
+            xml.Profiles[0].Mode = new MeterMode { Key = "a" };
+            var loaded = new MeterSettingsAndProfiles(xml);
+
+            loaded.Mode = new MeterMode { Key = "b" };
+            Assert.True(loaded.CurrentProfile.IsPassive);
+        }
+
+        [Fact]
         public void SourceWhoseLicenceIsRefusedIsNotConnected()
         {
             ContextManager manager = engine.GetNewContextManager(null);

@@ -100,6 +100,17 @@ namespace CalTests
         }
 
         [Fact]
+        public void PeakSearchOnAGrayscaleWithoutPeaksDoesNotThrow()
+        {
+            CalContext context = VirtualContext(engine);
+            context.Options.SelectedGrayscaleLevels = context.Options.AvailableGrayscaleLevels.First(levels => levels.LevelFamily.Key == "10_Point");
+            Assert.True(Run(new MeterCommand(RunType.GrayScale, MeterCommandTypes.ReadAll), context));
+            context.Data.GrayScaleData.SetExpectedPoints(7);
+
+            Assert.Null(Record.Exception(() => context.Data.GrayScaleData.FindPointAlignment()));
+        }
+
+        [Fact]
         public void CancellingAContinuousReadEndsIt()
         {
             CalContext context = VirtualContext(engine);

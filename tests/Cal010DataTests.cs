@@ -134,6 +134,23 @@ namespace CalTests
         }
 
         [Fact]
+        public void UniformityRebuildKeepsMeasurementsOnTheCursorZone()
+        {
+            Bootstrapper engine = new Bootstrapper(new WinCOM_Bootstrapper(new LoaderInfo("Loader.ccfx"), "tester", DateTime.Now), null);
+            CalContext context = engine.GetNewContextManager(null).GetNewContext(new OptionsMaster("test"));
+            context.Options.UniformityRows = 3;
+            context.Options.UniformityColumns = 3;
+            UniformityDataSet data = context.Data.UniformityData;
+            data.CurrentRow = 1;
+            data.CurrentCol = 2;
+
+            context.Options.UniformityColumns = 5;
+
+            var zone = (UniformityCollection)data.Measurements;
+            Assert.Equal(new[] { 1, 2 }, new[] { zone.Row, zone.Col });
+        }
+
+        [Fact]
         public void EcdisExportWritesDayDuskAndNightTablesFromThePalette()
         {
             string config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config");

@@ -29,6 +29,14 @@ namespace CalTests
         }
 
         [Fact]
+        public void White_points_made_from_xy_carry_their_Xn_and_Zn()
+        {
+            Assert.Equal(WhitePoints.D93.x / WhitePoints.D93.y, WhitePoints.D93.Xn, 9);
+            Assert.Equal((1 - WhitePoints.D93.x - WhitePoints.D93.y) / WhitePoints.D93.y, WhitePoints.D93.Zn, 9);
+            Assert.False(WhitePoints.D93.Equals(WhitePoints.D_Cinema));
+        }
+
+        [Fact]
         public void Colour_temperature_of_D65_is_about_6504K()
         {
             Assert.InRange(Formulas.CCT(Formulas.N(0.3127, 0.3290)), 6495, 6515);

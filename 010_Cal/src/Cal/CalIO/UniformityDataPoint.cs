@@ -104,17 +104,17 @@ namespace Cal.CalIO
 		/// </summary>
 		private static List<PropertyInfo> GetSortedPropList()
 		{
-			List<PropertyInfo> list = typeof(UniformityDataPoint).GetProperties().ToList();
-			List<PropertyInfo> list2 = new List<PropertyInfo>(list);
-			foreach (PropertyInfo prop in list)
+			List<PropertyInfo> properties = typeof(UniformityDataPoint).GetProperties().ToList();
+			List<PropertyInfo> sortedProperties = new List<PropertyInfo>(properties);
+			foreach (PropertyInfo prop in properties)
 			{
 				if (!MeasureDataPoint.ColorspacePropertyNames.Any((string propName) => propName == prop.Name))
 				{
-					list2.Remove(prop);
-					list2.Add(prop);
+					sortedProperties.Remove(prop);
+					sortedProperties.Add(prop);
 				}
 			}
-			return list2;
+			return sortedProperties;
 		}
 
 		/// <summary>
@@ -353,7 +353,7 @@ namespace Cal.CalIO
 				return null;
 			}
 			XnYnZn reference = new XnYnZn(data.Xn, data.Yn, data.Zn);
-			double num;
+			double maxY;
 			XnYnZn comparison;
 			// The neighbour's values are used only when both patches have been measured. Otherwise
 			// this patch is compared with itself, so DeltaEs is still built, from two identical
@@ -364,14 +364,14 @@ namespace Cal.CalIO
 				// Y / Yn recovers the absolute scale behind the normalised values. For example, Y
 				// = 120 with Yn = 0.5 gives 240. The scale comes from the compared patch, not from
 				// this one.
-				num = comparePoint.data.Y / comparePoint.data.Yn;
+				maxY = comparePoint.data.Y / comparePoint.data.Yn;
 			}
 			else
 			{
 				comparison = new XnYnZn(data.Xn, data.Yn, data.Zn);
-				num = data.Y / data.Yn;
+				maxY = data.Y / data.Yn;
 			}
-			return new DeltaEs(reference, comparison, colorSpace.CS_Options.GamutCoordinates.White, num);
+			return new DeltaEs(reference, comparison, colorSpace.CS_Options.GamutCoordinates.White, maxY);
 		}
 
 		/// <summary>
@@ -527,8 +527,8 @@ namespace Cal.CalIO
 		/// </summary>
 		public void GetTargetXYZ_FromStimulus(StimulusRGB rgbInput, double targetMinY, double targetMaxY, out XnYnZn targetXnYnZn)
 		{
-			double num = targetMinY / targetMaxY;
-			double num2 = 1.0 - num;
+			double floorYn = targetMinY / targetMaxY;
+			double rangeYn = 1.0 - floorYn;
 			LinearRGB rgb = GetLinearFromStimulus(rgbInput, targetMinY, targetMaxY);
 			XnYnZn xnYnZn = Convert_LinearRGB_To_XYZ(rgb);
 			double yn = xnYnZn.Yn;
@@ -537,9 +537,9 @@ namespace Cal.CalIO
 			Formulas.xyz(xnYnZn.Xn, xnYnZn.Yn, xnYnZn.Zn, out var x, out var y, out var _);
 			double X;
 			double Z;
-			double num3 = yn * num2 + num;
-			Formulas.XZ(x, y, num3, out X, out Z);
-			targetXnYnZn = new XnYnZn(X, num3, Z);
+			double liftedYn = yn * rangeYn + floorYn;
+			Formulas.XZ(x, y, liftedYn, out X, out Z);
+			targetXnYnZn = new XnYnZn(X, liftedYn, Z);
 		}
 
 		public XnYnZn GetTargetXYZ_FromStimulus(StimulusRGB rgbInput, double targetMinY, double targetMaxY)
@@ -885,12 +885,12 @@ namespace Cal.CalIO
 		/// </summary>
 		public void NormalizeOver1()
 		{
-			double num = Math.Max(LinearRed, Math.Max(LinearGreen, LinearBlue));
-			if (num > 1.0)
+			double largest = Math.Max(LinearRed, Math.Max(LinearGreen, LinearBlue));
+			if (largest > 1.0)
 			{
-				LinearRed /= num;
-				LinearGreen /= num;
-				LinearBlue /= num;
+				LinearRed /= largest;
+				LinearGreen /= largest;
+				LinearBlue /= largest;
 			}
 		}
 

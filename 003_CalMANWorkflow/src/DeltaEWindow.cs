@@ -58,9 +58,7 @@ namespace CalMAN_Workflow
 
         protected override IBarLineColumnVM GetLineChartVM()
         {
-            IBarLineColumnVM newChartVM = new DeltaEVM(this, childWindowContext);
-
-            return newChartVM;
+            return new DeltaEVM(this, childWindowContext);
         }
 
         private void SinglePoint_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -23,9 +23,7 @@ namespace CalMAN_Workflow
 
         protected override IBarLineColumnVM GetLineChartVM()
         {
-            IBarLineColumnVM newChartVM = new GammaVM(this, childWindowContext);
-
-            return newChartVM;
+            return new GammaVM(this, childWindowContext);
         }
 
         private void SubTypeProps_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

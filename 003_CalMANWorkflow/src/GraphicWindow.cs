@@ -28,8 +28,7 @@ namespace CalMAN_Workflow
 
         public override ChildWindowSaved GetXMLData()
         {
-            var cwi = base.GetXMLData();
-            return cwi;
+            return base.GetXMLData();
         }
 
         public override void RestoreChildWindow2(ChildWindowSaved restoreData)

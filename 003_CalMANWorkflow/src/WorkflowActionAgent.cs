@@ -15,8 +15,8 @@ namespace CalMAN_Workflow
         public static void ExecuteWorkflowCommand(IAppAction action)
         {
             WorkflowActions workflowAction;
-            bool tmp = AppUtility.EnumTryParse(action.Command, out workflowAction);
-            if (!tmp)
+            bool parsed = AppUtility.EnumTryParse(action.Command, out workflowAction);
+            if (!parsed)
                 return;
 
             CalAppContext theAppContext = action.CurrentAppContext;

@@ -154,17 +154,17 @@ namespace UDP_Discovery
 
         protected void OnClientFound()
         {
-            var tmp = this.ClientFound;
-            if (tmp != null)
-                tmp(this, new EventArgs());
+            var handler = this.ClientFound;
+            if (handler != null)
+                handler(this, new EventArgs());
 
         }
 
         protected void OnPropertyChanged(string propertyName)
         {
-            var tmp = this.PropertyChanged;
-            if (tmp != null)
-                tmp(this, new PropertyChangedEventArgs(propertyName));
+            var handler = this.PropertyChanged;
+            if (handler != null)
+                handler(this, new PropertyChangedEventArgs(propertyName));
         }
 
         #region Dispose

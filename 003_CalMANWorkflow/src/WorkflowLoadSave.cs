@@ -132,8 +132,8 @@ namespace CalMAN_Workflow
 
         private void DoLoadWorkflow(object sender, DoWorkEventArgs e)
         {
-            Stopwatch stopWhee = new Stopwatch();
-            stopWhee.Start();
+            Stopwatch loadTimer = new Stopwatch();
+            loadTimer.Start();
             e.Result = false;
 
             WorkflowStatusSplashArg splashResults = (WorkflowStatusSplashArg)e.Argument;
@@ -302,14 +302,14 @@ namespace CalMAN_Workflow
 
             e.Result = true;
 
-            stopWhee.Stop();
+            loadTimer.Stop();
 
             // The elapsed time is converted from milliseconds to seconds for the log line. For
             // example, 2345 ms is logged as "2.3".
-            float timedWhee = (float)(stopWhee.Elapsed.TotalMilliseconds / 1000);
+            float loadSeconds = (float)(loadTimer.Elapsed.TotalMilliseconds / 1000);
 
 
-            AppLogger.WriteDebugMessage(UI_IO_DebugDevice.CAL_LOG_FILE, loadedWorkflow.TitleProp.Title + " Loaded in " + timedWhee.ToString("0.#") + " seconds.");
+            AppLogger.WriteDebugMessage(UI_IO_DebugDevice.CAL_LOG_FILE, loadedWorkflow.TitleProp.Title + " Loaded in " + loadSeconds.ToString("0.#") + " seconds.");
         }
 
         public XML_Workflow GetWorkflowXMLFromPath(string fullPath)
@@ -423,8 +423,8 @@ namespace CalMAN_Workflow
 
         private void DoLoadReport(object sender, DoWorkEventArgs e)
         {
-            Stopwatch stopWhee = new Stopwatch();
-            stopWhee.Start();
+            Stopwatch loadTimer = new Stopwatch();
+            loadTimer.Start();
             e.Result = false;
 
             WorkflowStatusSplashArg splashResults = (WorkflowStatusSplashArg)e.Argument;
@@ -510,7 +510,7 @@ namespace CalMAN_Workflow
             MainAppContext.CurrentReport = loadedReport;
             e.Result = true;
 
-            stopWhee.Stop();
+            loadTimer.Stop();
             MainAppContext.CurrentReport.RestoreQueue.StartQueue();
         }
 

@@ -23,9 +23,9 @@ namespace UDP_Discovery
             // address.
             IPAddress[] myAddresses = Dns.GetHostAddresses(Dns.GetHostName());
 
-            foreach (var addy in myAddresses)
+            foreach (var localAddress in myAddresses)
             {
-                if (addy.ToString() == response.Address.ToString())
+                if (localAddress.ToString() == response.Address.ToString())
                 {
                     this.IsLocal = true;
                     break;

@@ -163,7 +163,7 @@ namespace IxnoVel
       byte[] lBytes = new byte[bytesAsString.Length];
       for (int i = 0; i < bytesAsString.Length; i++)
       {
-        lBytes[i] = (byte)bytesAsString[(int)i];
+        lBytes[i] = (byte)bytesAsString[i];
       }
 
       ICC_Matrix_Data icc_data = new ICC_Matrix_Data(lBytes);

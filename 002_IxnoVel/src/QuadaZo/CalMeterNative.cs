@@ -335,7 +335,7 @@ namespace QuadaZo
         public static string GetMeterListUSB()
 		{
 			// A mask of 0 lists every connected meter.
-			return GetMeterListFull( (int)(0) );
+			return GetMeterListFull( 0 );
 		}
 
 		/// <summary>

@@ -53,7 +53,7 @@ namespace CalMAN_Workflow
             List<MeasureDataPoint> points = new List<MeasureDataPoint>();
             for (int i = 0; i < dataSet.Measurements.Count; i++)
             {
-                MeasureDataPoint point = dataSet.Measurements[i] as MeasureDataPoint;
+                MeasureDataPoint point = dataSet.Measurements[i];
                 if (point != null)
                 {
                     points.Add(point);

@@ -72,7 +72,7 @@ namespace CalMAN_Workflow
                 {
                     for (int j = 0; j < count; j++)
                     {
-                        comparisions[i, j] = new PointComparision((MeasureDataPoint)_CurrentDataset.Measurements[i], (MeasureDataPoint)_CurrentDataset.Measurements[j], white);
+                        comparisions[i, j] = new PointComparision(_CurrentDataset.Measurements[i], _CurrentDataset.Measurements[j], white);
                     }
                 }
             }

@@ -185,15 +185,15 @@ namespace CalMAN_Workflow
 
             return new double[] 
             { 
-                ((MeasureDataPoint)((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 0 && coll.Col == 0))[1]).Y,               
-                ((MeasureDataPoint)((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 0 && coll.Col == 1))[1]).Y,
-                ((MeasureDataPoint)((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 0 && coll.Col == 2))[1]).Y,
-                ((MeasureDataPoint)((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 0 && coll.Col == 3))[1]).Y,             
+                ((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 0 && coll.Col == 0))[1].Y,               
+                ((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 0 && coll.Col == 1))[1].Y,
+                ((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 0 && coll.Col == 2))[1].Y,
+                ((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 0 && coll.Col == 3))[1].Y,             
                 
-                ((MeasureDataPoint)((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 1 && coll.Col == 0))[1]).Y,               
-                ((MeasureDataPoint)((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 1 && coll.Col == 1))[1]).Y,
-                ((MeasureDataPoint)((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 1 && coll.Col == 2))[1]).Y,
-                ((MeasureDataPoint)((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 1 && coll.Col == 3))[1]).Y,
+                ((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 1 && coll.Col == 0))[1].Y,               
+                ((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 1 && coll.Col == 1))[1].Y,
+                ((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 1 && coll.Col == 2))[1].Y,
+                ((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 1 && coll.Col == 3))[1].Y,
 
             };
         }
@@ -207,15 +207,15 @@ namespace CalMAN_Workflow
 
             return new double[]
             {
-                ((MeasureDataPoint)((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 0 && coll.Col == 0))[0]).Y,               
-                ((MeasureDataPoint)((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 0 && coll.Col == 1))[0]).Y,
-                ((MeasureDataPoint)((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 0 && coll.Col == 2))[0]).Y,
-                ((MeasureDataPoint)((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 0 && coll.Col == 3))[0]).Y,             
+                ((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 0 && coll.Col == 0))[0].Y,               
+                ((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 0 && coll.Col == 1))[0].Y,
+                ((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 0 && coll.Col == 2))[0].Y,
+                ((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 0 && coll.Col == 3))[0].Y,             
                 
-                ((MeasureDataPoint)((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 1 && coll.Col == 0))[0]).Y,               
-                ((MeasureDataPoint)((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 1 && coll.Col == 1))[0]).Y,
-                ((MeasureDataPoint)((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 1 && coll.Col == 2))[0]).Y,
-                ((MeasureDataPoint)((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 1 && coll.Col == 3))[0]).Y,
+                ((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 1 && coll.Col == 0))[0].Y,               
+                ((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 1 && coll.Col == 1))[0].Y,
+                ((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 1 && coll.Col == 2))[0].Y,
+                ((MeasureCollection)unifData.UniformityCollections.First(coll => coll.Row == 1 && coll.Col == 3))[0].Y,
 
             };
         }

@@ -61,7 +61,7 @@ namespace CalMAN_Workflow
             {
                 // This assumes every measurement is a MeasureDataPoint. Any other type gives null
                 // from "as", and reading dp.IsSet then throws.
-                MeasureDataPoint dp = CurrentDataset.Measurements[i] as MeasureDataPoint;
+                MeasureDataPoint dp = CurrentDataset.Measurements[i];
 
                 if (dp.IsSet)
                 {

@@ -192,7 +192,7 @@ namespace CalMAN_Workflow
 
             fake.OverrideLocalGamut = OverrideGamut;
 
-            foreach (DataHistory h in History) { fake.History.Add(h.GetSaveData(saveType) as XML_DataHistory); }
+            foreach (DataHistory h in History) { fake.History.Add(h.GetSaveData(saveType)); }
             fake.LayoutColorspaceOptions = LayoutColorspaceOptions.GetSerializedData();
             SaveBaseComponentData(fake);
 
@@ -256,7 +256,7 @@ namespace CalMAN_Workflow
             }
             else
             {
-                dh = new DataHistory(((History[0] as DataHistory).GetSaveData(WorkflowSaveRestoreTypes.WorkflowCopyPate) as XML_DataHistory), MainAppContext, this, WorkflowSaveRestoreTypes.WorkflowCopyPate);
+                dh = new DataHistory((History[0] as DataHistory).GetSaveData(WorkflowSaveRestoreTypes.WorkflowCopyPate), MainAppContext, this, WorkflowSaveRestoreTypes.WorkflowCopyPate);
                 dh.DoPostRestoreWork(null);
                 dh.DoLocalInit();
             }

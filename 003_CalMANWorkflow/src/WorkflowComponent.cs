@@ -301,7 +301,7 @@ namespace CalMAN_Workflow
             }
             // The loop stops at the root without testing it: a chain of three where only the root
             // is inactive still returns true.
-            var workingFocus = (WorkflowComponent)this;
+            var workingFocus = this;
             bool isRoot = true;
             while (workingFocus.Parent != null)
             {

@@ -187,16 +187,16 @@ namespace CalMAN_Workflow
 
         public override XML_Layout GetSaveData(WorkflowSaveRestoreTypes saveType)
         {
-            XML_Layout fake = new XML_Layout();
-            fake.Type = XML_LayoutType.Layout;
+            XML_Layout saveData = new XML_Layout();
+            saveData.Type = XML_LayoutType.Layout;
 
-            fake.OverrideLocalGamut = OverrideGamut;
+            saveData.OverrideLocalGamut = OverrideGamut;
 
-            foreach (DataHistory h in History) { fake.History.Add(h.GetSaveData(saveType)); }
-            fake.LayoutColorspaceOptions = LayoutColorspaceOptions.GetSerializedData();
-            SaveBaseComponentData(fake);
+            foreach (DataHistory h in History) { saveData.History.Add(h.GetSaveData(saveType)); }
+            saveData.LayoutColorspaceOptions = LayoutColorspaceOptions.GetSerializedData();
+            SaveBaseComponentData(saveData);
 
-            return fake;
+            return saveData;
         }
 
         public override void DoPostRestoreWork(IWorkflowStatusSplash splash)
@@ -383,12 +383,12 @@ namespace CalMAN_Workflow
 
         public static XML_Layout GetEmptyLayout_XML()
         {
-            XML_Layout fake = new XML_Layout();
-            fake.Type = XML_LayoutType.Layout;
-            fake.Title = Localizer.LOC("DEFAULT_LAYOUT_NAME") + " " + 1;
-            fake.Type = XML_LayoutType.Layout;
-            fake.History = new List<XML_DataHistory>(1) { DataHistory.GetEmptyDataHistory() };
-            return fake;
+            XML_Layout emptyLayout = new XML_Layout();
+            emptyLayout.Type = XML_LayoutType.Layout;
+            emptyLayout.Title = Localizer.LOC("DEFAULT_LAYOUT_NAME") + " " + 1;
+            emptyLayout.Type = XML_LayoutType.Layout;
+            emptyLayout.History = new List<XML_DataHistory>(1) { DataHistory.GetEmptyDataHistory() };
+            return emptyLayout;
         }
 
         public override CalContext GetSelectedContext()

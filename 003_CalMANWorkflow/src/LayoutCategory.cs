@@ -88,12 +88,12 @@ namespace CalMAN_Workflow
 
         public XML_LayoutCategory GetSaveData(WorkflowSaveRestoreTypes saveType)
         {
-            XML_LayoutCategory fake = new XML_LayoutCategory();
+            XML_LayoutCategory saveData = new XML_LayoutCategory();
 
-            foreach (LayoutReportBase l in Layouts) { fake.Layouts.Add(l.GetSaveData(saveType)); }
-            SaveBaseComponentData(fake);
+            foreach (LayoutReportBase l in Layouts) { saveData.Layouts.Add(l.GetSaveData(saveType)); }
+            SaveBaseComponentData(saveData);
 
-            return fake;
+            return saveData;
         }
 
         public override void DoPostRestoreWork(IWorkflowStatusSplash splash)
@@ -401,20 +401,20 @@ namespace CalMAN_Workflow
         /// </summary>
         public static XML_LayoutCategory GetEmptyWorkflowCategory_XML()
         {
-            XML_LayoutCategory fake = new XML_LayoutCategory();
-            fake.Title = Localizer.LOC("CATEGORY") + " " + 1;
+            XML_LayoutCategory emptyCategory = new XML_LayoutCategory();
+            emptyCategory.Title = Localizer.LOC("CATEGORY") + " " + 1;
 
-            fake.Layouts = new List<XML_Layout>(1) { new XML_Layout() };
-            fake.Layouts[0].Type = XML_LayoutType.Layout;
-            fake.Layouts[0].Title = Localizer.LOC("DEFAULT_LAYOUT_NAME") + " " + 1;
-            fake.Layouts[0].Properties.Add( new ChildWindowSavedProperty(LayoutButtonModeProperty.LayoutButtonMode_Key, LayoutButtonModes.Toolbar_Full.ToString()));
-            fake.Layouts[0].History = new List<XML_DataHistory>();
-            fake.Layouts[0].History.Add(new XML_DataHistory());
-            fake.Layouts[0].History[0].Title = Localizer.LOC("HISTORY") + " " + 1;
-            fake.Layouts[0].History[0].Type = XML_DataHistoryType.DataHistory;
-            fake.Layouts[0].History[0].LayoutItems = new List<ChildWindowSaved>();
-            fake.Layouts[0].History[0].saveData = new Cal.CalIO.XML_ContextData();
-            return fake;
+            emptyCategory.Layouts = new List<XML_Layout>(1) { new XML_Layout() };
+            emptyCategory.Layouts[0].Type = XML_LayoutType.Layout;
+            emptyCategory.Layouts[0].Title = Localizer.LOC("DEFAULT_LAYOUT_NAME") + " " + 1;
+            emptyCategory.Layouts[0].Properties.Add( new ChildWindowSavedProperty(LayoutButtonModeProperty.LayoutButtonMode_Key, LayoutButtonModes.Toolbar_Full.ToString()));
+            emptyCategory.Layouts[0].History = new List<XML_DataHistory>();
+            emptyCategory.Layouts[0].History.Add(new XML_DataHistory());
+            emptyCategory.Layouts[0].History[0].Title = Localizer.LOC("HISTORY") + " " + 1;
+            emptyCategory.Layouts[0].History[0].Type = XML_DataHistoryType.DataHistory;
+            emptyCategory.Layouts[0].History[0].LayoutItems = new List<ChildWindowSaved>();
+            emptyCategory.Layouts[0].History[0].saveData = new Cal.CalIO.XML_ContextData();
+            return emptyCategory;
         }
 
         public override CalContext GetSelectedContext()

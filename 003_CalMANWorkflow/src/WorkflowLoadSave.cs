@@ -203,26 +203,26 @@ namespace CalMAN_Workflow
                 // empty layout, so the category keeps its layout count and order. The removed
                 // report layouts are offered for import as a separate report.
                 List<XML_Layout> InlineReports = new List<XML_Layout>();
-                foreach (XML_LayoutCategory catt in workflowToLoad.LayoutCategories)
+                foreach (XML_LayoutCategory category in workflowToLoad.LayoutCategories)
                 {
-                    for (int i = 0; i < catt.Layouts.Count; i++)
+                    for (int i = 0; i < category.Layouts.Count; i++)
                     {
-                        if (catt.Layouts[i].Type == XML_LayoutType.Report)
+                        if (category.Layouts[i].Type == XML_LayoutType.Report)
                         {
-                            XML_Layout tempLayout = catt.Layouts[i];
-                            InlineReports.Add(catt.Layouts[i]);
+                            XML_Layout reportLayout = category.Layouts[i];
+                            InlineReports.Add(category.Layouts[i]);
                             // The placeholder takes the workflow's global colorspace options so it
                             // behaves like the workflow's other layouts.
-                            catt.Layouts[i] = Layout.GetEmptyLayout_XML();
-                            catt.Layouts[i].LayoutColorspaceOptions = workflowToLoad.GlobalOptions;
+                            category.Layouts[i] = Layout.GetEmptyLayout_XML();
+                            category.Layouts[i].LayoutColorspaceOptions = workflowToLoad.GlobalOptions;
                             // The placeholder keeps the report's title and gets a pre-action that
                             // switches the application into report mode. This happens only when
                             // the title is not blank. A blank title leaves an untitled empty
                             // layout with no pre-action.
-                            if (!string.IsNullOrEmpty(tempLayout.GetBestTitle().Trim()))
+                            if (!string.IsNullOrEmpty(reportLayout.GetBestTitle().Trim()))
                             {
-                                catt.Layouts[i].Title = tempLayout.GetBestTitle();
-                                catt.Layouts[i].Properties.Add(new ChildWindowSavedProperty(ActionLogicBaseProperty.PRE_ACTION_KEY, "APPLICATION_SHELL.SET_APP_MODE(REPORT)"));
+                                category.Layouts[i].Title = reportLayout.GetBestTitle();
+                                category.Layouts[i].Properties.Add(new ChildWindowSavedProperty(ActionLogicBaseProperty.PRE_ACTION_KEY, "APPLICATION_SHELL.SET_APP_MODE(REPORT)"));
                             }
                         }
                     }

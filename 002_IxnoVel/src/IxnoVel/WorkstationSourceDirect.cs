@@ -132,10 +132,10 @@ namespace IxnoVel
       // returning.
       if (sourcePattern != null)
       {
-        var command1 = new ClientCommandAdapter(Commands.SOURCE_PATTERN_SINGLE);
-        command1.PatternData.Add(PatternDataType.PATTERN_INFO, sourcePattern);
-        ClientBootstrapper.CommandQueue.EnqueueSyncCommand(command1);
-        command1.ProcessingHandle.WaitOne();
+        var patternCommand = new ClientCommandAdapter(Commands.SOURCE_PATTERN_SINGLE);
+        patternCommand.PatternData.Add(PatternDataType.PATTERN_INFO, sourcePattern);
+        ClientBootstrapper.CommandQueue.EnqueueSyncCommand(patternCommand);
+        patternCommand.ProcessingHandle.WaitOne();
 
         return true;
       }

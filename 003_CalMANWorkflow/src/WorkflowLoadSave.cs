@@ -959,23 +959,23 @@ namespace CalMAN_Workflow
         public string MakeUniquieCDFXPath(string name)
         {
             //Make sure file name has only valid characters
-            var ch = Path.GetInvalidFileNameChars();
+            var invalidChars = Path.GetInvalidFileNameChars();
             // Characters that are invalid in file names are removed rather than replaced. For
             // example, "A/B:C" becomes "ABC".
-            foreach (var ch_ in ch)
-                name = name.Replace(ch_.ToString(), "");
+            foreach (var invalidChar in invalidChars)
+                name = name.Replace(invalidChar.ToString(), "");
 
             //Make the save path
             string saveDirectory = MainAppContext.ConfigManager.UsersFileInfo.AllXmlNodes["CDFXS"];
-            int ileNumber = 1;
+            int fileNumber = 1;
             // Numbering starts at 1. The name "Run" gives Run_1.cdfx, then Run_2.cdfx if that file
             // exists, and so on.
-            string fileName = string.Format(name + "_{0}.cdfx", ileNumber);
+            string fileName = string.Format(name + "_{0}.cdfx", fileNumber);
             string filePath = Path.Combine(saveDirectory, fileName);
             while (File.Exists(filePath))
             {
-                ileNumber++;
-                fileName = string.Format(name + "_{0}.cdfx", ileNumber);
+                fileNumber++;
+                fileName = string.Format(name + "_{0}.cdfx", fileNumber);
                 filePath = Path.Combine(saveDirectory, fileName);
             }
 

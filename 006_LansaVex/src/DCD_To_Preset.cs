@@ -252,25 +252,25 @@ namespace LansaVex
 
                 string Native = "Native"; //These can be changed if we wanted to start supporting more emulation modes
                 string DCIP3 = "DCI P3";
-                string name1;
+                string modeName;
                 // Only the exact, case-sensitive names "Native" and "DCI P3" are renamed. Every
                 // other name is passed through into the description unchanged.
                 if (calSet.Name.CompareTo(Native) == 0)
                 {
-                    name1 = "FullNative";
+                    modeName = "FullNative";
                 }
                 else if (calSet.Name.CompareTo(DCIP3) == 0)
                 {
-                    name1 = "DCI-P3 Emulation";
+                    modeName = "DCI-P3 Emulation";
                 }
                 else
                 {
-                    name1 = calSet.Name;
+                    modeName = calSet.Name;
                 }
 
 
 
-                string desc = "Contoso Mobile Panel_" + name1;
+                string desc = "Contoso Mobile Panel_" + modeName;
 
                 // TargetNits here is the value after any lowering at line 49, so the profile
                 // curves match the backlight that was actually set.

@@ -806,7 +806,7 @@ namespace LansaVex
                 gamutLevels[i] = new MultiMatrixLevel(rampGamut, rampWhite.Y);
             }
 
-            List<XML_DataSet_XYZData> test = new List<XML_DataSet_XYZData>();
+            List<XML_DataSet_XYZData> profilePoints = new List<XML_DataSet_XYZData>();
             // The output has rampVals.Length cubed points. For example, 9 neutral levels give 729
             // points.
             for (int redIndex = 0; redIndex < rampVals.Length; redIndex++)
@@ -827,12 +827,12 @@ namespace LansaVex
                         XYZ currentVal = red + green + blue + blackAddition;
 
                         XML_DataSet_XYZData point = new XML_DataSet_XYZData() { IsColorspaceIndex = true, Index = index, X = currentVal.X, Y = currentVal.Y, Z = currentVal.Z };
-                        test.Add(point);
+                        profilePoints.Add(point);
                     }
                 }
             }
 
-            return test;
+            return profilePoints;
         }
     }
 }

@@ -115,9 +115,9 @@ namespace UDP_Discovery
         {
             // Copied first so an unsubscribe between the check and the call cannot leave a null
             // delegate.
-            ClientFoundEventHandler temp = this.ClientFound;
-            if (temp != null)
-                temp(this, new ClientFoundEventArg(address));
+            ClientFoundEventHandler handler = this.ClientFound;
+            if (handler != null)
+                handler(this, new ClientFoundEventArg(address));
         }
 
         public void Dispose()

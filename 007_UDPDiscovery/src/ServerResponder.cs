@@ -39,22 +39,22 @@ namespace UDP_Discovery
 
         private void StartListening()
         {
-            UdpClient udpc = new UdpClient();
+            UdpClient listenerClient = new UdpClient();
             // Both options must be set before Bind, so several responders on one host can share
             // the broadcast port.
-            udpc.ExclusiveAddressUse = false;
-            udpc.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-            udpc.Client.Bind(this.localEndPoint);
-            udpc.BeginReceive(this.BeginReceive, udpc);
+            listenerClient.ExclusiveAddressUse = false;
+            listenerClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            listenerClient.Client.Bind(this.localEndPoint);
+            listenerClient.BeginReceive(this.BeginReceive, listenerClient);
         }
 
         private void BeginReceive(IAsyncResult ar)
         {
-            UdpClient c = ar.AsyncState as UdpClient;
+            UdpClient listenerClient = ar.AsyncState as UdpClient;
             IPEndPoint remoteEndpoint = null;
             try
             {
-                byte[] messageBytes = c.EndReceive(ar, ref remoteEndpoint);
+                byte[] messageBytes = listenerClient.EndReceive(ar, ref remoteEndpoint);
 
                 // The message text is never checked; every datagram is answered.
                 string message = Encoding.ASCII.GetString(messageBytes);
@@ -65,8 +65,8 @@ namespace UDP_Discovery
                 Debug.WriteLine("Exception occured [BRe]");
             }
             // Re-armed even after an exception, so one bad datagram does not end the receive loop.
-            if (c != null)
-                c.BeginReceive(this.BeginReceive, c);
+            if (listenerClient != null)
+                listenerClient.BeginReceive(this.BeginReceive, listenerClient);
         }
 
         private void SendResponse(IPEndPoint remoteEndpoint)
@@ -90,12 +90,12 @@ namespace UDP_Discovery
                     // Uses the fixed response port, not the sender's source port, so the client's
                     // ClientListener gets the reply.
                     IPEndPoint udpEndpoint = new IPEndPoint(address, this.BroadcaseResponsePort);
-                    UdpClient uc = new UdpClient();
-                    uc.ExclusiveAddressUse = false;
+                    UdpClient replyClient = new UdpClient();
+                    replyClient.ExclusiveAddressUse = false;
                     // A new socket per reply; any send error is swallowed and no reply goes out.
-                    uc.Connect(udpEndpoint);
-                    uc.Send(sendbuf, sendbuf.Length);
-                    uc.Close();
+                    replyClient.Connect(udpEndpoint);
+                    replyClient.Send(sendbuf, sendbuf.Length);
+                    replyClient.Close();
                 }
                 catch
                 {

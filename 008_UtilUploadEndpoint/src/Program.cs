@@ -275,13 +275,13 @@ namespace Util_UploadEndpoint
             var fileBlob = File.ReadAllBytes(binaryFile);
 
             var b64VhacmBlob = WebUtility.UrlEncode(Convert.ToBase64String(fileBlob));
-            var splitUps = Path.GetFileNameWithoutExtension(binaryFile).Split('.');
+            var nameParts = Path.GetFileNameWithoutExtension(binaryFile).Split('.');
             string lightMeterId = string.Empty;
             string sessionGuid = string.Empty;
-            if (splitUps.Length == 2)
+            if (nameParts.Length == 2)
             {
-                lightMeterId = splitUps[0];
-                sessionGuid = splitUps[1];
+                lightMeterId = nameParts[0];
+                sessionGuid = nameParts[1];
             }
 
             dynamic jsonObject = new JObject();

@@ -93,8 +93,7 @@ namespace CalUI
         public static Boolean ValidateDeVal(object value)
         {
             double theValue = 0;
-            Boolean ret = double.TryParse(value.ToString(), out theValue);
-            return ret;
+            return double.TryParse(value.ToString(), out theValue);
         }
     }
 }

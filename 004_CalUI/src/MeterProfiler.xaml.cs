@@ -159,7 +159,7 @@ namespace CalUI
                         // SimpleMeterProfilerDataContext.
                         if (Dispatcher.CheckAccess())
                             DataContext = null;
-                        ((SimpleDependencyObject)profileVM).Dispose();
+                        profileVM.Dispose();
 
                     }
                 }
@@ -204,7 +204,7 @@ namespace CalUI
             var data = e.OldValue as SimpleMeterProfilerDataContext;
             if (data != null)
             {
-                ((SimpleDependencyObject)data.ProfilerVM).Dispose();
+                data.ProfilerVM.Dispose();
             }
             if (newValue != null)
             {

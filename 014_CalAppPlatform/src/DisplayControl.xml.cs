@@ -25,10 +25,9 @@ namespace CalAppPlatform
             }
             set
             {
-                bool m;
                 // TryParse writes its out argument even on failure, so an empty or malformed Min
                 // attribute leaves Min at 0, not at its earlier value.
-                m = double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out Min);
+                double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out Min);
             }
         }
 
@@ -41,9 +40,8 @@ namespace CalAppPlatform
             }
             set
             {
-                bool m;
                 // A malformed Max attribute sets Max to 0 and discards the 100.0 default.
-                m = double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out Max);
+                double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out Max);
             }
         }
 
@@ -56,8 +54,7 @@ namespace CalAppPlatform
             }
             set
             {
-                bool m;
-                m = double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out Increment);
+                double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out Increment);
             }
         }
 
@@ -70,8 +67,7 @@ namespace CalAppPlatform
             }
             set
             {
-                bool m;
-                m = double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out Default);
+                double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out Default);
             }
         }
 
@@ -174,8 +170,7 @@ namespace CalAppPlatform
             }
             set
             {
-                bool m;
-                m = double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out Value);
+                double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out Value);
             }
         }
 
@@ -218,9 +213,8 @@ namespace CalAppPlatform
             }
             set
             {
-                bool m;
                 // Like the other numeric wrappers, a malformed Value attribute becomes 0.
-                m = double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out Value);
+                double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out Value);
             }
         }
 

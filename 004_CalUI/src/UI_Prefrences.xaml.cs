@@ -26,17 +26,17 @@ namespace CalUI
             LumaUnitsSelector.ItemsSource = Enum.GetValues(typeof(LumaUnits));
 
             var values = Enum.GetValues(typeof(StimulusUnits));
-            List<StimulusUnits> temp = new List<StimulusUnits>();
+            List<StimulusUnits> stimulusChoices = new List<StimulusUnits>();
             foreach (var item in values)
             {
-                temp.Add((StimulusUnits)item);
+                stimulusChoices.Add((StimulusUnits)item);
             }
             // None and LevelDAC are dropped from the stimulus unit choices, so the selector lists
             // every other enum value; List.Remove simply returns false if either is ever absent.
-            temp.Remove(StimulusUnits.None);
-            temp.Remove(StimulusUnits.LevelDAC);
+            stimulusChoices.Remove(StimulusUnits.None);
+            stimulusChoices.Remove(StimulusUnits.LevelDAC);
 
-            StimulusUnitsSelector.ItemsSource = temp;
+            StimulusUnitsSelector.ItemsSource = stimulusChoices;
 
             // The XAML binds against this control itself, so properties such as PanelMode, illum_x
             // and ConfigManager are read directly from here.

@@ -240,10 +240,10 @@ namespace CalUI
 
       }
 
-      Polygon theRect1 = values[2] as Polygon;
+      Polygon polygon = values[2] as Polygon;
       LinearAxis axis = values[3] as LinearAxis;
       Chart chart = values[4] as Chart;
-      var theRect = System.Windows.Media.VisualTreeHelper.GetContentBounds(theRect1);
+      var theRect = System.Windows.Media.VisualTreeHelper.GetContentBounds(polygon);
       var axisRect = System.Windows.Media.VisualTreeHelper.GetContentBounds(axis);
 
       Grid PlotArea = (Grid)chart.Template.FindName("PlotArea", chart);

@@ -270,17 +270,17 @@ namespace CalUI
                     //or bypass those.
                     PageContent newPageContent = new PageContent();
                     //Want to exclude Calibrate Now and LOGO 
-                    var tempList = new List<ChildWindow>();
+                    var printedWindows = new List<ChildWindow>();
                     foreach (ChildWindow w in page.ChildWindows)
                     {
                         // The calibrate-now buttons and logo images (action button and graphic
                         // windows) are left out of printed pages.
                         if (w.ItemType != ChildWindowTypes.ACTIONBUTTON && w.ItemType != ChildWindowTypes.GRAPHIC)
                         {
-                            tempList.Add(w);
+                            printedWindows.Add(w);
                         }
                     }
-                    printCanvasArea.ChildWindowSource = tempList;
+                    printCanvasArea.ChildWindowSource = printedWindows;
 
                     //forward the content to a FixedPage
                     fixedPageArea.Children.Add(marginCanvasArea);

@@ -124,8 +124,8 @@ namespace CalUI
             {
                 if (item is ScatterSeries)
                 {
-                    ScatterSeries temp = item as ScatterSeries;
-                    if (temp.Name.Split(new[] { '_' })[0] == prefix)
+                    ScatterSeries series = item as ScatterSeries;
+                    if (series.Name.Split(new[] { '_' })[0] == prefix)
                     {
                         resultList.Add(item as ScatterSeries);
                     }
@@ -231,9 +231,9 @@ namespace CalUI
 
         private void DataPoint_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            Grid temp = (Grid)sender;
+            Grid pointGrid = (Grid)sender;
 
-            temp.CaptureMouse();
+            pointGrid.CaptureMouse();
             System.Windows.Input.Mouse.SetCursor(System.Windows.Input.Cursors.None);
             // A zero transition lets points in the Interactive series follow the mouse without
             // animation lag.
@@ -248,10 +248,10 @@ namespace CalUI
             {
                 if (item is ScatterSeries)
                 {
-                    ScatterSeries temp = item as ScatterSeries;
-                    if (temp.Name.Split(new[] { '_' })[0] == "Interactive")
+                    ScatterSeries series = item as ScatterSeries;
+                    if (series.Name.Split(new[] { '_' })[0] == "Interactive")
                     {
-                        temp.TransitionDuration = t;
+                        series.TransitionDuration = t;
                     }
                 }
             }
@@ -287,14 +287,14 @@ namespace CalUI
 
         private void DataPoint_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            Grid temp = (Grid)sender;
-            temp.Opacity = 0.7;
+            Grid pointGrid = (Grid)sender;
+            pointGrid.Opacity = 0.7;
         }
 
         private void DataPoint_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            Grid temp = (Grid)sender;
-            temp.Opacity = 0.3;
+            Grid pointGrid = (Grid)sender;
+            pointGrid.Opacity = 0.3;
         }
 
         /// <summary>
@@ -313,12 +313,12 @@ namespace CalUI
         /// </summary>
         private void CIETargetLoaded(object sender, RoutedEventArgs e)
         {
-            Grid temp = (Grid)sender;
-            ScatterDataPoint point = ((ScatterDataPoint)temp.TemplatedParent);
+            Grid pointGrid = (Grid)sender;
+            ScatterDataPoint point = ((ScatterDataPoint)pointGrid.TemplatedParent);
             MeasureDataPoint info = (MeasureDataPoint)point.DataContext;
-            if (temp.Children.Count > 0)
+            if (pointGrid.Children.Count > 0)
             {
-                Border target = (Border)temp.Children[0];
+                Border target = (Border)pointGrid.Children[0];
 
                 if (info != null)
                 {
@@ -333,8 +333,8 @@ namespace CalUI
 
         private void CIEDataPointLoaded(object sender, RoutedEventArgs e)
         {
-            Grid temp = (Grid)sender;
-            ScatterDataPoint point = ((ScatterDataPoint)temp.TemplatedParent);
+            Grid pointGrid = (Grid)sender;
+            ScatterDataPoint point = ((ScatterDataPoint)pointGrid.TemplatedParent);
             MeasureDataPoint info = (MeasureDataPoint)point.DataContext;
 
             // Each point is hidden until its measurement reports IsSet.
@@ -343,9 +343,9 @@ namespace CalUI
 
             if (info != null)
             {
-                if (temp.Children.Count > 0)
+                if (pointGrid.Children.Count > 0)
                 {
-                    Ellipse datapoint = (Ellipse)temp.Children[0];
+                    Ellipse datapoint = (Ellipse)pointGrid.Children[0];
 
                     // The fill is the measured colour of the point, frozen because it is never
                     // modified afterwards.

@@ -50,7 +50,7 @@ namespace CalMAN_Console
             List<string> inputFiles = new List<string>();
             List<string> outputFiles = new List<string>();
             List<string> settingsFiles = new List<string>();
-            var p = new OptionSet()
+            var optionSet = new OptionSet()
             {
                { "i|inputFile=", "{PATH} for read sequence input file.",
                   (v) => inputFiles.Add(v)},
@@ -63,7 +63,7 @@ namespace CalMAN_Console
             };
             try
             {
-               p.Parse(args);
+               optionSet.Parse(args);
             }
             catch (OptionException e)
             {
@@ -74,7 +74,7 @@ namespace CalMAN_Console
             }
             if (show_help || inputFiles.Count != 1 || outputFiles.Count != 1)
             {
-               ShowHelp(p);
+               ShowHelp(optionSet);
                return;
             }
             SynchronizationContext uiContext = SynchronizationContext.Current;
@@ -128,12 +128,12 @@ namespace CalMAN_Console
       }
 
 
-      static void ShowHelp(OptionSet p)
+      static void ShowHelp(OptionSet optionSet)
       {
          Console.WriteLine("Usage: CalCommand [Options] ");
          Console.WriteLine();
          Console.WriteLine("Options:");
-         p.WriteOptionDescriptions(Console.Out);
+         optionSet.WriteOptionDescriptions(Console.Out);
       }
 
       private static void DoFileIO(string inputPath, string outputFile, ContextManager contextManager)

@@ -340,9 +340,9 @@ namespace CalMAN_Console
             blueIndex = int.Parse(param[2]);
             // The report gets the levels as written in the script. Only the copies below are
             // rescaled to the source bit depth.
-            int myRed = redIndex;
-            int myGreen = greenIndex;
-            int myBlue = blueIndex;
+            int sourceRed = redIndex;
+            int sourceGreen = greenIndex;
+            int sourceBlue = blueIndex;
 
             int patternBitdepth = int.Parse(param[3]);
             int sourceBitdepth = currentContext.Source.BitDepth;
@@ -359,22 +359,22 @@ namespace CalMAN_Console
             }
             if (shiftLeft == true)
             {
-               myRed <<= bitShiftValue;
-               myGreen <<= bitShiftValue;
-               myBlue <<= bitShiftValue;
+               sourceRed <<= bitShiftValue;
+               sourceGreen <<= bitShiftValue;
+               sourceBlue <<= bitShiftValue;
             }
             else if (shiftLeft == false)
             {
-               myRed >>= bitShiftValue;
-               myGreen >>= bitShiftValue;
-               myBlue >>= bitShiftValue;
+               sourceRed >>= bitShiftValue;
+               sourceGreen >>= bitShiftValue;
+               sourceBlue >>= bitShiftValue;
             }
 
             RGB_SourcePattern pattern = new RGB_SourcePattern()
             {
-               RedLevel = myRed,
-               GreenLevel = myGreen,
-               BlueLevel = myBlue,
+               RedLevel = sourceRed,
+               GreenLevel = sourceGreen,
+               BlueLevel = sourceBlue,
                Is8Bit = is8Bit,
             };
             PatternSourceSpecialtyRGBCommand patternCMD = new PatternSourceSpecialtyRGBCommand(pattern, PatternShowTypes.DisplayNow);

@@ -861,16 +861,16 @@ private readonly object SyncRoot = new object();
     {
         lock (SyncRoot)
         {
-            var array = EightBitPoints.Values.OrderBy(point => point.Index).ToArray();
+            var pointsInIndexOrder = EightBitPoints.Values.OrderBy(point => point.Index).ToArray();
 
             this.InUpdate = true;
 
-            foreach (var point in array)
+            foreach (var point in pointsInIndexOrder)
             {
                 point.ParentSpaceTargetsChanged();
             }
 
-            foreach (var point in array)
+            foreach (var point in pointsInIndexOrder)
             {
                 point.OnParentSpaceTargetsChanged();
             }

@@ -44,14 +44,12 @@ namespace Cal.CalIO
         /// </summary>
         private static double[,] CreateCorrectionMatrix(double[,] refMatrix, double[,] targetMatrix)
         {
-            double[,] result1;
+            double[,] inverseNormalMatrix;
             // Least-squares fit: solves (M^T M)^-1 (R^T M)^T so that measured rows times the
             // result approximate the reference rows. With four 3-value rows the system is
             // overdetermined, and M^T M is 3x3.
-            result1 = inv(multiply(transpose(targetMatrix), targetMatrix));
-            double[,] result2;
-            result2 = multiply(result1, transpose(multiply(transpose(refMatrix), targetMatrix)));
-            return result2;
+            inverseNormalMatrix = inv(multiply(transpose(targetMatrix), targetMatrix));
+            return multiply(inverseNormalMatrix, transpose(multiply(transpose(refMatrix), targetMatrix)));
         }
 
         static double[,] transpose(double[,] m)

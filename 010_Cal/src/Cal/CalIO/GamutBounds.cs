@@ -1016,8 +1016,8 @@ namespace Cal.CalIO
                 if ((startLinePoint1.X != 0 || startLinePoint1.Y != 0) || (startLinePoint2.Y != 0 || startLinePoint2.X != 0))
                 {
                     // found start as well
-                    double startEndx = GetXonLine((double)bottomYChartEdge, startLinePoint1, startLinePoint2);
-                    double endEndx = GetXonLine((double)topYChartEdge, endLinePoint1, endLinePoint2);
+                    double startEndx = GetXonLine(bottomYChartEdge, startLinePoint1, startLinePoint2);
+                    double endEndx = GetXonLine(topYChartEdge, endLinePoint1, endLinePoint2);
                     // Example: with xStart 0 and pixel size 0.001, a crossing at x = 0.1234 maps
                     // to column 123.
                     flatRangeStart = (int)Math.Floor((startEndx - xStart) / chartPixelSize);
@@ -1283,7 +1283,7 @@ namespace Cal.CalIO
 
         private static void GetLeftIntersectionPoint(double leftEdge, double bottomEdge, double topEdge, ref xyPoint leftIntersect, ref xyPoint leftPoint, ref xyPoint rightPoint, ref bool hitLeft, ref bool hitTop, ref bool hitBottom)
         {
-            double currentY = GetYonLine((double)leftEdge, leftPoint, rightPoint);
+            double currentY = GetYonLine(leftEdge, leftPoint, rightPoint);
             if (currentY < bottomEdge)
             {
                 // hit bottom

@@ -171,7 +171,7 @@ namespace Cal.CalIO
                 // Scales the reading to 0..1 between the parent's Min and Max, e.g. min 0.5, max
                 // 100.5, measured 50.5 gives 0.5. Readings outside the range go below 0 or above
                 // 1. Equal Min and Max make this a double division by zero (infinity or NaN).
-                return (Measured_Y - _parent.Min_White) / (_parent.Max_White - (double)_parent.Min_White);
+                return (Measured_Y - _parent.Min_White) / (_parent.Max_White - _parent.Min_White);
             }
         }
 
@@ -179,7 +179,7 @@ namespace Cal.CalIO
         {
             get
             {
-                return (Measured_Red - _parent.Min_Red) / (_parent.Max_Red - (double)_parent.Min_Red);
+                return (Measured_Red - _parent.Min_Red) / (_parent.Max_Red - _parent.Min_Red);
             }
         }
 
@@ -187,7 +187,7 @@ namespace Cal.CalIO
         {
             get
             {
-                return (Measured_Green - _parent.Min_Green) / (_parent.Max_Green - (double)_parent.Min_Green);
+                return (Measured_Green - _parent.Min_Green) / (_parent.Max_Green - _parent.Min_Green);
             }
         }
 
@@ -195,7 +195,7 @@ namespace Cal.CalIO
         {
             get
             {
-                return (Measured_Blue - _parent.Min_Blue) / (_parent.Max_Blue - (double)_parent.Min_Blue);
+                return (Measured_Blue - _parent.Min_Blue) / (_parent.Max_Blue - _parent.Min_Blue);
             }
         }
         #endregion
@@ -208,7 +208,7 @@ namespace Cal.CalIO
             {
                 // Same scaling as the Linear_ values, but against the Target bounds instead of the
                 // measured ones.
-                return (Measured_Y - _parent.Target_Min_White) / (_parent.Target_Max_White - (double)_parent.Target_Min_White);
+                return (Measured_Y - _parent.Target_Min_White) / (_parent.Target_Max_White - _parent.Target_Min_White);
             }
         }
 
@@ -216,7 +216,7 @@ namespace Cal.CalIO
         {
             get
             {
-                return (Measured_Red - _parent.Target_Min_Red) / (_parent.Target_Max_Red - (double)_parent.Target_Min_Red);
+                return (Measured_Red - _parent.Target_Min_Red) / (_parent.Target_Max_Red - _parent.Target_Min_Red);
             }
         }
 
@@ -224,7 +224,7 @@ namespace Cal.CalIO
         {
             get
             {
-                return (Measured_Green - _parent.Target_Min_Green) / (_parent.Target_Max_Green - (double)_parent.Target_Min_Green);
+                return (Measured_Green - _parent.Target_Min_Green) / (_parent.Target_Max_Green - _parent.Target_Min_Green);
             }
         }
 
@@ -232,7 +232,7 @@ namespace Cal.CalIO
         {
             get
             {
-                return (Measured_Blue - _parent.Target_Min_Blue) / (_parent.Target_Max_Blue - (double)_parent.Target_Min_Blue);
+                return (Measured_Blue - _parent.Target_Min_Blue) / (_parent.Target_Max_Blue - _parent.Target_Min_Blue);
             }
         }
         #endregion
@@ -243,7 +243,7 @@ namespace Cal.CalIO
         {
             get
             {
-                return (Measured_Cyan - _parent.Min_Cyan) / (_parent.Max_Cyan - (double)_parent.Min_Cyan);
+                return (Measured_Cyan - _parent.Min_Cyan) / (_parent.Max_Cyan - _parent.Min_Cyan);
             }
         }
 
@@ -251,7 +251,7 @@ namespace Cal.CalIO
         {
             get
             {
-                return (Measured_Magenta - _parent.Min_Magenta) / (_parent.Max_Magenta - (double)_parent.Min_Magenta);
+                return (Measured_Magenta - _parent.Min_Magenta) / (_parent.Max_Magenta - _parent.Min_Magenta);
             }
         }
 
@@ -259,7 +259,7 @@ namespace Cal.CalIO
         {
             get
             {
-                return (Measured_Yellow - _parent.Min_Yellow) / (_parent.Max_Yellow - (double)_parent.Min_Yellow);
+                return (Measured_Yellow - _parent.Min_Yellow) / (_parent.Max_Yellow - _parent.Min_Yellow);
             }
         }
         #endregion
@@ -270,7 +270,7 @@ namespace Cal.CalIO
         {
             get
             {
-                return (Measured_Cyan - _parent.Target_Min_Cyan) / (_parent.Target_Max_Cyan - (double)_parent.Target_Min_Cyan);
+                return (Measured_Cyan - _parent.Target_Min_Cyan) / (_parent.Target_Max_Cyan - _parent.Target_Min_Cyan);
             }
         }
 
@@ -278,7 +278,7 @@ namespace Cal.CalIO
         {
             get
             {
-                return (Measured_Magenta - _parent.Target_Min_Magenta) / (_parent.Target_Max_Magenta - (double)_parent.Target_Min_Magenta);
+                return (Measured_Magenta - _parent.Target_Min_Magenta) / (_parent.Target_Max_Magenta - _parent.Target_Min_Magenta);
             }
         }
 
@@ -286,7 +286,7 @@ namespace Cal.CalIO
         {
             get
             {
-                return (Measured_Yellow - _parent.Target_Min_Yellow) / (_parent.Target_Max_Yellow - (double)_parent.Target_Min_Yellow);
+                return (Measured_Yellow - _parent.Target_Min_Yellow) / (_parent.Target_Max_Yellow - _parent.Target_Min_Yellow);
             }
         }
         #endregion

@@ -257,16 +257,16 @@ namespace Cal.CalIO.ColorSpace
                         {
                             // Each level is scaled to 0..1 within the list's range, e.g. 128 with
                             // range 0..255 gives about 0.502.
-                            var rNorm = Utility.GetPercentActualFromRange((int)ri, min, max) / 100d;
-                            var gNorm = Utility.GetPercentActualFromRange((int)gi, min, max) / 100d;
-                            var bNorm = Utility.GetPercentActualFromRange((int)bi, min, max) / 100d;
+                            var rNorm = Utility.GetPercentActualFromRange(ri, min, max) / 100d;
+                            var gNorm = Utility.GetPercentActualFromRange(gi, min, max) / 100d;
+                            var bNorm = Utility.GetPercentActualFromRange(bi, min, max) / 100d;
                             var stim = new StimulusRGB(rNorm, gNorm, bNorm);
 
                             var calcedXYZ = GetTargetXYZ_FromStimulus(stim, gamutCoordinates, gammaFormula, minY, maxY, false);
                             double L, A, B, cRad, cDeg;
                             // This Lab uses the gamut's own white and is replaced by the D50 pass
                             // below.
-                            Formulas.LabCH((double)calcedXYZ.Xn, (double)calcedXYZ.Yn, (double)calcedXYZ.Zn, (double)whitePoint.Xn, (double)whitePoint.Yn, (double)whitePoint.Zn, out L, out A, out B, out cRad, out cDeg);
+                            Formulas.LabCH(calcedXYZ.Xn, calcedXYZ.Yn, calcedXYZ.Zn, whitePoint.Xn, whitePoint.Yn, whitePoint.Zn, out L, out A, out B, out cRad, out cDeg);
                             var xyz = new RGB_XYZ_LAB(ri, gi, bi, calcedXYZ.Xn, calcedXYZ.Yn, calcedXYZ.Zn, L, A, B, min, max);
                             data.Add(RGB_XYZ_LAB.GetRGBKey(ri, gi, bi), xyz);
                         }

@@ -59,13 +59,13 @@ namespace Util_App_AutoCal_LogViewer
             
             // Each code index is turned into a signal percent and then into a 0 to 1 fraction
             // before the calibration gamut and gamma are applied.
-            double tempR = Utility.GetPercentActualFromBit(redIndex, false, isVideo) / 100;
-            double tempG = Utility.GetPercentActualFromBit(greenIndex, false, isVideo) / 100;
-            double tempB = Utility.GetPercentActualFromBit(blueIndex, false, isVideo) / 100;
-            XnYnZn tTemp = Formulas.ConvertSignalStimToTargetXYZ(new StimulusRGB(tempR, tempG, tempB), calGamut, calGamma, MinY, MaxY);
+            double redFraction = Utility.GetPercentActualFromBit(redIndex, false, isVideo) / 100;
+            double greenFraction = Utility.GetPercentActualFromBit(greenIndex, false, isVideo) / 100;
+            double blueFraction = Utility.GetPercentActualFromBit(blueIndex, false, isVideo) / 100;
+            XnYnZn computedTarget = Formulas.ConvertSignalStimToTargetXYZ(new StimulusRGB(redFraction, greenFraction, blueFraction), calGamut, calGamma, MinY, MaxY);
             // The converter returns normalised XnYnZn, so multiplying by MaxY rescales it to the
             // absolute form the other stored targets use.
-            this.ATargetXnYnZn = new XnYnZn_xy(tTemp.Xn * MaxY, tTemp.Yn * MaxY, tTemp.Zn * MaxY, MaxY);
+            this.ATargetXnYnZn = new XnYnZn_xy(computedTarget.Xn * MaxY, computedTarget.Yn * MaxY, computedTarget.Zn * MaxY, MaxY);
             this.ErrorInfo = new DeltaEs();
        }
 
@@ -90,18 +90,18 @@ namespace Util_App_AutoCal_LogViewer
             this.mBlue = blue;
 
             // target
-            XnYnZn temp_t = GetXYZ(tRed, tGreen, tBlue);
+            XnYnZn targetXYZ = GetXYZ(tRed, tGreen, tBlue);
             // measured
-            XnYnZn temp_m = GetXYZ(mRed, mGreen, mBlue);
+            XnYnZn measuredXYZ = GetXYZ(mRed, mGreen, mBlue);
             // The difference between measured and target RGB, taken through the native gamma and
             // gamut, is added to the logged target instead of replacing it.
-            double xOffset = temp_m.Xn - temp_t.Xn;
-            double yOffset = temp_m.Yn - temp_t.Yn;
-            double zOffset = temp_m.Zn - temp_t.Zn;
+            double xOffset = measuredXYZ.Xn - targetXYZ.Xn;
+            double yOffset = measuredXYZ.Yn - targetXYZ.Yn;
+            double zOffset = measuredXYZ.Zn - targetXYZ.Zn;
             this.InterpXnYnZn = new XnYnZn_xy((this.TargetXnYnZn.Xn + xOffset) * MaxY, (this.TargetXnYnZn.Yn + yOffset) * MaxY, (this.TargetXnYnZn.Zn + zOffset) * MaxY, MaxY);
             this.RGBDiffErrorInfo = new DeltaEs(this.InterpXnYnZn, this.ATargetXnYnZn, CalGamut.GetD65().White, MaxY);
 
-            this.ToLutErrorInfo = new DeltaEs(temp_m, temp_t, CalGamut.GetD65().White, MaxY);
+            this.ToLutErrorInfo = new DeltaEs(measuredXYZ, targetXYZ, CalGamut.GetD65().White, MaxY);
             // ErrorInfo reports the measured-versus-target RGB error, not the shifted-XYZ error in
             // RGBDiffErrorInfo.
             this.ErrorInfo = this.ToLutErrorInfo;

@@ -1318,18 +1318,17 @@ namespace Cal.CalIO
         }
 
         /// <summary>
-        /// The variable names are swapped (deltaY holds the x change), but the formula is the
-        /// correct inverse interpolation. A horizontal segment returns 0.
+        /// Inverse interpolation along the segment. A horizontal segment returns 0.
         /// </summary>
         private static double GetXonLine(double y, xyPoint lineStartPoint, xyPoint lineEndPoint)
         {
-            double deltaY = lineEndPoint.X - lineStartPoint.X;
-            double deltaX = lineEndPoint.Y - lineStartPoint.Y;
-            if (deltaX == 0)
+            double deltaX = lineEndPoint.X - lineStartPoint.X;
+            double deltaY = lineEndPoint.Y - lineStartPoint.Y;
+            if (deltaY == 0)
             {
                 return 0;
             }
-            double value = ((y - lineStartPoint.Y) / deltaX) * deltaY + lineStartPoint.X;
+            double value = ((y - lineStartPoint.Y) / deltaY) * deltaX + lineStartPoint.X;
             return value;
         }
 
@@ -1338,13 +1337,13 @@ namespace Cal.CalIO
         /// </summary>
         private static double GetYonLine(double x, xyPoint lineStartPoint, xyPoint lineEndPoint)
         {
-            double deltaY = lineEndPoint.X - lineStartPoint.X;
-            double deltaX = lineEndPoint.Y - lineStartPoint.Y;
-            if (deltaY == 0)
+            double deltaX = lineEndPoint.X - lineStartPoint.X;
+            double deltaY = lineEndPoint.Y - lineStartPoint.Y;
+            if (deltaX == 0)
             {
                 return 0;
             }
-            double value = ((x - lineStartPoint.X) / deltaY) * deltaX + lineStartPoint.Y;
+            double value = ((x - lineStartPoint.X) / deltaX) * deltaY + lineStartPoint.Y;
             return value;
         }
 

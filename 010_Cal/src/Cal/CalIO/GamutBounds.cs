@@ -1328,8 +1328,7 @@ namespace Cal.CalIO
             {
                 return 0;
             }
-            double value = ((y - lineStartPoint.Y) / deltaY) * deltaX + lineStartPoint.X;
-            return value;
+            return ((y - lineStartPoint.Y) / deltaY) * deltaX + lineStartPoint.X;
         }
 
         /// <summary>
@@ -1343,8 +1342,7 @@ namespace Cal.CalIO
             {
                 return 0;
             }
-            double value = ((x - lineStartPoint.X) / deltaX) * deltaY + lineStartPoint.Y;
-            return value;
+            return ((x - lineStartPoint.X) / deltaX) * deltaY + lineStartPoint.Y;
         }
 
         /// <summary>

@@ -109,8 +109,7 @@ namespace Cal.CalIO
             {
                 // A missing reading counts as the black level K_Y. A channel with no reading then
                 // adds nothing above black to the predicted sums.
-                double retVal = (RedDataPoint != null) ? RedDataPoint.Y : _parent.K_Y;
-                return retVal;
+                return (RedDataPoint != null) ? RedDataPoint.Y : _parent.K_Y;
             }
         }
 
@@ -118,8 +117,7 @@ namespace Cal.CalIO
         {
             get
             {
-                double retVal = (GreenDataPoint != null) ? GreenDataPoint.Y : _parent.K_Y;
-                return retVal;
+                return (GreenDataPoint != null) ? GreenDataPoint.Y : _parent.K_Y;
             }
         }
 
@@ -127,8 +125,7 @@ namespace Cal.CalIO
         {
             get
             {
-                double retVal = (BlueDataPoint != null) ? BlueDataPoint.Y : _parent.K_Y;
-                return retVal;
+                return (BlueDataPoint != null) ? BlueDataPoint.Y : _parent.K_Y;
             }
         }
         #endregion
@@ -138,8 +135,7 @@ namespace Cal.CalIO
         {
             get
             {
-                double retVal = (CyanDataPoint != null) ? CyanDataPoint.Y : _parent.K_Y;
-                return retVal;
+                return (CyanDataPoint != null) ? CyanDataPoint.Y : _parent.K_Y;
             }
         }
 
@@ -147,8 +143,7 @@ namespace Cal.CalIO
         {
             get
             {
-                double retVal = (MagentaDataPoint != null) ? MagentaDataPoint.Y : _parent.K_Y;
-                return retVal;
+                return (MagentaDataPoint != null) ? MagentaDataPoint.Y : _parent.K_Y;
             }
         }
 
@@ -156,8 +151,7 @@ namespace Cal.CalIO
         {
             get
             {
-                double retVal = (YellowDataPoint != null) ? YellowDataPoint.Y : _parent.K_Y;
-                return retVal;
+                return (YellowDataPoint != null) ? YellowDataPoint.Y : _parent.K_Y;
             }
         }
         #endregion

@@ -449,8 +449,7 @@ private readonly object SyncRoot = new object();
 
         Formulas.XZ(x, y, retY, out retX, out retZ);
 
-        var testVar = new XnYnZn(retX, retY, retZ);
-        return testVar;
+        return new XnYnZn(retX, retY, retZ);
     }
 
     /// <summary>

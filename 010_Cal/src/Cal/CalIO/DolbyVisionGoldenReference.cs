@@ -570,10 +570,10 @@ namespace Cal.CalIO
             Values = new double[LutBytes.Length / 2];
             for (int i = 0; i < LutBytes.Length; i += 2)
             {
-                ushort temp = BitConverter.ToUInt16(LutBytes, i);
+                ushort rawValue = BitConverter.ToUInt16(LutBytes, i);
                 // The 16-bit values are normalised to 0..1 by dividing by 65535. BitConverter
                 // reads them in the machine's byte order.
-                Values[i / 2] = (double)temp / ushort.MaxValue;
+                Values[i / 2] = (double)rawValue / ushort.MaxValue;
             }
 
 

@@ -210,83 +210,83 @@ namespace Cal.CalIO
         public AutoCalLog_XML GetSaveData ()
         {
             EndTime = DateTime.Now;
-            AutoCalLog_XML tmp = new AutoCalLog_XML ();
-            tmp.CalMAN_Ver = CalMAN_Ver;
-            tmp.AutoCalCommandType = AutoCalCommandType;
-            tmp.CalibrationPoints = (from point in CalibrationPoints
+            AutoCalLog_XML saveData = new AutoCalLog_XML ();
+            saveData.CalMAN_Ver = CalMAN_Ver;
+            saveData.AutoCalCommandType = AutoCalCommandType;
+            saveData.CalibrationPoints = (from point in CalibrationPoints
                                      select point.GetSaveData ()).ToArray ();
-            tmp.ContextOptions = Options.GetSerializedData ();
-            tmp.StartTime = StartTime;
-            tmp.EndTime = EndTime;
-            tmp.TotalReads = TotalReads;
+            saveData.ContextOptions = Options.GetSerializedData ();
+            saveData.StartTime = StartTime;
+            saveData.EndTime = EndTime;
+            saveData.TotalReads = TotalReads;
 
-            tmp.GS_LUT = GS_LUT;
-            tmp.CMS_Settings = CMS_Settings;
-            tmp.VirtualLUT = VirtualLUT;
-            tmp.HardwareLUT = HardwareLUT;
-            tmp.DDC_Controls = DDC_Controls;
+            saveData.GS_LUT = GS_LUT;
+            saveData.CMS_Settings = CMS_Settings;
+            saveData.VirtualLUT = VirtualLUT;
+            saveData.HardwareLUT = HardwareLUT;
+            saveData.DDC_Controls = DDC_Controls;
 
             // NativeGamut is written only when present, but all eight readings are always written,
             // including NaN ones.
             if (NativeGamut != null)
-                tmp.NativeGamut = NativeGamut.GetXMLData ();
-            tmp.NativeMinY = new XML_XYZ
+                saveData.NativeGamut = NativeGamut.GetXMLData ();
+            saveData.NativeMinY = new XML_XYZ
             {
                 X = MinReading.X,
                 Y = MinReading.Y,
                 Z = MinReading.Z
             };
-            tmp.PeakMaxY = new XML_XYZ
+            saveData.PeakMaxY = new XML_XYZ
             {
                 X = PeakReading.X,
                 Y = PeakReading.Y,
                 Z = PeakReading.Z
             };
-            tmp.NativeRed = new XML_XYZ
+            saveData.NativeRed = new XML_XYZ
             {
                 X = RedReading.X,
                 Y = RedReading.Y,
                 Z = RedReading.Z
             };
-            tmp.NativeGreen = new XML_XYZ
+            saveData.NativeGreen = new XML_XYZ
             {
                 X = GreenReading.X,
                 Y = GreenReading.Y,
                 Z = GreenReading.Z
             };
-            tmp.NativeBlue = new XML_XYZ
+            saveData.NativeBlue = new XML_XYZ
             {
                 X = BlueReading.X,
                 Y = BlueReading.Y,
                 Z = BlueReading.Z
             };
-            tmp.NativeCyan = new XML_XYZ
+            saveData.NativeCyan = new XML_XYZ
             {
                 X = CyanReading.X,
                 Y = CyanReading.Y,
                 Z = CyanReading.Z
             };
-            tmp.NativeMagenta = new XML_XYZ
+            saveData.NativeMagenta = new XML_XYZ
             {
                 X = MagentaReading.X,
                 Y = MagentaReading.Y,
                 Z = MagentaReading.Z
             };
-            tmp.NativeYellow = new XML_XYZ
+            saveData.NativeYellow = new XML_XYZ
             {
                 X = YellowReading.X,
                 Y = YellowReading.Y,
                 Z = YellowReading.Z
             };
-            tmp.ProfileData = ProfileData;
-            tmp.DriftTracking = DriftTracking;
+            saveData.ProfileData = ProfileData;
+            saveData.DriftTracking = DriftTracking;
             // The order of these calls is free. Each one adds nodes to the Properties list of its
             // own target.
-            SaveDataSource (SourceData, tmp.SourceDataSource);
-            SaveDataSource (MeterData, tmp.MeterDataSource);
-            SaveDataSource (DisplayData, tmp.DisplayDataSource);
-            tmp.MeterProfile = MeterResponse != null ? MeterResponse.Meter.SettingsAndProfiles.GetXMLData () : MeterProfile;
-            return tmp;
+            SaveDataSource (SourceData, saveData.SourceDataSource);
+            SaveDataSource (MeterData, saveData.MeterDataSource);
+            SaveDataSource (DisplayData, saveData.DisplayDataSource);
+            saveData.MeterProfile = MeterResponse != null ? MeterResponse.Meter.SettingsAndProfiles.GetXMLData () : MeterProfile;
+            return saveData;
         }
 
         /// <summary>

@@ -76,7 +76,7 @@ namespace Cal.CalIO {
                 if (lib != null) {
                     // orig keeps the path as it was before any substitution, so the Matrix_LUT
                     // default only fixes the stored option. This build still reads orig, and a
-                    // missing file leaves r false.
+                    // missing file leaves mdffGenerated false.
                     string orig = options.CGT_Patchset_CSV;
                     if (!File.Exists(options.CGT_Patchset_CSV)) {
                         string lut_xyz_name = Bootstrapper.Instance.ConfigManager.CGTPatchSets["Matrix_LUT"];
@@ -87,15 +87,15 @@ namespace Cal.CalIO {
                     // The converted file goes to the temp folder under the patch file's base name
                     // with an .mdff extension; a second patch file with the same base name
                     // overwrites it.
-                    string tmp = Path.GetTempPath();
-                    tmp = tmp + "\\" + Path.GetFileNameWithoutExtension(orig) + ".mdff";
-                    bool r = false;
+                    string mdffPath = Path.GetTempPath();
+                    mdffPath = mdffPath + "\\" + Path.GetFileNameWithoutExtension(orig) + ".mdff";
+                    bool mdffGenerated = false;
                     if (!String.IsNullOrEmpty(orig)) {
                         if (File.Exists(orig)) {
-                            r = lib.GenerateMDFF(orig, tmp);
+                            mdffGenerated = lib.GenerateMDFF(orig, mdffPath);
                         }
                     }
-                    if (r == true) {
+                    if (mdffGenerated == true) {
                         CalContext calContext = this.iop as CalContext;
                         // Random patch order applies only under a calibration context; a report
                         // context keeps file order.
@@ -103,7 +103,7 @@ namespace Cal.CalIO {
                         if (calContext != null) {
                             randomize = calContext.DisplayResponse.CGTPatchRandomize;
                         }
-                        CustomColorDefinitionSet n = new CustomColorDefinitionSet(tmp, randomize);
+                        CustomColorDefinitionSet n = new CustomColorDefinitionSet(mdffPath, randomize);
                         foreach (IColorDefinition x in n.DefinitionSet) {
                             ushort redLevel, greenLevel, blueLevel;
                             x.GetRGB_Vals(options.GamutCoordinates, options.Is8Bit, options.IsVideoLevels,

@@ -120,13 +120,13 @@ namespace Cal.CalIO {
                 this.formatString = "0";
             }
             else {
-                var temp = "0.";
+                var format = "0.";
 
                 for (var i = 0; i < this.Decimals; i++) {
-                    temp += "0";
+                    format += "0";
                 }
 
-                this.formatString = temp;
+                this.formatString = format;
             }
 
             SetDataTable();
@@ -228,14 +228,14 @@ namespace Cal.CalIO {
         /// during updates. Column 1 repeats that name for display.
         /// </summary>
         protected static DataTable BuildPivotTable(IMeasureCollection sourceTable, PropertyInfo[] properties, int pivotColumnID) {
-            var temp = new DataTable();
-            temp.CaseSensitive = true;
+            var pivotTable = new DataTable();
+            pivotTable.CaseSensitive = true;
             var ignoreColor = false;
             var colorColumnName = " ";
 
             var permanentCol = ignoreColor != true ? 1 : 0;
             DataColumn MeasureType = new DataColumn("Key", typeof(string));
-            temp.Columns.Add(MeasureType);
+            pivotTable.Columns.Add(MeasureType);
 
             if (permanentCol != 0) {
                 MeasureType = new DataColumn(properties[pivotColumnID].Name, typeof(object));
@@ -244,7 +244,7 @@ namespace Cal.CalIO {
                 MeasureType = new DataColumn(colorColumnName, typeof(object));
             }
 
-            temp.Columns.Add(MeasureType);
+            pivotTable.Columns.Add(MeasureType);
 
             for (int i = 0; i < sourceTable.Count; i++) {
                 var measurement = sourceTable[i];
@@ -253,21 +253,21 @@ namespace Cal.CalIO {
                 MeasureType = new DataColumn(columnName, typeof(object));
                 // Repeated pivot values are added only once. The DataTable is case sensitive, so
                 // values that differ only in case still get separate columns.
-                if (!temp.Columns.Contains(MeasureType.ColumnName)) {
-                    temp.Columns.Add(MeasureType);
+                if (!pivotTable.Columns.Contains(MeasureType.ColumnName)) {
+                    pivotTable.Columns.Add(MeasureType);
                 }
             }
 
             for (int i = 0; i < properties.Length; i++) {
                 if (i != pivotColumnID && !NonUserProps.Contains(properties[i].Name)) {
-                    var tempRow = temp.NewRow();
+                    var tempRow = pivotTable.NewRow();
                     tempRow[0] = properties[i].Name;
                     tempRow[1] = properties[i].Name;
-                    temp.Rows.Add(tempRow);
+                    pivotTable.Rows.Add(tempRow);
                 }
             }
 
-            return temp;
+            return pivotTable;
         }
 
         /// <summary>

@@ -97,10 +97,10 @@ namespace Cal.CalIO
 			{
 				// The later stages are built only once the gamut check has finished, because each
 				// one needs the measured native gamut.
-				var temp = readGamutCommand.NativeGamut;
+				var nativeGamut = readGamutCommand.NativeGamut;
 				setupWhiteCommand = new Cube_WhiteSetup(
 					CalibrationParameters,
-					temp,
+					nativeGamut,
 					Log);
 
 				rampsCommand = new Cube_WRGBCMY_Ramps_Cal(
@@ -109,7 +109,7 @@ namespace Cal.CalIO
 					CubeData,
 					OptionInfo,
 					CubeControls,
-					temp,
+					nativeGamut,
 					CubeDE_Threshold,
 					DeltaE_Formula,
 					GsDE_Threshold,
@@ -117,7 +117,7 @@ namespace Cal.CalIO
 
 				sweepCommand = new Cube_SaturationSweeps(
 					CalibrationParameters,
-					temp,
+					nativeGamut,
 					Log);
 
 				CurrentCommand = setupWhiteCommand;

@@ -151,11 +151,11 @@ namespace Cal.CalIO
         /// <returns>true if move all at reference</returns>
         internal static bool GoToReference(GamutDataSet[] gamutData)
         {
-            for (int temp = 0; temp < gamutData.Length; temp++)
+            for (int index = 0; index < gamutData.Length; index++)
             {
                 // Stops at the first dataset that fails; the datasets before it have already moved
                 // to the reference.
-                if (!gamutData[temp].GoToReference())
+                if (!gamutData[index].GoToReference())
                 {
                     return false;
                 }

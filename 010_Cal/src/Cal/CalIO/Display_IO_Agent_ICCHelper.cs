@@ -32,11 +32,11 @@ namespace Cal.CalIO
             {
         theContext.Meter
             };
-            GrayScaleDataSet[] myData = new GrayScaleDataSet[1]
+            GrayScaleDataSet[] grayScaleData = new GrayScaleDataSet[1]
             {
         theContext.Data.GrayScaleData
             };
-            GamutDataSet[] myData1 = new GamutDataSet[1]
+            GamutDataSet[] gamutData = new GamutDataSet[1]
             {
         theContext.Data.GamutData
             };
@@ -54,86 +54,86 @@ namespace Cal.CalIO
                 return;
             // The numbers passed to ReadOne are pattern positions in the gamut data set; the red,
             // green and blue readings are later taken by colour rather than by these numbers.
-            Meter_IO_Agent.ReadOne(calContextArray, 7, calMeterArray, (CalDataSet[])myData1, source, readDesription, options, userPrompt, false);
+            Meter_IO_Agent.ReadOne(calContextArray, 7, calMeterArray, (CalDataSet[])gamutData, source, readDesription, options, userPrompt, false);
             if (theContext.IOCancled)
                 return;
-            Meter_IO_Agent.ReadOne(calContextArray, 1, calMeterArray, (CalDataSet[])myData1, source, readDesription, options, userPrompt, false);
+            Meter_IO_Agent.ReadOne(calContextArray, 1, calMeterArray, (CalDataSet[])gamutData, source, readDesription, options, userPrompt, false);
             if (theContext.IOCancled)
                 return;
-            Meter_IO_Agent.ReadOne(calContextArray, 2, calMeterArray, (CalDataSet[])myData1, source, readDesription, options, userPrompt, false);
+            Meter_IO_Agent.ReadOne(calContextArray, 2, calMeterArray, (CalDataSet[])gamutData, source, readDesription, options, userPrompt, false);
             if (theContext.IOCancled)
                 return;
-            Meter_IO_Agent.ReadOne(calContextArray, 3, calMeterArray, (CalDataSet[])myData1, source, readDesription, options, userPrompt, false);
+            Meter_IO_Agent.ReadOne(calContextArray, 3, calMeterArray, (CalDataSet[])gamutData, source, readDesription, options, userPrompt, false);
             if (theContext.IOCancled)
                 return;
             // The grey ramp fills the grey-scale set, whose 100 percent and first patterns give
             // the white and black points below.
-            Meter_IO_Agent.ReadGrayScaleSeries(calMeterArray, myData, source, options, userPrompt, calContextArray);
+            Meter_IO_Agent.ReadGrayScaleSeries(calMeterArray, grayScaleData, source, options, userPrompt, calContextArray);
             // The cursor is moved before each GetCurrentSingleMeasure, so these Go calls must stay
             // paired with the reads that follow them.
-            myData[0].GoTo100Percent();
-            MeasureDataPoint currentSingleMeasure1 = myData[0].GetCurrentSingleMeasure();
-            myData[0].GoToFirstPattern();
-            MeasureDataPoint currentSingleMeasure2 = myData[0].GetCurrentSingleMeasure();
-            myData1[0].GoToColor(GamutColor.Red);
-            MeasureDataPoint currentSingleMeasure3 = myData1[0].GetCurrentSingleMeasure();
-            myData1[0].GoToColor(GamutColor.Green);
-            MeasureDataPoint currentSingleMeasure4 = myData1[0].GetCurrentSingleMeasure();
-            myData1[0].GoToColor(GamutColor.Blue);
-            MeasureDataPoint currentSingleMeasure5 = myData1[0].GetCurrentSingleMeasure();
+            grayScaleData[0].GoTo100Percent();
+            MeasureDataPoint whiteMeasure = grayScaleData[0].GetCurrentSingleMeasure();
+            grayScaleData[0].GoToFirstPattern();
+            MeasureDataPoint blackMeasure = grayScaleData[0].GetCurrentSingleMeasure();
+            gamutData[0].GoToColor(GamutColor.Red);
+            MeasureDataPoint redMeasure = gamutData[0].GetCurrentSingleMeasure();
+            gamutData[0].GoToColor(GamutColor.Green);
+            MeasureDataPoint greenMeasure = gamutData[0].GetCurrentSingleMeasure();
+            gamutData[0].GoToColor(GamutColor.Blue);
+            MeasureDataPoint blueMeasure = gamutData[0].GetCurrentSingleMeasure();
             // This gamut is built from the measured chromaticities only to shape the tone curve;
             // it is not stored in the options.
             CalGamut calGamut = new CalGamut("temp", true, true, null, true);
             // The flag is held for the whole block of coordinate writes and cleared after the last
             // one.
             calGamut.GamutCopyInProgress = true;
-            calGamut.Red.x = currentSingleMeasure3.x;
-            calGamut.Red.y = currentSingleMeasure3.y;
-            calGamut.Green.x = currentSingleMeasure4.x;
-            calGamut.Green.y = currentSingleMeasure4.y;
-            calGamut.Blue.x = currentSingleMeasure5.x;
-            calGamut.Blue.y = currentSingleMeasure5.y;
+            calGamut.Red.x = redMeasure.x;
+            calGamut.Red.y = redMeasure.y;
+            calGamut.Green.x = greenMeasure.x;
+            calGamut.Green.y = greenMeasure.y;
+            calGamut.Blue.x = blueMeasure.x;
+            calGamut.Blue.y = blueMeasure.y;
             // The white point is marked Custom because its coordinates are the measured white, not
             // a named standard.
             calGamut.White.WhitePointType = WhitePointTargets.Custom;
-            calGamut.White.x = currentSingleMeasure1.x;
-            calGamut.White.y = currentSingleMeasure1.y;
+            calGamut.White.x = whiteMeasure.x;
+            calGamut.White.y = whiteMeasure.y;
             calGamut.GamutCopyInProgress = false;
             // Every field is assigned before use, which the compiler requires for this local
             // struct; the normalised Xn, Yn and Zn values are narrowed to float.
-            ICC_Colorant_Data white;
-            white.White_X = (float)currentSingleMeasure1.Xn;
-            white.White_Y = (float)currentSingleMeasure1.Yn;
-            white.White_Z = (float)currentSingleMeasure1.Zn;
-            white.Black_X = (float)currentSingleMeasure2.Xn;
-            white.Black_Y = (float)currentSingleMeasure2.Yn;
-            white.Black_Z = (float)currentSingleMeasure2.Zn;
-            white.Red_X = (float)currentSingleMeasure3.Xn;
-            white.Red_Y = (float)currentSingleMeasure3.Yn;
-            white.Red_Z = (float)currentSingleMeasure3.Zn;
-            white.Green_X = (float)currentSingleMeasure4.Xn;
-            white.Green_Y = (float)currentSingleMeasure4.Yn;
-            white.Green_Z = (float)currentSingleMeasure4.Zn;
-            white.Blue_X = (float)currentSingleMeasure5.Xn;
-            white.Blue_Y = (float)currentSingleMeasure5.Yn;
-            white.Blue_Z = (float)currentSingleMeasure5.Zn;
+            ICC_Colorant_Data measuredColorants;
+            measuredColorants.White_X = (float)whiteMeasure.Xn;
+            measuredColorants.White_Y = (float)whiteMeasure.Yn;
+            measuredColorants.White_Z = (float)whiteMeasure.Zn;
+            measuredColorants.Black_X = (float)blackMeasure.Xn;
+            measuredColorants.Black_Y = (float)blackMeasure.Yn;
+            measuredColorants.Black_Z = (float)blackMeasure.Zn;
+            measuredColorants.Red_X = (float)redMeasure.Xn;
+            measuredColorants.Red_Y = (float)redMeasure.Yn;
+            measuredColorants.Red_Z = (float)redMeasure.Zn;
+            measuredColorants.Green_X = (float)greenMeasure.Xn;
+            measuredColorants.Green_Y = (float)greenMeasure.Yn;
+            measuredColorants.Green_Z = (float)greenMeasure.Zn;
+            measuredColorants.Blue_X = (float)blueMeasure.Xn;
+            measuredColorants.Blue_Y = (float)blueMeasure.Yn;
+            measuredColorants.Blue_Z = (float)blueMeasure.Zn;
             // The target colorants come from the configured gamut, not from the measurements.
-            ICC_Colorant_Data collarant = Display_IO_Agent_ICCHelper.GetTargetGamutAsICCColorant(theContext);
-            AppLogger.LogMessage(LoggingCategory.None, string.Format("White Colorant: {0}, {1}, {2}", (object)currentSingleMeasure1.Xn.ToString("0.####"), (object)currentSingleMeasure1.Yn.ToString("0.####"), (object)currentSingleMeasure1.Zn.ToString("0.####")));
-            AppLogger.LogMessage(LoggingCategory.None, string.Format("Red Colorant: {0}, {1}, {2}", (object)currentSingleMeasure3.Xn.ToString("0.####"), (object)currentSingleMeasure3.Yn.ToString("0.####"), (object)currentSingleMeasure3.Zn.ToString("0.####")));
-            AppLogger.LogMessage(LoggingCategory.None, string.Format("Green Colorant: {0}, {1}, {2}", (object)currentSingleMeasure4.Xn.ToString("0.####"), (object)currentSingleMeasure4.Yn.ToString("0.####"), (object)currentSingleMeasure4.Zn.ToString("0.####")));
-            AppLogger.LogMessage(LoggingCategory.None, string.Format("Blue Colorant: {0}, {1}, {2}", (object)currentSingleMeasure5.Xn.ToString("0.####"), (object)currentSingleMeasure5.Yn.ToString("0.####"), (object)currentSingleMeasure5.Zn.ToString("0.####")));
+            ICC_Colorant_Data targetColorants = Display_IO_Agent_ICCHelper.GetTargetGamutAsICCColorant(theContext);
+            AppLogger.LogMessage(LoggingCategory.None, string.Format("White Colorant: {0}, {1}, {2}", (object)whiteMeasure.Xn.ToString("0.####"), (object)whiteMeasure.Yn.ToString("0.####"), (object)whiteMeasure.Zn.ToString("0.####")));
+            AppLogger.LogMessage(LoggingCategory.None, string.Format("Red Colorant: {0}, {1}, {2}", (object)redMeasure.Xn.ToString("0.####"), (object)redMeasure.Yn.ToString("0.####"), (object)redMeasure.Zn.ToString("0.####")));
+            AppLogger.LogMessage(LoggingCategory.None, string.Format("Green Colorant: {0}, {1}, {2}", (object)greenMeasure.Xn.ToString("0.####"), (object)greenMeasure.Yn.ToString("0.####"), (object)greenMeasure.Zn.ToString("0.####")));
+            AppLogger.LogMessage(LoggingCategory.None, string.Format("Blue Colorant: {0}, {1}, {2}", (object)blueMeasure.Xn.ToString("0.####"), (object)blueMeasure.Yn.ToString("0.####"), (object)blueMeasure.Zn.ToString("0.####")));
             // Readings taken before a cancel that happened during the grey ramp are logged but not
             // sent to the display.
             if (!theContext.IOCancled)
             {
-                ICC_TRC splineData = CreateICC_Command.GenerateSplineData(myData[0], calGamut);
+                ICC_TRC splineData = CreateICC_Command.GenerateSplineData(grayScaleData[0], calGamut);
                 double gamma = theContext.Options.Gamma;
                 GammaFormulas gammaFormula = theContext.Options.GammaFormula;
                 // The peak luminance of the ramp is passed along so the curve can be scaled
                 // against it.
-                double yMax = myData[0].Y_Max;
-                theContext.Display.SetICC(white, collarant, splineData, gamma, gammaFormula, yMax, iccCommand.ICC_Ver);
+                double yMax = grayScaleData[0].Y_Max;
+                theContext.Display.SetICC(measuredColorants, targetColorants, splineData, gamma, gammaFormula, yMax, iccCommand.ICC_Ver);
             }
             source.ICC_PatternsEnabled = iccPatternsEnabled;
         }
@@ -187,46 +187,46 @@ namespace Cal.CalIO
             // reads the peak of that colour.
             beforeData[0].SetRamps(GamutColor.Black);
             beforeData[0].GoTo100Percent();
-            MeasureDataPoint currentSingleMeasure1 = beforeData[0].GetCurrentSingleMeasure();
+            MeasureDataPoint whiteMeasure = beforeData[0].GetCurrentSingleMeasure();
             beforeData[0].GoToFirstPattern();
-            MeasureDataPoint currentSingleMeasure2 = beforeData[0].GetCurrentSingleMeasure();
+            MeasureDataPoint blackMeasure = beforeData[0].GetCurrentSingleMeasure();
             beforeData[0].SetRamps(GamutColor.Red);
             beforeData[0].GoTo100Percent();
-            MeasureDataPoint currentSingleMeasure3 = beforeData[0].GetCurrentSingleMeasure();
+            MeasureDataPoint redMeasure = beforeData[0].GetCurrentSingleMeasure();
             beforeData[0].SetRamps(GamutColor.Green);
             beforeData[0].GoTo100Percent();
-            MeasureDataPoint currentSingleMeasure4 = beforeData[0].GetCurrentSingleMeasure();
+            MeasureDataPoint greenMeasure = beforeData[0].GetCurrentSingleMeasure();
             beforeData[0].SetRamps(GamutColor.Blue);
             beforeData[0].GoTo100Percent();
-            MeasureDataPoint currentSingleMeasure5 = beforeData[0].GetCurrentSingleMeasure();
-            ICC_Colorant_Data white;
-            white.White_X = (float)currentSingleMeasure1.Xn;
-            white.White_Y = (float)currentSingleMeasure1.Yn;
-            white.White_Z = (float)currentSingleMeasure1.Zn;
-            white.Black_X = (float)currentSingleMeasure2.Xn;
-            white.Black_Y = (float)currentSingleMeasure2.Yn;
-            white.Black_Z = (float)currentSingleMeasure2.Zn;
-            white.Red_X = (float)currentSingleMeasure3.Xn;
-            white.Red_Y = (float)currentSingleMeasure3.Yn;
-            white.Red_Z = (float)currentSingleMeasure3.Zn;
-            white.Green_X = (float)currentSingleMeasure4.Xn;
-            white.Green_Y = (float)currentSingleMeasure4.Yn;
-            white.Green_Z = (float)currentSingleMeasure4.Zn;
-            white.Blue_X = (float)currentSingleMeasure5.Xn;
-            white.Blue_Y = (float)currentSingleMeasure5.Yn;
-            white.Blue_Z = (float)currentSingleMeasure5.Zn;
-            ICC_Colorant_Data collarant = Display_IO_Agent_ICCHelper.GetTargetGamutAsICCColorant(theContext);
-            AppLogger.LogMessage(LoggingCategory.None, string.Format("White Colorant: {0}, {1}, {2}", (object)currentSingleMeasure1.Xn.ToString("0.####"), (object)currentSingleMeasure1.Yn.ToString("0.####"), (object)currentSingleMeasure1.Zn.ToString("0.####")));
-            AppLogger.LogMessage(LoggingCategory.None, string.Format("Red Colorant: {0}, {1}, {2}", (object)currentSingleMeasure3.Xn.ToString("0.####"), (object)currentSingleMeasure3.Yn.ToString("0.####"), (object)currentSingleMeasure3.Zn.ToString("0.####")));
-            AppLogger.LogMessage(LoggingCategory.None, string.Format("Green Colorant: {0}, {1}, {2}", (object)currentSingleMeasure4.Xn.ToString("0.####"), (object)currentSingleMeasure4.Yn.ToString("0.####"), (object)currentSingleMeasure4.Zn.ToString("0.####")));
-            AppLogger.LogMessage(LoggingCategory.None, string.Format("Blue Colorant: {0}, {1}, {2}", (object)currentSingleMeasure5.Xn.ToString("0.####"), (object)currentSingleMeasure5.Yn.ToString("0.####"), (object)currentSingleMeasure5.Zn.ToString("0.####")));
+            MeasureDataPoint blueMeasure = beforeData[0].GetCurrentSingleMeasure();
+            ICC_Colorant_Data measuredColorants;
+            measuredColorants.White_X = (float)whiteMeasure.Xn;
+            measuredColorants.White_Y = (float)whiteMeasure.Yn;
+            measuredColorants.White_Z = (float)whiteMeasure.Zn;
+            measuredColorants.Black_X = (float)blackMeasure.Xn;
+            measuredColorants.Black_Y = (float)blackMeasure.Yn;
+            measuredColorants.Black_Z = (float)blackMeasure.Zn;
+            measuredColorants.Red_X = (float)redMeasure.Xn;
+            measuredColorants.Red_Y = (float)redMeasure.Yn;
+            measuredColorants.Red_Z = (float)redMeasure.Zn;
+            measuredColorants.Green_X = (float)greenMeasure.Xn;
+            measuredColorants.Green_Y = (float)greenMeasure.Yn;
+            measuredColorants.Green_Z = (float)greenMeasure.Zn;
+            measuredColorants.Blue_X = (float)blueMeasure.Xn;
+            measuredColorants.Blue_Y = (float)blueMeasure.Yn;
+            measuredColorants.Blue_Z = (float)blueMeasure.Zn;
+            ICC_Colorant_Data targetColorants = Display_IO_Agent_ICCHelper.GetTargetGamutAsICCColorant(theContext);
+            AppLogger.LogMessage(LoggingCategory.None, string.Format("White Colorant: {0}, {1}, {2}", (object)whiteMeasure.Xn.ToString("0.####"), (object)whiteMeasure.Yn.ToString("0.####"), (object)whiteMeasure.Zn.ToString("0.####")));
+            AppLogger.LogMessage(LoggingCategory.None, string.Format("Red Colorant: {0}, {1}, {2}", (object)redMeasure.Xn.ToString("0.####"), (object)redMeasure.Yn.ToString("0.####"), (object)redMeasure.Zn.ToString("0.####")));
+            AppLogger.LogMessage(LoggingCategory.None, string.Format("Green Colorant: {0}, {1}, {2}", (object)greenMeasure.Xn.ToString("0.####"), (object)greenMeasure.Yn.ToString("0.####"), (object)greenMeasure.Zn.ToString("0.####")));
+            AppLogger.LogMessage(LoggingCategory.None, string.Format("Blue Colorant: {0}, {1}, {2}", (object)blueMeasure.Xn.ToString("0.####"), (object)blueMeasure.Yn.ToString("0.####"), (object)blueMeasure.Zn.ToString("0.####")));
             if (!theContext.IOCancled)
             {
                 ICC_TRC splineData = CreateICC_Command.GenerateSplineData(beforeData[0]);
                 double gamma = theContext.Options.Gamma;
                 GammaFormulas gammaFormula = theContext.Options.GammaFormula;
                 double yMax = beforeData[0].Y_Max;
-                theContext.Display.SetICC(white, collarant, splineData, gamma, gammaFormula, yMax, iccCommand.ICC_Ver);
+                theContext.Display.SetICC(measuredColorants, targetColorants, splineData, gamma, gammaFormula, yMax, iccCommand.ICC_Ver);
             }
             source.ICC_PatternsEnabled = iccPatternsEnabled;
         }
@@ -238,36 +238,36 @@ namespace Cal.CalIO
         private static ICC_Colorant_Data GetTargetGamutAsICCColorant(
           CalContext theContext)
         {
-            ICC_Colorant_Data collarant;
-            collarant.White_X = 0.0f;
-            collarant.White_Y = 0.0f;
-            collarant.White_Z = 0.0f;
-            collarant.Black_X = 0.0f;
-            collarant.Black_Y = 0.0f;
-            collarant.Black_Z = 0.0f;
-            collarant.Red_X = 0.0f;
-            collarant.Red_Y = 0.0f;
-            collarant.Red_Z = 0.0f;
-            collarant.Green_X = 0.0f;
-            collarant.Green_Y = 0.0f;
-            collarant.Green_Z = 0.0f;
-            collarant.Blue_X = 0.0f;
-            collarant.Blue_Y = 0.0f;
-            collarant.Blue_Z = 0.0f;
+            ICC_Colorant_Data targetColorants;
+            targetColorants.White_X = 0.0f;
+            targetColorants.White_Y = 0.0f;
+            targetColorants.White_Z = 0.0f;
+            targetColorants.Black_X = 0.0f;
+            targetColorants.Black_Y = 0.0f;
+            targetColorants.Black_Z = 0.0f;
+            targetColorants.Red_X = 0.0f;
+            targetColorants.Red_Y = 0.0f;
+            targetColorants.Red_Z = 0.0f;
+            targetColorants.Green_X = 0.0f;
+            targetColorants.Green_Y = 0.0f;
+            targetColorants.Green_Z = 0.0f;
+            targetColorants.Blue_X = 0.0f;
+            targetColorants.Blue_Y = 0.0f;
+            targetColorants.Blue_Z = 0.0f;
             CalGamut gamutCoordinates = theContext.Options.GamutCoordinates;
-            collarant.White_X = (float)gamutCoordinates.White.Xn;
-            collarant.White_Y = (float)gamutCoordinates.White.Yn;
-            collarant.White_Z = (float)gamutCoordinates.White.Zn;
-            collarant.Red_X = (float)gamutCoordinates.Red.Xn;
-            collarant.Red_Y = (float)gamutCoordinates.Red.Yn;
-            collarant.Red_Z = (float)gamutCoordinates.Red.Zn;
-            collarant.Green_X = (float)gamutCoordinates.Green.Xn;
-            collarant.Green_Y = (float)gamutCoordinates.Green.Yn;
-            collarant.Green_Z = (float)gamutCoordinates.Green.Zn;
-            collarant.Blue_X = (float)gamutCoordinates.Blue.Xn;
-            collarant.Blue_Y = (float)gamutCoordinates.Blue.Yn;
-            collarant.Blue_Z = (float)gamutCoordinates.Blue.Zn;
-            return collarant;
+            targetColorants.White_X = (float)gamutCoordinates.White.Xn;
+            targetColorants.White_Y = (float)gamutCoordinates.White.Yn;
+            targetColorants.White_Z = (float)gamutCoordinates.White.Zn;
+            targetColorants.Red_X = (float)gamutCoordinates.Red.Xn;
+            targetColorants.Red_Y = (float)gamutCoordinates.Red.Yn;
+            targetColorants.Red_Z = (float)gamutCoordinates.Red.Zn;
+            targetColorants.Green_X = (float)gamutCoordinates.Green.Xn;
+            targetColorants.Green_Y = (float)gamutCoordinates.Green.Yn;
+            targetColorants.Green_Z = (float)gamutCoordinates.Green.Zn;
+            targetColorants.Blue_X = (float)gamutCoordinates.Blue.Xn;
+            targetColorants.Blue_Y = (float)gamutCoordinates.Blue.Yn;
+            targetColorants.Blue_Z = (float)gamutCoordinates.Blue.Zn;
+            return targetColorants;
         }
     }
 }

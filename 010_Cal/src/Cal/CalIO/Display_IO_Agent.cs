@@ -407,7 +407,7 @@ namespace Cal.CalIO
 			if (theContext.IOCancled) 
 				return false;
 			//Test white first.
-			Meter_IO_Agent.ReadOne(theContexts, 7, meters, gamutData, source, readInfo, options, userPrompt, false);
+			Meter_IO_Agent.ReadOne(theContexts, (int)GamutColor.ReferenceWhite, meters, gamutData, source, readInfo, options, userPrompt, false);
 			if (theContext.IOCancled)
 				return false;
 			//Test Red

@@ -54,16 +54,16 @@ namespace Cal.CalIO
                 return;
             // The numbers passed to ReadOne are pattern positions in the gamut data set; the red,
             // green and blue readings are later taken by colour rather than by these numbers.
-            Meter_IO_Agent.ReadOne(calContextArray, 7, calMeterArray, (CalDataSet[])gamutData, source, readDesription, options, userPrompt, false);
+            Meter_IO_Agent.ReadOne(calContextArray, (int)GamutColor.ReferenceWhite, calMeterArray, (CalDataSet[])gamutData, source, readDesription, options, userPrompt, false);
             if (theContext.IOCancled)
                 return;
-            Meter_IO_Agent.ReadOne(calContextArray, 1, calMeterArray, (CalDataSet[])gamutData, source, readDesription, options, userPrompt, false);
+            Meter_IO_Agent.ReadOne(calContextArray, (int)GamutColor.Red, calMeterArray, (CalDataSet[])gamutData, source, readDesription, options, userPrompt, false);
             if (theContext.IOCancled)
                 return;
-            Meter_IO_Agent.ReadOne(calContextArray, 2, calMeterArray, (CalDataSet[])gamutData, source, readDesription, options, userPrompt, false);
+            Meter_IO_Agent.ReadOne(calContextArray, (int)GamutColor.Green, calMeterArray, (CalDataSet[])gamutData, source, readDesription, options, userPrompt, false);
             if (theContext.IOCancled)
                 return;
-            Meter_IO_Agent.ReadOne(calContextArray, 3, calMeterArray, (CalDataSet[])gamutData, source, readDesription, options, userPrompt, false);
+            Meter_IO_Agent.ReadOne(calContextArray, (int)GamutColor.Blue, calMeterArray, (CalDataSet[])gamutData, source, readDesription, options, userPrompt, false);
             if (theContext.IOCancled)
                 return;
             // The grey ramp fills the grey-scale set, whose 100 percent and first patterns give

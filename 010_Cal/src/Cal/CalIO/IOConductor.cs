@@ -97,8 +97,8 @@ namespace Cal.CalIO
 
         private static void DoProcessCommand(ContextIOCommand currentCommand)
         {
-            IIOCommandAction ioCommandAction = (IIOCommandAction)null;
-            CalContext[] calContextArray = (CalContext[])null;
+            IIOCommandAction ioCommandAction = null;
+            CalContext[] calContextArray = null;
             Stopwatch stopwatch = new Stopwatch();
             stopwatch.Start();
             try
@@ -160,9 +160,9 @@ namespace Cal.CalIO
                 // A read failure is recognised by comparing against the localised message text, so
                 // changing that text changes which error code gets reported.
                 if (ex.Message == Localizer.LOC("READ_FAILURE"))
-                    DllMessages.ReportErrorAsync((object)null, 215);
+                    DllMessages.ReportErrorAsync(null, 215);
                 else
-                    DllMessages.ReportErrorAsync((object)null, 300);
+                    DllMessages.ReportErrorAsync(null, 300);
                 AppLogger.WriteExceptionMessage(ex);
             }
             finally
@@ -205,7 +205,7 @@ namespace Cal.CalIO
           DisplayCommand currentCommand,
           CalData allData)
         {
-            CalDataSet calDataSet = (CalDataSet)null;
+            CalDataSet calDataSet = null;
             switch (currentCommand.RunType)
             {
                 case RunType.GrayScale:
@@ -247,7 +247,7 @@ namespace Cal.CalIO
 
         private static bool CheckAndPrepContexts(CalContext[] myContexts)
         {
-            CalContext calContext1 = (CalContext)null;
+            CalContext calContext1 = null;
             // A single context needs no consistency check.
             if (myContexts.Length == 1)
             {

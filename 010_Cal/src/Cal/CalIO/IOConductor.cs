@@ -43,19 +43,19 @@ namespace Cal.CalIO
         private static void DoProcessCommand(object sender, DoWorkEventArgs e)
         {
             ICalCommand iCalCommand = (ICalCommand)e.Argument;
-            string str;
+            string threadName;
             if (iCalCommand.CalCommandType == CalCommandTypes.IOContextCommand)
             {
                 // The thread name lists each meter and source pair in the command, which shows up
                 // in debuggers and logs.
-                str = "Sequencer " + (iCalCommand as ContextIOCommand).Contexts[0].Meter.QualifiedName + "-" + (iCalCommand as ContextIOCommand).Contexts[0].Source.QualifiedName;
+                threadName = "Sequencer " + (iCalCommand as ContextIOCommand).Contexts[0].Meter.QualifiedName + "-" + (iCalCommand as ContextIOCommand).Contexts[0].Source.QualifiedName;
                 for (int index = 1; index < (iCalCommand as ContextIOCommand).Contexts.Length; ++index)
-                    str = str + " And " + (iCalCommand as ContextIOCommand).Contexts[index].Meter.QualifiedName + "-" + (iCalCommand as ContextIOCommand).Contexts[index].Source.QualifiedName;
+                    threadName = threadName + " And " + (iCalCommand as ContextIOCommand).Contexts[index].Meter.QualifiedName + "-" + (iCalCommand as ContextIOCommand).Contexts[index].Source.QualifiedName;
             }
             else
-                str = "Direct Hardware Command";
+                threadName = "Direct Hardware Command";
             if (Thread.CurrentThread.Name == null)
-                Thread.CurrentThread.Name = str;
+                Thread.CurrentThread.Name = threadName;
             try
             {
                 if (iCalCommand.CalCommandType == CalCommandTypes.IOContextCommand)
@@ -87,10 +87,10 @@ namespace Cal.CalIO
             finally
             {
                 stopwatch.Stop();
-                string str = "";
+                string commandLabel = "";
                 if (currentCommand != null)
-                    str = currentCommand.CalCommandType.ToString() + "." + currentCommand.CommandAction.ToString() + " - ";
-                string messageBody = str + "Ran " + ((float)stopwatch.ElapsedMilliseconds / 1000f).ToString("0.00");
+                    commandLabel = currentCommand.CalCommandType.ToString() + "." + currentCommand.CommandAction.ToString() + " - ";
+                string messageBody = commandLabel + "Ran " + ((float)stopwatch.ElapsedMilliseconds / 1000f).ToString("0.00");
                 AppLogger.LogMessage(LoggingCategory.Benchmark, messageBody);
             }
         }
@@ -168,10 +168,10 @@ namespace Cal.CalIO
             finally
             {
                 stopwatch.Stop();
-                string str = "";
+                string commandLabel = "";
                 if (ioCommandAction != null)
-                    str = ioCommandAction.CommandType.ToString() + " - ";
-                string messageBody = str + "Ran " + ((float)stopwatch.ElapsedMilliseconds / 1000f).ToString("0.00");
+                    commandLabel = ioCommandAction.CommandType.ToString() + " - ";
+                string messageBody = commandLabel + "Ran " + ((float)stopwatch.ElapsedMilliseconds / 1000f).ToString("0.00");
                 AppLogger.LogMessage(LoggingCategory.Benchmark, messageBody);
             }
         }
@@ -247,7 +247,7 @@ namespace Cal.CalIO
 
         private static bool CheckAndPrepContexts(CalContext[] myContexts)
         {
-            CalContext calContext1 = null;
+            CalContext firstContext = null;
             // A single context needs no consistency check.
             if (myContexts.Length == 1)
             {
@@ -260,7 +260,7 @@ namespace Cal.CalIO
             // null.
             if (myContexts.Length == 0)
                 throw new ArgumentNullException("Context Array is not populated");
-            calContext1 = myContexts[0];
+            firstContext = myContexts[0];
             myContexts[0].IOCancled = false;
             myContexts[0].SetInIO(true);
             myContexts[0].Source.ForcePattern = true;
@@ -270,7 +270,7 @@ namespace Cal.CalIO
                 myContexts[index].SetInIO(true);
                 myContexts[index].Source.ForcePattern = true;
                 // Returns on the first mismatch, so contexts after it are left unprepared.
-                if (calContext1.Source != myContexts[index].Source || calContext1.Display != myContexts[index].Display || !calContext1.Options.Equals(myContexts[index].Options))
+                if (firstContext.Source != myContexts[index].Source || firstContext.Display != myContexts[index].Display || !firstContext.Options.Equals(myContexts[index].Options))
                     return false;
             }
             return true;

@@ -167,8 +167,7 @@ namespace Cal.CalIO
         }
         protected double GetLocalTargetYn(MeasureDataPoint lastMeasure)
         {
-            double YnLocal = lastMeasure.Target_Yn;
-            return YnLocal;
+            return lastMeasure.Target_Yn;
         }
 
         /// <summary>

@@ -101,8 +101,7 @@ namespace Cal.CalIO
             double Yn = this.DataPoint.Y / this.Target_Y;
             double Zn = this.DataPoint.Z / this.Target_Y;
 
-            XnYnZn returnVal = new XnYnZn(Xn, Yn, Zn);
-            return returnVal;
+            return new XnYnZn(Xn, Yn, Zn);
         }
 
         protected override IXnYnZn GetTargetXYZ()

@@ -158,8 +158,7 @@ namespace Cal.CalIO
 
 		static PointD TriangleCenter(PointD p1, PointD p2, PointD p3)
 		{
-			var retVal = new PointD((p1.X + p2.X + p3.X) / 3.0, (p1.Y + p2.Y + p3.Y) / 3.0);
-			return retVal;
+			return new PointD((p1.X + p2.X + p3.X) / 3.0, (p1.Y + p2.Y + p3.Y) / 3.0);
 		}
 
 		// For a given x and y find closet 4 points 

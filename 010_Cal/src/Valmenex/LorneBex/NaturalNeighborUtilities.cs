@@ -195,8 +195,7 @@ namespace Valmenex.LorneBex
             lock (rnd)
             {
                 // Uniform in [-maxWiggle, maxWiggle).
-                double returnValue = rnd.NextDouble() * maxWiggle * 2 - maxWiggle;
-                return returnValue;
+                return rnd.NextDouble() * maxWiggle * 2 - maxWiggle;
             }
         }
 
@@ -209,8 +208,7 @@ namespace Valmenex.LorneBex
                 wig = rnd.NextDouble();
 
             }
-            double retval = value + (wig * maxWiggle * 2 - maxWiggle);
-            return retval;
+            return value + (wig * maxWiggle * 2 - maxWiggle);
         }
 
         public static double WiggleValueByPercent(double value, double percentWiggle)

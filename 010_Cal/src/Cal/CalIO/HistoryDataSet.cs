@@ -103,7 +103,7 @@ namespace Cal.CalIO
         {
             // SelectedSegment.SegmentIndex is zero based, so page 2 with segmentSize 500 starts at
             // element 1000.
-            int first = (int)SelectedSegment.SegmentIndex * segmentSize;
+            int first = SelectedSegment.SegmentIndex * segmentSize;
             // The last page is cut short. With 1200 readings and size 500, page 2 gives count 1200
             // - 1000 = 200; full pages give 500.
             int count = Measurements.Count - (first + segmentSize) < 0 ? Measurements.Count - first : segmentSize;

@@ -180,7 +180,7 @@ namespace Cal.CalIO
             // The result is signed: positive on the side the normal points to. Dividing by the
             // length of (A,B,C) gives true distance even if the normal is not unit length.
             return (p.A * v.X + p.B * v.Y + p.C * v.Z + p.D) /
-                   (double)Math.Sqrt(p.A * p.A + p.B * p.B + p.C * p.C);
+                   Math.Sqrt(p.A * p.A + p.B * p.B + p.C * p.C);
         }
         /// <summary>
         /// Orders three points by the angle each makes about their centroid in the side's 2D

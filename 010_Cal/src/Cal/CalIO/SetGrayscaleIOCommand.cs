@@ -66,8 +66,8 @@ namespace Cal.CalIO
             if (Parent.ChannelBottomedOut && Parent.PreviousLUT_Point != null)
             {
                 // calculate the percentacual
-                double percentactualcurrent = (double) Utility.GetPercentActualFromBit(Level, IsEightBit, IsVideo);
-                double percentactualCompare = (double)Utility.GetPercentActualFromBit(Parent.PreviousLUT_Point.BitLevel, IsEightBit, IsVideo);
+                double percentactualcurrent = Utility.GetPercentActualFromBit(Level, IsEightBit, IsVideo);
+                double percentactualCompare = Utility.GetPercentActualFromBit(Parent.PreviousLUT_Point.BitLevel, IsEightBit, IsVideo);
                 // Scales the previous point's RGB by the ratio of target percentages, so a level
                 // at 40% following one at 50% gets 0.8 times its RGB. A previous percentage of
                 // zero makes the ratio infinite or NaN.

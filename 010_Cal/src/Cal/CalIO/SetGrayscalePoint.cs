@@ -207,7 +207,7 @@ namespace Cal.CalIO
                 //Example: PreviousLUT_Point is 100% but required to hit the 50% point (4700,4800,4850)
                 double targetLevelPercent = DataPoint.StimulusPercent;
                 // Divided by 100 so it has the same scale as StimulusPercent in the ratio.
-                double previousLevelPercent = (double)Utility.GetPercentActualFromBit(PreviousLUT_Point.BitLevel, Options.Is8Bit, Options.IsVideoLevels) / 100.0;
+                double previousLevelPercent = Utility.GetPercentActualFromBit(PreviousLUT_Point.BitLevel, Options.Is8Bit, Options.IsVideoLevels) / 100.0;
                 double ratio = targetLevelPercent / previousLevelPercent;
                 redLutVal = ratio * PreviousLUT_Point.Red;
                 greenLutVal = ratio * PreviousLUT_Point.Green;
@@ -244,7 +244,7 @@ namespace Cal.CalIO
             double channelLinearTarget = 0.0;
             // StimulusPercent is turned into a 0..1 fraction here, unlike the ratio in GetChange
             // which uses it as is.
-            double targetPercent = (double)DataPoint.StimulusPercent / 100.0;
+            double targetPercent = DataPoint.StimulusPercent / 100.0;
             double gammaLocalTarget = GetLocalTargetYn(DataPoint);
             switch (channelType)
             {

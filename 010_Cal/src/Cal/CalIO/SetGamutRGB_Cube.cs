@@ -147,11 +147,11 @@ namespace Cal.CalIO
         {
             initialReading = DataPoint.XnYnZn;
 
-            double error1 = 0;
-            double error2 = 0;
-            GetErrorThreshold(out error1, out error2);
+            double adjustmentTargetDe = 0;
+            double absoluteTargetDe = 0;
+            GetErrorThreshold(out adjustmentTargetDe, out absoluteTargetDe);
 
-            InitialDe = error1;
+            InitialDe = adjustmentTargetDe;
         }
 
         private void UpdateInitialDe(IXnYnZn targetVals)

@@ -53,11 +53,11 @@ namespace Cal.CalIO
 
             if (double.IsNaN(_InitialDe))
             {
-                double error1 = 0;
-                double error2 = 0;
-                GetErrorThreshold(out error1, out error2);
+                double adjustmentTargetDe = 0;
+                double absoluteTargetDe = 0;
+                GetErrorThreshold(out adjustmentTargetDe, out absoluteTargetDe);
 
-                _InitialDe = error1;
+                _InitialDe = adjustmentTargetDe;
             }
         }
 

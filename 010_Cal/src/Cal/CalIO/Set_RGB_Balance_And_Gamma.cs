@@ -42,9 +42,9 @@ namespace Cal.CalIO
         /// </summary>
         protected override bool DoCheckLocalHitConditions(out bool successfully)
         {
-            bool flag = !redControls.Active && blueControls.Active == false && greenControls.Active == false && lumaControls.Active == false;
+            bool allInactive = !redControls.Active && blueControls.Active == false && greenControls.Active == false && lumaControls.Active == false;
             successfully = redControls.Successful && greenControls.Successful && blueControls.Successful && lumaControls.Successful;
-            return flag;
+            return allInactive;
         }
 
         protected override void DoSetMeasuredState(CalDisplay display)

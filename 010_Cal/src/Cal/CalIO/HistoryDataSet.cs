@@ -367,26 +367,26 @@ namespace Cal.CalIO
         {
             //Try to find property name in Measurement DataPoint
             PropertyInfo propInfo = default;
-            object obj = null;
+            object propertyOwner = null;
 
             propInfo = MeasurementDataPointType.GetProperty(propertyName);
             if (propInfo != null)
             {
-                obj = CurrentSingleMeasure;
+                propertyOwner = CurrentSingleMeasure;
             }
             else
             {
                 //Search for property in DatSet
                 propInfo = DataSetProps.First(tempProp => tempProp.Name == propertyName);
-                obj = this;
+                propertyOwner = this;
             }
 
-            IFieldValue chObj = SetupReturnField(propInfo, obj);
-            if (chObj == null)
+            IFieldValue field = SetupReturnField(propInfo, propertyOwner);
+            if (field == null)
             {
                 throw new Exception($"Could not create IField Value for property name {propertyName}");
             }
-            return chObj;
+            return field;
         }
 
         // prevent having to creat a mirror typeof property
@@ -404,25 +404,25 @@ namespace Cal.CalIO
             {
                 return null;
             }
-            IFieldValue chObj = null;
+            IFieldValue field = null;
             if (propInfo != null)
             {
                 // Numeric properties bind as doubles. Only writable bools bind as bools; read-only
                 // bools fall through to strings.
                 if (Utility.IsNumericType(propInfo.PropertyType))
                 {
-                    chObj = new BoundDoubleFieldValue(obj, propInfo);
+                    field = new BoundDoubleFieldValue(obj, propInfo);
                 }
                 else if (propInfo.PropertyType == typeof(bool) && propInfo.CanWrite)
                 {
-                    chObj = new BoundBoolFieldValue(obj, propInfo);
+                    field = new BoundBoolFieldValue(obj, propInfo);
                 }
                 else
                 {
-                    chObj = new BoundStringFieldValue(obj, propInfo);
+                    field = new BoundStringFieldValue(obj, propInfo);
                 }
             }
-            return chObj;
+            return field;
         }
 
         #region Localized Field Names

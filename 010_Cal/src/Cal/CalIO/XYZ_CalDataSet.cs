@@ -51,13 +51,13 @@ namespace Cal.CalIO
         public virtual IFieldValue GetPropertyValue(string propertyName)
         {
             PropertyInfo propInfo = measurePointType.GetProperty(propertyName);
-            object obj = CurrentSingleMeasure;
+            object propertyOwner = CurrentSingleMeasure;
             if (propInfo == null)
             {
                 propInfo = DataSetProps.FirstOrDefault(prop => prop.Name == propertyName);
-                obj = this;
+                propertyOwner = this;
             }
-            IFieldValue field = SetupReturnField(propInfo, obj);
+            IFieldValue field = SetupReturnField(propInfo, propertyOwner);
             if (field == null)
             {
                 throw new Exception("Could not create IField Value for property name " + propertyName);

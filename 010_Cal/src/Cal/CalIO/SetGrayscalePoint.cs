@@ -30,10 +30,10 @@ namespace Cal.CalIO
             LutInfo = lutInfo;
             // All four channel controls start with hardware support off; the switch below turns on
             // only the channels selected by luminanceChannel.
-            redControls = new RGB_ChannelControl(LuminanceTypes.Red, default(GamutColor), LutInfo.Bit, dataPoint.StimulusPercent, lutInfo) { ErrForLargerThanTarget = null };
-            greenControls = new RGB_ChannelControl(LuminanceTypes.Green, default(GamutColor), LutInfo.Bit, dataPoint.StimulusPercent, lutInfo) { ErrForLargerThanTarget = null };
-            blueControls = new RGB_ChannelControl(LuminanceTypes.Blue, default(GamutColor), LutInfo.Bit, dataPoint.StimulusPercent, lutInfo) { ErrForLargerThanTarget = null };
-            lumaControls = new RGB_ChannelControl(LuminanceTypes.White, default(GamutColor), LutInfo.Bit, dataPoint.StimulusPercent, lutInfo) { ErrForLargerThanTarget = null };
+            redControls = new RGB_ChannelControl(LuminanceTypes.Red, GamutColor.White, LutInfo.Bit, dataPoint.StimulusPercent, lutInfo) { ErrForLargerThanTarget = null };
+            greenControls = new RGB_ChannelControl(LuminanceTypes.Green, GamutColor.White, LutInfo.Bit, dataPoint.StimulusPercent, lutInfo) { ErrForLargerThanTarget = null };
+            blueControls = new RGB_ChannelControl(LuminanceTypes.Blue, GamutColor.White, LutInfo.Bit, dataPoint.StimulusPercent, lutInfo) { ErrForLargerThanTarget = null };
+            lumaControls = new RGB_ChannelControl(LuminanceTypes.White, GamutColor.White, LutInfo.Bit, dataPoint.StimulusPercent, lutInfo) { ErrForLargerThanTarget = null };
             redControls.SetHardwareSupport(false);
             greenControls.SetHardwareSupport(false);
             blueControls.SetHardwareSupport(false);
@@ -124,7 +124,7 @@ namespace Cal.CalIO
             string CompletionLog = string.Format("\n{0} Grayscale point completed {7}, Successful: {1}, Loops: {2}\n{3}\n{4}\n{5}\n{6}\n",
                 LutInfo.Bit, CompletedSuccessfully.ToString(),  loopNum,
                 redControls.CurrentStatusMessage(), greenControls.CurrentStatusMessage(), blueControls.CurrentStatusMessage(), lumaControls.CurrentStatusMessage(), completedReason);
-            AppLogger.LogMessage(default(LoggingCategory), CompletionLog);
+            AppLogger.LogMessage(LoggingCategory.None, CompletionLog);
         }
         public int Level
         {

@@ -57,8 +57,8 @@ namespace Cal.CalIO
 
             var langs = new List<FullLanguageSet>();
 
-            var res = new FileInfo(loaderPaths.ResourcesXmlPath);
-            var langDir = new DirectoryInfo(Path.Combine(res.DirectoryName, "Languages"));
+            var resourcesXmlFile = new FileInfo(loaderPaths.ResourcesXmlPath);
+            var langDir = new DirectoryInfo(Path.Combine(resourcesXmlFile.DirectoryName, "Languages"));
 
             // The master file is taken from BaseLanguage in the settings, inside the Languages
             // folder next to the resources XML.

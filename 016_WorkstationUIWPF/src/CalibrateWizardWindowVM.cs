@@ -1159,15 +1159,15 @@ namespace WorkstationUI_WPF
                             // Rounded to two decimals before the near-equality test, so 2.199
                             // selects the 2.2 entry while 2.35 falls through to Custom.
                             double gammaValue = Math.Round(Targets.Gamma, 2);
-                            if (((double)gammaValue).AlmostEqual(2.2))
+                            if (gammaValue.AlmostEqual(2.2))
                             {
                                 return AvailableGamma.First(gamma => gamma.Key == CalAppPlatform.Localizer.LOC("gamma_22"));
                             }
-                            else if (((double)gammaValue).AlmostEqual(2.4))
+                            else if (gammaValue.AlmostEqual(2.4))
                             {
                                 return AvailableGamma.First(gamma => gamma.Key == CalAppPlatform.Localizer.LOC("gamma_24"));
                             }
-                            else if (((double)gammaValue).AlmostEqual(2.6))
+                            else if (gammaValue.AlmostEqual(2.6))
                             {
                                 return AvailableGamma.First(gamma => gamma.Key == CalAppPlatform.Localizer.LOC("gamma_26"));
                             }

@@ -453,19 +453,19 @@ namespace WorkstationUI_Model
 
                 string[] portNames = System.IO.Ports.SerialPort.GetPortNames();
 
-                MeterHardwareResponse[] tary = CalContextManager.GetMetersUSB();
+                MeterHardwareResponse[] meterResponses = CalContextManager.GetMetersUSB();
                 foreach (string portName in portNames)
                 {
                     try
                     {
-                        string num = "";
+                        string portNumberText = "";
                         // Takes the text after the first three characters, so "COM3" gives "3". A
                         // failed parse leaves portNum at 0. A name shorter than three characters
                         // throws, and the exception is logged.
-                        num = portName.Substring(3);
+                        portNumberText = portName.Substring(3);
                         int portNum = 0;
-                        Int32.TryParse(num,out portNum);
-                        tary = CalContextManager.GetMetersSerial(gamma, portNum);
+                        Int32.TryParse(portNumberText,out portNum);
+                        meterResponses = CalContextManager.GetMetersSerial(gamma, portNum);
                     }
                     catch (Exception ex)
                     {

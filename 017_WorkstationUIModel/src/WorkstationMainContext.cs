@@ -501,7 +501,7 @@ namespace WorkstationUI_Model
                     CalContextManager.MeterResponse.Meter.MeterTypeID == (int)CalAppPlatform.MeterDevices.i1Pro2_Advanced)
                 {
                     //Set the meter Mode for the profile based on current target
-                    var bset = WSC_BootStrapper.MonitorObserver.CurrentMonitor;
+                    var currentMonitor = WSC_BootStrapper.MonitorObserver.CurrentMonitor;
                     GetFactoryTargetNameFromSubsysId();
                     // The target name comes from the model-number map in
                     // GetFactoryTargetNameFromSubsysId.
@@ -520,8 +520,8 @@ namespace WorkstationUI_Model
                     {
                         // The presence of "BOE" in the monitor manufacturer string picks the
                         // ZaneVaughn mode; otherwise the Sharp variant is used.
-                        int manufacturer = bset.Manufacturer.IndexOf("BOE");
-                        if (manufacturer >= 0)
+                        int boeIndex = currentMonitor.Manufacturer.IndexOf("BOE");
+                        if (boeIndex >= 0)
                         {
                             meterMode = CalContextManager.MeterResponse.Meter.SupportedMeterModes.FirstOrDefault(mode => mode.Value == (int)LansaVex.MeterModes.Mode_ZaneVaughn_3_4);
                             if (meterMode != null)
@@ -721,9 +721,9 @@ namespace WorkstationUI_Model
                 
                 //CHECK LL Range
                 int ll_key = WSC_BootStrapper.MonitorObserver.CurrentMonitor.MonitorDDC.BacklightKey;
-                ushort val_1, val_4, val_5, current, max;
-                val_1 = val_4 = val_5 = current = max = 0;
-                WSC_BootStrapper.MonitorObserver.CurrentMonitor.MonitorDDC.GetLLCapVals((byte)ll_key, ref val_1, ref max, ref current, ref val_4, ref val_5);
+                ushort minValue, increment, defaultValue, current, max;
+                minValue = increment = defaultValue = current = max = 0;
+                WSC_BootStrapper.MonitorObserver.CurrentMonitor.MonitorDDC.GetLLCapVals((byte)ll_key, ref minValue, ref max, ref current, ref increment, ref defaultValue);
 
                 //Check based on LL caps
                 if ((max >= current) && (targets.TargetNits != Double.MaxValue)) //Max is valid and max >= current, otherwise skip
@@ -738,7 +738,7 @@ namespace WorkstationUI_Model
                         UI_IUserInteraction.Prompt.ShowUserMessage(Localizer.LOC("UserCalLowNits")?.Replace("{0}", targetNits.ToString("0"))?.Replace("{1}", outNits.ToString("0")), "", MessageBoxIcon.Asterisk);
                     }
                 }//Check the lower caps and upper caps as the possible max
-                else if (!(max > val_1))// Cant be -1 and currentvalue is lowest possible the reported cap is unreliable
+                else if (!(max > minValue))// Cant be -1 and currentvalue is lowest possible the reported cap is unreliable
                 {
                     // For example, 330 nits measured against a 300 target gives 1.1, which is
                     // above 1.05, so the target becomes 330.

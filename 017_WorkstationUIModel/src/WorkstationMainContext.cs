@@ -846,16 +846,16 @@ namespace WorkstationUI_Model
             List<CalLevels> tmpLevels = new List<CalLevels>();
             // A usable ramp must include both the black and white codes and have more than 3
             // active levels. Throws if none qualify.
-            CalLevels[] options = currentOptions.AvailableGrayscaleLevels.Where(level => level.PatternMask[blackLevel] && level.PatternMask[whiteLevel] && level.PatternMask.CountActiveBits()>3).ToArray();
-            if (options.Length == 0) throw new ArgumentException("No grayscale ramps available");
+            CalLevels[] candidateLevels = currentOptions.AvailableGrayscaleLevels.Where(level => level.PatternMask[blackLevel] && level.PatternMask[whiteLevel] && level.PatternMask.CountActiveBits()>3).ToArray();
+            if (candidateLevels.Length == 0) throw new ArgumentException("No grayscale ramps available");
             // Prefers the first ramp with more than 20 levels. If there is none, or it has more
             // than 25, it takes the last ramp with more than 10 levels. Failing both, it takes the
             // first qualifying ramp.
-            CalLevels CurrentLevel = options.FirstOrDefault(level => level.PatternMask.CountActiveBits() > 20);
+            CalLevels CurrentLevel = candidateLevels.FirstOrDefault(level => level.PatternMask.CountActiveBits() > 20);
             if (CurrentLevel == null || CurrentLevel.PatternMask.CountActiveBits() > 25)
-                CurrentLevel = options.LastOrDefault(level => level.PatternMask.CountActiveBits() > 10);
+                CurrentLevel = candidateLevels.LastOrDefault(level => level.PatternMask.CountActiveBits() > 10);
             if (CurrentLevel == null)
-                CurrentLevel = options.First();
+                CurrentLevel = candidateLevels.First();
 
             CreateICC_Command command = new CreateICC_Command(4);
 

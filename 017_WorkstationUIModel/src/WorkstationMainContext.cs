@@ -789,8 +789,7 @@ namespace WorkstationUI_Model
 
             greyScaleCal.OptionsUpdater = displayOptions;
 
-            ContextIOCommand command = new ContextIOCommand(greyScaleCal, IO_Context);
-            return command;
+            return new ContextIOCommand(greyScaleCal, IO_Context);
         }
 
         private ICalCommand CalibrateWhitePoint(CalContext IO_Context, IOptions currentOptions, double dETarget)
@@ -811,8 +810,7 @@ namespace WorkstationUI_Model
             DisplayCommand GreyScaleCal = new GrayscaleCutsGains(cutPoint, gainsPoint, IO_Context.DisplayResponse, IO_Context.Options, dETarget, DeltaEFormulas.Delta_E_JNCD, RunType.Interactive);
             GreyScaleCal.OptionsUpdater = new DisplayCommandOptionsUpdater((options) => { options.SelectedGrayscaleLevels = selectedTwoPoint; }); ;
 
-            ContextIOCommand command = new ContextIOCommand(GreyScaleCal, IO_Context);
-            return command;
+            return new ContextIOCommand(GreyScaleCal, IO_Context);
         }
 
 
@@ -834,9 +832,7 @@ namespace WorkstationUI_Model
             
             cmsCommand.OptionsUpdater = new DisplayCommandOptionsUpdater((options) => options.GamutLevel = 100);
 
-            ContextIOCommand command = new ContextIOCommand(cmsCommand, IO_Context);
-            
-            return command;
+            return new ContextIOCommand(cmsCommand, IO_Context);
         }
         private ICalCommand CreateICC(CalContext IO_Context, IOptions currentOptions)
         {
@@ -864,8 +860,7 @@ namespace WorkstationUI_Model
                     currentOptions.SelectedGrayscaleLevels = CurrentLevel;
                     currentOptions.GamutLevel = 100;
                 });
-            ContextIOCommand wrappedCommand = new ContextIOCommand(command, IO_Context);
-            return wrappedCommand;
+            return new ContextIOCommand(command, IO_Context);
         }
         private ICalCommand CalibrateLuminance(CalContext IO_Context, IOptions currentOptions, ClientPlatform.ICalibrationTargetSet Targets)
         {
@@ -881,8 +876,7 @@ namespace WorkstationUI_Model
             DisplayCommand luminanceCal = new LuminanceCal(IO_Context.DisplayResponse, IO_Context.Data.GrayScaleData, Targets.TargetNits, IO_Context.Options, dETarget, DeltaEFormulas.de_ITP);
             luminanceCal.OptionsUpdater = new DisplayCommandOptionsUpdater((options) => options.SelectedGrayscaleLevels = whiteOnly);
 
-            ContextIOCommand commandWrapped = new ContextIOCommand(luminanceCal, IO_Context);
-            return commandWrapped;
+            return new ContextIOCommand(luminanceCal, IO_Context);
         }
 
         private void OnPromptNotDedicated()

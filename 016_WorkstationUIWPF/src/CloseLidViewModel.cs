@@ -124,7 +124,7 @@ namespace WorkstationUI_WPF
         {
             // Modes are changed only for an external meter with type ID 59. If no mode has the
             // given Value, the current mode is kept.
-            if (SelectedMeterType == CalMeterCategory.External && platform.CalContextManager.MeterResponse.Meter.MeterTypeID == 59)
+            if (SelectedMeterType == CalMeterCategory.External && platform.CalContextManager.MeterResponse.Meter.MeterTypeID == MeterHardwareResponse.MeterC6ZmlTypeId)
             {
                 MeterMode mode = platform.CalContextManager.MeterResponse.Meter.SupportedMeterModes.FirstOrDefault(i => i.Value == edr_id);
                 if (mode != null)

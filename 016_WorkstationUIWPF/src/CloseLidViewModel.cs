@@ -217,8 +217,8 @@ namespace WorkstationUI_WPF
                 // Reverse lookup by description. "C6" gives 59, which only the USB path can find,
                 // because 59 is not among the serial type IDs. An unknown description yields the
                 // default pair, key 0, which matches no meter.
-                int meterMask = _SupportedExternalMeters.FirstOrDefault(x => x.Value == _MeterDescription).Key;
-                var ext_meter = EnumerateSupportedMetersExternal(platform.CalContextManager, meterMask);
+                int meterTypeId = _SupportedExternalMeters.FirstOrDefault(x => x.Value == _MeterDescription).Key;
+                var ext_meter = EnumerateSupportedMetersExternal(platform.CalContextManager, meterTypeId);
                 MetersOfInterest.ToList().AddRange(ext_meter);
 
                 Mouse.OverrideCursor = null;
@@ -259,8 +259,8 @@ namespace WorkstationUI_WPF
         {
             MetersFound = MeterDetectionResult.InternalMeterFoundLookingForExternalMeter;
 
-            int meterMask = _SupportedExternalMeters.FirstOrDefault(x => x.Value == _MeterDescription).Key;
-            MetersFound = await InitializeExternalMetersTask(platform.CalContextManager, meterMask);
+            int meterTypeId = _SupportedExternalMeters.FirstOrDefault(x => x.Value == _MeterDescription).Key;
+            MetersFound = await InitializeExternalMetersTask(platform.CalContextManager, meterTypeId);
         }
 
         private CalMeter _selectedMeter;
@@ -324,7 +324,7 @@ namespace WorkstationUI_WPF
                     : result;
             });
         }
-        private async Task<MeterDetectionResult> InitializeExternalMetersTask(ContextManager contextManager, int mask = -1)
+        private async Task<MeterDetectionResult> InitializeExternalMetersTask(ContextManager contextManager, int meterTypeId = -1)
         {
             return await Task<MeterDetectionResult>.Factory.StartNew(() =>
             {
@@ -333,7 +333,7 @@ namespace WorkstationUI_WPF
                 MeterDetectionResult result = MeterDetectionResult.InternalMeterFoundLookingForExternalMeter;
 
                 // look for the external meter
-                var ext_meter = EnumerateSupportedMetersExternal(contextManager, mask);
+                var ext_meter = EnumerateSupportedMetersExternal(contextManager, meterTypeId);
                 MetersOfInterest.ToList().AddRange(ext_meter);
                 if (ext_meter.Any(m => CalSupportedMeters.IsExternalMeter(m.MeterTypeID)))
                 {
@@ -441,26 +441,26 @@ namespace WorkstationUI_WPF
             });
         }
 
-        private static IEnumerable<CalMeter> EnumerateSupportedMetersExternal(ContextManager context, int mask = -1)
+        private static IEnumerable<CalMeter> EnumerateSupportedMetersExternal(ContextManager context, int meterTypeId = -1)
         {
             List<CalMeter> list = new List<CalMeter>();
             bool found = false;
             context.GetMetersUSB();
 
             MeterHardwareResponse[] usb_meters = context.ConnectedMeterResponses;
-            // With mask -1 no USB match is attempted, and the switch below falls to default, so
+            // With meterTypeId -1 no USB match is attempted, and the switch below falls to default, so
             // the result is empty.
-            if (mask != -1)
+            if (meterTypeId != -1)
             {
                 foreach (MeterHardwareResponse hw in usb_meters)
                 {
-                    if (hw.Meter.MeterTypeID == mask) found = true;
+                    if (hw.Meter.MeterTypeID == meterTypeId) found = true;
                 }
             }
             if (found)
             {
                 // Returns every non-simulated response in the context, which can include the
-                // built-in meter, not only the one matching the mask.
+                // built-in meter, not only the one matching the type ID.
                 list.AddRange(GetRealMeters(context.ConnectedMeterResponses.ToList()));
                 return list;
             }
@@ -468,9 +468,9 @@ namespace WorkstationUI_WPF
             if (!found)
             {
                 MeterHardwareResponse[] serialMeters = new MeterHardwareResponse[0];
-                // Only these type IDs are probed on serial ports; any other mask returns an empty
+                // Only these type IDs are probed on serial ports; any other type ID returns an empty
                 // list.
-                switch (mask)
+                switch (meterTypeId)
                 {
                     case 32:
                     case 35://PR-705
@@ -494,17 +494,17 @@ namespace WorkstationUI_WPF
                                     int port = 0;
                                     Int32.TryParse(s_port, out port);
 
-                                    int iZeroMask = GetManufacturerMask(mask);
+                                    int manufacturerMask = GetManufacturerMask(meterTypeId);
                                     // Every type ID reaching here maps to a nonzero mask, so this
                                     // guard matters only if the two switch lists drift apart.
-                                    if (iZeroMask != 0)
+                                    if (manufacturerMask != 0)
                                     {
-                                        serialMeters = context.GetMetersSerial(iZeroMask, port);
+                                        serialMeters = context.GetMetersSerial(manufacturerMask, port);
                                     }
 
                                     foreach (var hw in serialMeters)
                                     {
-                                        if (hw.Meter.MeterTypeID == mask)
+                                        if (hw.Meter.MeterTypeID == meterTypeId)
                                         {
                                             found = true;
                                             break;
@@ -537,36 +537,36 @@ namespace WorkstationUI_WPF
         /// unknown IDs give 0. Keep these cases in step with the switch in
         /// EnumerateSupportedMetersExternal.
         /// </summary>
-        private static int GetManufacturerMask(int mask)
+        private static int GetManufacturerMask(int meterTypeId)
         {
-            int iZeroMask = 0;
-            switch (mask)
+            int manufacturerMask = 0;
+            switch (meterTypeId)
             {
                 case 32:
                 case 39:
-                    iZeroMask = 0x20;
+                    manufacturerMask = 0x20;
                     break;
                 case 35://PR-705
                 case 36://PR-715
                 case 52://PR-701
-                    iZeroMask = 0x100;
+                    manufacturerMask = 0x100;
                     break;
                 case 69://PR-740
-                    iZeroMask = 0x10000;
+                    manufacturerMask = 0x10000;
                     break;
                 case 74:
                 case 75://CR-250
                 case 86:
-                    iZeroMask = 0x80000;
+                    manufacturerMask = 0x80000;
                     break;
                 case 85://PR-730/735
-                    iZeroMask = 0x800000;
+                    manufacturerMask = 0x800000;
                     break;
                 default:
                     break;
             }
 
-            return iZeroMask;
+            return manufacturerMask;
         }
 
         private static IEnumerable<CalMeter> EnumerateSupportedMeters(ContextManager context)

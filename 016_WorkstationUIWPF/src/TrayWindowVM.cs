@@ -266,12 +266,12 @@ namespace WorkstationUI_WPF
 
 			if (WorkstationFeatures.InternalOnly)
 			{
-				var testData = DCD_BIOS_IO.GetOEM_Table();
-				if (testData != null)
+				var oemTable = DCD_BIOS_IO.GetOEM_Table();
+				if (oemTable != null)
 				{
 					AppLogger.WriteDebugMessage(
 						UI_IO_DebugDevice.Console,
-						string.Format("Testing GPU Setting: {0}", testData.CurrentGPU));
+						string.Format("Testing GPU Setting: {0}", oemTable.CurrentGPU));
 					AppLogger.WriteDebugMessage(
 						UI_IO_DebugDevice.Console,
 						string.Format("IsDedicatedGPU: {0}", WorkstationFeatures.IsDedicatedGPU));
@@ -285,13 +285,13 @@ namespace WorkstationUI_WPF
 					// Making the built-in panel current means later restore actions act on it and
 					// not on whatever monitor was current before.
 					this.Platform.WSC_BootStrapper.MonitorObserver.CurrentMonitor = internalMonitor;
-					foreach (var mode in internalMonitor.Profiles)
+					foreach (var preset in internalMonitor.Profiles)
 					{
 						items.Add(
 							new MonitorMenuItemInfo(this, MonitorMenuItemType.InternalPresetInfo)
 							{
 								Info = internalMonitor,
-								PresetInfo = mode
+								PresetInfo = preset
 							});
 					}
 
@@ -304,7 +304,7 @@ namespace WorkstationUI_WPF
 				}
 				else
 				{
-					if (testData != null)
+					if (oemTable != null)
 					{
 						items.Add(new MonitorMenuItemInfo(this, MonitorMenuItemType.InternalModel));
 					}

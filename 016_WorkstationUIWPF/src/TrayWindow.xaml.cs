@@ -324,9 +324,9 @@ namespace WorkstationUI_WPF
                         // The WMI query runs only on wake, once per message.
                         ManagementObjectSearcher searcher = new ManagementObjectSearcher("select * from Win32_VideoController");
 
-                        foreach (ManagementObject obj in searcher.Get())
+                        foreach (ManagementObject videoController in searcher.Get())
                         {
-                            var name = obj["Name"].ToString();
+                            var name = videoController["Name"].ToString();
                             var searchString = "radeon";
 
                             // Case-insensitive substring match on each adapter name. The first

@@ -194,12 +194,12 @@ namespace WorkstationUI_WPF
                 // Rounding to one decimal picks the named kind while the exact value is kept. For
                 // example, 2.23 rounds to 2.2 and gives Standard_2_2, but the stored power value
                 // stays 2.23.
-                double formula = Math.Round(value, 1);
-                if (formula == 2.2)
+                double roundedExponent = Math.Round(value, 1);
+                if (roundedExponent == 2.2)
                     gamma.Kind = GammaType.Standard_2_2;
-                else if (formula == 2.4)
+                else if (roundedExponent == 2.4)
                     gamma.Kind = GammaType.Gamma_2_4;
-                else if (formula == 2.6)
+                else if (roundedExponent == 2.6)
                     gamma.Kind = GammaType.DigitalCinema_2_6;
                 else
                     gamma.Kind = GammaType.Custom;

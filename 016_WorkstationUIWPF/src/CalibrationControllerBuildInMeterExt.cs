@@ -185,10 +185,10 @@ namespace WorkstationUI_WPF
         /// </summary>
         private double[] CopyToSafeArray( int arrayExpectedSize, object result)
         {
-            double[] _result = result as double[];
-            if(_result != null)
+            double[] resultArray = result as double[];
+            if(resultArray != null)
             {
-                return _result.OfType<double>().ToArray();
+                return resultArray.OfType<double>().ToArray();
             }
             return new double[arrayExpectedSize];
         }

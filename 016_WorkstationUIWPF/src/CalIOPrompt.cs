@@ -44,7 +44,7 @@ namespace WorkstationUI_WPF
             MessageBoxButton newButtonOptions = GetWFP_ButtonFrom_FormsButton(buttonOptions);
 
             MessageBoxResult result = MessageBoxResult.Cancel;
-            System.Threading.ManualResetEvent autoResetEvent = new System.Threading.ManualResetEvent(false);
+            System.Threading.ManualResetEvent dialogClosed = new System.Threading.ManualResetEvent(false);
 
             if (MainWindow != null)
             {
@@ -53,7 +53,7 @@ namespace WorkstationUI_WPF
                 MainWindow.Dispatcher.Invoke(() =>
                 {
                     result = MessageBox.Show(MainWindow, message, caption, newButtonOptions, WPFIcon);
-                    autoResetEvent.Set();
+                    dialogClosed.Set();
                 });
             }
             else
@@ -61,10 +61,10 @@ namespace WorkstationUI_WPF
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     result = MessageBox.Show(message, caption, newButtonOptions, WPFIcon);
-                    autoResetEvent.Set();
+                    dialogClosed.Set();
                 });
             }
-            autoResetEvent.WaitOne();
+            dialogClosed.WaitOne();
             return GetDialog_FromMessageBoxResponse(result);
         }
 

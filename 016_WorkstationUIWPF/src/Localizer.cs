@@ -79,7 +79,7 @@ namespace WorkstationUI_WPF
                 if (nits >= WorkstationMainContext.FactoryCalData.MaxCalibratedNits)
                 {   // BrightnessTargets does not have an Enum for this
                     // Use the 300 Nit string which is more detailed
-                    nits = 300;
+                    nits = (int)BrightnessTargets.VeryBrightTarget;
                 }
 
                 string ret;

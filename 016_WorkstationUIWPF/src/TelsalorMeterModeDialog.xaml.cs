@@ -37,10 +37,10 @@ namespace WorkstationUI_WPF
             CalibrateWizardWindowVM vm = this.DataContext as CalibrateWizardWindowVM;
             if (vm != null)
             {
-                String modelName = Localizer.LOC("s5SelectMeterMode");
+                String modeLabelText = Localizer.LOC("s5SelectMeterMode");
                 // Fills the "{0}" placeholder in the localized text with the meter name.
-                modelName = modelName.Replace("{0}", vm.Platform.CalContextManager.MeterResponse.Meter.MeterName);
-                ModeLabel.Text = modelName;
+                modeLabelText = modeLabelText.Replace("{0}", vm.Platform.CalContextManager.MeterResponse.Meter.MeterName);
+                ModeLabel.Text = modeLabelText;
 
                 var mon = vm.MonObserver.CurrentMonitor;
                 // Manual is required for Left and Top to apply; a monitor at Left 1920, Top 0 puts

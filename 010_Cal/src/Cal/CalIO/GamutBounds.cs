@@ -1051,7 +1051,7 @@ namespace Cal.CalIO
             // A straight edge needs two points, so fewer throws.
             if (pointList.Count < 2)
             {
-                throw new ArgumentException("pointList must have sample_a least 2 points, currentCount: " + pointList.Count.ToString());
+                throw new ArgumentException("pointList must have at least 2 points, currentCount: " + pointList.Count.ToString());
             }
 
             double leftEdge = chartX;

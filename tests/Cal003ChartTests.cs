@@ -56,5 +56,20 @@ namespace CalTests
             Assert.Equal(CalMAN_Workflow.ChartSubType.NOSUBTYPE, ansi.SubTypeProps.SelectedSubType);
             Assert.True(field.TabStopProp.IsTabStop);
         }
+
+        [Fact]
+        public void BrightnessMeasuredSeriesPlotsMeasuredLuminance()
+        {
+            var app = new WindowlessAppContext();
+            app.StartNewWorkFlow();
+            var history = app.CurrentWorkflow.SelectedCategory.SelectedLayout.SelectedHistory;
+            ((CalContext)history.calContext).WithGrayscale();
+
+            var window = (BrightnessWindow)ChildWindowFactory.ItemTypesEnumToChildWindow(ChildWindowTypes.BRIGHTNESS, history, app);
+
+            Assert.Equal("Target_Yn", window.CurrentChartVM.TargetBindings.Single().DependentPath);
+            Assert.Equal("Yn", window.CurrentChartVM.MeasuredBindings.Single().DependentPath);
+        }
+
     }
 }

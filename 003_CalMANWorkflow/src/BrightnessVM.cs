@@ -11,8 +11,8 @@ namespace CalMAN_Workflow
     using CalBinding;
 
     /// <summary>
-    /// Brightness chart that plots each point's Target_Yn against its label. It is always a
-    /// category chart, with a goldenrod target series and a grey measured series.
+    /// Brightness chart that plots each point's Target_Yn and measured Yn against its label. It is
+    /// always a category chart, with a goldenrod target series and a grey measured series.
     /// </summary>
     public class BrightnessVM : BaseChartVM, IBarLineColumnVM, INotifyPropertyChanged
     {
@@ -89,7 +89,7 @@ namespace CalMAN_Workflow
             runTypeDataPath = GetRunTypeDataPath(effectiveChk);
             var style = LineChartWindow.ChartStyleProp.SelectedChartStyle;
 
-            depPropName = point => point.Target_Yn;
+            depPropName = point => point.Yn;
             MeasuredBindings = new List<SeriesBindingInfo>()
             {
                 new SeriesBindingInfo(ChildWindowContext, 

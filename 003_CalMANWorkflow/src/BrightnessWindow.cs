@@ -3,7 +3,7 @@ using Cal.CalIO;
 namespace CalMAN_Workflow
 {
     /// <summary>
-    /// Brightness chart: the normalised target luminance of each point, drawn by BrightnessVM.
+    /// Brightness chart: the normalised target and measured luminance of each point, drawn by BrightnessVM.
     /// </summary>
     public class BrightnessWindow : BaseLineChartWindow
     {

@@ -71,5 +71,22 @@ namespace CalTests
             Assert.Equal("Yn", window.CurrentChartVM.MeasuredBindings.Single().DependentPath);
         }
 
+        [Fact]
+        public void CIE3DMeasuredAndTargetShareThePlaneForRGBSubTypes()
+        {
+            var app = new WindowlessAppContext();
+            app.StartNewWorkFlow();
+            var history = app.CurrentWorkflow.SelectedCategory.SelectedLayout.SelectedHistory;
+            var window = (CIE_3D_ChartWindow)ChildWindowFactory.ItemTypesEnumToChildWindow(ChildWindowTypes.GAMUT_CIE_3D, history, app);
+
+            foreach (var subType in new[] { CalMAN_Workflow.ChartSubType.RGB_Linear, CalMAN_Workflow.ChartSubType.RGB_Stimulus, CalMAN_Workflow.ChartSubType.AB })
+            {
+                window.SubTypeProps.SelectedSubType = subType;
+                SeriesBindingInfo target = window.CurrentChartVM.TargetBindings.Single();
+                SeriesBindingInfo measured = window.CurrentChartVM.MeasuredBindings.Single();
+                Assert.Equal(target.IndependentPath, "Target_" + measured.IndependentPath);
+                Assert.Equal(target.DependentPath, "Target_" + measured.DependentPath);
+            }
+        }
     }
 }

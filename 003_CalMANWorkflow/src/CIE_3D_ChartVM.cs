@@ -131,16 +131,16 @@ namespace CalMAN_Workflow
 
             dataPath = GetRunTypeDataPath(checkState);
 
-            // RGB subtypes and AB all land in the final branch and use a/b.
+            // As in SetTargets, RGB subtypes land in the final branch with XY and use x/y.
             if (ChartWindow.SubTypeProps.SelectedSubType == ChartSubType.UV)
             {
                 dataPath = "u";
                 dataExpression = point => point.v;
             }
-            else if (ChartWindow.SubTypeProps.SelectedSubType == ChartSubType.XY)
+            else if (ChartWindow.SubTypeProps.SelectedSubType == ChartSubType.AB)
             {
-                dataPath = "x";
-                dataExpression = point => point.y;
+                dataPath = "a";
+                dataExpression = point => point.b;
             }
             else if (ChartWindow.SubTypeProps.SelectedSubType == ChartSubType.LUV)
             {
@@ -154,8 +154,8 @@ namespace CalMAN_Workflow
             }
             else
             {
-                dataPath = "a";
-                dataExpression = point => point.b;
+                dataPath = "x";
+                dataExpression = point => point.y;
             }
             MeasuredBindings = GetSeriesByRunType(ChildWindowContext, dataPath, dataExpression, checkState, null, ChartStyle.SCATTER);
         }

@@ -192,5 +192,15 @@ namespace CalTests
             Assert.Equal(2.6, preset.Gamma);
             Assert.Equal(CalibrationIntent.DCP_Gamma26, preset.Intent);
         }
+
+        [Fact]
+        public void PanelGamma18IntentTargetsA18PowerCurve()
+        {
+            XML_CalibrationSet preset = XML_MonitorDBStore.CreateDefaultPresets(300, 100).Single(p => p.ProfileID == 1);
+
+            preset.SetTargetByIntent(CalibrationIntent.Panel_Gamma18);
+            Assert.Equal(GammaFormulas.PowerFunction, preset.EOTF);
+            Assert.Equal(1.8, preset.Gamma);
+        }
     }
 }

@@ -513,7 +513,8 @@ namespace XmlDB
 				case CalibrationIntent.Panel_Gamma18:
 					this.White.WhitePoint = WhitePointTargets.D65;
 					this.GamutTarget = GamutPrimarySet.Rec709_sRGB;
-					this.EOTF = GammaFormulas.StudioRGB;
+					this.EOTF = GammaFormulas.PowerFunction;
+					this.Gamma = 1.8;
 					break;
 				case CalibrationIntent.PQ_HDR10:
 					this.White.WhitePoint = WhitePointTargets.D65;

@@ -139,5 +139,21 @@ namespace CalTests
             Assert.Equal(0.30, red.x, 2);
             Assert.Equal(0.60, red.y, 2);
         }
+
+        [Fact]
+        public void FactoryCalibrationOnADisplayWithoutALuminanceControlEndsAsAFailure()
+        {
+            CalContext context = Cal010HardwareTests.VirtualContext(engine);
+            var parameters = new CubeCalibrationParameters(context.DisplayResponse, context.Data.CubeData, context.Options, false);
+            var targets = new FactoryTargets(0.64, 0.33, 0.30, 0.60, 0.15, 0.06, 0.01, 50, 100, "test");
+
+            foreach (DisplayCommand command in new DisplayCommand[] { new FactoryCalCommand(parameters, "", targets), new FactoryCalCommandHPDCA_C6(parameters, "", targets) })
+            {
+                Assert.True(Cal010HardwareTests.Run(command, context));
+                Assert.True(command.Completed);
+                Assert.False(command.CompletedSuccessfully);
+            }
+        }
+
     }
 }

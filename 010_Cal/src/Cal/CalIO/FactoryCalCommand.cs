@@ -451,9 +451,10 @@ namespace Cal.CalIO
                 needsReset = false;
                 return new Reset_Full_Command();
             }
-            // Runs once the ramps are read, or after a failed peak check. In the second case
-            // ValidateData returns false because the ramp and gamut flags were never set.
-            if (AllComplete)
+            // Runs once the ramps are read, after a failed peak check, or when the display has no
+            // ranged luminance control to step. In the last two cases ValidateData returns false
+            // because the ramp and gamut flags were never set.
+            if (AllComplete || luminanceControl == null)
             {
                 WrittenFinalLUT = true;
                 this._CompletedSuccessfully = this.ValidateData();
@@ -461,8 +462,7 @@ namespace Cal.CalIO
             }
             brightnessIsSet = true;
             needsReset = false;
-            // Requires the display to expose a RangedDisplayControl under its LuminanceControl
-            // key. If it does not, luminanceControl is still null here.
+            // The display exposes a RangedDisplayControl under its LuminanceControl key here.
             double min = luminanceControl.Min;
             double max = luminanceControl.Max;
             double step = luminanceControl.Increment;

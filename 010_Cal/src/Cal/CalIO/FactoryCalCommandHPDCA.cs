@@ -924,9 +924,10 @@ namespace Cal.CalIO
                 return new Reset_Full_Command();
             }
 
-            // Once reads are complete, ValidateData runs a single time here and a no-op is
-            // returned to close the sequence.
-            if (this.AllComplete)
+            // Once reads are complete, or when the display has no ranged luminance control to
+            // step, ValidateData runs a single time here and a no-op is returned to close the
+            // sequence.
+            if (this.AllComplete || this.luminanceControl == null)
             {
                 this.WrittenFinalLUT = true;
                 this._CompletedSuccessfully = this.ValidateData();
@@ -940,8 +941,7 @@ namespace Cal.CalIO
             this.brightnessIsSet = true;
             this.needsReset = false; //ensures it cannot read more than once.
 
-            // Needs the luminance control found in the constructor; if the display had no ranged
-            // control this field is null.
+            // Uses the ranged luminance control found in the constructor.
             var min = this.luminanceControl.Min;
             var max = this.luminanceControl.Max;
             var step = this.luminanceControl.Increment;

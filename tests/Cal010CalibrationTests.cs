@@ -155,5 +155,13 @@ namespace CalTests
             }
         }
 
+        [Fact]
+        public void AmsCalibrationParametersStartTheGrayscaleThresholdAtTheCubeThreshold()
+        {
+            CalContext context = Cal010HardwareTests.VirtualContext(engine);
+            var parameters = new AMSCalibrationParameters(context.DisplayResponse, null, context.Options, false);
+            Assert.Equal(0.5, parameters.CubeDE_Threshold);
+            Assert.Equal(0.5, parameters.GsDE_Threshold);
+        }
     }
 }

@@ -78,7 +78,7 @@ namespace Cal.CalIO
             Use10BitStep = false;
             DeltaE_Formula = DeltaEFormulas.dE2000;
             CubeDE_Threshold = 0.5;
-            GsDE_Threshold = GsDE_Threshold;
+            GsDE_Threshold = 0.5;
         }
 
         #endregion

@@ -1,3 +1,5 @@
+using System;
+using System.Threading.Tasks;
 using Cal.CalIO;
 using Xunit;
 
@@ -32,6 +34,15 @@ namespace CalTests
             Assert.True(controls.ClearCache("Contrast"));
             Assert.True(double.IsNaN(controls.GetControlValue("Contrast")));
             Assert.False(controls.ClearCache("Contrast"));
+        }
+
+        [Fact]
+        public async Task EPD3_reference_peak_from_a_sample_darker_than_black_returns()
+        {
+            var solve = Task.Run(() => new GammaEPD3().GetReferenceY_FromPeakY(0.1, 0.04, 0.05));
+
+            Assert.Same(solve, await Task.WhenAny(solve, Task.Delay(TimeSpan.FromSeconds(10))));
+            Assert.True(await solve < 0.05);
         }
     }
 }

@@ -135,8 +135,9 @@ namespace Cal.CalIO
             double error = sampleY - gammaPointY;
 
             // Moves the guess by half the error until the model Y is within 1e-5 of the sample.
-            // This loop has no iteration limit.
-            while (Abs(error) > 0.00001)
+            // Once the guess falls below the curve's lowest value (epd3MinY), the clamp holds the
+            // model Y still, so a sample still darker than it stops the search there.
+            while (Abs(error) > 0.00001 && (error > 0 || Formulas.ftL(bestGuessMax) >= epd3MinY))
             {
                 bestGuessMax += error / 2.0;
                 gammaPointY = LinearizeGammaStatic(sampleStim, actualMinY, bestGuessMax) * bestGuessMax;

@@ -165,5 +165,21 @@ namespace CalTests
             Assert.Equal("CHRED;grey24;0.31;0.33;1;255;255;255;", lines.First(line => line.StartsWith("CHRED")));
             Assert.Equal("SNDG2;grey0;0.31;0.33;0;0;0;0;", lines.First(line => line.StartsWith("SNDG2")));
         }
+
+        [Fact]
+        public void UnalignedGrayscaleOnWhiteAloneCompletesOnceWhiteIsDone()
+        {
+            Bootstrapper engine = new Bootstrapper(new WinCOM_Bootstrapper(new LoaderInfo("Loader.ccfx"), "tester", DateTime.Now), null);
+            CalContext context = engine.GetNewContextManager(null).GetNewContext(new OptionsMaster("test"));
+            context.Options.SelectedGrayscaleLevels = context.Options.AvailableGrayscaleLevels.First(levels => levels.LevelFamily.Key == "White_Only");
+            context.Data.GrayScaleData.Measurements.SetXYZfromPatternIndex(235, 95.05, 100, 108.9);
+            var calibration = new GrayscaleFull_UnAligned_Cal(context.DisplayResponse, context.Data.GrayScaleData, context.Options, 1.0, DeltaEFormulas.de_ITP);
+
+            for (int loop = 0; loop < 10 && !calibration.Completed; loop++)
+            {
+                calibration.SetMeasuredState(context.Display);
+            }
+            Assert.True(calibration.Completed);
+        }
     }
 }

@@ -120,11 +120,9 @@ namespace Cal.CalIO
                         if (StraightCommands.Count > 0)
                         {
                             CurrentCommand = StraightCommands.Dequeue();
+                            CompletedAndCurrentLevel.Add((CurrentCommand as IGrayscaleSingleComponent).Level);
                         }
                         CurrentState = CommandState.CalibrateStraight;
-                        // Records the level of whatever CurrentCommand now is. When the straight
-                        // queue was empty this is the command already in place.
-                        CompletedAndCurrentLevel.Add((CurrentCommand as IGrayscaleSingleComponent).Level);
                     }
                     break;
                 case CommandState.CalibrateBlack:

@@ -181,5 +181,14 @@ namespace CalTests
             }
             Assert.True(calibration.Completed);
         }
+
+        [Fact]
+        public void HistoryWithNoReadingsHasNoCurrentReading()
+        {
+            Bootstrapper engine = new Bootstrapper(new WinCOM_Bootstrapper(new LoaderInfo("Loader.ccfx"), "tester", DateTime.Now), null);
+            HistoryDataSet history = engine.GetNewContextManager(null).GetNewContext(new OptionsMaster("test")).Data.HistoryData;
+
+            Assert.Null(history.MeasurementsSingle.Single());
+        }
     }
 }

@@ -230,9 +230,9 @@ namespace Cal.CalIO
         public override MeasureDataPoint GetSingleMeasure(int index)
         {
             // An unknown pattern index falls back to the first reading and moves the cursor there.
-            // First throws when the collection is empty.
+            // With no readings yet there is none, and null is returned.
             MeasureDataPoint ndx = Measurements.GetByPatternIndex(index);
-            if (ndx == null)
+            if (ndx == null && Measurements.Count > 0)
             {
                 ndx = Measurements.First();
                 PatternCursor = ndx.PatternIndex;

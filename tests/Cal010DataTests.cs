@@ -183,6 +183,17 @@ namespace CalTests
         }
 
         [Fact]
+        public void GrayscaleLevelCommandWorksOnItsOwnLevel()
+        {
+            Bootstrapper engine = new Bootstrapper(new WinCOM_Bootstrapper(new LoaderInfo("Loader.ccfx"), "tester", DateTime.Now), null);
+            CalContext context = engine.GetNewContextManager(null).GetNewContext(new OptionsMaster("test"));
+            context.Options.SelectedGrayscaleLevels = context.Options.AvailableGrayscaleLevels.First(levels => levels.LevelFamily.Key == "10_Point");
+            IGrayscaleSingleComponent point = context.DisplayResponse.GetGSAdjustment(context.Data.GrayScaleData, 126, double.NaN, LuminanceTypes.All, context.Options, 1.0, DeltaEFormulas.de_ITP, null, false);
+
+            Assert.Equal(126, new SetGrayscaleIOCommand(point).Level);
+        }
+
+        [Fact]
         public void HistoryWithNoReadingsHasNoCurrentReading()
         {
             Bootstrapper engine = new Bootstrapper(new WinCOM_Bootstrapper(new LoaderInfo("Loader.ccfx"), "tester", DateTime.Now), null);

@@ -31,6 +31,7 @@ namespace Cal.CalIO
         public SetGrayscaleIOCommand(IGrayscaleSingleComponent parent)
         {
             Parent = parent;
+            Level = parent.Level;
             IsVideo = parent.Options.IsVideoLevels;
             IsEightBit = parent.Options.Is8Bit;
 

@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Cal.CalIO;
+using CalAppPlatform;
+using IxnoVel;
 using Valmenex.LorneBex;
 using LorneBex.ConvexHull;
 using Xunit;
@@ -267,6 +270,45 @@ namespace CalTests
             Assert.Equal(2, done);
             Assert.Equal(new[] { 11.0, 0, 15 }, points[0].outputVals.Select(v => System.Math.Round(v, 2)));
             Assert.Equal(new[] { 9.0, 3, 9 }, points[1].outputVals.Select(v => System.Math.Round(v, 2)));
+        }
+
+        /// <summary>The IR device: its learn call fails.</summary>
+        private class FailingUIRT : ICalUIRT
+        {
+            public bool Connected => true;
+            public bool Learn() => throw new System.InvalidOperationException("device unplugged");
+            public int LearnPercent => 0;
+            public int LearnSignalStrength => 0;
+            public string LearnPronto => null;
+            public void SendPronto(string prontoCode) { }
+            public void Dispose() { }
+        }
+
+        /// <summary>The workstation's hardware factory, with the IR device made by the test.</summary>
+        private class UIRTFactory : WorkstationHardwareFactorySource, IHardwareFactorySource
+        {
+            readonly System.Func<ICalUIRT> create;
+            public UIRTFactory(System.Func<ICalUIRT> create) : base(null) { this.create = create; }
+            public new ICalUIRT GetUIRT() => create();
+        }
+
+        private static ValmenexUIRT NewUIRT(System.Func<ICalUIRT> create)
+        {
+            var source = typeof(HardwareFactory).GetField("Source", BindingFlags.Static | BindingFlags.NonPublic);
+            var platform = source.GetValue(null);
+            source.SetValue(null, new UIRTFactory(create));
+            try { return new ValmenexUIRT(); }
+            finally { source.SetValue(null, platform); }
+        }
+
+        [Fact]
+        public void IR_learn_that_throws_ends_the_learn()
+        {
+            // Not disposed: the completed handler still sets the wrapper's own wait after releasing this one.
+            var uirt = NewUIRT(() => new FailingUIRT());
+            var command = new DVDCommand() { Pronto = "learnt before" };
+            Assert.True(uirt.BeginLearnDVDCommand(command, null).WaitOne(5000));
+            Assert.Equal("learnt before", command.Pronto);
         }
     }
 }

@@ -127,7 +127,7 @@ namespace Valmenex.LorneBex
         /// </summary>
         private void LearnDVDCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (!e.Cancelled)
+            if (!e.Cancelled && e.Error == null)
             {
                 this.currentCommand.Pronto = (string)e.Result;
             }

@@ -310,5 +310,16 @@ namespace CalTests
             Assert.True(uirt.BeginLearnDVDCommand(command, null).WaitOne(5000));
             Assert.Equal("learnt before", command.Pronto);
         }
+
+        [Fact]
+        public void IR_device_that_cannot_be_made_leaves_the_wrapper_unconnected()
+        {
+            ValmenexUIRT uirt = null;
+            var making = new System.Threading.Thread(() => uirt = NewUIRT(() => throw new System.InvalidOperationException("no device"))) { IsBackground = true };
+            making.Start();
+            Assert.True(making.Join(5000));
+            using (uirt)
+                Assert.False(uirt.Connected);
+        }
     }
 }

@@ -17,7 +17,7 @@ namespace Valmenex.LorneBex
         internal ValmenexUIRT()
         {
             // The device is created on its own foreground MTA thread. The constructor blocks until
-            // CreateUIRT signals, so myUIRT is set before it returns.
+            // CreateUIRT signals, so myUIRT is set (null if the factory failed) before it returns.
             using (AutoResetEvent waitHandle = new AutoResetEvent(false))
             {
                 Thread createUIRTThread = new Thread(new ParameterizedThreadStart(this.CreateUIRT))
@@ -39,9 +39,19 @@ namespace Valmenex.LorneBex
 
         private void CreateUIRT(object objWaitHandle)
         {
-            this.myUIRT = CalAppPlatform.HardwareFactory.GetUIRT();
-            this.connected = this.myUIRT != null;
-            ((AutoResetEvent)objWaitHandle).Set();
+            try
+            {
+                this.myUIRT = CalAppPlatform.HardwareFactory.GetUIRT();
+                this.connected = this.myUIRT != null;
+            }
+            catch (Exception)
+            {
+                // Connected stays false when the factory cannot create the device.
+            }
+            finally
+            {
+                ((AutoResetEvent)objWaitHandle).Set();
+            }
         }
 
         public bool Connected

@@ -321,5 +321,15 @@ namespace CalTests
             using (uirt)
                 Assert.False(uirt.Connected);
         }
+
+        [Fact]
+        public void Voronoi_edge_leaves_a_right_angled_cell_across_its_hypotenuse()
+        {
+            // The circumcentre (1, 1) lies on the hull side (2, 0)-(0, 2): the open edge leaves it at right angles,
+            // half the widened bounds' diagonal (1.02 x sqrt 2) long.
+            var mesh = VoronoiMesh.Create(new[] { new[] { 0.0, 0 }, new[] { 2.0, 0 }, new[] { 0.0, 2 } });
+            var ends = mesh.Verticies["2|0"].PerimeterEdges.Cast<VoronoiPerimeterEdge<DefaultVertex, DefaultTriangulationCell<DefaultVertex>>>().Select(e => e.EndPoint);
+            Assert.Contains(ends, p => System.Math.Abs(p[0] - 2.02) < 1e-9 && System.Math.Abs(p[1] - 2.02) < 1e-9);
+        }
     }
 }

@@ -227,6 +227,16 @@ namespace LorneBex.ConvexHull
 						var isLeft = VoronoiHelpers.IsLeft(others[0].Position, others[1].Position, t) *
 							VoronoiHelpers.IsLeft(others[0].Position, others[1].Position, VoronoiHelpers.Center(c));
 
+						// A circumcenter on the open face itself (a right angle opposite it) gives no d:
+						// take the face's normal instead, pointing away from the cell's centroid.
+						if (magn == 0)
+						{
+							d[0] = others[1].Position[1] - others[0].Position[1];
+							d[1] = others[0].Position[0] - others[1].Position[0];
+							magn = d[0] * d[0] + d[1] * d[1];
+							isLeft = VoronoiHelpers.IsLeft(others[0].Position, others[1].Position, VoronoiHelpers.Center(c));
+						}
+
 						var magnitude = Math.Sqrt(magn);
 						var unitNormal = new double[d.Length];
 						for (int j = 0; j < d.Length; ++j)

@@ -331,5 +331,20 @@ namespace CalTests
             var ends = mesh.Verticies["2|0"].PerimeterEdges.Cast<VoronoiPerimeterEdge<DefaultVertex, DefaultTriangulationCell<DefaultVertex>>>().Select(e => e.EndPoint);
             Assert.Contains(ends, p => System.Math.Abs(p[0] - 2.02) < 1e-9 && System.Math.Abs(p[1] - 2.02) < 1e-9);
         }
+
+        [Fact]
+        public void Natural_neighbour_interpolation_of_several_points_blends_each_alone()
+        {
+            var nodes = new List<DefaultVertex>
+            {
+                Node(0, 0), Node(4, 0.2), Node(8.1, 0), Node(0.3, 4), Node(4.2, 3.9), Node(7.9, 4.3),
+                Node(0, 8), Node(3.8, 8.2), Node(8, 7.9), Node(2.1, 2.2), Node(6.1, 1.9), Node(1.8, 6.1), Node(6.2, 5.8)
+            };
+            var targets = new[] { new DefaultVertex() { Position = new[] { 4.4, 3.1 } }, new DefaultVertex() { Position = new[] { 3.0, 5.2 } } };
+
+            InterpolateNN.InterpolateData<DefaultVertex, DefaultTriangulationCell<DefaultVertex>, VoronoiEdge<DefaultVertex, DefaultTriangulationCell<DefaultVertex>>>(nodes, targets, new double[2]);
+
+            Assert.All(targets, t => Assert.Equal(2 * t.Position[0] + 3 * t.Position[1] + 1, t.Values[0], 6));
+        }
     }
 }

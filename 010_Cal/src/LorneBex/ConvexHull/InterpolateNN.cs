@@ -91,9 +91,11 @@ namespace LorneBex.ConvexHull
 
 
 
-                // Takes the output vertex back out, so the list again holds only the input copies
-                // before the next output point.
+                // Takes the output vertex back out and renews the input copies (no mesh lists, weight
+                // not yet computed), so the next output point's mesh starts from the input copies alone.
                 outputLists.Remove(outputVertex);
+                outputLists = outputLists.Select(copy => (TVertex)copy.SimpleCopy()).ToList();
+                outputLists.ForEach(copy => copy.Weight = Double.NaN);
             }
         }
 

@@ -346,5 +346,16 @@ namespace CalTests
 
             Assert.All(targets, t => Assert.Equal(2 * t.Position[0] + 3 * t.Position[1] + 1, t.Values[0], 6));
         }
+
+        [Fact]
+        public void PQ_roll_off_holds_the_display_peak_above_a_lower_metadata_peak()
+        {
+            // Mastered to 500 cd/m² on a 1000 cd/m² display: the roll-off reaches the display peak and stays there.
+            var eetf = new Gamma_ST2084_EETF() { MetaDataMax = 500 };
+            var peak = Gamma_ST2084.NitsToPQPerc(500);
+            Assert.True(eetf.EOTF(peak - 1e-6, 0, 1000) > 0.99);
+            Assert.Equal(1, eetf.EOTF(peak, 0, 1000), 6);
+            Assert.Equal(1, eetf.EOTF(1, 0, 1000), 6);
+        }
     }
 }

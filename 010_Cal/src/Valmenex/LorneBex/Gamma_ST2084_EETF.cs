@@ -56,11 +56,11 @@ namespace Valmenex.LorneBex
             KS = KS - (1.0 - _MetaDataMaxPQ);
 
             var newStim = 0.0;
-            // Signal at or above the metadata peak is held there; below the knee it passes
-            // unchanged.
+            // Signal at or above the metadata peak is held at the display peak, where the roll-off
+            // ends; below the knee it passes unchanged.
             if (stimulusPercent >= _MetaDataMaxPQ)
             {
-                newStim = _MetaDataMaxPQ;
+                newStim = maxPQ;
             }
             else if (stimulusPercent < KS)
             {
